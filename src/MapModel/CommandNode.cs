@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Xml.Serialization;
 using Clash;
-using Keys;
 
 namespace MapModel {
   /// <summary>

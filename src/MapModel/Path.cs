@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using Clash;
-using Clash.D2;
 
 namespace MapModel
 {

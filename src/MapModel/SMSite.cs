@@ -5,7 +5,6 @@ using System.Text;
 using System.Linq;
 using System.Xml.Serialization;
 using Clash;
-using Keys;
 
 namespace MapModel
 {

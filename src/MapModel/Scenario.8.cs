@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Clash;
-using Clash.D2;
 
 namespace MapModel
 {

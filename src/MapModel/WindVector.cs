@@ -1,6 +1,5 @@
 using System.IO;
 using Clash;
-using Clash.D2;
 
 namespace MapModel
 {
