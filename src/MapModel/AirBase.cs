@@ -504,5 +504,6 @@ public const uint XBaseClassified = 1 << 25;
 public const uint XBaseIsCYDIS = XBaseIsCYDIS1 | XBaseIsCYDIS2;
 public const uint XBaseIsCYATT = XBaseIsCYDIS | XBaseIsCYPRB |
   XBaseIsCYREC | XBaseIsCYSPO;
+public const uint SpottedFlagMask = XBaseIsVisible | XBaseIsRadar;
 }
 }

@@ -880,7 +880,7 @@ namespace MapModel
 		public static bool HasAirToAir(List<Load> list)
 		{
 			foreach (var load in list) {
-				if (load.Weapon.Type == OrdnanceType.XAirToAir)
+				if (load.Weapon.Type == OrdnanceValue.XAirToAir)
 					return true;
 			}
 			return false;

@@ -243,7 +243,7 @@ namespace MapModel
             UnitItem unit = counter.Unit;
             Aircraft aircraft = (Aircraft)unit.Base;
             SideValue side = unit.Side;
-            if (!IsAI(side) && !ShouldControlAuto(counter, (uint)AutoFlag.XAttackAuto))
+            if (!IsAI(side) && !ShouldControlAuto(counter, (uint)Counter.XAutoFire))
             {
                 return false;
             }
@@ -349,7 +349,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (!ShouldControlAuto(counter, (uint)AutoFlag.XAttackAuto))
+            if (!ShouldControlAuto(counter, (uint)Counter.XAutoFire))
             {
                 return false;
             }
@@ -383,7 +383,7 @@ namespace MapModel
                     SideValue other_side = item.Side;
                     if (VisibleRadarSite(item) &&
                         CanFire(counter, other_side, item.Coor, false, false, false,
-                                item.HasFlag(RadarSiteF.XMagneticFlag)) &&
+                                item.HasFlag(RadarSite.XRadarIsMobile)) &&
                         item.Status > 0 && TakeEMShot(counter, item) &&
                         _pick.Select())
                     {
@@ -403,9 +403,9 @@ namespace MapModel
         private bool TakeEMShot(Counter counter, RadarSite radar_site)
         {
             Ordnance ordnance = counter.ActiveOrdnance();
-            if (ordnance != null && ordnance.HasFlag(OrdnanceF.XEMFlag))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XEMPulse))
             {
-                if (radar_site.HasFlag(RadarSiteF.XTurnOffRadiation))
+                if (radar_site.HasFlag(RadarSite.XRadarEMPulse))
                 {
                     return false;
                 }
@@ -420,7 +420,7 @@ namespace MapModel
                 }
             }
             // BDU ordnance is never used against fixed sites.
-            if (ordnance != null && ordnance.HasFlag(OrdnanceF.XBDUFlag))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XLaser))
             {
                 return false;
             }
@@ -470,7 +470,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (!ShouldControlAuto(counter, (uint)AutoFlag.XAttackAuto))
+            if (!ShouldControlAuto(counter, (uint)Counter.XAutoFire))
             {
                 return false;
             }
@@ -502,7 +502,7 @@ namespace MapModel
                     SideValue other_side = item.Side;
                     if (VisibleCommandNode(item) &&
                         CanFire(counter, other_side, item.Coor, false, false, false,
-                                item.HasFlag(CommandNodeF.XMagneticFlag)) &&
+                                item.HasFlag(CommandNode.XNodeIsMobile)) &&
                         item.Status > 0 && TakeEMShot(counter, item) &&
                         _pick.Select())
                     {
@@ -522,9 +522,9 @@ namespace MapModel
         private bool TakeEMShot(Counter counter, CommandNode command_node)
         {
             Ordnance ordnance = counter.ActiveOrdnance();
-            if (ordnance != null && ordnance.HasFlag(OrdnanceF.XEMFlag))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XEMPulse))
             {
-                if (command_node.HasFlag(CommandNodeF.XTurnOffRadiation))
+                if (command_node.HasFlag(CommandNode.XNodeEMPulse))
                 {
                     return false;
                 }
@@ -535,7 +535,7 @@ namespace MapModel
                     return range < min_range;
                 }
             }
-            if (ordnance != null && ordnance.HasFlag(OrdnanceF.XBDUFlag))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XLaser))
             {
                 return false;
             }
@@ -585,7 +585,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (!ShouldControlAuto(counter, (uint)AutoFlag.XAttackAuto))
+            if (!ShouldControlAuto(counter, (uint)Counter.XAutoFire))
             {
                 return false;
             }
@@ -635,9 +635,9 @@ namespace MapModel
         private bool TakeEMShot(Counter counter, AAASite aaa_site)
         {
             Ordnance ordnance = counter.ActiveOrdnance();
-            if (ordnance != null && ordnance.HasFlag(OrdnanceF.XEMFlag))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XEMPulse))
             {
-                if (aaa_site.HasFlag(AAASiteF.XTurnOffRadiation))
+                if (aaa_site.HasFlag(AAASite.XAAAEMPulse))
                 {
                     return false;
                 }
@@ -648,7 +648,7 @@ namespace MapModel
                     return range < min_range;
                 }
             }
-            if (ordnance != null && ordnance.HasFlag(OrdnanceF.XBDUFlag))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XLaser))
             {
                 return false;
             }
@@ -690,7 +690,7 @@ namespace MapModel
             _pick.Reset(1);
             UnitItem unit = counter.Unit;
             SideValue side = unit.Side;
-            if (!ShouldControlAuto(counter, (uint)AutoFlag.XAttackAuto))
+            if (!ShouldControlAuto(counter, (uint)Counter.XAutoFire))
             {
                 return false;
             }
@@ -772,7 +772,7 @@ namespace MapModel
             target = null;
             _pick.Reset(1);
             SideValue side = counter.Unit.Side;
-            if (!ShouldControlAuto(counter, (uint)AutoFlag.XAttackAuto))
+            if (!ShouldControlAuto(counter, (uint)Counter.XAutoFire))
             {
                 return false;
             }
@@ -892,7 +892,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (!ShouldControlAuto(counter, (uint)AutoFlag.XAttackAuto))
+            if (!ShouldControlAuto(counter, (uint)Counter.XAutoFire))
             {
                 return false;
             }
@@ -983,7 +983,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (!ShouldControlAuto(counter, (uint)AutoFlag.XAttackAuto))
+            if (!ShouldControlAuto(counter, (uint)Counter.XAutoFire))
             {
                 return false;
             }
@@ -1077,7 +1077,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (!ShouldControlAuto(counter, (uint)AutoFlag.XAttackAuto))
+            if (!ShouldControlAuto(counter, (uint)Counter.XAutoFire))
             {
                 return false;
             }
@@ -1296,7 +1296,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (target.HasFlag(TargetF.XMagneticFlag))
+            if (target.HasFlag(Target.XTargetCaptured))
             {
                 return false;
             }
@@ -1367,15 +1367,15 @@ namespace MapModel
             Ordnance ordnance = counter.ActiveOrdnance();
             // BDU or EM ordnance is not spent on targets carrying this extended flag.
             return target.HasXFlag(272) &&
-                (ordnance.HasFlag(OrdnanceF.XBDUFlag) || ordnance.HasFlag(OrdnanceF.XEMFlag));
+                (ordnance.HasFlag(Ordnance.XLaser) || ordnance.HasFlag(Ordnance.XEMPulse));
         }
 
         private bool TakeEMShot(Counter counter, SMSite sm_site)
         {
             Ordnance ordnance = counter.ActiveOrdnance();
-            if (ordnance != null && ordnance.HasFlag(OrdnanceF.XEMFlag))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XEMPulse))
             {
-                if (sm_site.HasFlag(SMSiteF.XTurnOffRadiation))
+                if (sm_site.HasFlag(SMSite.XSMEMPulse))
                 {
                     return false;
                 }
@@ -1386,7 +1386,7 @@ namespace MapModel
                     return sm_site.HasRadar() || range < min_range;
                 }
             }
-            if (ordnance != null && ordnance.HasFlag(OrdnanceF.XBDUFlag))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XLaser))
             {
                 return false;
             }
@@ -1396,9 +1396,9 @@ namespace MapModel
         private bool TakeEMShot(Counter counter, Target target)
         {
             Ordnance ordnance = counter.ActiveOrdnance();
-            if (ordnance != null && ordnance.HasFlag(OrdnanceF.XEMFlag))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XEMPulse))
             {
-                if (target.HasFlag(TargetF.XTurnOffRadiation))
+                if (target.HasFlag(Target.XTargetEMPulse))
                 {
                     return false;
                 }
@@ -1409,7 +1409,7 @@ namespace MapModel
                     return target.HasRadar() || range < min_range;
                 }
             }
-            if (ordnance != null && ordnance.HasFlag(OrdnanceF.XBDUFlag))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XLaser))
             {
                 return false;
             }
@@ -1419,9 +1419,9 @@ namespace MapModel
         private bool TakeEMShot(Counter counter, AirBase air_base)
         {
             Ordnance ordnance = counter.ActiveOrdnance();
-            if (ordnance != null && ordnance.HasFlag(OrdnanceF.XEMFlag))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XEMPulse))
             {
-                if (air_base.HasFlag(AirBaseF.XTurnOffRadiation))
+                if (air_base.HasFlag(AirBase.XBaseEMPulse))
                 {
                     return false;
                 }
@@ -1432,7 +1432,7 @@ namespace MapModel
                     return air_base.Range() != 0 || range < min_range;
                 }
             }
-            if (ordnance != null && ordnance.HasFlag(OrdnanceF.XBDUFlag))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XLaser))
             {
                 return false;
             }
@@ -1450,12 +1450,12 @@ namespace MapModel
             // Sonobuoy auto-control needs a fly-to/patrol order or the flag on the counter, and is
             // refused for aircraft that already carry either sonobuoy flag. ShouldReturn uses this
             // same flag to decide eligibility.
-            if (flag == (uint)AutoFlag.XSonobuoyAuto && !HasFlyToPatrolOrder(counter)
+            if (flag == (uint)Counter.XAutoReturn && !HasFlyToPatrolOrder(counter)
                 && !counter.HasFlag(1048576))
             {
                 return false;
             }
-            if (flag == (uint)AutoFlag.XSonobuoyAuto && aircraft.HasFlag((uint)ACRF.XSonobuoysFlag | (uint)ACRF.XActiveSonobuoysFlag))
+            if (flag == (uint)Counter.XAutoReturn && aircraft.HasFlag((uint)Aircraft.XNoControl | (uint)Aircraft.XMissile))
             {
                 return false;
             }
@@ -1539,7 +1539,7 @@ namespace MapModel
                 }
                 // SAM sites never engage surface targets, and only dormant (inactive) ones are
                 // picked here.
-                return !site.HasFlag(32) && !site.HasFlag(SMSiteF.XActiveFlag);
+                return !site.HasFlag(32) && !site.HasFlag(SMSite.XSMInactive);
             }
             Ordnance ordnance = site.Weapon;
             if (Counter.IsShip(target) && ordnance != null && ordnance.HasFlag(2097152))
@@ -1560,7 +1560,7 @@ namespace MapModel
             double closest = Double.MaxValue;
             foreach (SMSite item in SMSites)
             {
-                if (!item.HasFlag(32) && !item.HasFlag(SMSiteF.XActiveFlag))
+                if (!item.HasFlag(32) && !item.HasFlag(SMSite.XSMInactive))
                 {
                     double range = Coordinate.Range(item.Coor, target.Coor);
                     if (item.Side != side && CanFire(item, target) && range < closest &&
@@ -1619,7 +1619,7 @@ namespace MapModel
             }
             // A site set to auto-attack may fire even for a human side; otherwise only the
             // computer side fires.
-            if (sm_site.HasAuto((uint)AutoFlag.XAttackAuto))
+            if (sm_site.HasAuto((uint)SMSite.XSMAutoFire))
             {
                 return true;
             }
@@ -1633,7 +1633,7 @@ namespace MapModel
         private bool WillHit(SMSite sm_site, Shot target)
         {
             Ordnance ordnance = sm_site.Weapon;
-            if (ordnance.HasFlag(OrdnanceF.XBDUFlag) && ordnance.Speed == 0)
+            if (ordnance.HasFlag(Ordnance.XLaser) && ordnance.Speed == 0)
             {
                 return true;
             }
@@ -1734,7 +1734,7 @@ namespace MapModel
                 UnitItem unit = target.Unit;
                 Aircraft aircraft = unit.Base;
                 SideValue side = Misc.OtherSide(unit.Side);
-                if (!target.HasFlag(CounterF.XVisibleFlag) || target.HasFlag(67108864) ||
+                if (!target.HasFlag(Counter.XIsSpotted) || target.HasFlag(67108864) ||
                     HasIntercept(target) || !target.Interceptable(side))
                 {
                     return false;
@@ -1783,7 +1783,7 @@ namespace MapModel
                 int idx = TaskingOf(IndexOf(map_counter));
                 return idx != -1 && Tasking[idx].Inside(target.Coor);
             }
-            if (IsAI(side) || map_counter.HasAuto((uint)AutoFlag.XInterceptAuto))
+            if (IsAI(side) || map_counter.HasAuto((uint)Counter.XAutoIntercept))
             {
                 if (DefensiveIntercept(map_counter, target, range) || ShouldScramble(map_counter, target))
                 {
@@ -1803,7 +1803,7 @@ namespace MapModel
             SideValue side = unit.Side;
             Aircraft other_aircraft = target.Unit.Base;
             if (counter.HasFlag(33554550) ||
-                counter.HasXFlag(CounterXF.XHoldFlag | CounterXF.XBirthFlag) ||
+                counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
                 counter.Range() <= XMinRange)
             {
                 return false;
@@ -1820,7 +1820,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (!IsAI(side) && !counter.HasAuto((uint)AutoFlag.XAttackAuto))
+            if (!IsAI(side) && !counter.HasAuto((uint)Counter.XAutoFire))
             {
                 return false;
             }
@@ -1883,7 +1883,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (!other.HasFlag(CounterF.XVisibleFlag))
+            if (!other.HasFlag(Counter.XIsSpotted))
             {
                 return false;
             }
@@ -1908,7 +1908,7 @@ namespace MapModel
             SideValue side = unit.Side;
             Aircraft other_aircraft = target.Unit.Base;
             if (counter.HasFlag(33554530) ||
-                counter.HasXFlag(CounterXF.XHoldFlag | CounterXF.XBirthFlag) ||
+                counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
                 counter.Range() <= XMinRange)
             {
                 return false;
@@ -1937,7 +1937,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (counter.HasAuto((uint)AutoFlag.XInterceptAuto) || HasEscortOrder(counter))
+            if (counter.HasAuto((uint)Counter.XAutoIntercept) || HasEscortOrder(counter))
             {
                 return true;
             }
@@ -1954,13 +1954,13 @@ namespace MapModel
             SMSite sm_site;
             if (ShouldActive(out sm_site))
             {
-                if (sm_site.HasFlag(SMSiteF.XActiveFlag))
+                if (sm_site.HasFlag(SMSite.XSMInactive))
                 {
-                    sm_site.DelFlag(SMSiteF.XActiveFlag);
+                    sm_site.DelFlag(SMSite.XSMInactive);
                 }
                 else
                 {
-                    sm_site.AddFlag(SMSiteF.XActiveFlag);
+                    sm_site.AddFlag(SMSite.XSMInactive);
                 }
             }
         }
@@ -1997,7 +1997,7 @@ namespace MapModel
             // Example: 5 sites and delta 0.2 give prob 0.1. A value above 1 means the site always
             // switches off once the other conditions hold.
             double prob = n_site * _delta / 10.0;
-            if (sm_site.HasFlag(SMSiteF.XActiveFlag))
+            if (sm_site.HasFlag(SMSite.XSMInactive))
             {  //
                 //   Turn off.
                 //
@@ -2036,7 +2036,7 @@ namespace MapModel
 	        foreach (Counter item in Counters)
 	        {
 		        if (item.Unit.Side == that_side &&
-		            item.HasFlag(CounterF.XVisibleFlag))
+		            item.HasFlag(Counter.XIsSpotted))
 		        {
 			        double range = Coordinate.Range(sm_site.Coor, item.Coor);
 			        // Enemy counters, or radar-tracked shots, must lie between the site's min and
@@ -2132,13 +2132,13 @@ namespace MapModel
             {
                 if (ShouldActiveOne(item))
                 {
-                    if (item.HasFlag(SMSiteF.XActiveFlag))
+                    if (item.HasFlag(SMSite.XSMInactive))
                     {
-                        item.DelFlag(SMSiteF.XActiveFlag);
+                        item.DelFlag(SMSite.XSMInactive);
                     }
                     else
                     {
-                        item.AddFlag(SMSiteF.XActiveFlag);
+                        item.AddFlag(SMSite.XSMInactive);
                     }
                 }
             }
@@ -2164,7 +2164,7 @@ namespace MapModel
                 // last argument true. Otherwise the fallbacks run in order: helicopter to home if
                 // it has the range, the base found by FindAirBase if landable, then any landable
                 // base.
-                if (counter.HasFlag(CounterF.XContinueFlag))
+                if (counter.HasFlag(Counter.XHasCrew))
                 {
                     Coordinate coor = counter.Coor;
                     AirBase closest;
@@ -2172,7 +2172,7 @@ namespace MapModel
                     UnitItem unit = counter.Unit;
                     Aircraft aircraft = (Aircraft)unit.Base;
                     SideValue side = unit.Side;
-                    bool is_copter = aircraft.HasFlag(AirF.XIsCopterFlag);
+                    bool is_copter = aircraft.HasFlag(Aircraft.XCarrier);
 
                     closest = FindLandableAirBase(side, is_copter, coor, true);
                     if (closest != null)
@@ -2191,7 +2191,7 @@ namespace MapModel
                 double distance = counter.BaseDistance();
                 // Helicopters that can reach home at cruise get a land order with target 0, which
                 // ShouldReturn then leaves alone.
-                if (counter.RangeAtCruise() > distance && counter.Unit.Base.HasFlag(AirF.XIsCopterFlag))
+                if (counter.RangeAtCruise() > distance && counter.Unit.Base.HasFlag(Aircraft.XCarrier))
                 {
                     int cidx = IndexOf(counter);
                     Order land = new Order(OrderValue.XLandOrder,
@@ -2214,7 +2214,7 @@ namespace MapModel
                 UnitItem unit1 = counter.Unit;
                 Aircraft aircraft1 = (Aircraft)unit1.Base;
                 SideValue side1 = unit1.Side;
-                bool is_copter1 = aircraft1.HasFlag(AirF.XIsCopterFlag);
+                bool is_copter1 = aircraft1.HasFlag(Aircraft.XCarrier);
                 AirBase closest1 = FindLandableAirBase(side1, is_copter1, curr, false);
                 if (closest1 != null)
                 {
@@ -2249,11 +2249,11 @@ namespace MapModel
                 // computer's forced returns, then the land-order override, then fuel, damage and
                 // weapons state.
                 if (counter.HasFlag(167772178) ||
-                    counter.HasXFlag(CounterXF.XHoldFlag | CounterXF.XBirthFlag))
+                    counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom))
                 {
                     return false;
                 }
-                if (!ShouldControlAuto(counter, (uint)AutoFlag.XSonobuoyAuto))
+                if (!ShouldControlAuto(counter, (uint)Counter.XAutoReturn))
                 {
                     return false;
                 }
@@ -2264,7 +2264,7 @@ namespace MapModel
                         return true;
                     }
                 }
-                if (IsAI(side) || counter.HasAuto((uint)AutoFlag.XLandAuto))
+                if (IsAI(side) || counter.HasAuto((uint)Counter.XAutoRescue))
                 {
                     if (counter.HasFlag(49152))
                     {
@@ -2412,10 +2412,10 @@ namespace MapModel
                 // Check if a player or the computer is allowed to have an 
                 // aircraft to look for tanker.
                 //
-                if ((!IsAI(side) && !counter.HasAuto((uint)AutoFlag.XRefuelAuto)) ||
+                if ((!IsAI(side) && !counter.HasAuto((uint)Counter.XAutoRefuel)) ||
                     counter.HasFlag(33554450) ||
-                    counter.HasXFlag(CounterXF.XHoldFlag | CounterXF.XBirthFlag) ||
-                    !aircraft.HasFlag((uint)AirF.XRefuelFlag))
+                    counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
+                    !aircraft.HasFlag((uint)Aircraft.XAirRefuel))
                 {
                     counter = null;
                     return false;
@@ -2542,12 +2542,12 @@ namespace MapModel
                     if (unit.Side == friend_side &&
                         MissionClass.IsMissionRescue(item) &&
                         !item.HasFlag(33587202) &&
-                        !item.HasXFlag(CounterXF.XHoldFlag | CounterXF.XBirthFlag) &&
+                        !item.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) &&
                         CanLand(item, target) &&
                         HasPatrolOrder(item))
                     {
                         if (IsAI(friend_side) ||
-                            item.HasAuto((uint)AutoFlag.XLandAuto))
+                            item.HasAuto((uint)Counter.XAutoRescue))
                         {  // Look for the closest helicopter.
                             if (range < closest)
                             {
@@ -2681,7 +2681,7 @@ namespace MapModel
             for (int i = 0; i < Targets.Count; i++)
             {
                 Target target = Targets[i];
-                if (target.Side == side && target.HasFlag((uint)TargetF.XRadar) &&
+                if (target.Side == side && target.HasFlag((uint)Target.XTargetIsCYATT) &&
                     CanAttack(counter, target))
                 {
                     // The last matching index is kept, not the first.
@@ -2703,7 +2703,7 @@ namespace MapModel
             for (int i = 0; i < AirBases.Count; i++)
             {
                 AirBase air_base = AirBases[i];
-                if (air_base.Side == side && air_base.HasFlag((uint)AirBaseF.XRadar) &&
+                if (air_base.Side == side && air_base.HasFlag((uint)AirBase.XBaseIsCYATT) &&
                     CanAttack(counter, air_base))
                 {
                     t = i;
@@ -2724,7 +2724,7 @@ namespace MapModel
             for (int i = 0; i < CommandNodes.Count; i++)
             {
                 CommandNode command_node = CommandNodes[i];
-                if (command_node.Side == side && command_node.HasFlag((uint)CommandNodeF.XRadarFlag) &&
+                if (command_node.Side == side && command_node.HasFlag((uint)CommandNode.XNodeIsCYATT) &&
                     CanAttack(counter, command_node))
                 {
                     t = i;
@@ -2745,7 +2745,7 @@ namespace MapModel
             for (int i = 0; i < SMSites.Count; i++)
             {
                 SMSite sm_site = SMSites[i];
-                if (sm_site.Side == side && sm_site.HasFlag((uint)SMSiteF.XRadarFlag) &&
+                if (sm_site.Side == side && sm_site.HasFlag((uint)SMSite.XSMIsCYATT) &&
                     CanAttack(counter, sm_site))
                 {
                     t = i;
@@ -2766,7 +2766,7 @@ namespace MapModel
             for (int i = 0; i < RadarSites.Count; i++)
             {
                 RadarSite radar_site = RadarSites[i];
-                if (radar_site.Side == side && radar_site.HasFlag((uint)RadarSiteF.XRadarFlag) &&
+                if (radar_site.Side == side && radar_site.HasFlag((uint)RadarSite.XRadarIsCYATT) &&
                     CanAttack(counter, radar_site))
                 {
                     t = i;
@@ -2787,7 +2787,7 @@ namespace MapModel
             for (int i = 0; i < AAASites.Count; i++)
             {
                 AAASite aaa_site = AAASites[i];
-                if (aaa_site.Side == side && aaa_site.HasFlag((uint)AAASiteF.XMagneticFlag) &&
+                if (aaa_site.Side == side && aaa_site.HasFlag((uint)AAASite.XAAAIsCYATT) &&
                     CanAttack(counter, aaa_site))
                 {
                     t = i;
@@ -2805,7 +2805,7 @@ namespace MapModel
         {
             // Picks a category uniformly from 0 to XControlIndex-1. Indices without a case give no
             // attack this tick.
-            switch ((int)(Misc.Randomm() * (int)IndexValue.XControlIndex))
+            switch ((int)(Misc.Randomm() * (int)IndexValue.XAimPointIndex))
             {
                 case (int)IndexValue.XGroundIndex:
                     return ShouldTargetCyber(counter, ref ptarget);
@@ -2993,7 +2993,7 @@ namespace MapModel
                                          ProfileValue.XDefaultAttack);
                 AddOrder(attack, true, true);
                 counter.SetSpeed(counter.CruiseSpeed);
-                counter.AddFlag((uint)CounterF.XSpeedFlag);
+                counter.AddFlag((uint)Counter.XIsAttacker);
                 counter.AddXFlag(4194304);
                 return;
             }
@@ -3098,7 +3098,7 @@ namespace MapModel
                 !counter.CanGroundAttack() || counter.Mission != MissionValue.XStrikeMission ||
                 !IsNotDoingAnything(counter) ||
                 counter.HasFlag(33554434) ||
-                counter.HasXFlag(CounterXF.XHoldFlag | CounterXF.XBirthFlag) ||
+                counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
                 counter.Replenishing())
             {
                 return false;
@@ -3124,10 +3124,10 @@ namespace MapModel
             Aircraft aircraft = (Aircraft)unit.Base;
             SideValue side = unit.Side;
             SideValue that_side = Misc.OtherSide(side);
-            if (!ShouldControlAuto(counter, (uint)AutoFlag.XAttackSMSiteAuto) ||
+            if (!ShouldControlAuto(counter, (uint)Counter.XAutoControl) ||
                 !counter.CanGroundAttack() || !IsNotDoingAnything(counter) ||
                 counter.HasFlag(33554434) ||
-                counter.HasXFlag(CounterXF.XHoldFlag | CounterXF.XBirthFlag) ||
+                counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
                 counter.Replenishing())
             {
                 return false;
@@ -3161,7 +3161,7 @@ namespace MapModel
                 !counter.CanGroundAttack() || counter.Mission != MissionValue.XStrikeMission ||
                 !IsNotDoingAnything(counter) ||
                 counter.HasFlag(33554434) ||
-                counter.HasXFlag(CounterXF.XHoldFlag | CounterXF.XBirthFlag) ||
+                counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
                 counter.Replenishing())
             {
                 return false;
@@ -3192,7 +3192,7 @@ namespace MapModel
                 counter.CanRecon(true, false) ||
                 !IsNotDoingAnything(counter) ||
                 counter.HasFlag(33554434) ||
-                counter.HasXFlag(CounterXF.XHoldFlag | CounterXF.XBirthFlag) ||
+                counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
                 counter.Replenishing())
             {
                 return false;
@@ -3218,7 +3218,7 @@ namespace MapModel
             if (!ShouldTakeDefaultAIAction(counter) ||
                 !IsNotDoingAnything(counter) ||
                 counter.HasFlag(33554434) ||
-                counter.HasXFlag(CounterXF.XHoldFlag | CounterXF.XBirthFlag) ||
+                counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
                 counter.Replenishing())
             {
                 return false;
@@ -3248,7 +3248,7 @@ namespace MapModel
                 return false;
             }
             if (!ShouldTakeDefaultAIAction(counter) || counter.HasFlag(33554450) ||
-                !counter.HasFlag((uint)CounterF.XSpeedFlag))
+                !counter.HasFlag((uint)Counter.XIsAttacker))
             {
                 return false;
             }
@@ -3274,8 +3274,8 @@ namespace MapModel
             {  // Allow to attack only for enemy
                 return false;
             }
-            if (target.HasFlag((uint)AirBaseF.XIN_OPERABLE) &&
-                !target.HasFlag((uint)AirBaseF.XATTACK))
+            if (target.HasFlag((uint)AirBase.XBaseIsUnknown) &&
+                !target.HasFlag((uint)AirBase.XBaseIsVisible))
             {
                 return false;
             }
@@ -3322,7 +3322,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (!target.HasFlag(SMSiteF.XMobileFlag))
+            if (!target.HasFlag(SMSite.XSMSpotted))
             {
                 return false;
             }
@@ -3404,7 +3404,7 @@ namespace MapModel
             {  // Allow to attack only for enemy
                 return false;
             }
-            if (target.HasFlag((uint)TargetF.XIN_OPERABLE) &&
+            if (target.HasFlag((uint)Target.XTargetUnknown) &&
                 !target.HasFlag(4))
             {
                 return false;
@@ -3417,7 +3417,7 @@ namespace MapModel
             {
                 // Location targets are for mining only; CanMine is told whether the spot lies in a
                 // defined area.
-                return counter.CanMine(Area(target.Coor) != LocationValue.XNoArea);
+                return counter.CanMine(Area(target.Coor) != AreaValue.XWaterArea);
             }
             if (!counter.CanGroundAttack() && !MissionClass.IsMissionRecon(counter))
             {
@@ -3503,7 +3503,7 @@ namespace MapModel
             {
                 return IsHost;
             }
-            if (counter.HasAuto((uint)AutoFlag.XAttackSMSiteAuto))
+            if (counter.HasAuto((uint)Counter.XAutoControl))
             {  // On computer's plane
                 return !OtherControl(counter);
             }
@@ -3551,7 +3551,7 @@ namespace MapModel
         private static bool WillHit(Counter counter, Counter target)
         {
             Ordnance ordnance = counter.ActiveOrdnance();
-            if (ordnance.HasFlag(OrdnanceF.XBDUFlag) && ordnance.Speed == 0)
+            if (ordnance.HasFlag(Ordnance.XLaser) && ordnance.Speed == 0)
             {
                 return true;
             }
@@ -3565,7 +3565,7 @@ namespace MapModel
         private static bool WillHit(SMSite sm_site, Counter target)
         {
             Ordnance ordnance = sm_site.Weapon;
-            if (ordnance.HasFlag(OrdnanceF.XBDUFlag) && ordnance.Speed == 0)
+            if (ordnance.HasFlag(Ordnance.XLaser) && ordnance.Speed == 0)
             {
                 return true;
             }

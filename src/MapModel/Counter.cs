@@ -2255,6 +2255,7 @@ public class Counter
     public const uint XIsCYDIS1      = 0x40000000;
     public const uint XIsCYDIS2      = 0x80000000;
     public const uint XIsCYDIS       = 0xc0000000;
+    public const uint VisibleFlagMask = XIsSpotted | XIsVisible | XIsELINT; // rebuilt each spotting pass
 
     // Counter::xflags
     public const uint XXIsCYREC         = 0x00000001;
@@ -2280,6 +2281,7 @@ public class Counter
     public const uint XXHasTasking      = 0x00100000;
     public const uint XXIsRoped         = 0x00200000;
     public const uint XXActiveOrders    = 0x00400000;
+    public const uint InvisibleFlagMask = XXDetected | XXC3Failure; // rebuilt each spotting pass
 
     // Counter::auto
     public const uint XAutoFire         = 0x00000001;

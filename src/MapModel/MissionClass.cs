@@ -260,7 +260,7 @@ namespace MapModel
                 return counter.CanIntercept();
             Aircraft abase = counter.Unit.Base;
 
-            if (abase.IsCopter() || abase.Class == AircraftValue.XSTOL) 
+            if (abase.IsCopter() || abase.Class == AircraftClass.XLgPlane) 
             {
                 return false;
             }

@@ -27,7 +27,8 @@ namespace MapModel
 	/// XNoSide is -1, so casting a side to an index must first check for it.
 	/// </summary>
 	public enum SideValue { XNoSide=-1, XSideA, XSideB };
-	public enum AssetValue { XIndustryAsset, XNavalAsset, XCrewAsset, XLocationAsset, XArmorAsset, XCavAsset, XMechAsset, XInfAsset, XArtAsset, XHQAsset, XLeaderAsset, XPOLProdAsset, XPOLStorAsset, XBridgeAsset, XRoadAsset, XRailAsset, XPowerTransAsset, XNBCProdAsset, XNBCStorAsset, XPortAsset, XBunkerAsset, XC2IAsset, XPowerProdAsset, XVehiclesAsset, XDepotAsset, XBuildingsAsset, XSubmarineAsset, XMobileMissileAsset, XCivilianAsset };
+	public enum AssetValue { XIndustryAsset, XNavalAsset, XCrewAsset, XLocationAsset, XArmorAsset, XCavAsset, XMechAsset, XInfAsset, XArtAsset, XHQAsset, XLeaderAsset, XPOLProdAsset, XPOLStorAsset, XBridgeAsset, XRoadAsset, XRailAsset, XPowerTransAsset, XNBCProdAsset, XNBCStorAsset, XPortAsset, XBunkerAsset, XC2IAsset, XPowerProdAsset, XVehiclesAsset, XDepotAsset, XBuildingsAsset, XSubmarineAsset, XMobileMissileAsset, XCivilianAsset, NumNonPersonAsset=4 };
+	public enum VictoryValue { XMajorDefeat, XMinorDefeat, XMinorVictory, XMajorVictory };
 	public enum LabelType { XPlainLabel, XWaterLabel, XForestLabel };
 	public enum AlignValue { XLeftAlign, XCenterAlign, XRightAlign };
 	public enum LinkToValue { XNoLinkTo=-1, XSMSiteLink, XRadarSiteLink, XAirBaseLink, XAAASiteLink, XCommandNodeLink, XTargetLink };

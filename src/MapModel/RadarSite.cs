@@ -49,6 +49,7 @@ namespace MapModel
 
     public const uint XRadarIsCYDIS     = XRadarIsCYDIS1;
     public const uint XRadarIsCYATT     = (XRadarIsCYDIS | XRadarIsCYPRB | XRadarIsCYREC | XRadarIsCYSPO);
+    public const uint VisibilityMask    = XRadarIsVisible | XRadarIsRadar;
 
     public RadarSite (String name = "", SideValue side = SideValue.XNoSide,
                       double x_coor = 0, double y_coor = 0, double range = 0,

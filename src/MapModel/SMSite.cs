@@ -63,6 +63,8 @@ namespace MapModel
     // Cyber effect flags.
     public const uint XSMIsCYDIS = XSMIsCYDIS1 | XSMIsCYDIS2;
     public const uint XSMIsCYATT = XSMIsCYDIS | XSMIsCYPRB | XSMIsCYREC | XSMIsCYSPO;
+    // Sites with these bits emit nothing to detect.
+    public const uint VisibilityMask = XSMInactive | XSMRadarOut;
 
     // Auto flag bits.
     public const uint XSMAutoFire = 0x00000001;

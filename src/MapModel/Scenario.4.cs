@@ -256,7 +256,7 @@ namespace MapModel
         /// Every failure returns false with Coordinate.Invalid. This includes an out-of-range
         /// index, which the catch blocks absorb, and an unknown kind of index.
         /// </summary>
-        public bool GetIndexCoor(int value, IndexValue index, out Coordinate to, bool get_crashed)
+        public bool GetIndexCoor(int value, IndexValue index, out Coordinate to, bool get_crashed = false)
         {
             switch (index)
             {
@@ -898,7 +898,7 @@ namespace MapModel
             // open sea only. It returns early and skips every target check after this one.
             if (ordnance.HasFlag(0x80000000) && counter == target)
             {
-                if (Area(counter.Coor) != TerrainValue.XOpenSea)
+                if (Area(counter.Coor) != AreaValue.XWaterArea)
                 {
                     Desc = MsgFireSonobuoy;
                     return false;

@@ -59,14 +59,14 @@ namespace MapModel
 
 		private void AllSpottedUpdate(Counter counter)
 		{
-			if (!counter.HasFlag(Counter.KilledFlag))
+			if (!counter.HasFlag(Counter.XCrashed))
 			{
 				Aircraft aircraft = counter.Unit.Base;
 				
 				// A counter that was not visible last pass gets SeenFlag before the visible bits
 				// are cleared, so it can still see and avoid jamming this pass.
 				if (!counter.HasFlag(Counter.VisibleFlagMask))
-					counter.AddXFlag(Counter.SeenFlag);	// can see to avoid jamming
+					counter.AddXFlag(Counter.XXNotIFF);	// can see to avoid jamming
 
 				// Visible and invisible bits are rebuilt from scratch below. Clearing them first
 				// stops last pass's detections from carrying over.
@@ -75,7 +75,7 @@ namespace MapModel
 
 				// Counters already holding a spotted bit and satellites skip the detection pass,
 				// and keep the flags as they are after the clear.
-				if (!counter.HasFlag(Counter.SpottedFlagMask) && !aircraft.IsSatellite())
+				if (!counter.HasFlag(DogFlags) && !aircraft.IsSatellite())
 					SpottedUpdate(counter);
 
 				// Snapshots the flags so the HasFlagTS checks read a complete pass, not one still
@@ -88,7 +88,8 @@ namespace MapModel
 		{
 			// Clears every detection bit before recomputing. The shot check below relies on
 			// SpottedFlag being unset unless SpottedUpdate sets it.
-			sm_site.DelFlag(SMSite.YellowMask | SMSite.CyberFlag | SMSite.SpottedFlag);
+			sm_site.DelFlag(SMSite.XSMIsCyberPod | SMSite.XSMSpotted);
+			sm_site.DelXFlag(SMSite.XXSMDetected);
 
 			SpottedUpdate(sm_site);
 			// Runs after SpottedUpdate because it returns at once when the site is already
@@ -102,7 +103,7 @@ namespace MapModel
 		{
 			// Clears the sight, radar, intercept and stealth-radar bits so SpottedUpdate can
 			// rebuild them. VIS1Flag is not cleared here.
-			target.DelFlag(Target.SEENMask | Target.VISMask | Target.NT3Mask | Target.VIS2Flag);
+			target.DelFlag(Target.XTargetIsVisible | Target.XTargetIsRadar | Target.XTargetIsELINT | Target.XTargetDetected);
 
 			SpottedUpdate(target);
 			// Must follow SpottedUpdate, since it returns early once VISMask is set.
@@ -113,7 +114,7 @@ namespace MapModel
 
 		private void AllSpottedUpdate(RadarSite radar_site)
 		{
-			radar_site.DelFlag(RadarSite.VisibilityMask | RadarSite.YELLOWMask | RadarSite.CYBERMask);
+			radar_site.DelFlag(RadarSite.VisibilityMask | RadarSite.XRadarDetected | RadarSite.XRadarIsCyberPod);
 
 			SpottedUpdate(radar_site);
 
@@ -122,7 +123,7 @@ namespace MapModel
 
 		private void AllSpottedUpdate(CommandNode command_node)
 		{
-			command_node.DelFlag(CommandNode.SEENMask | CommandNode.VISMask | CommandNode.CYBERMask | CommandNode.YELLOWMask);
+			command_node.DelFlag(CommandNode.XNodeIsVisible | CommandNode.XNodeIsRadar | CommandNode.XNodeIsCyberPod | CommandNode.XNodeDetected);
 
 			SpottedUpdate(command_node);
 
@@ -132,7 +133,7 @@ namespace MapModel
 		private void AllSpottedUpdate(AirBase air_base)
 		{
 			// VIS1Flag stays set after this clear, so a satellite sighting persists.
-			air_base.DelFlag(AirBase.SEENMask | AirBase.VISMask | AirBase.VIS2Flag);
+			air_base.DelFlag(AirBase.XBaseIsVisible | AirBase.XBaseIsRadar | AirBase.XBaseDetected);
 
 			SpottedUpdate(air_base);
 
@@ -163,34 +164,34 @@ namespace MapModel
 				UnitItem unit = counter.Unit;
 				Aircraft aircraft = unit.Base;
 
-				if (unit.Side == side && !counter.HasFlag(Counter.KilledFlag))
+				if (unit.Side == side && !counter.HasFlag(Counter.XCrashed))
 				{
 					if (CanSpot(counter, sm_site))
 					{
-						sm_site.AddFlag(SMSite.SpottedFlag);
+						sm_site.AddFlag(SMSite.XSMSpotted);
 
 						// A satellite sets PhotoFlag00 only when PhotoFlag is not already set.
-						if (aircraft.IsSatellite() && !sm_site.HasFlag(SMSite.PhotoFlag))
-							sm_site.AddFlag(SMSite.PhotoFlag00);
+						if (aircraft.IsSatellite() && !sm_site.HasFlag(SMSite.XSMIsMobile))
+							sm_site.AddFlag(SMSite.XSMHasBeenSeen);
 
 						// A detection by a stealth-flagged counter also sets the yellow bits.
-						if (counter.HasXFlag(Counter.STEALTHMask))
-							sm_site.AddFlag(SMSite.YellowMask);
+						if (counter.HasXFlag(Counter.XXIsCYSPO))
+							sm_site.AddXFlag(SMSite.XXSMDetected);
 					}
 
 					// The cyber bit does not depend on CanSpot. Being within a counter's cyber
 					// range is enough to set it.
 					if (Coordinate.Range(sm_site.Coor, counter.Coor) <= counter.CyberRange())
-						sm_site.AddFlag(SMSite.CyberFlag);
+						sm_site.AddFlag(SMSite.XSMIsCyberPod);
 				}
 			}
 
 			// Falls back to the cyber link table only if no counter spotted the site directly.
-			if (!sm_site.HasFlag(SMSite.SpottedFlag))
+			if (!sm_site.HasFlag(SMSite.XSMSpotted))
 			{
 				int index = IndexOf(sm_site);
 				if (CyberSeen(LinkToValue.XSMSiteLink, index))
-					sm_site.AddFlag(SMSite.SpottedFlag);
+					sm_site.AddFlag(SMSite.XSMSpotted);
 			}
 		}
 
@@ -198,7 +199,7 @@ namespace MapModel
 		{
 			// Applies only to sites with an indirect bit that are not yet spotted. A radar-guided
 			// shot from the other side within its weapon's max range then reveals the site.
-			if (sm_site.HasFlag(SMSite.SpottedFlag) || !sm_site.HasFlag(SMSite.IndirectMask))
+			if (sm_site.HasFlag(SMSite.XSMSpotted) || !sm_site.HasFlag(SMSite.XSMOnSub))
 				return;
 
 			SideValue side = Misc.OtherSide(sm_site.Side);
@@ -207,10 +208,10 @@ namespace MapModel
 			{
 				Ordnance weapon = shot.Weapon;
 
-				if (weapon != null && weapon.HasFlag(Ordnance.RadarMask) && side == GetFiringSide(shot) &&
+				if (weapon != null && weapon.HasFlag(Ordnance.XSonobuoy) && side == GetFiringSide(shot) &&
 					Coordinate.Range(sm_site.Coor, shot.Coor) <= weapon.MaxRange)
 				{
-					sm_site.AddFlag(SMSite.SpottedFlag);
+					sm_site.AddFlag(SMSite.XSMSpotted);
 					return;
 				}
 			}
@@ -229,7 +230,7 @@ namespace MapModel
 			{
 				Ordnance weapon = shot.Weapon;
 
-				if (weapon != null && weapon.HasFlag(Ordnance.RadarMask) && side == GetFiringSide(shot) &&
+				if (weapon != null && weapon.HasFlag(Ordnance.XSonobuoy) && side == GetFiringSide(shot) &&
 					Coordinate.Range(counter.Coor, shot.Coor) <= weapon.MaxRange)
 				{
 					ToSpotted(counter, true);
@@ -247,44 +248,44 @@ namespace MapModel
 				UnitItem unit = counter.Unit;
 				Aircraft aircraft = unit.Base;
 
-				if (unit.Side == side && !counter.HasFlag(Counter.KilledFlag))
+				if (unit.Side == side && !counter.HasFlag(Counter.XCrashed))
 				{
 					// Each mask check skips the costly test once any counter has set that bit this
 					// pass.
-					if (!target.HasFlag(Target.SEENMask) && CanSee(counter, target))
+					if (!target.HasFlag(Target.XTargetIsVisible) && CanSee(counter, target))
 					{
-						target.AddFlag(Target.SEENMask);
+						target.AddFlag(Target.XTargetIsVisible);
 
 						if (aircraft.IsSatellite())
-							target.AddFlag(Target.VIS1Flag);
+							target.AddFlag(Target.XTargetHasBeenSeen);
 					}
 
-					if (!target.HasFlag(Target.VISMask) && CanRadar(counter, target))
+					if (!target.HasFlag(Target.XTargetIsRadar) && CanRadar(counter, target))
 					{
-						target.AddFlag(Target.VISMask);
+						target.AddFlag(Target.XTargetIsRadar);
 
 						if (aircraft.IsSatellite())
-							target.AddFlag(Target.VIS1Flag);
+							target.AddFlag(Target.XTargetHasBeenSeen);
 
-						if (counter.HasXFlag(Counter.STEALTHMask))
-							target.AddFlag(Target.VIS2Flag);
+						if (counter.HasXFlag(Counter.XXIsCYSPO))
+							target.AddFlag(Target.XTargetDetected);
 					}
 
-					if (!target.HasFlag(Target.NT3Mask) && CanELINT(counter, target))
+					if (!target.HasFlag(Target.XTargetIsELINT) && CanELINT(counter, target))
 					{
-						target.AddFlag(Target.NT3Mask);
+						target.AddFlag(Target.XTargetIsELINT);
 
 						if (aircraft.IsSatellite())
-							target.AddFlag(Target.VIS1Flag);
+							target.AddFlag(Target.XTargetHasBeenSeen);
 					}
 				}
 			}
 
-			if (!target.HasFlag(Target.SEENMask))
+			if (!target.HasFlag(Target.XTargetIsVisible))
 			{
 				int index = IndexOf(target);
 				if (CyberSeen(LinkToValue.XTargetLink, index))
-					target.AddFlag(Target.SEENMask);
+					target.AddFlag(Target.XTargetIsVisible);
 			}
 		}
 
@@ -292,7 +293,7 @@ namespace MapModel
 		{
 			// Only surface-flagged submarine targets not already radar-seen are checked against
 			// shots.
-			if (target.HasFlag(Target.VISMask) || !target.HasFlag(Target.SEAMask) ||
+			if (target.HasFlag(Target.XTargetIsRadar) || !target.HasFlag(Target.XTargetUnknown) ||
 				target.Asset != AssetValue.XSubmarineAsset)
 				return;
 
@@ -302,10 +303,10 @@ namespace MapModel
 			{
 				Ordnance weapon = shot.Weapon;
 
-				if (weapon != null && weapon.HasFlag(Ordnance.RadarMask) && side == GetFiringSide(shot) &&
+				if (weapon != null && weapon.HasFlag(Ordnance.XSonobuoy) && side == GetFiringSide(shot) &&
 					Coordinate.Range(target.Coor, shot.Coor) <= weapon.MaxRange)
 				{
-					target.AddFlag(Target.VISMask);
+					target.AddFlag(Target.XTargetIsRadar);
 					return;
 				}
 			}
@@ -320,40 +321,40 @@ namespace MapModel
 				UnitItem unit = counter.Unit;
 				Aircraft aircraft = unit.Base;
 
-				if (unit.Side == side && !counter.HasFlag(Counter.KilledFlag))
+				if (unit.Side == side && !counter.HasFlag(Counter.XCrashed))
 				{
-					if (!radar_site.HasFlag(RadarSite.SEENMask) && CanSee(counter, radar_site))
+					if (!radar_site.HasFlag(RadarSite.XRadarIsVisible) && CanSee(counter, radar_site))
 					{
-						radar_site.AddFlag(RadarSite.SEENMask);
+						radar_site.AddFlag(RadarSite.XRadarIsVisible);
 
 						// VIS1Flag is set only when the site lacks SATMask.
-						if (aircraft.IsSatellite() && !radar_site.HasFlag(RadarSite.SATMask))
-							radar_site.AddFlag(RadarSite.VIS1Flag);
+						if (aircraft.IsSatellite() && !radar_site.HasFlag(RadarSite.XRadarIsMobile))
+							radar_site.AddFlag(RadarSite.XRadarHasBeenSeen);
 					}
 
-					if (!radar_site.HasFlag(RadarSite.VISMask) && CanRadar(counter, radar_site))
+					if (!radar_site.HasFlag(RadarSite.XRadarIsRadar) && CanRadar(counter, radar_site))
 					{
-						radar_site.AddFlag(RadarSite.VISMask);
+						radar_site.AddFlag(RadarSite.XRadarIsRadar);
 
-						if (counter.HasXFlag(Counter.STEALTHMask))
-							radar_site.AddFlag(RadarSite.YELLOWMask);
+						if (counter.HasXFlag(Counter.XXIsCYSPO))
+							radar_site.AddFlag(RadarSite.XRadarDetected);
 					}
 
-					if (!radar_site.HasFlag(RadarSite.NT1Mask) && CanELINT(counter, radar_site))
-						radar_site.AddFlag(RadarSite.NT1Mask);
+					if (!radar_site.HasFlag(RadarSite.XRadarIsELINT) && CanELINT(counter, radar_site))
+						radar_site.AddFlag(RadarSite.XRadarIsELINT);
 
 					// The cyber bit here is set by range alone, like the SM site's cyber bit.
-					if (!radar_site.HasFlag(RadarSite.CYBERMask) &&
+					if (!radar_site.HasFlag(RadarSite.XRadarIsCyberPod) &&
 						Coordinate.Range(radar_site.Coor, counter.Coor) <= counter.CyberRange())
-						radar_site.AddFlag(RadarSite.CYBERMask);
+						radar_site.AddFlag(RadarSite.XRadarIsCyberPod);
 				}
 			}
 
-			if (!radar_site.HasFlag(RadarSite.SEENMask))
+			if (!radar_site.HasFlag(RadarSite.XRadarIsVisible))
 			{
 				int index = IndexOf(radar_site);
 				if (CyberSeen(LinkToValue.XRadarSiteLink, index))
-					radar_site.AddFlag(RadarSite.SEENMask);
+					radar_site.AddFlag(RadarSite.XRadarIsVisible);
 			}
 		}
 
@@ -366,39 +367,39 @@ namespace MapModel
 				UnitItem unit = counter.Unit;
 				Aircraft aircraft = unit.Base;
 
-				if (unit.Side == side && !counter.HasFlag(Counter.KilledFlag))
+				if (unit.Side == side && !counter.HasFlag(Counter.XCrashed))
 				{
-					if (!command_node.HasFlag(CommandNode.SEENMask) && CanSee(counter, command_node))
+					if (!command_node.HasFlag(CommandNode.XNodeIsVisible) && CanSee(counter, command_node))
 					{
-						command_node.AddFlag(CommandNode.SEENMask);
+						command_node.AddFlag(CommandNode.XNodeIsVisible);
 
-						if (aircraft.IsSatellite() && !command_node.HasFlag(CommandNode.SATMask))
-							command_node.AddFlag(CommandNode.VIS1Flag);
+						if (aircraft.IsSatellite() && !command_node.HasFlag(CommandNode.XNodeIsMobile))
+							command_node.AddFlag(CommandNode.XNodeHasBeenSeen);
 					}
 
-					if (!command_node.HasFlag(CommandNode.VISMask) && CanRadar(counter, command_node))
+					if (!command_node.HasFlag(CommandNode.XNodeIsRadar) && CanRadar(counter, command_node))
 					{
-						command_node.AddFlag(CommandNode.VISMask);
+						command_node.AddFlag(CommandNode.XNodeIsRadar);
 
-						if (aircraft.IsSatellite() && !command_node.HasFlag(CommandNode.SATMask))
-							command_node.AddFlag(CommandNode.VIS1Flag);
+						if (aircraft.IsSatellite() && !command_node.HasFlag(CommandNode.XNodeIsMobile))
+							command_node.AddFlag(CommandNode.XNodeHasBeenSeen);
 
-						if (counter.HasXFlag(Counter.STEALTHMask))
-							command_node.AddFlag(CommandNode.YELLOWMask);
+						if (counter.HasXFlag(Counter.XXIsCYSPO))
+							command_node.AddFlag(CommandNode.XNodeDetected);
 					}
 
-					if (!command_node.HasFlag(CommandNode.CYBERMask) &&
+					if (!command_node.HasFlag(CommandNode.XNodeIsCyberPod) &&
 						Coordinate.Range(command_node.Coor, counter.Coor) <= counter.CyberRange())
-						command_node.AddFlag(CommandNode.CYBERMask);
+						command_node.AddFlag(CommandNode.XNodeIsCyberPod);
 				}
 			}
 
 			// Cyber links are used only when no counter saw the node directly.
-			if (!command_node.HasFlag(CommandNode.SEENMask))
+			if (!command_node.HasFlag(CommandNode.XNodeIsVisible))
 			{
 				int index = IndexOf(command_node);
 				if (CyberSeen(LinkToValue.XCommandNodeLink, index))
-					command_node.AddFlag(CommandNode.SEENMask);
+					command_node.AddFlag(CommandNode.XNodeIsVisible);
 			}
 		}
 
@@ -411,34 +412,34 @@ namespace MapModel
 				UnitItem unit = counter.Unit;
 				Aircraft aircraft = unit.Base;
 
-				if (unit.Side == side && !counter.HasFlag(Counter.KilledFlag))
+				if (unit.Side == side && !counter.HasFlag(Counter.XCrashed))
 				{
-					if (!air_base.HasFlag(AirBase.SEENMask) && CanSee(counter, air_base))
+					if (!air_base.HasFlag(AirBase.XBaseIsVisible) && CanSee(counter, air_base))
 					{
-						air_base.AddFlag(AirBase.SEENMask);
+						air_base.AddFlag(AirBase.XBaseIsVisible);
 
 						if (aircraft.IsSatellite())
-							air_base.AddFlag(AirBase.VIS1Flag);
+							air_base.AddFlag(AirBase.XBaseHasBeenSeen);
 					}
 
-					if (!air_base.HasFlag(AirBase.VISMask) && CanRadar(counter, air_base))
+					if (!air_base.HasFlag(AirBase.XBaseIsRadar) && CanRadar(counter, air_base))
 					{
-						air_base.AddFlag(AirBase.VISMask);
+						air_base.AddFlag(AirBase.XBaseIsRadar);
 
 						if (aircraft.IsSatellite())
-							air_base.AddFlag(AirBase.VIS1Flag);
+							air_base.AddFlag(AirBase.XBaseHasBeenSeen);
 
-						if (counter.HasXFlag(Counter.STEALTHMask))
-							air_base.AddFlag(AirBase.VIS2Flag);
+						if (counter.HasXFlag(Counter.XXIsCYSPO))
+							air_base.AddFlag(AirBase.XBaseDetected);
 					}
 				}
 			}
 
-			if (!air_base.HasFlag(AirBase.SEENMask))
+			if (!air_base.HasFlag(AirBase.XBaseIsVisible))
 			{
 				int index = IndexOf(air_base);
 				if (CyberSeen(LinkToValue.XAirBaseLink, index))
-					air_base.AddFlag(AirBase.SEENMask);
+					air_base.AddFlag(AirBase.XBaseIsVisible);
 			}
 		}
 
@@ -447,11 +448,11 @@ namespace MapModel
 			SideValue side = Misc.OtherSide(counter.Unit.Side);
 
 			foreach(Counter other_counter in _counters)
-				if (!other_counter.HasFlag(Counter.KilledFlag) && other_counter.Unit.Side == side)
+				if (!other_counter.HasFlag(Counter.XCrashed) && other_counter.Unit.Side == side)
 				{
 					// Sight is tested on its own. A counter seen this way can still be spotted or
 					// intercepted in the same loop.
-					if (!counter.HasFlag(Counter.SEENMask) && CanSee(other_counter, counter))
+					if (!counter.HasFlag(Counter.XIsVisible) && CanSee(other_counter, counter))
 						Counter.ToVisible(counter);
 
 					double range = Counter.Range(other_counter, counter);
@@ -463,11 +464,11 @@ namespace MapModel
 					{
 						ToSpotted(counter, max_range, range);
 
-						if (other_counter.HasXFlag(Counter.STEALTHMask))
-							counter.AddXFlag(Counter.MASKEDFlag);
+						if (other_counter.HasXFlag(Counter.XXIsCYSPO))
+							counter.AddXFlag(Counter.XXDetected);
 					}
 
-					if (!counter.HasFlag(Counter.NT2Flag) && CanELINT(other_counter, counter))
+					if (!counter.HasFlag(Counter.XIsELINT) && CanELINT(other_counter, counter))
 						Counter.ToELINT(counter);
 				}
 		}
@@ -480,13 +481,13 @@ namespace MapModel
 			foreach (RadarSite radar_site in RadarSites)
 				if (radar_site.Side == comp)
 				{
-					if (!counter.HasFlag(Counter.SEENMask) && CanSee(radar_site, counter))
+					if (!counter.HasFlag(Counter.XIsVisible) && CanSee(radar_site, counter))
 						 Counter.ToVisible(counter);
 
 					// A site with NT1Flag only gives intercept detections and never sets spotted.
-					if (radar_site.HasFlag(RadarSite.NT1Flag))
+					if (radar_site.HasFlag(RadarSite.XRadarELINT))
 					{
-						if (!counter.HasFlag(Counter.NT2Flag) && CanSpot(radar_site, counter))
+						if (!counter.HasFlag(Counter.XIsELINT) && CanSpot(radar_site, counter))
 							 Counter.ToELINT(counter);
 					}
 					else
@@ -494,18 +495,18 @@ namespace MapModel
 					{
 						// Track-while-scan sector sites report without acquisition. All other
 						// sites report with acquisition.
-						bool acquisition = !radar_site.HasFlag(RadarSite.TWSSectorMask);
+						bool acquisition = !radar_site.HasFlag(RadarSite.XRadarOTH);
 						ToSpotted(counter, acquisition);
 
 						if (radar_site.HasFlag(131072u))
-							counter.AddXFlag(Counter.MASKEDFlag);
+							counter.AddXFlag(Counter.XXDetected);
 					}
 				}
 				else
-				if (_pdata.C3Failure[(int)side] != 0 && !counter.HasXFlag(Counter.IDENTMask) &&
+				if (_pdata.C3Failure[(int)side] != 0 && !counter.HasXFlag(Counter.XXC3Failure) &&
 					CanIdentify(radar_site, counter))
 				{
-					counter.AddXFlag(Counter.IDENTMask);
+					counter.AddXFlag(Counter.XXC3Failure);
 				}
 		}
 
@@ -517,15 +518,15 @@ namespace MapModel
 			foreach (AirBase air_base in _air_bases)
 				if (air_base.Side == comp)
 				{
-					if (!counter.HasFlag(Counter.SEENMask) && CanSee(air_base, counter))
+					if (!counter.HasFlag(Counter.XIsVisible) && CanSee(air_base, counter))
 						 Counter.ToVisible(counter);
 
 					if (Counter.NeedToSpot(counter) && CanSpot(air_base, counter))
 					{
 						ToSpotted(counter, true);
 
-						if (air_base.HasFlag(AirBase.YELLOWMask))
-							counter.AddXFlag(Counter.MASKEDFlag);
+						if (air_base.HasFlag(AirBase.XBaseIsCYSPO))
+							counter.AddXFlag(Counter.XXDetected);
 					}
 				}
 				else
@@ -535,10 +536,10 @@ namespace MapModel
 					 if (air_base.Coor == counter.Base && air_base.HasFlag(256u))
 						Counter.ToVisible(counter);
 
-					if (_pdata.C3Failure[(int)side] != 0 && !counter.HasXFlag(Counter.IDENTMask) &&
+					if (_pdata.C3Failure[(int)side] != 0 && !counter.HasXFlag(Counter.XXC3Failure) &&
 						CanIdentify(air_base, counter))
 					{
-						counter.AddXFlag(Counter.IDENTMask);
+						counter.AddXFlag(Counter.XXC3Failure);
 					}
 				}
 		}
@@ -550,15 +551,15 @@ namespace MapModel
 			foreach (SMSite sm_site in _sm_sites)
 				if (sm_site.Side == side)
 				{
-					if (!counter.HasFlag(Counter.SEENMask) && CanSee(sm_site, counter))
+					if (!counter.HasFlag(Counter.XIsVisible) && CanSee(sm_site, counter))
 						 Counter.ToVisible(counter);
 
 					if (Counter.NeedToSpot(counter) && CanSpot(sm_site, counter))
 					{
 						ToSpotted(counter, true);
 
-						if (sm_site.HasFlag(SMSite.TWSMask))
-							counter.AddXFlag(Counter.MASKEDFlag);
+						if (sm_site.HasFlag(SMSite.XSMIsCYSPO))
+							counter.AddXFlag(Counter.XXDetected);
 					}
 				}
 		}
@@ -568,12 +569,12 @@ namespace MapModel
 			SideValue side = Misc.OtherSide(counter.Unit.Side);
 
 			foreach (AAASite aaa_site in _aaa_sites)
-				if (aaa_site.Side == side && !counter.HasFlag(Counter.SEENMask) && CanSee(aaa_site, counter))
+				if (aaa_site.Side == side && !counter.HasFlag(Counter.XIsVisible) && CanSee(aaa_site, counter))
 				{
 					Counter.ToVisible(counter);
 
-					if (aaa_site.HasFlag(AAASite.HatMask))
-						counter.AddXFlag(Counter.MASKEDFlag);
+					if (aaa_site.HasFlag(AAASite.XAAAIsCYSPO))
+						counter.AddXFlag(Counter.XXDetected);
 				}
 		}
 
@@ -582,12 +583,12 @@ namespace MapModel
 			SideValue side = Misc.OtherSide(counter.Unit.Side);
 
 			foreach (Target target in _targets)
-				if (target.Side == side && !counter.HasFlag(Counter.SEENMask) && CanSee(target, counter))
+				if (target.Side == side && !counter.HasFlag(Counter.XIsVisible) && CanSee(target, counter))
 				{
 					Counter.ToVisible(counter);
 
-					if (target.HasFlag(Target.TypeSAM))
-						counter.AddXFlag(Counter.MASKEDFlag);
+					if (target.HasFlag(Target.XTargetIsCYSPO))
+						counter.AddXFlag(Counter.XXDetected);
 				}
 		}
 
@@ -625,7 +626,7 @@ namespace MapModel
 			if (sm_site.Effect() <= 0 || !sm_site.IsSAM() || sm_site.HasFlag(SMSite.VisibilityMask))
 				return false;
 
-			if (counter.HasFlag(Counter.INACTIVEMask))
+			if (counter.HasFlag(DogFlags))
 				return false;
 
 			if (Counter.IsSubmarine(counter))
@@ -754,7 +755,7 @@ namespace MapModel
 
 		private bool CanSpot(Counter counter, Chaff chaff)
 		{
-			if (counter.HasFlag(Counter.GMMask))
+			if (counter.HasFlag(ChaffFlags))
 				return false;
 
 			double range = Coordinate.Range(counter.Coor, chaff.Coor);
@@ -766,7 +767,7 @@ namespace MapModel
 				return true;
 
 			// A locked counter can spot chaff by sight only, never by radar.
-			if (counter.HasFlag(Counter.LOCKMask))
+			if (counter.HasFlag(Counter.XOnGround))
 				return false;
 
 			if (counter.CanRadar(chaff.Coor, 0, false, _pdata.Horizon))
@@ -853,10 +854,10 @@ namespace MapModel
 		{
 			Aircraft aircraft = counter.Unit.Base;
 
-			if (!aircraft.HasFlag(InSensor.MTIFlag | InSensor.SARMask))
+			if (!aircraft.HasFlag(Aircraft.XGroundRadar | Aircraft.XIsASW))
 				return false;
 			
-			if (aircraft.HasFlag(InSensor.SARMask) && aircraft.HasFlag(InSensor.LGANTMask))
+			if (aircraft.HasFlag(Aircraft.XIsASW) && aircraft.HasFlag(Aircraft.XLowCeiling))
 				return Coordinate.Range(counter.Coor, from) < 1.150779503512294;
 
 			return InSecondarySector(counter, from);
@@ -866,7 +867,7 @@ namespace MapModel
 		{
 			double range = counter.Secondary();
 
-			if (counter.HasFlag(Counter.INOPERATIVEMask))
+			if (counter.HasFlag(DogFlags))
 				return false;
 
 			if (counter.FlyingNOE())
@@ -911,7 +912,7 @@ namespace MapModel
 			// Submarines are found only by SAR aircraft flying low within their secondary sector.
 			if (Counter.IsSubmarine(second))
 			{
-				if (aircraft.HasFlag(InSensor.SARMask) && first.FlyingLOW() && InSecondarySector(first, second.Coor))
+				if (aircraft.HasFlag(Aircraft.XIsASW) && first.FlyingLOW() && InSecondarySector(first, second.Coor))
 				{
 					max_range = first.Secondary();
 					return true;
@@ -922,7 +923,7 @@ namespace MapModel
 
 			if (Counter.IsSubmarine(first) && Counter.IsShip(second))
 			{
-				if (aircraft.HasFlag(InSensor.SARMask) && InSecondarySector(first, second.Coor))
+				if (aircraft.HasFlag(Aircraft.XIsASW) && InSecondarySector(first, second.Coor))
 				{
 					max_range = first.Secondary();
 					return true;
@@ -943,7 +944,7 @@ namespace MapModel
 				Ordnance weapon = load.Weapon;
 				double angle = weapon.Angle;
 				
-				if (weapon.HasFlag(Ordnance.SensorMask) && 
+				if (weapon.HasFlag(Ordnance.XSensorOrdFlag) && 
 					weapon.MinRange <= range && range <= weapon.MaxRange &&
 					Misc.InAngle(heading, angle, coor1, coor2) &&
 					!InCloud(first) && !InCloud(second))
@@ -967,7 +968,7 @@ namespace MapModel
 				Ordnance weapon = load.Weapon;
 				double angle = weapon.Angle;
 				
-				if (weapon.HasFlag(Ordnance.SAS) && 
+				if (weapon.HasFlag(Ordnance.XSensorOrdFlag) && 
 					weapon.MinRange <= range && range <= weapon.MaxRange &&
 					Misc.InAngle(heading, angle, from, to) &&
 					!InCloud(first) && !InCloud(to))
@@ -991,7 +992,7 @@ namespace MapModel
 
 		public bool CanSee(Counter first, Counter second)
 		{
-			if (first.HasFlag(Counter.GMMask))
+			if (first.HasFlag(ChaffFlags))
 				return false;
 
 			if (Counter.IsSubmarine(second))
@@ -1007,13 +1008,13 @@ namespace MapModel
 
 		public bool CanSee(Counter counter, CommandNode command_node)
 		{
-			if (counter.HasFlag(Counter.GMMask))
+			if (counter.HasFlag(ChaffFlags))
 				return false;
 
 			double range = Coordinate.Range(counter.Coor, command_node.Coor);
 			// A locked counter can see a command node only at the same coordinate, with range
 			// exactly 0.
-			if (counter.HasFlag(Counter.LOCKMask))
+			if (counter.HasFlag(Counter.XOnGround))
 				return range == 0;
 
 			return CanSeePoint(counter, command_node.Coor);
@@ -1021,11 +1022,11 @@ namespace MapModel
 
 		private bool CanSee(Counter counter, RadarSite radar_site)
 		{
-			if (counter.HasFlag(Counter.GMMask))
+			if (counter.HasFlag(ChaffFlags))
 				return false;
 
 			double range = Coordinate.Range(counter.Coor, radar_site.Coor);
-			if (counter.HasFlag(Counter.LOCKMask))
+			if (counter.HasFlag(Counter.XOnGround))
 				return range == 0;
 
 			return CanSeePoint(counter, radar_site.Coor);
@@ -1035,10 +1036,10 @@ namespace MapModel
 		{
 			SideValue side = counter.Unit.Side;
 
-			if (counter.HasFlag(Counter.GMMask))
+			if (counter.HasFlag(ChaffFlags))
 				return false;
 
-			return (!IsFOW(side)) || counter.HasFlagTS(Counter.VisibleFlag) || counter.HasXFlag(33u);
+			return (!IsFOW(side)) || counter.HasFlagTS(Counter.XIsSpotted) || counter.HasXFlag(33u);
 		}
 
 		public bool KnownFlight(Counter counter)
@@ -1046,21 +1047,21 @@ namespace MapModel
 			SideValue side = counter.Unit.Side;
 
 			if (IsFOW(side))
-				return counter.HasFlagTS(Counter.SEENMask) || counter.HasFlagTS(Counter.VisibleFlag) &&
-					counter.HasFlagTS(Counter.NT2Flag) || counter.HasXFlag(33u);
+				return counter.HasFlagTS(Counter.XIsVisible) || counter.HasFlagTS(Counter.XIsSpotted) &&
+					counter.HasFlagTS(Counter.XIsELINT) || counter.HasXFlag(33u);
 			else
-				return !counter.HasXFlag(Counter.INVSENMasl);
+				return !counter.HasXFlag(Counter.XXPhantom);
 		}
 		
 		public bool VisibleAirBase(AirBase air_base)
 		{
 			SideValue side = air_base.Side;
 
-			if (air_base.HasFlag(AirBase.VIS1Flag))
+			if (air_base.HasFlag(AirBase.XBaseHasBeenSeen))
 				return true;
 			else
-				return !IsFOW(side) || (!air_base.HasFlag(AirBase.SPOTEDFlag)) ||
-					air_base.HasFlagTS(AirBase.SEENMask | AirBase.VISMask) || air_base.HasFlag(278528u);
+				return !IsFOW(side) || (!air_base.HasFlag(AirBase.XBaseIsUnknown)) ||
+					air_base.HasFlagTS(AirBase.XBaseIsVisible | AirBase.XBaseIsRadar) || air_base.HasFlag(278528u);
 		}
 
 
@@ -1068,11 +1069,11 @@ namespace MapModel
 		{
 			SideValue side = command_node.Side;
 
-			if (command_node.HasFlag(CommandNode.VIS1Flag))
+			if (command_node.HasFlag(CommandNode.XNodeHasBeenSeen))
 				return true;
 			else
-				return !IsFOW(side) || (!command_node.HasFlag(CommandNode.ORGMask)) ||
-					command_node.HasFlagTS(CommandNode.SEENMask | CommandNode.VISMask) || 
+				return !IsFOW(side) || (!command_node.HasFlag(CommandNode.XNodeUnknown)) ||
+					command_node.HasFlagTS(CommandNode.XNodeIsVisible | CommandNode.XNodeIsRadar) || 
 					command_node.HasFlag(73728u);
 		}
 
@@ -1082,13 +1083,13 @@ namespace MapModel
 			
 			// A site flagged as launched or intercepted is always hidden, even before the photo
 			// and fog-of-war checks.
-			if (sm_site.HasFlag(SMSite.WeaponsMask | SMSite.SMInterceptsMask))	// SM launched or intercepted
+			if (sm_site.HasFlag(SMSite.XSMNotThere | SMSite.XSMDisappeared))	// SM launched or intercepted
 				return false;
 			
-			if (sm_site.HasFlag(SMSite.PhotoFlag00))
+			if (sm_site.HasFlag(SMSite.XSMHasBeenSeen))
 				return true;
 			else
-				return !IsFOW(side) || (sm_site.HasFlagTS(SMSite.SpottedFlag) ||
+				return !IsFOW(side) || (sm_site.HasFlagTS(SMSite.XSMSpotted) ||
 					sm_site.HasFlag(4227136u));
 		}
 
@@ -1096,7 +1097,7 @@ namespace MapModel
 		{
 			SideValue side = radar_site.Side;
 			
-			return !IsFOW(side) || (!radar_site.HasFlag(RadarSite.OrganicFlagMask)) ||
+			return !IsFOW(side) || (!radar_site.HasFlag(RadarSite.XRadarUnknown)) ||
 				radar_site.HasFlagTS(RadarSite.VisibilityMask) ||
 				radar_site.HasFlag(139264u);
 		}
@@ -1105,10 +1106,10 @@ namespace MapModel
 		{
 			SideValue side = air_base.Side;
 
-			if (IsFOW(side) && air_base.HasFlagTS(AirBase.ATTACKMask))
+			if (IsFOW(side) && air_base.HasFlagTS(AirBase.XBasePhantom))
 				return false;
 
-			return (!air_base.HasFlag(AirBase.SPOTEDFlag)) || air_base.HasFlagTS(AirBase.SpottedFlagMask) ||
+			return (!air_base.HasFlag(AirBase.XBaseIsUnknown)) || air_base.HasFlagTS(AirBase.SpottedFlagMask) ||
 					air_base.HasFlag(278528u);
 		}
 
@@ -1116,15 +1117,15 @@ namespace MapModel
 		{
 			SideValue side = target.Side;
 			
-			if (target.HasFlag(Target.LOSTMask))
+			if (target.HasFlag(Target.XTargetNotThere))
 				return false;
-			if (target.HasFlag(Target.GroundFlag))
+			if (target.HasFlag(Target.XTargetHasBeenSeen))
 				return true;
 
-			if (IsFOW(side) && target.HasFlag(Target.SEAMask))
-				return target.HasFlagTS(Target.SEENMask | Target.VISMask) || target.HasFlag(16908288u);
+			if (IsFOW(side) && target.HasFlag(Target.XTargetUnknown))
+				return target.HasFlagTS(Target.XTargetIsVisible | Target.XTargetIsRadar) || target.HasFlag(16908288u);
 			else
-				return !IsFOW(side) || target.Asset != AssetValue.XCrewAsset || target.HasFlagTS(Target.SEENMask);
+				return !IsFOW(side) || target.Asset != AssetValue.XCrewAsset || target.HasFlagTS(Target.XTargetIsVisible);
 		}
 
 		public bool KnownTarget(Target target)
@@ -1132,35 +1133,35 @@ namespace MapModel
 			SideValue side = target.Side;
 			
 			// Lost or cyber-seen targets are not known, even when fog of war is off.
-			if (target.HasFlag(Target.SpottedMask | Target.CyberFlag))	// lost or cyber seen
+			if (target.HasFlag(Target.XTargetNotThere | Target.XTargetCaptured))	// lost or cyber seen
 				return false;
-			if (IsFOW(side) && target.HasFlag(Target.KilledFlag))	// killed
+			if (IsFOW(side) && target.HasFlag(Target.XTargetDisappeared))	// killed
 				return false;
-			if (target.HasFlag(Target.GroundFlag))
+			if (target.HasFlag(Target.XTargetHasBeenSeen))
 				return true;
 
 			// Under fog of war, underwater sea targets are known only by radar or the fixed flags.
 			// Surface ones need sight, or radar together with an intercept.
-			if (IsFOW(side) && target.HasFlag(Target.SEAMask))
+			if (IsFOW(side) && target.HasFlag(Target.XTargetUnknown))
 				if (target.IsUnderwater())
-					return target.HasFlagTS(Target.VISMask) || target.HasFlag(16908288u);
+					return target.HasFlagTS(Target.XTargetIsRadar) || target.HasFlag(16908288u);
 				else
-					return target.HasFlagTS(Target.SEENMask) || target.HasFlagTS(Target.VISMask) &&
-						(target.HasFlagTS(Target.NT3Mask) || target.HasFlag(16908544u));
+					return target.HasFlagTS(Target.XTargetIsVisible) || target.HasFlagTS(Target.XTargetIsRadar) &&
+						(target.HasFlagTS(Target.XTargetIsELINT) || target.HasFlag(16908544u));
 			else
-				return !IsFOW(side) || target.Asset != AssetValue.XCrewAsset || target.HasFlagTS(Target.SEENMask);
+				return !IsFOW(side) || target.Asset != AssetValue.XCrewAsset || target.HasFlagTS(Target.XTargetIsVisible);
 		}
 
 		public bool CanSee(Counter counter, Target target)
 		{
-			if (counter.HasFlag(Counter.GMMask))
+			if (counter.HasFlag(ChaffFlags))
 				return false;
 
 			if (target.IsUnderwater())
 				return false;
 
 			double range = Coordinate.Range(counter.Coor, target.Coor);
-			if (counter.HasFlag(Counter.LOCKMask))
+			if (counter.HasFlag(Counter.XOnGround))
 				return range == 0;
 
 			return CanSeePoint(counter, target.Coor);
@@ -1204,7 +1205,7 @@ namespace MapModel
 			double site_range = radar_site.Range() * (1 - stealth);
 
 			// VHF sites use the VHF scale in place of the linear stealth cut.
-			if (radar_site.HasFlag(RadarSite.VHFRadarMask))
+			if (radar_site.HasFlag(RadarSite.XRadarVHF))
 				site_range = radar_site.Range() * Misc.VHFScale(stealth);
 
 			if (range > site_range || IsJammed(radar_site, counter) || ChaffBlocked(radar_site.Coor, counter.Coor))
@@ -1235,20 +1236,20 @@ namespace MapModel
 		{
 			Aircraft aircraft = counter.Unit.Base;
 
-			if (counter.HasFlag(Counter.INACTIVEMask))
+			if (counter.HasFlag(DogFlags))
 				return false;
 
-			return aircraft.HasFlag(InSensor.OTHFMask) && counter.CanRadar(command_node.Coor, 0, true, _pdata.Horizon);
+			return aircraft.HasFlag(Aircraft.XBombingRadar) && counter.CanRadar(command_node.Coor, 0, true, _pdata.Horizon);
 		}
 
 		public bool CanRadar(Counter counter, RadarSite radar_site)
 		{
 			Aircraft aircraft = counter.Unit.Base;
 
-			if (counter.HasFlag(Counter.INACTIVEMask))
+			if (counter.HasFlag(DogFlags))
 				return false;
 
-			bool NOEF = aircraft.HasFlag(InSensor.OTHFMask);
+			bool NOEF = aircraft.HasFlag(Aircraft.XBombingRadar);
 
 			return NOEF && counter.CanRadar(radar_site.Coor, 0, true, _pdata.Horizon);
 		}
@@ -1257,20 +1258,20 @@ namespace MapModel
 		{
 			Aircraft aircraft = counter.Unit.Base;
 
-			if (counter.HasFlag(Counter.INACTIVEMask))
+			if (counter.HasFlag(DogFlags))
 				return false;
 
 			// Underwater targets are found only by SAR aircraft flying low within ground-radar
 			// reach.
 			if (target.IsUnderwater())
-				return aircraft.HasFlag(InSensor.SARMask) && counter.FlyingLOW() && InGroundRadar(counter, target.Coor);
+				return aircraft.HasFlag(Aircraft.XIsASW) && counter.FlyingLOW() && InGroundRadar(counter, target.Coor);
 
-			bool NOEF = aircraft.HasFlag(InSensor.OTHFMask);
+			bool NOEF = aircraft.HasFlag(Aircraft.XBombingRadar);
 
 			if (NOEF && counter.CanRadar(target.Coor, 0, true, _pdata.Horizon))
 				return true;
 			else
-				return !aircraft.HasFlag(InSensor.SARMask) && InGroundRadar(counter, target.Coor);
+				return !aircraft.HasFlag(Aircraft.XIsASW) && InGroundRadar(counter, target.Coor);
 		}
 	}
 }

@@ -1564,7 +1564,7 @@ namespace MapModel
             // Option 4u drops ordnance on air-to-air or weaponless hits, and option 8u on SAM
             // hits.
             if ((HasOption(4u)
-                    && (ord == null || ord.Type == OrdnanceValue.XAAShot))
+                    && (ord == null || ord.Type == OrdnanceValue.XAirToAir))
                     || (HasOption(8u) && ord != null && ord.IsSAM()))
             {
                 counter.DropOrdnance();
@@ -1582,7 +1582,7 @@ namespace MapModel
                 {
                     loss = LossValue.XNuclearLoss;
                 }
-                else if (ord.Type == OrdnanceValue.XAAShot)
+                else if (ord.Type == OrdnanceValue.XAirToAir)
                 {
                     loss = LossValue.XAALoss;
                 }

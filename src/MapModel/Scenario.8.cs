@@ -41,17 +41,17 @@ namespace MapModel
             }
             target.Status -= damage;
 
-            if (shot.HasFlag(XShotFlags.FixedOut))
+            if (shot.HasFlag(Shot.XShotAAASuppressed))
             {
-                target.AddFlag(XTargetFlags.Damaged);
+                target.AddFlag(Target.XTargetSuppressed);
             }
-            if (shot.HasFlag(XShotFlags.FixedDenied))
+            if (shot.HasFlag(Shot.XShotGPSJammer))
             {
-                target.DelFlag(XTargetFlags.Operational);
+                target.DelFlag(Target.XTargetGPSJammer);
             }
-            if (shot.HasFlag(XShotFlags.FixedOff))
+            if (shot.HasFlag(Shot.XShotRecon))
             {
-                target.AddFlag(XTargetFlags.Denied);
+                target.AddFlag(Target.XTargetReconned);
             }
 			
             // Lethality uses the clamped damage, so overkill scores nothing; collateral points are
@@ -66,7 +66,7 @@ namespace MapModel
 			
 		    // Recon credit goes to the opposing side (1 - side), so SideValue must stay a
 		    // two-value enum indexed 0 and 1.
-		    if (target.HasFlag(XTargetFlags.Denied))
+		    if (target.HasFlag(Target.XTargetReconned))
 		    {
 		        // ReconPre is a percentage; e.g. ReconPre 25 and lethality 200 add 50 recon
 		        // points.
@@ -77,27 +77,27 @@ namespace MapModel
             // Submarines stop being active once status falls to 80 or below, not only when killed.
             if (target.Asset == AssetValue.XSubmarineAsset && target.Status <= 80)
             {
-                target.DelFlag(XTargetFlags.Active);
+                target.DelFlag(Target.XTargetUnknown);
             }
 
-            if (ordnance != null && ordnance.HasFlag(XOrdnanceFlags.Navy))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XNuclear))
             {
-                target.AddFlag(XTargetFlags.Shelled);
+                target.AddFlag(Target.XTargetRadiation);
             }
 
-            if (ordnance != null && ordnance.HasXFlag(XOrdnanceFlags.Dirty))
+            if (ordnance != null && ordnance.HasXFlag(Ordnance.XXChemical))
             {
-                target.AddFlag(XTargetFlags.Dirty);
+                target.AddFlag(Target.XTargetChemical);
             }
 			
-            if (ordnance != null && ordnance.HasFlag(XOrdnanceFlags.EM))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XEMPulse))
             {
-                target.AddFlag(XTargetFlags.Jammed);
+                target.AddFlag(Target.XTargetEMPulse);
             }
 			
-            if (shot.HasFlag(XShotFlags.ReconStrict))
+            if (shot.HasFlag(Shot.XShotEMDamage))
             {
-                target.AddFlag(XTargetFlags.ReconStrict);
+                target.AddFlag(Target.XTargetEMDamage);
             }			
 
             GroundLosses(side, damage, lethality, ordnance);
@@ -124,7 +124,7 @@ namespace MapModel
             }
 			
             // supply
-            if (target.HasFlag(XTargetFlags.Supply))
+            if (target.HasFlag(Target.XTargetInventory))
             {
                 LinkedListNode<Inventory> s = target.Supply.First;
                 while (s != null)
@@ -200,7 +200,7 @@ namespace MapModel
 			
             // Runway is hit unless the shot is Directive or Structures; each pool is clamped at
             // zero separately.
-            if (!shot.HasFlag(XShotFlags.Directive | XShotFlags.Structures))
+            if (!shot.HasFlag(Shot.XShotRamp | Shot.XShotBuildings))
             {
                 double runway = air_base.Runway;
                 double off = damage;
@@ -212,7 +212,7 @@ namespace MapModel
             }
 
             // Ramp is hit unless the shot is Logistics or Structures.
-            if (!shot.HasFlag(XShotFlags.Logistics | XShotFlags.Structures))
+            if (!shot.HasFlag(Shot.XShotRunway | Shot.XShotBuildings))
             {
                 double ramp = air_base.Ramp;
                 double off = damage;
@@ -224,7 +224,7 @@ namespace MapModel
             }
 
 			// Buildings are hit unless the shot is Directive or Logistics.
-			if (!shot.HasFlag(XShotFlags.Directive | XShotFlags.Logistics))
+			if (!shot.HasFlag(Shot.XShotRamp | Shot.XShotRunway))
 			{
                 double buildings = air_base.Buildings;
                 double off = damage;
@@ -235,40 +235,40 @@ namespace MapModel
                 air_base.Buildings = buildings - off;
 			}			
 
-            if (shot.HasFlag(XShotFlags.FixedOut))
+            if (shot.HasFlag(Shot.XShotAAASuppressed))
             {
-                air_base.AddFlag(XBaseFlags.Damaged);
+                air_base.AddFlag(AirBase.XBaseSuppressed);
             }
-            if (shot.HasFlag(XShotFlags.FixedOff))
+            if (shot.HasFlag(Shot.XShotRecon))
             {
-                air_base.AddFlag(XBaseFlags.Inop);
+                air_base.AddFlag(AirBase.XBaseReconned);
             }
-            if (ordnance != null && ordnance.HasFlag(XOrdnanceFlags.Navy))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XNuclear))
             {
-                air_base.AddFlag(XBaseFlags.Strip);
+                air_base.AddFlag(AirBase.XBaseRadiation);
             }
-            if (ordnance != null && ordnance.HasXFlag(XOrdnanceFlags.Dirty))
+            if (ordnance != null && ordnance.HasXFlag(Ordnance.XXChemical))
             {
-                air_base.AddFlag(XBaseFlags.Dirty);
+                air_base.AddFlag(AirBase.XBaseChemical);
             }
-            if (ordnance != null && ordnance.HasFlag(XOrdnanceFlags.EM))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XEMPulse))
             {
-                air_base.AddFlag(XBaseFlags.Jammed);
+                air_base.AddFlag(AirBase.XBaseEMPulse);
             }
-            if (shot.HasFlag(XShotFlags.ReconStrict))
+            if (shot.HasFlag(Shot.XShotEMDamage))
             {
-                air_base.AddFlag(XBaseFlags.ReconStrict);
+                air_base.AddFlag(AirBase.XBaseEMDamage);
             }
 			
             double multi = _pdata.BaseDamage;
             int lethal = (int)(multi * damage);
             // Any focused shot (Directive, Logistics or Structures) scores a third of the
             // lethality; e.g. 90 becomes 30.
-            if (shot.HasFlag(XShotFlags.Directive | XShotFlags.Logistics | XShotFlags.Structures))
+            if (shot.HasFlag(Shot.XShotRamp | Shot.XShotRunway | Shot.XShotBuildings))
             {
                 lethal = lethal / 3;
             }
-            if (air_base.HasFlag(XBaseFlags.Inop))
+            if (air_base.HasFlag(AirBase.XBaseReconned))
             {
                 double tmp = _pdata.ReconPre / 100.0;
                 _recon[1 - (int)side] += (int)(tmp * lethal);
@@ -277,7 +277,7 @@ namespace MapModel
             GroundLosses(side, damage, lethal, ordnance);
 
             // Directive and Logistics shots leave fuel and supplies alone.
-            if (!shot.HasFlag(XShotFlags.Directive | XShotFlags.Logistics))
+            if (!shot.HasFlag(Shot.XShotRamp | Shot.XShotRunway))
             {
                 ApplyHitLogistics(air_base, damage);
             }
@@ -298,7 +298,7 @@ namespace MapModel
             }
 
             // inventory
-            if (air_base.HasFlag(XBaseFlags.Supply))
+            if (air_base.HasFlag(AirBase.XBaseInventory))
             {
                 LinkedListNode<Inventory> s = air_base.Supply().First;
                 while (s != null)
@@ -340,17 +340,17 @@ namespace MapModel
             }
             sm_site.Status = status - damage;
 			
-            if (shot.HasFlag(XShotFlags.ReconDestroyed))
+            if (shot.HasFlag(Shot.XShotSMRadar))
             {
-                sm_site.AddFlag(XSMFlags.Destroyed);
+                sm_site.AddFlag(SMSite.XSMRadarOut);
             }
-            if (shot.HasFlag(XShotFlags.FixedOut))
+            if (shot.HasFlag(Shot.XShotAAASuppressed))
             {
-                sm_site.AddFlag(XSMFlags.Damaged);
+                sm_site.AddFlag(SMSite.XSMSuppressed);
             }
-            if (shot.HasFlag(XShotFlags.FixedOff))
+            if (shot.HasFlag(Shot.XShotRecon))
             {
-                sm_site.AddFlag(XSMFlags.Fault);  
+                sm_site.AddFlag(SMSite.XSMReconned);  
             }
 			
             int number = sm_site.Number;
@@ -372,28 +372,28 @@ namespace MapModel
             int lethality = (int)(_pdata.SMDamage * factor * damage);
             // A ReconDestroyed hit adds the fixed XDropCode bonus on top of the damage-based
             // lethality.
-            if (shot.HasFlag(XShotFlags.ReconDestroyed)) // drop code, scale up by 10
+            if (shot.HasFlag(Shot.XShotSMRadar)) // drop code, scale up by 10
             {
                 lethality = lethality + (int)(XDropCode * _pdata.SMDamage * factor);
             }
 
-            if (sm_site.HasFlag(XSMFlags.Fault))
+            if (sm_site.HasFlag(SMSite.XSMReconned))
             {
                 double tmp = _pdata.ReconPre / 100.0;
                 _recon[1 - (int)side] += (int)(tmp * lethality);
             }
 
-            if (ordnance != null && ordnance.HasXFlag(XOrdnanceFlags.Dirty))
+            if (ordnance != null && ordnance.HasXFlag(Ordnance.XXChemical))
             {
-                sm_site.AddXFlag(XSMxFlags.Dirty);
+                sm_site.AddXFlag(SMSite.XXSMChemical);
             }
-            if (ordnance != null && ordnance.HasFlag(XOrdnanceFlags.EM))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XEMPulse))
             {
-                sm_site.AddFlag(XSMFlags.Jammed);
+                sm_site.AddFlag(SMSite.XSMEMPulse);
             }
-            if (shot.HasFlag(XShotFlags.ReconStrict))
+            if (shot.HasFlag(Shot.XShotEMDamage))
             {
-                sm_site.AddXFlag(XSMxFlags.ReconStrict);
+                sm_site.AddXFlag(SMSite.XXSMEMDamage);
             }
 
 		    // Loss column 3 is for SAM sites and column 2 for other missile sites.
@@ -401,7 +401,7 @@ namespace MapModel
 		
 		    // Naval, surface-to-surface and air strikes keep separate loss tables; naval hits also
 		    // keep their own points table.
-		    if (ordnance != null && ordnance.HasFlag(XOrdnanceFlags.Navy)) // bomb ship
+		    if (ordnance != null && ordnance.HasFlag(Ordnance.XNuclear)) // bomb ship
 		    {
 		        _lossesN[(int)side, i] += damage;
 		        _pointsN[(int)side, i] += lethality;
@@ -435,34 +435,34 @@ namespace MapModel
             }
             radar_site.Status = status - damage;
 			
-            if (shot.HasFlag(XShotFlags.FixedOut))
+            if (shot.HasFlag(Shot.XShotAAASuppressed))
             {
-                radar_site.AddFlag(XRadarFlags.Damaged);
+                radar_site.AddFlag(RadarSite.XRadarSuppressed);
             }
-            if (shot.HasFlag(XShotFlags.FixedOff))
+            if (shot.HasFlag(Shot.XShotRecon))
             {
-                radar_site.AddFlag(XRadarFlags.Fault);  
+                radar_site.AddFlag(RadarSite.XRadarReconned);  
             }
 
             double factor = radar_site.Factor;
             int lethality = (int)(_pdata.RadarDamage * damage * factor);
-            if (radar_site.HasFlag(XRadarFlags.Fault))
+            if (radar_site.HasFlag(RadarSite.XRadarReconned))
             {
                 double tmp = _pdata.ReconPre / 100.0;
                 _recon[1 - (int)side] += (int)(tmp * lethality);
             }
 
-            if (ordnance != null && ordnance.HasXFlag(XOrdnanceFlags.Dirty))
+            if (ordnance != null && ordnance.HasXFlag(Ordnance.XXChemical))
             {
-                radar_site.AddFlag(XRadarFlags.Dirty);
+                radar_site.AddFlag(RadarSite.XRadarChemical);
             }
-            if (ordnance != null && ordnance.HasFlag(XOrdnanceFlags.EM))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XEMPulse))
             {
-                radar_site.AddFlag(XRadarFlags.Jammed);
+                radar_site.AddFlag(RadarSite.XRadarEMPulse);
             }
-            if (shot.HasFlag(XShotFlags.ReconStrict))
+            if (shot.HasFlag(Shot.XShotEMDamage))
             {
-                radar_site.AddFlag(XRadarFlags.ReconStrict);
+                radar_site.AddFlag(RadarSite.XRadarEMDamage);
             }
 
             GroundLosses(side, damage, lethality, ordnance);			
@@ -481,28 +481,28 @@ namespace MapModel
             }
             command_node.Status = status - damage;
 
-            if (shot.HasFlag(XShotFlags.FixedOut))
+            if (shot.HasFlag(Shot.XShotAAASuppressed))
             {
-                command_node.AddFlag(XCommandFlags.Damaged);
+                command_node.AddFlag(CommandNode.XNodeSuppressed);
             }
-            if (shot.HasFlag(XShotFlags.FixedOff))
+            if (shot.HasFlag(Shot.XShotRecon))
             {
-                command_node.AddFlag(XCommandFlags.Inop);  
+                command_node.AddFlag(CommandNode.XNodeReconned);  
             }
 			
             double factor = command_node.Factor;
             int lethality = (int)(_pdata.CommandDamage * factor * damage);
-            if (ordnance != null && ordnance.HasXFlag(XOrdnanceFlags.Dirty))
+            if (ordnance != null && ordnance.HasXFlag(Ordnance.XXChemical))
             {
-                command_node.AddFlag(XCommandFlags.Dirty);
+                command_node.AddFlag(CommandNode.XNodeChemical);
             }
-            if (ordnance != null && ordnance.HasFlag(XOrdnanceFlags.EM))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XEMPulse))
             {
-                command_node.AddFlag(XCommandFlags.Jammed);
+                command_node.AddFlag(CommandNode.XNodeEMPulse);
             }
-            if (shot.HasFlag(XShotFlags.ReconStrict))
+            if (shot.HasFlag(Shot.XShotEMDamage))
             {
-                command_node.AddFlag(XCommandFlags.ReconStrict);
+                command_node.AddFlag(CommandNode.XNodeEMDamage);
             }
 
             GroundLosses(side, damage, lethality, ordnance);
@@ -521,27 +521,27 @@ namespace MapModel
             }
             aaa_site.Status = status - damage;
 			
-            if (shot.HasFlag(XShotFlags.FixedOut))
+            if (shot.HasFlag(Shot.XShotAAASuppressed))
             {
-                aaa_site.AddFlag(XAAAFlags.Damaged);
+                aaa_site.AddFlag(AAASite.XAAASuppressed);
             }
-            if (shot.HasFlag(XShotFlags.FixedOff))
+            if (shot.HasFlag(Shot.XShotRecon))
             {
-                aaa_site.AddFlag(XAAAFlags.Inop);
+                aaa_site.AddFlag(AAASite.XAAAReconned);
             }
 			
             int lethality = _pdata.AAADamage * damage;
-            if (ordnance != null && ordnance.HasXFlag(XOrdnanceFlags.Dirty))
+            if (ordnance != null && ordnance.HasXFlag(Ordnance.XXChemical))
             {
-                aaa_site.AddFlag(XAAAFlags.Dirty);
+                aaa_site.AddFlag(AAASite.XAAAChemical);
             }
-            if (ordnance != null && ordnance.HasFlag(XOrdnanceFlags.EM))
+            if (ordnance != null && ordnance.HasFlag(Ordnance.XEMPulse))
             {
-                aaa_site.AddFlag(XAAAFlags.Jammed);
+                aaa_site.AddFlag(AAASite.XAAAEMPulse);
             }
-            if (shot.HasFlag(XShotFlags.ReconStrict))
+            if (shot.HasFlag(Shot.XShotEMDamage))
             {
-                aaa_site.AddFlag(XAAAFlags.ReconStrict);
+                aaa_site.AddFlag(AAASite.XAAAEMDamage);
             }
 
             GroundLosses(side, damage, lethality, ordnance);
@@ -573,11 +573,11 @@ namespace MapModel
         {
             Ordnance ordnance = shot.Weapon;
 			
-			if (ordnance != null && ordnance.HasFlag(XOrdnanceFlags.EM) && ordnance.MaxRange != 0)
+			if (ordnance != null && ordnance.HasFlag(Ordnance.XEMPulse) && ordnance.MaxRange != 0)
 			{
 			   return EMProb(shot);
 			}
-			else if (shot.ShooterIndex == IndexValue.XCounterIndex)
+			else if (shot.ShooterIndex == IndexValue.XAirIndex)
             {
                 int number = shot.Shooter;
                 // An unknown counter index or missing unit gives probability 0 instead of failing
@@ -637,7 +637,7 @@ namespace MapModel
             int usage = shot.Number;
 
             ProfileValue profile = shot.Profile;
-            if (shot.ShooterIndex == IndexValue.XCounterIndex)
+            if (shot.ShooterIndex == IndexValue.XAirIndex)
             {
                 try
                 {
@@ -678,7 +678,7 @@ namespace MapModel
             }
             else
             {
-                if (aircraft.HasFlag(XAircraftFlags.Gun))
+                if (aircraft.HasFlag(Aircraft.XCanStrafe))
                 {
                     return _pdata.StrafeFoot / mod;
                 }
@@ -697,12 +697,12 @@ namespace MapModel
             Ordnance ordnance = shot.Weapon;
             int number = shot.Shooter;
             ProfileValue profile = shot.Profile;
-            if (shot.ShooterIndex == IndexValue.XCounterIndex)
+            if (shot.ShooterIndex == IndexValue.XAirIndex)
             {
                 try
                 {
                     Counter counter = _counters[number];
-                    return Attrition(counter, ordnance, is_hard, is_area, profile, shot.HasFlag(XShotFlags.NoE));
+                    return Attrition(counter, ordnance, is_hard, is_area, profile, shot.HasFlag(Shot.XShotNOE));
                 }
                 catch (Exception)
                 {
@@ -720,7 +720,7 @@ namespace MapModel
                     }
                     if (is_area)
                     {
-                        Ordnance.Dispersion(ref explosive, ordnance, profile, shot.HasFlag(XShotFlags.NoE));
+                        Ordnance.Dispersion(ref explosive, ordnance, profile, shot.HasFlag(Shot.XShotNOE));
                     }
                     return explosive / AttritionBase;
 			    }
@@ -739,7 +739,7 @@ namespace MapModel
                 // NODI.
                 if ((profile == ProfileValue.XShallowAttack || 
                      profile == ProfileValue.XLevelAttack) & is_noe &&
-                     !ordnance.HasFlag(XOrdnanceFlags.NODI))
+                     !ordnance.HasFlag(Ordnance.XRetarded))
                 {
                     explosive = (explosive * 0.800);
                 }			
@@ -755,7 +755,7 @@ namespace MapModel
             }
             else
             {
-                if (aircraft.HasFlag(XAircraftFlags.Gun))
+                if (aircraft.HasFlag(Aircraft.XCanStrafe))
                 {
                     double attrit = _pdata.StrafeAttrit;
                     if (is_hard)
@@ -842,7 +842,7 @@ namespace MapModel
                     command.Command = level;
                     int power = ElectricalLevel(LinkToValue.XCommandNodeLink, index);
                     // A Gencom site keeps at least 50 power from its own generator.
-                    if (power < 50 && command.HasFlag(XCommandFlags.Gencom))
+                    if (power < 50 && command.HasFlag(CommandNode.XNodeBackupPower))
                     {
                         power = 50;
                     }
@@ -867,7 +867,7 @@ namespace MapModel
                     int level = CommandLevel(LinkToValue.XAAASiteLink, index);
                     aaa.Command = level;
                     int power = ElectricalLevel(LinkToValue.XAAASiteLink, index);
-                    if (power < 50 && aaa.HasFlag(XAAAFlags.Gencom))
+                    if (power < 50 && aaa.HasFlag(AAASite.XAAABackupPower))
                     {
                         power = 50;
                     }
@@ -892,7 +892,7 @@ namespace MapModel
                     int level = CommandLevel(LinkToValue.XAirBaseLink, index);
                     air_base.Command = level;
                     int power = ElectricalLevel(LinkToValue.XAirBaseLink, index);
-                    if (power < 50 && air_base.HasFlag(XBaseFlags.Gencom))
+                    if (power < 50 && air_base.HasFlag(AirBase.XBaseBackupPower))
                     {
                         power = 50;
                     }
@@ -917,7 +917,7 @@ namespace MapModel
                     int level = CommandLevel(LinkToValue.XRadarSiteLink, index);
                     radar.Command = level;
                     int power = ElectricalLevel(LinkToValue.XRadarSiteLink, index);
-                    if (power < 50 && radar.HasFlag(XRadarFlags.Gencom))
+                    if (power < 50 && radar.HasFlag(RadarSite.XRadarBackupPower))
                     {
                         power = 50;
                     }
@@ -942,7 +942,7 @@ namespace MapModel
                     int level = CommandLevel(LinkToValue.XSMSiteLink, index);
                     sm_site.Command = level;
                     int power = ElectricalLevel(LinkToValue.XSMSiteLink, index);
-                    if (power < 50 && sm_site.HasXFlag(XSMxFlags.Gencom))
+                    if (power < 50 && sm_site.HasXFlag(SMSite.XXSMBackupPower))
                     {
                         power = 50;
                     }

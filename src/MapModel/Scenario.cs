@@ -319,14 +319,14 @@ namespace MapModel
 			if (!StreamIO.Read(istr, out _options)) { return false; }
 
 			if (_version >= 3)
-				{ if (!StreamIO.Read(istr, out _roe[(int)SideValue.XBlueSide])) { return false; }
-					if (!StreamIO.Read(istr, out _roe[(int)SideValue.XRedSide])) { return false; } }
+				{ if (!StreamIO.Read(istr, out _roe[(int)SideValue.XSideA])) { return false; }
+					if (!StreamIO.Read(istr, out _roe[(int)SideValue.XSideB])) { return false; } }
 
 			if (_version >= 41)
-			{ if (!StreamIO.Read(istr, out _nuclear_timer[(int)SideValue.XBlueSide])) { return false; } }
+			{ if (!StreamIO.Read(istr, out _nuclear_timer[(int)SideValue.XSideA])) { return false; } }
 
 			if (_version >= 43)
-			{ if (!StreamIO.Read(istr, out _nuclear_timer[(int)SideValue.XRedSide])) { return false; } }
+			{ if (!StreamIO.Read(istr, out _nuclear_timer[(int)SideValue.XSideB])) { return false; } }
 
 			if (_version >= 24)
 			{
@@ -336,8 +336,8 @@ namespace MapModel
 
 			if (_version >= 27)
 			{
-				if (!StreamIO.Read(istr, out _satcom[(int)SideValue.XBlueSide])) { return false; }
-				if (!StreamIO.Read(istr, out _satcom[(int)SideValue.XRedSide ])) { return false; }
+				if (!StreamIO.Read(istr, out _satcom[(int)SideValue.XSideA])) { return false; }
+				if (!StreamIO.Read(istr, out _satcom[(int)SideValue.XSideB ])) { return false; }
 			}
 
 			if (_version >= 59)
@@ -469,15 +469,15 @@ namespace MapModel
 			ostr.Write(_scene);  ostr.Write(' ');
 			ostr.Write(_ground);  ostr.Write(' ');
 			ostr.Write(_options);  ostr.Write(' ');
-			ostr.Write(_roe[(int)SideValue.XBlueSide]);  ostr.Write(' ');
-			ostr.Write(_roe[(int)SideValue.XRedSide]);  ostr.Write(' ');
-			ostr.Write(_nuclear_timer[(int)SideValue.XBlueSide]);  ostr.Write(' ');
-			ostr.Write(_nuclear_timer[(int)SideValue.XRedSide]);  ostr.Write(' ');
+			ostr.Write(_roe[(int)SideValue.XSideA]);  ostr.Write(' ');
+			ostr.Write(_roe[(int)SideValue.XSideB]);  ostr.Write(' ');
+			ostr.Write(_nuclear_timer[(int)SideValue.XSideA]);  ostr.Write(' ');
+			ostr.Write(_nuclear_timer[(int)SideValue.XSideB]);  ostr.Write(' ');
 
 			_wind.Write(ostr);  ostr.Write(' ');
 			ostr.Write(_coverage);  ostr.Write(' ');
-			ostr.Write(_satcom[(int)SideValue.XBlueSide]);  ostr.Write(' ');
-			ostr.Write(_satcom[(int)SideValue.XRedSide]);  ostr.Write(' ');
+			ostr.Write(_satcom[(int)SideValue.XSideA]);  ostr.Write(' ');
+			ostr.Write(_satcom[(int)SideValue.XSideB]);  ostr.Write(' ');
 
 			// Written as 1 or 0 so the numeric reader can parse it back into _keep_airborne.
 			ostr.Write(_keep_airborne ? 1 : 0);
