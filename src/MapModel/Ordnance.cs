@@ -94,6 +94,9 @@ namespace MapModel
 		public const uint		XCargoOrdFlag	= XInfantry|XAirDroppable|XHasOutsized|XMedicalCare|XConstruction;
 		public const uint		XSensorOrdFlag	= XFLIRPod|XReconPod|XIRSTPod|XSonobuoy;
 		public const uint		XSensorXOrdFlag	= XXELINTPod;
+		public const uint		XRadarGuided	= XSemiActive|XActiveRadar;			// radar guided (as UsesRadar)
+		public const uint		XSwarm			= XOptical|XSelfOptical|XVisual;	// needs the aim point in sight
+		public const uint		XUnderOnly		= XWaterMine|XLandMine;				// mines: location targets only
 
 		public const int		XNumOrdType		= 13;					// number of ordnance types
 

@@ -21,10 +21,10 @@ namespace MapModel
       // A site never fires on its own side.
       if (target_side == side) return false;
       if (!Ordnance.ToSurface(ordnance)) return false;
-      if (ordnance.HasFlag(OrdnanceFlag.Radar) && !has_radar) return false;
+      if (ordnance.HasFlag(Ordnance.XAntiRadiation) && !has_radar) return false;
       // This is an exact match. ASW ordnance needs is_asw true, and non-ASW ordnance is refused
       // when is_asw is true.
-      if (ordnance.HasFlag(OrdnanceFlag.ASW) != is_asw) return false;
+      if (ordnance.HasFlag(Ordnance.XASWCapable) != is_asw) return false;
 
       double    range = Coordinate.Range(sm_site.Coor, to);
 
@@ -34,8 +34,8 @@ namespace MapModel
 
       // Swarm ordnance also needs the point within Visibility, the site out of cloud, and the site
       // without NoES.
-      if (ordnance.HasFlag(OrdnanceFlag.Swarm)) {
-        if (range > Visibility || InCloud(sm_site.Coor) || sm_site.HasFlag(SMFlag.NoES))
+      if (ordnance.HasFlag(Ordnance.XSwarm)) {
+        if (range > Visibility || InCloud(sm_site.Coor) || sm_site.HasFlag(SMSite.XSMRadarOut))
           return false;
       }
 
@@ -58,11 +58,11 @@ namespace MapModel
       // flags are read.
       if (ordnance == null) return false;
 
-      if (ordnance.HasXFlag(XOrdnanceFlag.Hgh)) {
+      if (ordnance.HasXFlag(Ordnance.XXLowFlying)) {
         if (!sm.IsGuided()) return false;
       }
       else {
-        if (!sm.HasFlag(OrdnanceFlag.Direct)) return false;
+        if (!sm.HasFlag(Ordnance.XAntiBallistic)) return false;
         if (ordnance.Type != OrdnanceValue.XSurfToSurf) return false;
       }
 
@@ -76,7 +76,7 @@ namespace MapModel
       double range = Coordinate.Range(sm_site.Coor, shot.Coor);
 
       // High shots are also limited by the horizon distance, on top of the weapon's own MaxRange.
-      if (ordnance.HasXFlag(XOrdnanceFlag.Hgh) && range > _pdata.Horizon) return false;
+      if (ordnance.HasXFlag(Ordnance.XXLowFlying) && range > _pdata.Horizon) return false;
       if (range > sm.MaxRange) return false;
       if (range < sm.MinRange) return false;
 
@@ -87,7 +87,7 @@ namespace MapModel
     /// Tankers flagged Dma pass the type match but are still refused.
     /// </summary>
     public bool	CanRefuel(Counter counter, Counter tanker)	{
-      return RefuelMatch(counter, tanker) && !tanker.HasFlag(CounterFlag.Dma);
+      return RefuelMatch(counter, tanker) && !tanker.HasFlag(Counter.XIsCYDIS1);
     }
 
     /// <summary>
@@ -100,13 +100,13 @@ namespace MapModel
       Aircraft         aircraft = unit.Base;
       Aircraft         craft    = tank.Base;
 
-      if (!aircraft.HasFlag(AircraftFlag.Replenish) || !tanker.CanTanker()) return false;
+      if (!aircraft.HasFlag(Aircraft.XAirRefuel) || !tanker.CanTanker()) return false;
       // A helicopter can only refuel from another helicopter or a hovering tanker.
-      if (aircraft.IsCopter() && !craft.IsCopter() && !craft.HasFlag(AircraftFlag.Hover)) return false;
-      if (aircraft.HasFlag(AircraftFlag.Ultralight) && !craft.HasFlag(AircraftFlag.Ultralight)) return false;
+      if (aircraft.IsCopter() && !craft.IsCopter() && !craft.HasFlag(Aircraft.XProp)) return false;
+      if (aircraft.HasFlag(Aircraft.XBoomRecep) && !craft.HasFlag(Aircraft.XBoomRecep)) return false;
       // A lightweight receiver is refused only by a heavyweight tanker that lacks the Lightweight
       // flag. A tanker with neither weight flag is accepted.
-      if (aircraft.HasFlag(AircraftFlag.Lightweight) && !craft.HasFlag(AircraftFlag.Lightweight) && craft.HasFlag(AircraftFlag.Heavyweight))
+      if (aircraft.HasFlag(Aircraft.XProbeDrogue) && !craft.HasFlag(Aircraft.XProbeDrogue) && craft.HasFlag(Aircraft.XBoomRecep))
              return false;
 
       return true;
@@ -217,7 +217,7 @@ namespace MapModel
         double range = Coordinate.Range(aaa.Coor, coor);
 
         if (range <= min_distance)	{
-          if (find_all || !IsFOW(side) || aaa.HasFlag(AAAFlag.Spot))	{
+          if (find_all || !IsFOW(side) || aaa.HasFlag(AAASite.XAAASpotted))	{
             aaa_site = aaa;
             min_distance = range;
           }
@@ -259,7 +259,7 @@ namespace MapModel
           double checked_range = Coordinate.Range(bse.Coor, coor);
 
           if (checked_range <= range && VisibleAirBase(bse))	{
-            if(!bse.HasFlag(AirBaseFlag.Godown) || is_carrier)	{
+            if(!bse.HasFlag(AirBase.XBaseCarrier) || is_carrier)	{
               air_base = bse;
               range = checked_range;
             }
@@ -278,11 +278,11 @@ namespace MapModel
       AirBase air_base = null;
 
       foreach (AirBase bse in _air_bases)	{
-        if (bse.HasFlag(AirBaseFlag.Evac) && bse.Side == side)	{
+        if (bse.HasFlag(AirBase.XBaseIsEvacuation) && bse.Side == side)	{
           double checked_range = Coordinate.Range(bse.Coor, coor);
 
           if (checked_range <= range)	{
-            if (!bse.HasFlag(AirBaseFlag.Godown) || is_carrier)	{
+            if (!bse.HasFlag(AirBase.XBaseCarrier) || is_carrier)	{
               air_base = bse;
               range = checked_range;
             }
@@ -306,8 +306,8 @@ namespace MapModel
 
           if (checked_range <= range && VisibleAirBase(bse))	{
             if (bse.IsLandable())	{
-              if (!need_evac || bse.HasFlag(AirBaseFlag.Evac))	{
-                if (!bse.HasFlag(AirBaseFlag.Godown) || is_carrier)	{
+              if (!need_evac || bse.HasFlag(AirBase.XBaseIsEvacuation))	{
+                if (!bse.HasFlag(AirBase.XBaseCarrier) || is_carrier)	{
                   air_base = bse;
                   range = checked_range;
                 }
@@ -353,12 +353,12 @@ namespace MapModel
       if (counter.Footprint() + TotalInHangar(air_base.Coor) > capacity) return false;
       // This comes before the helicopter shortcut, so a damaged Godown base below 50 refuses
       // helicopters too.
-      if (air_base.HasFlag(AirBaseFlag.Godown) && air_base.Runway < 50) return false;
+      if (air_base.HasFlag(AirBase.XBaseCarrier) && air_base.Runway < 50) return false;
       if (aircraft.IsCopter()) return true;
       // Runways below 10 refuse all fixed-wing aircraft. From 10 up to 24, only STOL aircraft are
       // accepted.
       if (air_base.Runway < 10) return false;
-      if (air_base.Runway < 25 && !aircraft.HasFlag(AircraftFlag.STOL)) return false;
+      if (air_base.Runway < 25 && !aircraft.HasFlag(Aircraft.XCarrier)) return false;
       return true;
     }
 
@@ -368,7 +368,7 @@ namespace MapModel
       Aircraft aircraft    = unit.Base;
 
       if (air_base.Side != unit.Side) return false;
-      if (air_base.HasFlag(AirBaseFlag.Godown) && !aircraft.HasFlag(AircraftFlag.VTOL) &&
+      if (air_base.HasFlag(AirBase.XBaseCarrier) && !aircraft.HasFlag(Aircraft.XVTOL) &&
           !aircraft.IsCopter()) return false;
       return true;
     }
@@ -397,7 +397,7 @@ namespace MapModel
       Aircraft ship_unit   = other.Base;
 
       if (other.Side != unit.Side) return false;
-      if (!aircraft.HasFlag(AircraftFlag.VTOL) && !aircraft.IsCopter()) return false;
+      if (!aircraft.HasFlag(Aircraft.XVTOL) && !aircraft.IsCopter()) return false;
       // A ship with no fixed-wing slots accepts only helicopters, even VTOL aircraft are refused.
       if (ship_unit.Aircrafts == 0 && !aircraft.IsCopter()) return false;
       return true;
@@ -416,15 +416,15 @@ namespace MapModel
     }
 
     /// <summary>
-    /// Helicopters can always land. Ground-capable aircraft can land on land, and STOL aircraft can
+    /// Helicopters can always land. Water-capable aircraft can land on water, and STOL aircraft can
     /// land on a carrier target.
     /// </summary>
     public bool	CanLand(Counter counter, Target target)	{
       Aircraft aircraft = counter.Unit.Base;
 
       if (aircraft.IsCopter()) return true;
-      if (Area(target.Coor) == AreaValue.XLandArea && aircraft.HasFlag(AircraftFlag.Ground)) return true;
-      if (target.HasFlag(TargetFlag.Carrier) && aircraft.HasFlag(AircraftFlag.STOL)) return true;
+      if (Area(target.Coor) == AreaValue.XWaterArea && aircraft.HasFlag(Aircraft.XCanWater)) return true;
+      if (target.HasFlag(Target.XTargetShortStrip) && aircraft.HasFlag(Aircraft.XCarrier)) return true;
       return false;
     }
 
@@ -436,7 +436,7 @@ namespace MapModel
       int total = 0;
 
       foreach (Counter counter in _counters)	{
-        if (counter.HasFlag(CounterFlag.Hangar) && !counter.HasFlag(CounterFlag.Crash|CounterFlag.Dep))
+        if (counter.HasFlag(Counter.XInHangar) && !counter.HasFlag(Counter.XCrashed|Counter.XOtherControl))
           {
           if (counter.Coor == coor) total += counter.Footprint();
           }
@@ -449,7 +449,7 @@ namespace MapModel
       int total = 0;
 
       foreach (Counter counter in _counters)	{
-        if (counter.HasFlag(CounterFlag.Hangar) && !counter.HasFlag(CounterFlag.Crash|CounterFlag.Dep))
+        if (counter.HasFlag(Counter.XInHangar) && !counter.HasFlag(Counter.XCrashed|Counter.XOtherControl))
           {
           if (counter.Coor == coor) total += counter.Number;
           }
@@ -466,8 +466,8 @@ namespace MapModel
       SideValue side = air_base.Side;
       double takeoff = (200 - air_base.RunwayEffect()) * _pdata.TakeOff[(int)side] / 100.0;
 
-      if (air_base.HasFlag(AirBaseFlag.Godown)) takeoff += takeoff;
-      if (air_base.HasFlag(AirBaseFlag.Crater)) takeoff += takeoff;
+      if (air_base.HasFlag(AirBase.XBaseCarrier)) takeoff += takeoff;
+      if (air_base.HasFlag(AirBase.XBaseIsHard)) takeoff += takeoff;
       return takeoff;
     }
 
@@ -501,7 +501,7 @@ namespace MapModel
 
         // Counters of a side under fog of war are left out. The distance tolerance is 0.001.
         if (!IsFOW(side) && Coordinate.Range(counter.Coor, coor) <= 0.001 &&
-            counter.HasFlag(CounterFlag.Hangar)) list.Add(counter);
+            counter.HasFlag(Counter.XInHangar)) list.Add(counter);
       }
 
       return list;
@@ -515,16 +515,16 @@ namespace MapModel
       UnitItem unit = counter.Unit;
       Aircraft aircraft    = unit.Base;
 
-      if (counter.HasXFlag(XCounterFlag.Rad|XCounterFlag.Out)) return false;
-      if (target.HasFlag(TargetFlag.Dep|TargetFlag.NoGo|TargetFlag.Hidden)) return false;
+      if (counter.HasXFlag(Counter.XXRadiation|Counter.XXOutOfCom)) return false;
+      if (target.HasFlag(Target.XTargetNotThere|Target.XTargetCaptured|Target.XTargetPickedUp)) return false;
       // An enemy target flagged Air cannot be attacked here.
-      if (unit.Side != target.Side && target.HasFlagTS(TargetFlag.Air)) return false;
+      if (unit.Side != target.Side && target.HasFlagTS(Target.XTargetUnknown)) return false;
 
       if (aircraft.IsCyber())
       {
-        if (unit.Side == target.Side) return !target.HasFlag(TargetFlag.Harmless);
-        if (target.HasFlag(TargetFlag.Mobile)) return target.Coor == counter.Coor;
-        return !target.HasFlag(TargetFlag.RMobile|TargetFlag.Crash);
+        if (unit.Side == target.Side) return !target.HasFlag(Target.XTargetIsCYDEF);
+        if (target.HasFlag(Target.XTargetIsCYPRB)) return target.Coor == counter.Coor;
+        return !target.HasFlag(Target.XTargetIsCYDIS|Target.XTargetIsCYDEF);
       }
 
       // An own-side target is valid only for delivering an airdrop load or cargo.
@@ -541,14 +541,14 @@ namespace MapModel
       UnitItem unit = counter.Unit;
       Aircraft aircraft    = unit.Base;
 
-      if (counter.HasXFlag(XCounterFlag.Rad|XCounterFlag.Out)) return false;
-      if (sm_site.HasFlagTS(SMFlag.Hidden) || sm_site.HasFlag(SMFlag.Dep|SMFlag.NoGo)) return false;
+      if (counter.HasXFlag(Counter.XXRadiation|Counter.XXOutOfCom)) return false;
+      if (sm_site.HasFlagTS(SMSite.XSMDisappeared) || sm_site.HasFlag(SMSite.XSMOtherControl|SMSite.XSMNotThere)) return false;
 
       if (aircraft.IsCyber())
       {
-        if (unit.Side == sm_site.Side) return !sm_site.HasFlag(SMFlag.Harmless);
-        if (sm_site.HasFlag(SMFlag.Crash)) return sm_site.Coor == counter.Coor;
-        return !sm_site.HasFlag(SMFlag.Mobile|SMFlag.RMobile);
+        if (unit.Side == sm_site.Side) return !sm_site.HasFlag(SMSite.XSMIsCYDEF);
+        if (sm_site.HasFlag(SMSite.XSMIsCYPRB)) return sm_site.Coor == counter.Coor;
+        return !sm_site.HasFlag(SMSite.XSMIsCYDIS|SMSite.XSMIsCYDEF);
       }
 
       if (unit.Side == sm_site.Side) return false;
@@ -560,13 +560,13 @@ namespace MapModel
       UnitItem unit = counter.Unit;
       Aircraft aircraft    = unit.Base;
 
-      if (counter.HasXFlag(XCounterFlag.Rad|XCounterFlag.Out)) return false;
+      if (counter.HasXFlag(Counter.XXRadiation|Counter.XXOutOfCom)) return false;
 
       if (aircraft.IsCyber())
       {
-        if (unit.Side == aaa_site.Side) return !aaa_site.HasFlag(AAAFlag.Harmless);
-        if (aaa_site.HasFlag(AAAFlag.Crash)) return aaa_site.Coor == counter.Coor;
-        return !aaa_site.HasFlag(AAAFlag.Mobile|AAAFlag.RMobile|AAAFlag.Hidden);
+        if (unit.Side == aaa_site.Side) return !aaa_site.HasFlag(AAASite.XAAAIsCYDEF);
+        if (aaa_site.HasFlag(AAASite.XAAAIsCYPRB)) return aaa_site.Coor == counter.Coor;
+        return !aaa_site.HasFlag(AAASite.XAAAIsCYDIS|AAASite.XAAAIsCYDEF);
       }
 
       if (unit.Side == aaa_site.Side) return false;
@@ -578,14 +578,14 @@ namespace MapModel
       UnitItem unit = counter.Unit;
       Aircraft aircraft    = unit.Base;
 
-      if (counter.HasXFlag(XCounterFlag.Rad|XCounterFlag.Out)) return false;
-      if (air_base.HasFlagTS(AirBaseFlag.Hidden)) return false;
+      if (counter.HasXFlag(Counter.XXRadiation|Counter.XXOutOfCom)) return false;
+      if (air_base.HasFlagTS(AirBase.XBaseIsUnknown)) return false;
 
       if (aircraft.IsCyber())
       {
-        if (unit.Side == air_base.Side) return !air_base.HasFlag(AirBaseFlag.Harmless);
-        if (air_base.HasFlag(AirBaseFlag.Crash)) return air_base.Coor == counter.Coor;
-        return !air_base.HasFlag(AirBaseFlag.Mobile|AirBaseFlag.RMobile|AirBaseFlag.Dep);
+        if (unit.Side == air_base.Side) return !air_base.HasFlag(AirBase.XBaseIsCYDEF);
+        if (air_base.HasFlag(AirBase.XBaseIsCYPRB)) return air_base.Coor == counter.Coor;
+        return !air_base.HasFlag(AirBase.XBaseIsCYDIS|AirBase.XBaseIsCYDEF);
       }
 
       if (unit.Side == air_base.Side) return false;
@@ -597,14 +597,14 @@ namespace MapModel
       UnitItem unit = counter.Unit;
       Aircraft aircraft    = unit.Base;
 
-      if (counter.HasXFlag(XCounterFlag.Rad|XCounterFlag.Out)) return false;
-      if (radar_site.HasFlagTS(RadarFlag.Hidden)) return false;
+      if (counter.HasXFlag(Counter.XXRadiation|Counter.XXOutOfCom)) return false;
+      if (radar_site.HasFlagTS(RadarSite.XRadarUnknown)) return false;
 
       if (aircraft.IsCyber())
       {
-        if (unit.Side == radar_site.Side) return !radar_site.HasFlag(RadarFlag.Harmless);
-        if (radar_site.HasFlag(RadarFlag.Crash)) return radar_site.Coor == counter.Coor;
-        return !radar_site.HasFlag(RadarFlag.Mobile|RadarFlag.RMobile|RadarFlag.Spot);
+        if (unit.Side == radar_site.Side) return !radar_site.HasFlag(RadarSite.XRadarIsCYDEF);
+        if (radar_site.HasFlag(RadarSite.XRadarIsCYPRB)) return radar_site.Coor == counter.Coor;
+        return !radar_site.HasFlag(RadarSite.XRadarIsCYDIS|RadarSite.XRadarIsCYDEF);
       }
 
       if (unit.Side == radar_site.Side) return false;
@@ -616,14 +616,14 @@ namespace MapModel
       UnitItem unit = counter.Unit;
       Aircraft aircraft    = unit.Base;
 
-      if (counter.HasXFlag(XCounterFlag.Rad|XCounterFlag.Out)) return false;
-      if (command_node.HasFlag(CmdNodeFlag.Hidden)) return false;
+      if (counter.HasXFlag(Counter.XXRadiation|Counter.XXOutOfCom)) return false;
+      if (command_node.HasFlag(CommandNode.XNodeUnknown)) return false;
 
       if (aircraft.IsCyber())
       {
-        if (unit.Side == command_node.Side) return !command_node.HasFlag(CmdNodeFlag.Harmless);
-        if (command_node.HasFlag(CmdNodeFlag.Crash)) return command_node.Coor == counter.Coor;
-        return !command_node.HasFlag(CmdNodeFlag.Mobile|CmdNodeFlag.Hidden2|CmdNodeFlag.RMobile);
+        if (unit.Side == command_node.Side) return !command_node.HasFlag(CommandNode.XNodeIsCYDEF);
+        if (command_node.HasFlag(CommandNode.XNodeIsCYPRB)) return command_node.Coor == counter.Coor;
+        return !command_node.HasFlag(CommandNode.XNodeIsCYDIS|CommandNode.XNodeIsCYDEF);
       }
 
       if (unit.Side == command_node.Side) return false;
@@ -635,7 +635,7 @@ namespace MapModel
     /// and i keeps each load's position in CurrentLoad so it can index Count.
     /// </summary>
     public bool	CanAttack(Counter counter, int target, IndexValue index)	{
-      if (counter.HasXFlag(XCounterFlag.Rad|XCounterFlag.Out)) return false;
+      if (counter.HasXFlag(Counter.XXRadiation|Counter.XXOutOfCom)) return false;
       if (counter.CanRecon(true)) return true;
 
       int i = 0;
@@ -661,31 +661,31 @@ namespace MapModel
 
       // Radar-homing ordnance depends only on whether the target emits. Weather and night are not
       // checked.
-      if (ordnance.HasFlag(OrdnanceFlag.Radar)) return HasRadar(target, index);
+      if (ordnance.HasFlag(Ordnance.XAntiRadiation)) return HasRadar(target, index);
 
       bool is_land = IsLocation(target, index, true);
       bool is_water = IsLocation(target, index, false);
 
       // Location targets can be hit only by these two flags. Every other weapon is refused for
       // them below.
-      if (ordnance.HasFlag(OrdnanceFlag.Revetable) && is_water) return true;
-      if (ordnance.HasFlag(OrdnanceFlag.SubMarine) && is_land)  return true;
-      if (ordnance.HasFlag(OrdnanceFlag.UnderOnly)) return false;
+      if (ordnance.HasFlag(Ordnance.XWaterMine) && is_water) return true;
+      if (ordnance.HasFlag(Ordnance.XLandMine) && is_land)  return true;
+      if (ordnance.HasFlag(Ordnance.XUnderOnly)) return false;
       if (is_land || is_water) return false;
 
       Coordinate coor;
 
       // The cloud check is skipped when the coordinate cannot be resolved.
-      if (!aircraft.HasFlag(AircraftFlag.AllWeather) && !ordnance.HasFlag(OrdnanceFlag.AllWeather))
+      if (!aircraft.HasFlag(Aircraft.XBombingRadar) && !ordnance.HasFlag(Ordnance.XGPSGuidance))
         if (GetIndexCoor(target, index, out coor) && InCloud(coor)) return false;
 
-      if (ordnance.HasFlag(OrdnanceFlag.LandOnly))
-        if (GetIndexCoor(target, index, out coor) && Area(coor) != AreaValue.XLandArea) return false;
+      if (ordnance.HasFlag(Ordnance.XNavalOnly))
+        if (GetIndexCoor(target, index, out coor) && Area(coor) != AreaValue.XWaterArea) return false;
 
       // At night, the aircraft, the counter's FLIR or the ordnance must provide all-weather
       // capability.
-      if (IsNight() && !aircraft.HasFlag(AircraftFlag.AllWeather) && !counter.HasFLIR()
-          && !ordnance.HasFlag(OrdnanceFlag.AllWeather)) return false;
+      if (IsNight() && !aircraft.HasFlag(Aircraft.XBombingRadar) && !counter.HasFLIR()
+          && !ordnance.HasFlag(Ordnance.XGPSGuidance)) return false;
       return true;
     }
 
@@ -700,7 +700,7 @@ namespace MapModel
         {
         Target tgt = _targets[target];
         if (tgt.Asset != AssetValue.XLocationAsset) return false;
-        return is_land ? Area(tgt.Coor) != AreaValue.XLandArea : Area(tgt.Coor) == AreaValue.XWaterArea;
+        return is_land ? Area(tgt.Coor) != AreaValue.XWaterArea : Area(tgt.Coor) == AreaValue.XWaterArea;
         }
       catch { return false; }
       }
@@ -713,20 +713,20 @@ namespace MapModel
       Aircraft aircraft    = unit.Base;
 
       // The target must carry the Spot flag, or one of the XSpot or XAir extended flags.
-      if (!target.HasFlag(CounterFlag.Spot) && !target.HasXFlag(XCounterFlag.Spot|XCounterFlag.Air))
+      if (!target.HasFlag(Counter.XIsSpotted) && !target.HasXFlag(Counter.XXIsCYSPO|Counter.XXIsCYREC))
         {
         Desc = "Target is not spotted";
         return false;
         }
 
       if (Counter.IsSurface(counter)) { Desc = MsgAttackSurface; return false; }
-      if (counter.HasXFlag(XCounterFlag.Rad)) { Desc = MsgAttackRadiation; return false;  }
-      if (counter.HasXFlag(XCounterFlag.Pls)) { Desc = MsgAttackEMPulse; return false;  }
-      if (counter.HasXFlag(XCounterFlag.Out)) { Desc = MsgAttackOutOfCom; return false; }
+      if (counter.HasXFlag(Counter.XXRadiation)) { Desc = MsgAttackRadiation; return false;  }
+      if (counter.HasXFlag(Counter.XXEMPulse)) { Desc = MsgAttackEMPulse; return false;  }
+      if (counter.HasXFlag(Counter.XXOutOfCom)) { Desc = MsgAttackOutOfCom; return false; }
 
       UnitItem other  = target.Unit;
       if (!Counter.IsSurface(target)) { Desc = MsgAttackOnlySurface; return false; }
-      if (target.HasFlag(CounterFlag.Crash)) { Desc = MsgAttackCrashed; return false; }
+      if (target.HasFlag(Counter.XCrashed)) { Desc = MsgAttackCrashed; return false; }
       if (unit.Side == other.Side) { Desc = MsgAttackOwnSide; return false; }
 
       // Cyber units never attack counters.
@@ -873,9 +873,9 @@ namespace MapModel
       Ordnance ord = sm_site.Weapon;
       double             range = 0;
 
-      if (ord.HasFlag(OrdnanceFlag.Optical) && CanSee(sm_site, target) &&
-          !sm_site.HasFlag(SMFlag.NoES)) return true;
-      if (ord.HasFlag(OrdnanceFlag.RadarGuided) && CanRadar(sm_site, target, ref range)) return true;
+      if (ord.HasFlag(Ordnance.XOptical) && CanSee(sm_site, target) &&
+          !sm_site.HasFlag(SMSite.XSMRadarOut)) return true;
+      if (ord.HasFlag(Ordnance.XRadarGuided) && CanRadar(sm_site, target, ref range)) return true;
       return false;
       }
 
@@ -890,7 +890,7 @@ namespace MapModel
 
       foreach (Counter other in _counters)
         {
-        if (other.HasFlag(CounterFlag.OnObjective|CounterFlag.Ashore)) continue;
+        if (other.HasFlag(Counter.XOnGround|Counter.XInHangar)) continue;
         if (!other.CanJam() || !InSecondarySector(other, coor)) continue;
         if (InJamming(counter.Coor, other, coor, radar)) return true;
         }
@@ -905,7 +905,7 @@ namespace MapModel
 
       foreach (Counter other in _counters)
         {
-        if (other.HasFlag(CounterFlag.OnObjective|CounterFlag.Ashore)) continue;
+        if (other.HasFlag(Counter.XOnGround|Counter.XInHangar)) continue;
         if (!other.CanJam() || !InSecondarySector(other, coor)) continue;
         if (InJamming(counter.Coor, other, coor, radar)) return true;
         }
@@ -1066,7 +1066,7 @@ namespace MapModel
             {
             AAASite aaa_site = _aaa_sites[target];
             // Uses the same fog-of-war rule as FindAAASite.
-            return !IsFOW(aaa_site.Side) || aaa_site.HasFlag(AAAFlag.Spot);
+            return !IsFOW(aaa_site.Side) || aaa_site.HasFlag(AAASite.XAAASpotted);
             }
           catch { return false; }
 

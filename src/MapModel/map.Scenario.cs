@@ -10,7 +10,7 @@ namespace MapModel {
         private const uint CyberBaseFlags = 3221225472u;
 
         private void CheckChaff(Counter c) {
-            if (!c.HasFlag(CounterFlag.XDropChaff)) {
+            if (!c.HasFlag(Counter.XIsDispensing)) {
                 return;
             }
 
@@ -50,7 +50,7 @@ namespace MapModel {
             // The drop flag is cleared once the last chaff is used. Without this the counter would
             // keep reaching the TotalChaff check on every call.
             if (c.TotalChaff() == 0) {
-                c.DelFlag(CounterFlag.XDropChaff);
+                c.DelFlag(Counter.XIsDispensing);
             }
 
             FlyZone fz = InFlyZone(c.Coor, side);
@@ -106,8 +106,8 @@ namespace MapModel {
             }
 
             // XSatPlane aircraft count as low for this comparison, whatever their altitude.
-            bool low1 = c1.FlyingLOW() || ac1.HasFlag(AircraftFlag.XSatPlane);
-            bool low2 = c2.FlyingLOW() || ac2.HasFlag(AircraftFlag.XSatPlane);
+            bool low1 = c1.FlyingLOW() || ac1.HasFlag(Aircraft.XLowCeiling);
+            bool low2 = c2.FlyingLOW() || ac2.HasFlag(Aircraft.XLowCeiling);
             // A low attacker cannot engage a high target, but a high attacker can engage a low
             // one.
             if (!low2 && low1) {
@@ -116,7 +116,7 @@ namespace MapModel {
 
             // The no-attack ROE is checked only for the attacker's side. A defender under that ROE
             // can still be chosen as a target.
-            if (HasROE(ROEValue.XNoAttack, ui1.Side)) {
+            if (HasROE(XROENoFirstFire, ui1.Side)) {
                 return false;
             }
 
@@ -180,15 +180,15 @@ namespace MapModel {
         private void DogfightUpdate(Counter c, List<Shot> shots) {
             foreach (Counter target in Counters) {
                 if (CanDogfight(c, target)) {
-                    c.AddFlag(CounterFlag.XDogfighting);
+                    c.AddFlag(Counter.XInDogfight);
                     Shot shot = new Shot();
                     MakeDogfight(shot, c, target);
                     shots.Add(shot);
                     return;                    
                 }
             }
-            if (c.HasFlag(CounterFlag.XDogfighting)) {
-                c.DelFlag(CounterFlag.XDogfighting);
+            if (c.HasFlag(Counter.XInDogfight)) {
+                c.DelFlag(Counter.XInDogfight);
             }
         }
 
@@ -266,7 +266,7 @@ namespace MapModel {
                             int j = order.Target;
                             try {
                                 Counter c3 = Counters[j];
-                                if (c3.HasFlag(CounterFlag.XAttacker)) {
+                                if (c3.HasFlag(Counter.XIsAttacker)) {
                                     return false;
                                 }
                             } catch {
@@ -276,7 +276,7 @@ namespace MapModel {
                         // an attacker.
                         return true;
                     }
-                    if (c2.HasFlag(CounterFlag.XAttacker) && ValidMove(c2)) {
+                    if (c2.HasFlag(Counter.XIsAttacker) && ValidMove(c2)) {
                         if (order.Type != OrderValue.XHoldOrder
                                 || order.Delay == 0.0)
                         {
@@ -331,18 +331,18 @@ namespace MapModel {
         private bool ViolationUpdate(Counter c) {
             SideValue side = c.Unit.Side;
             FlyZone zone = InFlyZone(c.Coor, side);
-            if (c.HasFlag(CounterFlag.XViolator)) {
+            if (c.HasFlag(Counter.XViolation)) {
                 // The flag is removed when the counter leaves the avoid zone or enters a different
                 // zone. A later re-entry scores again.
-                if (zone == null || zone.Value != ZoneValue.XAvoidZone) {
-                    c.DelFlag(CounterFlag.XViolator);
+                if (zone == null || zone.Value != ZoneValue.XNoFlyZone) {
+                    c.DelFlag(Counter.XViolation);
                     return true; 
                 }
             } else {
                 if (!Counter.IsSurface(c) && zone != null 
-                        && zone.Value == ZoneValue.XAvoidZone)
+                        && zone.Value == ZoneValue.XNoFlyZone)
                 {
-                    c.AddFlag(CounterFlag.XViolator);
+                    c.AddFlag(Counter.XViolation);
                     int points = c.Number * zone.Points;
                     AddFZPoints(side, points);
                     return true;
@@ -529,7 +529,7 @@ namespace MapModel {
                     int follower = order1.Aircraft;
                     try {
                         Counter fctr = Counters[follower];
-                        fctr.AddFlag(CounterFlag.XKnown);
+                        fctr.AddFlag(Counter.XIsAttacker);
                         return true;
                     } catch {
                     }
@@ -559,9 +559,9 @@ namespace MapModel {
                     int drone_index = link.DroneIndex;
                     Counter c = Counters[drone_index];
                     Aircraft ac = c.Unit.Base;
-                    if (c.HasFlag(CounterFlag.XDrone) && ord.Notation == ac.Notation) 
+                    if (c.HasFlag(Counter.XOffMap) && ord.Notation == ac.Notation) 
                     {
-                        c.DelFlag(CounterFlag.XDrone);
+                        c.DelFlag(Counter.XOffMap);
                         // The drone appears at the shot position and heads for the target when one
                         // can be resolved. It keeps its current heading otherwise.
                         c.Coor = shot.Coor;
@@ -570,7 +570,7 @@ namespace MapModel {
                             c.SetHeading(coor);
                         }
                         c.SetSpeed(c.CruiseSpeed);
-                        if (launcher.HasFlag(CounterFlag.XLOW)) {
+                        if (launcher.HasFlag(Counter.XLowFlying)) {
                             c.LowAltitude();
                         }
                         return;
@@ -587,7 +587,7 @@ namespace MapModel {
             int n = Counters.Count;
             for (int i = 0; i < n; ++i) {
                 Counter c = Counters[i];
-                if (c.HasFlag(CounterFlag.XDrone)) {
+                if (c.HasFlag(Counter.XOffMap)) {
                     continue;
                 }
                 MakeDrones(c);
@@ -596,7 +596,7 @@ namespace MapModel {
 
         private void MakeDrones(Counter c) {
             foreach (Load ld in c.CurrentLoad()) {
-                if (ld.Weapon.HasFlag(OrdnanceFlag.XDecoyDrone))
+                if (ld.Weapon.HasFlag(Ordnance.XIsDrone))
                 {
                     MakeDrones(c, ld);
                 }
@@ -620,7 +620,7 @@ namespace MapModel {
                 ui.Number = 1;
                 Counter drone = new Counter(ui);
                 drone.Number = 1;
-                drone.AddFlag(CounterFlag.XDrone);
+                drone.AddFlag(Counter.XOffMap);
                 if (ord.HasXFlag(1)) {
                     drone.LowAltitude();
                 }
@@ -657,9 +657,9 @@ namespace MapModel {
                     }
                 }
                 if (_nuclear_timer[(int)side] == 0.0
-                        && HasROE(ROEValue.XNukeTarget, side))
+                        && HasROE(XROENuclearTimer, side))
                 {
-                    DelROE(ROEValue.XNukeRetarget, side);                         
+                    DelROE(XROENuclearHold, side);                         
                 }
             }         
         }
@@ -670,209 +670,209 @@ namespace MapModel {
         /// downgrades an attachment to noted.
         /// </summary>
         private bool MakeCyberOrder(Counter counter, Target target, bool spoof) {
-            if (counter.HasFlag(CounterFlag.XCyber)
+            if (counter.HasFlag(Counter.XOnGround)
                     && counter.Coor != target.Coor)
             {
                 DeleteCyberOrder(counter);
             }
             bool explode = false;
             UnitItem ui = counter.Unit;
-            counter.AddFlag(CounterFlag.XCyber);
+            counter.AddFlag(Counter.XOnGround);
             counter.Coor = target.Coor;
             if (ui.Side == target.Side) {
-                target.AddFlag(TargetFlag.XCyberReen);
-                if (target.HasFlag(TargetFlag.XCyberAttached)) {
-                    target.DelFlag(TargetFlag.XCyberAttached);
-                    target.AddFlag(TargetFlag.XCyberNoted);
+                target.AddFlag(Target.XTargetIsCYDEF);
+                if (target.HasFlag(Target.XTargetIsCYREC)) {
+                    target.DelFlag(Target.XTargetIsCYREC);
+                    target.AddFlag(Target.XTargetIsCYPRB);
                 }
             } else {
                 // Hostile action escalates in steps. The first visit only notes the target. A
                 // later visit turns attached or spoofed into spoof or into an active attack.
-                if (target.HasFlag(TargetFlag.XCyberAttached | TargetFlag.XCyberSpoof))
+                if (target.HasFlag(Target.XTargetIsCYREC | Target.XTargetIsCYSPO))
                 {
-                    target.DelFlag(TargetFlag.XCyberAttached | TargetFlag.XCyberSpoof);
+                    target.DelFlag(Target.XTargetIsCYREC | Target.XTargetIsCYSPO);
                     if (spoof) {
-                        target.AddFlag(TargetFlag.XCyberSpoof);
+                        target.AddFlag(Target.XTargetIsCYSPO);
                     } else {
-                        target.AddFlag(TargetFlag.XCyberEN);
+                        target.AddFlag(Target.XTargetIsCYDIS);
                         explode = true;
                     }
                 } else {
-                    target.AddFlag(TargetFlag.XCyberNoted);
+                    target.AddFlag(Target.XTargetIsCYPRB);
                 }
             }
             return explode;
         }
 
         private bool MakeCyberOrder(Counter counter, AirBase ab, bool spoof) {
-            if (counter.HasFlag(CounterFlag.XCyber)
+            if (counter.HasFlag(Counter.XOnGround)
                     && counter.Coor != ab.Coor)
             {
                 DeleteCyberOrder(counter);
             }
             bool explode = false;
             UnitItem ui = counter.Unit;
-            counter.AddFlag(CounterFlag.XCyber);
+            counter.AddFlag(Counter.XOnGround);
             counter.Coor = ab.Coor;
             if (ui.Side == ab.Side) {
-                ab.AddFlag(AirBaseFlag.XCyberReen);
-                if (ab.HasFlag(AirBaseFlag.XCyberAttached)) {
-                    ab.DelFlag(AirBaseFlag.XCyberAttached);
-                    ab.AddFlag(AirBaseFlag.XCyberNoted);
+                ab.AddFlag(AirBase.XBaseIsCYDEF);
+                if (ab.HasFlag(AirBase.XBaseIsCYREC)) {
+                    ab.DelFlag(AirBase.XBaseIsCYREC);
+                    ab.AddFlag(AirBase.XBaseIsCYPRB);
                     // The airbase variants also update their flags on the counters based there,
                     // through CyberBaseToggle.
                     CyberBaseToggle(ab);
                 }
             } else {
-                if (ab.HasFlag(AirBaseFlag.XCyberAttached | AirBaseFlag.XCyberSpoof)) {
-                    ab.DelFlag(AirBaseFlag.XCyberAttached | AirBaseFlag.XCyberSpoof);
+                if (ab.HasFlag(AirBase.XBaseIsCYREC | AirBase.XBaseIsCYSPO)) {
+                    ab.DelFlag(AirBase.XBaseIsCYREC | AirBase.XBaseIsCYSPO);
                     if (spoof) {
-                        ab.AddFlag(AirBaseFlag.XCyberSpoof);
+                        ab.AddFlag(AirBase.XBaseIsCYSPO);
                         CyberBaseToggle(ab);
                     } else {
-                        ab.AddFlag(AirBaseFlag.XCyberEN);
+                        ab.AddFlag(AirBase.XBaseIsCYDIS);
                         CyberBaseToggle(ab);
                         explode = true;
                     }
                 } else {
-                    ab.AddFlag(AirBaseFlag.XCyberNoted);
+                    ab.AddFlag(AirBase.XBaseIsCYPRB);
                 }
             }
             return explode;
         }
 
         private bool MakeCyberOrder(Counter counter, RadarSite rs, bool spoof) {
-            if (counter.HasFlag(CounterFlag.XCyber)
+            if (counter.HasFlag(Counter.XOnGround)
                     && counter.Coor != rs.Coor)
             {
                 DeleteCyberOrder(counter);
             }
             bool explode = false;
             UnitItem ui = counter.Unit;
-            counter.AddFlag(CounterFlag.XCyber);
+            counter.AddFlag(Counter.XOnGround);
             counter.Coor = rs.Coor;
             if (ui.Side == rs.Side) {
-                rs.AddFlag(RadarSiteFlag.XCyberReen);
-                if (rs.HasFlag(RadarSiteFlag.XCyberAttached)) {
-                    rs.DelFlag(RadarSiteFlag.XCyberAttached);
-                    rs.AddFlag(RadarSiteFlag.XCyberNoted);
+                rs.AddFlag(RadarSite.XRadarIsCYDEF);
+                if (rs.HasFlag(RadarSite.XRadarIsCYREC)) {
+                    rs.DelFlag(RadarSite.XRadarIsCYREC);
+                    rs.AddFlag(RadarSite.XRadarIsCYPRB);
                 }
             } else {
-                if (rs.HasFlag(RadarSiteFlag.XCyberAttached | RadarSiteFlag.XCyberSpoof)) {
-                    rs.DelFlag(RadarSiteFlag.XCyberAttached | RadarSiteFlag.XCyberSpoof);
+                if (rs.HasFlag(RadarSite.XRadarIsCYREC | RadarSite.XRadarIsCYSPO)) {
+                    rs.DelFlag(RadarSite.XRadarIsCYREC | RadarSite.XRadarIsCYSPO);
                     if (spoof) {
-                        rs.AddFlag(RadarSiteFlag.XCyberSpoof);
+                        rs.AddFlag(RadarSite.XRadarIsCYSPO);
                     } else {
-                        rs.AddFlag(RadarSiteFlag.XCyberEN);
+                        rs.AddFlag(RadarSite.XRadarIsCYDIS);
                         explode = true;
                     }
                 } else {
-                    rs.AddFlag(RadarSiteFlag.XCyberNoted);
+                    rs.AddFlag(RadarSite.XRadarIsCYPRB);
                 }
             }
             return explode;
         }
 
         private bool MakeCyberOrder(Counter counter, CommandNode cn, bool spoof) {
-            if (counter.HasFlag(CounterFlag.XCyber)
+            if (counter.HasFlag(Counter.XOnGround)
                     && counter.Coor != cn.Coor)
             {
                 DeleteCyberOrder(counter);
             }
             bool explode = false;
             UnitItem ui = counter.Unit;
-            counter.AddFlag(CounterFlag.XCyber);
+            counter.AddFlag(Counter.XOnGround);
             counter.Coor = cn.Coor;
             if (ui.Side == cn.Side) {
-                cn.AddFlag(PCommandNodeFlag.XCyberReen);
-                if (cn.HasFlag(PCommandNodeFlag.XCyberAttached)) {
-                    cn.DelFlag(PCommandNodeFlag.XCyberAttached);
-                    cn.AddFlag(PCommandNodeFlag.XCyberNoted);
+                cn.AddFlag(CommandNode.XNodeIsCYDEF);
+                if (cn.HasFlag(CommandNode.XNodeIsCYREC)) {
+                    cn.DelFlag(CommandNode.XNodeIsCYREC);
+                    cn.AddFlag(CommandNode.XNodeIsCYPRB);
                 }
             } else {
-                if (cn.HasFlag(PCommandNodeFlag.XCyberAttached | PCommandNodeFlag.XCyberSpoof)) {
-                    cn.DelFlag(PCommandNodeFlag.XCyberAttached | PCommandNodeFlag.XCyberSpoof);
+                if (cn.HasFlag(CommandNode.XNodeIsCYREC | CommandNode.XNodeIsCYSPO)) {
+                    cn.DelFlag(CommandNode.XNodeIsCYREC | CommandNode.XNodeIsCYSPO);
                     if (spoof) {
-                        cn.AddFlag(PCommandNodeFlag.XCyberSpoof);
+                        cn.AddFlag(CommandNode.XNodeIsCYSPO);
                     } else {
-                        cn.AddFlag(PCommandNodeFlag.XCyberEN);
+                        cn.AddFlag(CommandNode.XNodeIsCYDIS);
                         explode = true;
                     }
                 } else {
-                    cn.AddFlag(PCommandNodeFlag.XCyberNoted);
+                    cn.AddFlag(CommandNode.XNodeIsCYPRB);
                 }
             }
             return explode;
         }
 
         private bool MakeCyberOrder(Counter counter, AAASite aaa, bool spoof) {
-            if (counter.HasFlag(CounterFlag.XCyber)
+            if (counter.HasFlag(Counter.XOnGround)
                     && counter.Coor != aaa.Coor)
             {
                 DeleteCyberOrder(counter);
             }
             bool explode = false;
             UnitItem ui = counter.Unit;
-            counter.AddFlag(CounterFlag.XCyber);
+            counter.AddFlag(Counter.XOnGround);
             counter.Coor = aaa.Coor;
             if (ui.Side == aaa.Side) {
-                aaa.AddFlag(AAASiteFlag.XCyberReen);
-                if (aaa.HasFlag(AAASiteFlag.XCyberAttached)) {
-                    aaa.DelFlag(AAASiteFlag.XCyberAttached);
-                    aaa.AddFlag(AAASiteFlag.XCyberNoted);
+                aaa.AddFlag(AAASite.XAAAIsCYDEF);
+                if (aaa.HasFlag(AAASite.XAAAIsCYREC)) {
+                    aaa.DelFlag(AAASite.XAAAIsCYREC);
+                    aaa.AddFlag(AAASite.XAAAIsCYPRB);
                 }
             } else {
-                if (aaa.HasFlag(AAASiteFlag.XCyberAttached | AAASiteFlag.XCyberSpoof)) {
-                    aaa.DelFlag(AAASiteFlag.XCyberAttached | AAASiteFlag.XCyberSpoof);
+                if (aaa.HasFlag(AAASite.XAAAIsCYREC | AAASite.XAAAIsCYSPO)) {
+                    aaa.DelFlag(AAASite.XAAAIsCYREC | AAASite.XAAAIsCYSPO);
                     if (spoof) {
-                        aaa.AddFlag(AAASiteFlag.XCyberSpoof);
+                        aaa.AddFlag(AAASite.XAAAIsCYSPO);
                     } else {
-                        aaa.AddFlag(AAASiteFlag.XCyberEN);
+                        aaa.AddFlag(AAASite.XAAAIsCYDIS);
                         explode = true;
                     }
                 } else {
-                    aaa.AddFlag(AAASiteFlag.XCyberNoted);
+                    aaa.AddFlag(AAASite.XAAAIsCYPRB);
                 }
             }
             return explode;
         }
 
         private bool MakeCyberOrder(Counter counter, SMSite sm, bool spoof) {
-            if (counter.HasFlag(CounterFlag.XCyber)
+            if (counter.HasFlag(Counter.XOnGround)
                     && counter.Coor != sm.Coor)
             {
                 DeleteCyberOrder(counter);
             }
             bool explode = false;
             UnitItem ui = counter.Unit;
-            counter.AddFlag(CounterFlag.XCyber);
+            counter.AddFlag(Counter.XOnGround);
             counter.Coor = sm.Coor;
             if (ui.Side == sm.Side) {
-                sm.AddFlag(SMSiteFlag.XCyberReen);
-                if (sm.HasFlag(SMSiteFlag.XCyberAttached)) {
-                    sm.DelFlag(SMSiteFlag.XCyberAttached);
-                    sm.AddFlag(SMSiteFlag.XCyberNoted);
+                sm.AddFlag(SMSite.XSMIsCYDEF);
+                if (sm.HasFlag(SMSite.XSMIsCYREC)) {
+                    sm.DelFlag(SMSite.XSMIsCYREC);
+                    sm.AddFlag(SMSite.XSMIsCYPRB);
                 }
             } else {
-                if (sm.HasFlag(SMSiteFlag.XCyberAttached | SMSiteFlag.XCyberSpoof)) {
-                    sm.DelFlag(SMSiteFlag.XCyberAttached | SMSiteFlag.XCyberSpoof);
+                if (sm.HasFlag(SMSite.XSMIsCYREC | SMSite.XSMIsCYSPO)) {
+                    sm.DelFlag(SMSite.XSMIsCYREC | SMSite.XSMIsCYSPO);
                     if (spoof) {
-                        sm.AddFlag(SMSiteFlag.XCyberSpoof);
+                        sm.AddFlag(SMSite.XSMIsCYSPO);
                     } else {
-                        sm.AddFlag(SMSiteFlag.XCyberEN);
+                        sm.AddFlag(SMSite.XSMIsCYDIS);
                         explode = true;
                     }
                 } else {
-                    sm.AddFlag(SMSiteFlag.XCyberNoted);
+                    sm.AddFlag(SMSite.XSMIsCYPRB);
                 }
             }
             return explode;
         }
 
         private void CyberBaseToggle(AirBase ab) {
-            bool attack = ab.HasFlag(AirBaseFlag.XCyberEN);
-            bool recon = ab.HasFlag(AirBaseFlag.XCyberAttached);
-            bool spoof = ab.HasFlag(AirBaseFlag.XCyberSpoof);
+            bool attack = ab.HasFlag(AirBase.XBaseIsCYDIS);
+            bool recon = ab.HasFlag(AirBase.XBaseIsCYREC);
+            bool spoof = ab.HasFlag(AirBase.XBaseIsCYSPO);
             CyberBaseToggle(ab.Coor, attack, recon, spoof);
         }
 
@@ -895,7 +895,7 @@ namespace MapModel {
                     }
                     // Only attacker counters get CyberBaseFlags, and that happens only during an
                     // active cyber attack on their base.
-                    if (counter.HasFlag(CounterFlag.XAttacker)) {
+                    if (counter.HasFlag(Counter.XIsAttacker)) {
                         if (attack) {
                             counter.AddFlag(CyberBaseFlags);
                         } else {
@@ -925,9 +925,9 @@ namespace MapModel {
         private void CyberCommandNodeFree(double delta) {
             foreach (CommandNode cn in CommandNodes) {
                 SideValue side = cn.Side;
-                if (cn.HasFlag(PCommandNodeFlag.XCyberAttached | PCommandNodeFlag.XCyberSpoof)
-                        || (cn.HasFlag(PCommandNodeFlag.XCyberEN)
-                            && cn.HasFlag(PCommandNodeFlag.XCyberReen)))
+                if (cn.HasFlag(CommandNode.XNodeIsCYREC | CommandNode.XNodeIsCYSPO)
+                        || (cn.HasFlag(CommandNode.XNodeIsCYDIS)
+                            && cn.HasFlag(CommandNode.XNodeIsCYDEF)))
                 {
                     // The chance of recovery per tick is delta/CyberDur, which gives a mean
                     // recovery time of about CyberDur. A zero duration disables recovery for that
@@ -935,10 +935,10 @@ namespace MapModel {
                     if (_pdata.CyberDur[(int)side] != 0.0
                             && Misc.Randomm() < delta / _pdata.CyberDur[(int)side])
                     {
-                        cn.DelFlag(PCommandNodeFlag.XCyberSpoof | PCommandNodeFlag.XCyberAttached
-                                | PCommandNodeFlag.XCyberNoted | PCommandNodeFlag.XCyberEN);
+                        cn.DelFlag(CommandNode.XNodeIsCYSPO | CommandNode.XNodeIsCYREC
+                                | CommandNode.XNodeIsCYPRB | CommandNode.XNodeIsCYDIS);
                         // A recovered site goes back to noted and can be attacked again.
-                        cn.AddFlag(PCommandNodeFlag.XCyberNoted);
+                        cn.AddFlag(CommandNode.XNodeIsCYPRB);
                         new PTarget(IndexOf(cn), IndexValue.XCommandNodeIndex);
                     }
                 }
@@ -948,16 +948,16 @@ namespace MapModel {
         private void CyberRadarSiteFree(double delta) {
             foreach (RadarSite rs in RadarSites) {
                 SideValue side = rs.Side;
-                if (rs.HasFlag(RadarSiteFlag.XCyberAttached | RadarSiteFlag.XCyberSpoof)
-                        || (rs.HasFlag(RadarSiteFlag.XCyberEN)
-                            && rs.HasFlag(RadarSiteFlag.XCyberReen)))
+                if (rs.HasFlag(RadarSite.XRadarIsCYREC | RadarSite.XRadarIsCYSPO)
+                        || (rs.HasFlag(RadarSite.XRadarIsCYDIS)
+                            && rs.HasFlag(RadarSite.XRadarIsCYDEF)))
                 {
                     if (_pdata.CyberDur[(int)side] != 0.0
                             && Misc.Randomm() < delta / _pdata.CyberDur[(int)side])
                     {
-                        rs.DelFlag(RadarSiteFlag.XCyberSpoof | RadarSiteFlag.XCyberAttached
-                                | RadarSiteFlag.XCyberNoted | RadarSiteFlag.XCyberEN);
-                        rs.AddFlag(RadarSiteFlag.XCyberNoted);
+                        rs.DelFlag(RadarSite.XRadarIsCYSPO | RadarSite.XRadarIsCYREC
+                                | RadarSite.XRadarIsCYPRB | RadarSite.XRadarIsCYDIS);
+                        rs.AddFlag(RadarSite.XRadarIsCYPRB);
                         new PTarget(IndexOf(rs), IndexValue.XRadarSiteIndex);
                     }
                 }
@@ -967,16 +967,16 @@ namespace MapModel {
         private void CyberSMSiteFree(double delta) {
             foreach (SMSite sm in SMSites) {
                 SideValue side = sm.Side;
-                if (sm.HasFlag(SMSiteFlag.XCyberAttached | SMSiteFlag.XCyberSpoof)
-                        || (sm.HasFlag(SMSiteFlag.XCyberEN)
-                            && sm.HasFlag(SMSiteFlag.XCyberReen)))
+                if (sm.HasFlag(SMSite.XSMIsCYREC | SMSite.XSMIsCYSPO)
+                        || (sm.HasFlag(SMSite.XSMIsCYDIS)
+                            && sm.HasFlag(SMSite.XSMIsCYDEF)))
                 {
                     if (_pdata.CyberDur[(int)side] != 0.0
                             && Misc.Randomm() < delta / _pdata.CyberDur[(int)side])
                     {
-                        sm.DelFlag(SMSiteFlag.XCyberSpoof | SMSiteFlag.XCyberAttached
-                                | SMSiteFlag.XCyberNoted | SMSiteFlag.XCyberEN);
-                        sm.AddFlag(SMSiteFlag.XCyberNoted);
+                        sm.DelFlag(SMSite.XSMIsCYSPO | SMSite.XSMIsCYREC
+                                | SMSite.XSMIsCYPRB | SMSite.XSMIsCYDIS);
+                        sm.AddFlag(SMSite.XSMIsCYPRB);
                         new PTarget(IndexOf(sm), IndexValue.XSMSiteIndex);
                     }
                 }
@@ -986,16 +986,16 @@ namespace MapModel {
         private void CyberAAASiteFree(double delta) {
             foreach (AAASite aaa in AAASites) {
                 SideValue side = aaa.Side;
-                if (aaa.HasFlag(AAASiteFlag.XCyberAttached | AAASiteFlag.XCyberSpoof)
-                        || (aaa.HasFlag(AAASiteFlag.XCyberEN)
-                            && aaa.HasFlag(AAASiteFlag.XCyberReen)))
+                if (aaa.HasFlag(AAASite.XAAAIsCYREC | AAASite.XAAAIsCYSPO)
+                        || (aaa.HasFlag(AAASite.XAAAIsCYDIS)
+                            && aaa.HasFlag(AAASite.XAAAIsCYDEF)))
                 {
                     if (_pdata.CyberDur[(int)side] != 0.0
                             && Misc.Randomm() < delta / _pdata.CyberDur[(int)side])
                     {
-                        aaa.DelFlag(AAASiteFlag.XCyberSpoof | AAASiteFlag.XCyberAttached
-                                | AAASiteFlag.XCyberNoted | AAASiteFlag.XCyberEN);
-                        aaa.AddFlag(AAASiteFlag.XCyberNoted);
+                        aaa.DelFlag(AAASite.XAAAIsCYSPO | AAASite.XAAAIsCYREC
+                                | AAASite.XAAAIsCYPRB | AAASite.XAAAIsCYDIS);
+                        aaa.AddFlag(AAASite.XAAAIsCYPRB);
                         new PTarget(IndexOf(aaa), IndexValue.XAAASiteIndex);
                     }
                 }
@@ -1005,16 +1005,16 @@ namespace MapModel {
         private void CyberTargetFree(double delta) {
             foreach (Target target in Targets) {
                 SideValue side = target.Side;
-                if (target.HasFlag(TargetFlag.XCyberAttached | TargetFlag.XCyberSpoof)
-                        || (target.HasFlag(TargetFlag.XCyberEN)
-                            && target.HasFlag(TargetFlag.XCyberReen)))
+                if (target.HasFlag(Target.XTargetIsCYREC | Target.XTargetIsCYSPO)
+                        || (target.HasFlag(Target.XTargetIsCYDIS)
+                            && target.HasFlag(Target.XTargetIsCYDEF)))
                 {
                     if (_pdata.CyberDur[(int)side] != 0.0
                             && Misc.Randomm() < delta / _pdata.CyberDur[(int)side])
                     {
-                        target.DelFlag(TargetFlag.XCyberSpoof | TargetFlag.XCyberAttached
-                                | TargetFlag.XCyberNoted | TargetFlag.XCyberEN);
-                        target.AddFlag(TargetFlag.XCyberNoted);
+                        target.DelFlag(Target.XTargetIsCYSPO | Target.XTargetIsCYREC
+                                | Target.XTargetIsCYPRB | Target.XTargetIsCYDIS);
+                        target.AddFlag(Target.XTargetIsCYPRB);
                         new PTarget(IndexOf(target), IndexValue.XGroundIndex);
                     }
                 }
@@ -1024,16 +1024,16 @@ namespace MapModel {
         private void CyberAirBaseFree(double delta) {
             foreach (AirBase ab in AirBases) {
                 SideValue side = ab.Side;
-                if (ab.HasFlag(AirBaseFlag.XCyberAttached | AirBaseFlag.XCyberSpoof)
-                        || (ab.HasFlag(AirBaseFlag.XCyberEN)
-                            && ab.HasFlag(AirBaseFlag.XCyberReen)))
+                if (ab.HasFlag(AirBase.XBaseIsCYREC | AirBase.XBaseIsCYSPO)
+                        || (ab.HasFlag(AirBase.XBaseIsCYDIS)
+                            && ab.HasFlag(AirBase.XBaseIsCYDEF)))
                 {
                     if (_pdata.CyberDur[(int)side] != 0.0
                             && Misc.Randomm() < delta / _pdata.CyberDur[(int)side])
                     {
-                        ab.DelFlag(AirBaseFlag.XCyberSpoof | AirBaseFlag.XCyberAttached
-                                | AirBaseFlag.XCyberNoted | AirBaseFlag.XCyberEN);
-                        ab.AddFlag(AirBaseFlag.XCyberNoted);
+                        ab.DelFlag(AirBase.XBaseIsCYSPO | AirBase.XBaseIsCYREC
+                                | AirBase.XBaseIsCYPRB | AirBase.XBaseIsCYDIS);
+                        ab.AddFlag(AirBase.XBaseIsCYPRB);
                         CyberBaseToggle(ab);
                         new PTarget(IndexOf(ab), IndexValue.XAirBaseIndex);
                     }
@@ -1055,14 +1055,14 @@ namespace MapModel {
                 SideValue side = aaa.Side;
                 // Re-entered sites are immune to new attachment. The chance per tick is
                 // delta/CyberDis. XNoSide is excluded because CyberDis is indexed by side.
-                if (aaa.HasFlag(AAASiteFlag.XCyberNoted)
-                        && !aaa.HasFlag(AAASiteFlag.XCyberReen)
+                if (aaa.HasFlag(AAASite.XAAAIsCYPRB)
+                        && !aaa.HasFlag(AAASite.XAAAIsCYDEF)
                         && side != SideValue.XNoSide 
                         && _pdata.CyberDis[(int)side] != 0.0
                         && Misc.Randomm() < delta/_pdata.CyberDis[(int)side])
                 {
-                    aaa.DelFlag(AAASiteFlag.XCyberNoted);
-                    aaa.AddFlag(AAASiteFlag.XCyberAttached);
+                    aaa.DelFlag(AAASite.XAAAIsCYPRB);
+                    aaa.AddFlag(AAASite.XAAAIsCYREC);
                     // XAirBaseIndex is used here, where the other attack and recovery methods use
                     // an index specific to their site type.
                     new PTarget(IndexOf(aaa), IndexValue.XAirBaseIndex);
@@ -1073,14 +1073,14 @@ namespace MapModel {
         private void CyberCommandNodeAttack(double delta) {
             foreach (CommandNode cn in CommandNodes) {
                 SideValue side = cn.Side;
-                if (cn.HasFlag(PCommandNodeFlag.XCyberNoted)
-                        && !cn.HasFlag(PCommandNodeFlag.XCyberReen)
+                if (cn.HasFlag(CommandNode.XNodeIsCYPRB)
+                        && !cn.HasFlag(CommandNode.XNodeIsCYDEF)
                         && side != SideValue.XNoSide
                         && _pdata.CyberDis[(int)side] != 0.0
                         && Misc.Randomm() < delta / _pdata.CyberDis[(int)side])
                 {
-                    cn.DelFlag(PCommandNodeFlag.XCyberNoted);
-                    cn.AddFlag(PCommandNodeFlag.XCyberAttached);
+                    cn.DelFlag(CommandNode.XNodeIsCYPRB);
+                    cn.AddFlag(CommandNode.XNodeIsCYREC);
                     new PTarget(IndexOf(cn), IndexValue.XCommandNodeIndex);
                 }
             }
@@ -1089,14 +1089,14 @@ namespace MapModel {
         private void CyberRadarSiteAttack(double delta) {
             foreach (RadarSite rs in RadarSites) {
                 SideValue side = rs.Side;
-                if (rs.HasFlag(RadarSiteFlag.XCyberNoted)
-                        && !rs.HasFlag(RadarSiteFlag.XCyberReen)
+                if (rs.HasFlag(RadarSite.XRadarIsCYPRB)
+                        && !rs.HasFlag(RadarSite.XRadarIsCYDEF)
                         && side != SideValue.XNoSide
                         && _pdata.CyberDis[(int)side] != 0.0
                         && Misc.Randomm() < delta / _pdata.CyberDis[(int)side])
                 {
-                    rs.DelFlag(RadarSiteFlag.XCyberNoted);
-                    rs.AddFlag(RadarSiteFlag.XCyberAttached);
+                    rs.DelFlag(RadarSite.XRadarIsCYPRB);
+                    rs.AddFlag(RadarSite.XRadarIsCYREC);
                     new PTarget(IndexOf(rs), IndexValue.XRadarSiteIndex);
                 }
             }
@@ -1105,14 +1105,14 @@ namespace MapModel {
         private void CyberSMSiteAttack(double delta) {
             foreach (SMSite sm in SMSites) {
                 SideValue side = sm.Side;
-                if (sm.HasFlag(SMSiteFlag.XCyberNoted)
-                        && !sm.HasFlag(SMSiteFlag.XCyberReen)
+                if (sm.HasFlag(SMSite.XSMIsCYPRB)
+                        && !sm.HasFlag(SMSite.XSMIsCYDEF)
                         && side != SideValue.XNoSide
                         && _pdata.CyberDis[(int)side] != 0.0
                         && Misc.Randomm() < delta / _pdata.CyberDis[(int)side])
                 {
-                    sm.DelFlag(SMSiteFlag.XCyberNoted);
-                    sm.AddFlag(SMSiteFlag.XCyberAttached);
+                    sm.DelFlag(SMSite.XSMIsCYPRB);
+                    sm.AddFlag(SMSite.XSMIsCYREC);
                     new PTarget(IndexOf(sm), IndexValue.XSMSiteIndex);
                 }
             }
@@ -1121,14 +1121,14 @@ namespace MapModel {
         private void CyberTargetAttack(double delta) {
             foreach (Target target in Targets) {
                 SideValue side = target.Side;
-                if (target.HasFlag(TargetFlag.XCyberNoted)
-                        && !target.HasFlag(TargetFlag.XCyberReen)
+                if (target.HasFlag(Target.XTargetIsCYPRB)
+                        && !target.HasFlag(Target.XTargetIsCYDEF)
                         && side != SideValue.XNoSide 
                         && _pdata.CyberDis[(int)side] != 0.0
                         && Misc.Randomm() < delta / _pdata.CyberDis[(int)side])
                 {
-                    target.DelFlag(TargetFlag.XCyberNoted);
-                    target.AddFlag(TargetFlag.XCyberAttached);
+                    target.DelFlag(Target.XTargetIsCYPRB);
+                    target.AddFlag(Target.XTargetIsCYREC);
                     new PTarget(IndexOf(target), IndexValue.XGroundIndex);
                 }
             }
@@ -1137,14 +1137,14 @@ namespace MapModel {
         private void CyberAirBaseAttack(double delta) {
             foreach (AirBase ab in AirBases) {
                 SideValue side = ab.Side;
-                if (ab.HasFlag(AirBaseFlag.XCyberNoted)
-                        && !ab.HasFlag(AirBaseFlag.XCyberReen)
+                if (ab.HasFlag(AirBase.XBaseIsCYPRB)
+                        && !ab.HasFlag(AirBase.XBaseIsCYDEF)
                         && side != SideValue.XNoSide
                         && _pdata.CyberDis[(int)side] != 0.0
                         && Misc.Randomm() < delta / _pdata.CyberDis[(int)side])
                 {
-                    ab.DelFlag(AirBaseFlag.XCyberNoted);
-                    ab.AddFlag(AirBaseFlag.XCyberAttached);
+                    ab.DelFlag(AirBase.XBaseIsCYPRB);
+                    ab.AddFlag(AirBase.XBaseIsCYREC);
                     CyberBaseToggle(ab);
                     new PTarget(IndexOf(ab), IndexValue.XAirBaseIndex);
                 }
@@ -1181,7 +1181,7 @@ namespace MapModel {
         private void PhantomNodeUpdate(double delta) {
             double factor = delta/4.0;
             foreach (CommandNode cn in CommandNodes) {
-                if (!cn.HasFlag(PCommandNodeFlag.XPhantom)) {
+                if (!cn.HasFlag(CommandNode.XNodePhantom)) {
                     cn.False.Clear();
                     continue;
                 }
@@ -1194,7 +1194,7 @@ namespace MapModel {
         private void PhantomRadarUpdate(double delta) {
             double factor = delta/4.0;
             foreach (RadarSite rs in RadarSites) {
-                if (!rs.HasFlag(RadarSiteFlag.XPhantom)) {
+                if (!rs.HasFlag(RadarSite.XRadarPhantom)) {
                     rs.False.Clear();
                     continue;
                 }
@@ -1207,7 +1207,7 @@ namespace MapModel {
         private void PhantomSMUpdate(double delta) {
             double factor = delta/4.0;
             foreach (SMSite sm in SMSites) {
-                if (!sm.HasFlag(SMSiteFlag.XPhantom)) {
+                if (!sm.HasFlag(SMSite.XSMPhantom)) {
                     sm.False.Clear();
                     continue;
                 }
@@ -1220,7 +1220,7 @@ namespace MapModel {
         private void PhantomBaseUpdate(double delta) {
             double factor = delta/4.0;
             foreach (AirBase ab in AirBases) {
-                if (!ab.HasFlag(AirBaseFlag.XPhantom)) {
+                if (!ab.HasFlag(AirBase.XBasePhantom)) {
                     ab.False.Clear();
                     continue;
                 }
@@ -1233,7 +1233,7 @@ namespace MapModel {
         private void PhantomTargetUpdate(double delta) {
             double factor = delta/4.0;
             foreach (Target target in Targets) {
-                if (!target.HasFlag(TargetFlag.XPhantom)) {
+                if (!target.HasFlag(Target.XTargetPhantom)) {
                     target.False.Clear();
                     continue;
                 }
@@ -1281,7 +1281,7 @@ namespace MapModel {
             }
             // A unit is seen as cyber-affected through its higher command node. A unit with no
             // command node never is.
-            return cn.HasFlag(PCommandNodeFlag.XCyberSpoof | PCommandNodeFlag.XCyberAttached | PCommandNodeFlag.XCyberEN);
+            return cn.HasFlag(CommandNode.XNodeIsCYSPO | CommandNode.XNodeIsCYREC | CommandNode.XNodeIsCYDIS);
         }
 
         private void SMSiteUpdate(double delta)
