@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace MapModel
 {
-    static class MissionClass
+    public static class MissionClass
     {
         const string MsgNoMission = "None";
         const string MsgAirSupMission = "Air Sup";
