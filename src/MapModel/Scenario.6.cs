@@ -151,6 +151,7 @@ namespace MapModel
 			SMSpottedUpdate(counter);
 
 			AAASpottedUpdate(counter);
+			TargetSpottedUpdate(counter);
 			ShotSpottedUpdate(counter);
 		}
 
