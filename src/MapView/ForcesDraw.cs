@@ -105,6 +105,18 @@ namespace MapView
     const int XWMDOffset = 47;
     // maximum offset set to number of columns times number of rows
 
+    const int cxUavCircle = XIconSize/2; // radius of the WMD disc under a unit or site
+    const int cyPlaneWide = XIconSize; // width of a drawn unit symbol, inside the 18 px highlight ring
+    const int cyIconBitmap = XIconSize/2; // half an icon: mission square, status line step, double tap reach
+    const int XDeltaName = 2; // text shadow offset
+
+    const int Perpendicular = 90; // degrees
+    const int Supplementary = 180;
+    const int Straight = 360; // a full turn
+
+    // brush index of _plane_brush; the first two are side A and side B
+    enum PlaneIndex { XUnknownPlane, XFriendlyPlane, XTargetPlane, XHighlightPlane, XKnownPlane };
+
     public const int XNumRadarArc = 3;
 
     Scenario _scenario;
@@ -524,13 +536,13 @@ namespace MapView
       foreach( Counter counter in _scenario.Counters )
       {
         SideValue side = counter.Unit.Side;
-        if( counter.HasFlag( Counter.XOrganizationFlag ) ) continue;
+        if( counter.HasFlag( Counter.XOffMap ) ) continue;
         if( Counter.IsSurface( counter ) != is_surface ) continue;
 
         if( _scenario.KnownFlight( counter ) )
         {
           // Crewed units of a side under fog of war are drawn at their false positions.
-          if( counter.HasXFlagTS( Counter.XCrewedFlag ) && _scenario.IsFOW( side ) )
+          if( counter.HasXFlagTS( Counter.XXPhantom ) && _scenario.IsFOW( side ) )
           {
             DrawOutline( canvas, counter, counter.False );
           }
@@ -541,7 +553,7 @@ namespace MapView
         }
         else if( _scenario.VisibleFlight( counter ) )
         {
-          if( counter.HasXFlagTS( Counter.XCrewedFlag ) && _scenario.IsFOW( side ) )
+          if( counter.HasXFlagTS( Counter.XXPhantom ) && _scenario.IsFOW( side ) )
           {
             DrawCounter( canvas, counter, counter.False );
           }
@@ -637,8 +649,8 @@ namespace MapView
         index = 1;
       }
 
-      if( counter.HasXFlag( UnitItem.XDisabledFlag ) && !_scenario.IsFOW( side )
-        || counter.HasFlagTS( Counter.XHumanTargetedFlag ) && counter.HasXFlag( UnitItem.XDisruptedFlag ) && !_scenario.IsFOW( other ) )
+      if( counter.HasXFlag( Counter.XXOutOfCom ) && !_scenario.IsFOW( side )
+        || counter.HasFlagTS( Counter.XIsCYDIS2 ) && counter.HasXFlag( Counter.XXC3Failure ) && !_scenario.IsFOW( other ) )
       {
         index = (int)PlaneIndex.XKnownPlane;
       }
@@ -822,20 +834,20 @@ namespace MapView
           return( _org != null && _org.IsAbove( counter.Org() ) && !is_fow );
 
         case HighlightValue.XBingoHigh:
-          return( counter.HasFlag( Counter.XBingoFlag ) );
+          return( counter.HasFlag( Counter.XBingo ) );
 
         case HighlightValue.XWinchesterHigh:
-          return( counter.HasFlag( Counter.XWinchesterFlag ) );
+          return( counter.HasFlag( Counter.XWinchester ) );
 
         case HighlightValue.XOwnerHigh:
           // Combined flags are passed to HasFlag as a sum.
           return( !_scenario.IsAI( this_side ) && !is_fow 
-            && !counter.HasFlag( Counter.XEscortedFlag+Counter.XReturnedFlag ) );
+            && !counter.HasFlag( Counter.XOtherControl+Counter.XAIMission ) );
 
         case HighlightValue.XPackageHigh:
           // Arrival highlights blink on the same 20-frame cycle as the hit text.
-          return( !is_fow && ( counter.HasXFlag( UnitItem.XPackageFlag ) 
-                || counter.HasXFlag( UnitItem.XArrivalFlag ) && ( _iteration%20 <= 10 ) ) );
+          return( !is_fow && ( counter.HasXFlag( Counter.XXPackageLead+Counter.XXPackageMember ) 
+                || counter.HasXFlag( Counter.XXHasTasking ) && ( _iteration%20 <= 10 ) ) );
 
         // With no highlight mode, the units under the selected unit's command are highlighted
         // instead.
@@ -902,8 +914,8 @@ namespace MapView
     {
       SideValue side = counter.Unit.Side;
 
-      if( counter.HasFlag( Counter.XOrganizationFlag ) ) return false;
-      if( counter.HasXFlagTS( Counter.XCrewedFlag ) && _scenario.IsFOW( side ) ) return false;
+      if( counter.HasFlag( Counter.XOffMap ) ) return false;
+      if( counter.HasXFlagTS( Counter.XXPhantom ) && _scenario.IsFOW( side ) ) return false;
       if( !_scenario.KnownFlight( counter ) ) return false;
       return Counter.IsSurface( counter ) == is_surface;
     }
@@ -942,9 +954,9 @@ namespace MapView
       {
         SideValue side = counter.Unit.Side;
 
-        if( !_scenario.IsFOW( side ) || counter.HasXFlag( Counter.XOrgSeenFlag ) )
+        if( !_scenario.IsFOW( side ) || counter.HasXFlag( Counter.XXIsCYREC ) )
         {
-          if( !counter.HasFlag( Counter.XEscortedFlag ) )
+          if( !counter.HasFlag( Counter.XOtherControl ) )
           {
             DrawOrders( canvas, counter, idx );
           }
@@ -1098,7 +1110,7 @@ namespace MapView
 
     void DrawRange( Canvas canvas, Counter counter )
     {
-      if( _is_range && counter != null && !counter.HasFlag( Counter.XPreStrikeFlag ) )
+      if( _is_range && counter != null && !counter.HasFlag( Counter.XCrashed ) )
       {
         List<float> list = new List<float>();
 
@@ -1106,7 +1118,7 @@ namespace MapView
         Aircraft plane = unit.Base;
         SideValue side = unit.Side;
 
-        if( _scenario.IsFOW( side ) && !counter.HasXFlag( Counter.XOrgSeenFlag ) )
+        if( _scenario.IsFOW( side ) && !counter.HasXFlag( Counter.XXIsCYREC ) )
         {
           return;
         }
@@ -1117,7 +1129,7 @@ namespace MapView
         float jradius = xradius;
 
         // A satellite-flagged land unit uses its capacity as the ring radius.
-        if( plane.IsLand() && plane.HasFlag( Aircraft.XSatelliteFlag ) )
+        if( plane.IsLand() && plane.HasFlag( Aircraft.XHQ ) )
         {
           jradius = MilesToPixels( plane.Capacity );
         }
@@ -1130,7 +1142,7 @@ namespace MapView
     void DrawAirborneRange( Canvas canvas, Counter counter, float x_center, float y_center, List<float> list )
     {
       // Rings are drawn only for units that are airborne and not on the surface.
-      if( !counter.HasFlag( Counter.XBaseFlag + Counter.XSurfaceFlag ) )
+      if( !counter.HasFlag( Counter.XInHangar + Counter.XOnGround ) )
       {
         Aircraft plane = counter.Unit.Base;
         DrawSecondary( canvas, counter, x_center, y_center, list );
@@ -1139,7 +1151,7 @@ namespace MapView
         DrawCOMJAM( canvas, counter, x_center, y_center );
 
         // Terrain-hugging units draw no radar wedge unless their type is 3D-flagged.
-        if( !counter.FlyingNOE() || plane.HasFlag( Aircraft.XThreeDFlag ) )
+        if( !counter.FlyingNOE() || plane.HasFlag( Aircraft.XHasTFR ) )
         { // not NOE or 3D
 
           float jradar = MilesToPixels( counter.Radar() );
@@ -1195,7 +1207,7 @@ namespace MapView
     void DrawSecondary( Canvas canvas, Counter counter, float x_center, float y_center, List<float> list )
     {
       Aircraft plane = counter.Unit.Base;
-      if( plane.HasFlag( Aircraft.XSurfaceFlag ) || plane.IsTail() )
+      if( plane.HasFlag( Aircraft.XIsASW ) || plane.IsTail() )
       {
         DrawWedge( canvas, counter, x_center, y_center, list );
       }
@@ -1225,7 +1237,7 @@ namespace MapView
         direction = 180;
       }
 
-      Paint paint = plane.HasFlag( Aircraft.XSurfaceFlag ) ? _asw_pen : _air_radar_pen;
+      Paint paint = plane.HasFlag( Aircraft.XIsASW ) ? _asw_pen : _air_radar_pen;
 
       DrawPie( canvas, x_center, y_center, sec_val, counter.Facing + direction, counter.SecAngle(), paint );   
     }
@@ -1275,7 +1287,7 @@ namespace MapView
       UnitItem unit = counter.Unit;
       Aircraft plane = unit.Base;
 
-      if( !plane.HasFlag( Aircraft.XELINTFlag ) )
+      if( !plane.HasFlag( Aircraft.XELINT ) )
       {
         return;
       }
@@ -1289,12 +1301,12 @@ namespace MapView
 
       foreach( Counter opposite in _scenario.Counters )
       {
-        if( opposite.Unit.Side != side || opposite.HasFlag( Counter.XOrganizationFlag + Counter.XCrashedFlag ) )
+        if( opposite.Unit.Side != side || opposite.HasFlag( Counter.XOffMap + Counter.XCrashed ) )
         {
           continue;
         }
 
-        if( opposite.HasXFlag( Counter.XCrewedFlag ) && _scenario.IsFOW( side ) )
+        if( opposite.HasXFlag( Counter.XXPhantom ) && _scenario.IsFOW( side ) )
         {
           continue;
         }
@@ -1332,7 +1344,7 @@ namespace MapView
 			UnitItem unit = counter.Unit;
 			Aircraft plane = unit.Base;
 
-			if( !plane.HasFlag( Aircraft.XCOMJAMFlag ) )
+			if( !plane.HasFlag( Aircraft.XCOMJAM ) )
 			{
 				return;
 			}
@@ -1523,7 +1535,7 @@ namespace MapView
       float ymap = MilesToPixels( coor.Y );
       Ordnance weapon = shot.Weapon;
 
-      if( weapon != null && weapon.HasFlag( Ordnance.XSonobuoyFlag ) )
+      if( weapon != null && weapon.HasFlag( Ordnance.XSonobuoy ) )
       {
         float radius = MilesToPixels( weapon.MaxRange );
         canvas.DrawCircle( xmap, ymap, radius, _ground_pen );
@@ -1536,8 +1548,8 @@ namespace MapView
 
 			// No trail is kept for stationary weapons, for helo-flagged ordnance, or for
 			// surface-to-surface weapons that are not theatre-flagged.
-			if( weapon == null || weapon.Speed == 0 || weapon.HasXFlag( Ordnance.XHeloFlag ) ||
-					weapon.Type == OrdnanceValue.XSurfToSurf && !weapon.HasXFlag( Ordnance.XTheatreFlag ) ) return;
+			if( weapon == null || weapon.Speed == 0 || weapon.HasXFlag( Ordnance.XXLaunchedBomb ) ||
+					weapon.Type == OrdnanceValue.XSurfToSurf && !weapon.HasXFlag( Ordnance.XXLowFlying ) ) return;
 			// Trail lifetime in seconds is the time the weapon needs to cover the IScale(16)
 			// distance at its speed, taken per hour. 16 miles at 480 gives 3600*16/480 = 120 s.
 			double diff = _scenario.IScale( 16 );
@@ -1704,12 +1716,12 @@ namespace MapView
         SideValue side = unit.Side;
         Aircraft plane = unit.Base;
 
-        if( counter.HasFlag( Counter.XOrganizationFlag ) )
+        if( counter.HasFlag( Counter.XOffMap ) )
         {
           continue;
         }
 
-        if( _scenario.IsFOW( side ) && !counter.HasFlagTS( Counter.XKnownFlag ) )
+        if( _scenario.IsFOW( side ) && !counter.HasFlagTS( Counter.XIsSpotted ) )
         {
           continue;
         }
@@ -1973,7 +1985,7 @@ namespace MapView
           continue;
         }
 
-        if( air_base.HasFlagTS( AirBase.XHiddenFlag ) && _scenario.IsFOW( side ) )
+        if( air_base.HasFlagTS( AirBase.XBasePhantom ) && _scenario.IsFOW( side ) )
         {
           DrawBase( canvas, air_base, air_base.False );
         }
@@ -2005,7 +2017,7 @@ namespace MapView
       float ycoor = MilesToPixels( coor.Y );
       _icon_dest.Set( xcoor - XIconSize/2, ycoor - XIconSize/2, xcoor + XIconSize/2, ycoor + XIconSize/2 );
 
-      int index = air_base.HasFlag( AirBase.XCarrierFlag ) ? XCarrierOffset : 0;
+      int index = air_base.HasFlag( AirBase.XBaseCarrier ) ? XCarrierOffset : 0;
       DrawIcon( canvas, index );
 
       if( air_base.MaxStatus() == 0 )
@@ -2018,47 +2030,47 @@ namespace MapView
 
       // Only one cyber icon is drawn. The branches are checked in priority order, and some are
       // shown only when that side's fog-of-war setting allows it.
-      if( air_base.HasFlag( AirBase.XDisruptFlag ) && air_base.HasFlag( AirBase.XDegradeFlag ) )
+      if( air_base.HasFlag( AirBase.XBaseIsCYDIS ) && air_base.HasFlag( AirBase.XBaseIsCYDEF ) )
       {
         DrawIcon( canvas, XCyberBlkOffset );
       }
-      else if( air_base.HasFlag( AirBase.XDisruptFlag ) )
+      else if( air_base.HasFlag( AirBase.XBaseIsCYDIS ) )
       {
         DrawIcon( canvas, XCyberDisOffset );
       }
-      else if( air_base.HasFlag( AirBase.XSpoofedFlag ) && !is_opp )
+      else if( air_base.HasFlag( AirBase.XBaseIsCYSPO ) && !is_opp )
       {
         DrawIcon( canvas, XCyberSpoOffset );
       }
-      else if( air_base.HasFlag( AirBase.XDegradeFlag ) && !is_fow )
+      else if( air_base.HasFlag( AirBase.XBaseIsCYDEF ) && !is_fow )
       {
         DrawIcon( canvas, XCyberDefOffset );
       }
-      else if( air_base.HasFlag( AirBase.XBlockFlag ) && !is_opp )
+      else if( air_base.HasFlag( AirBase.XBaseIsCYPRB ) && !is_opp )
       {
         DrawIcon( canvas, XCyberPrbOffset );
       }
-      else if( air_base.HasFlag( AirBase.XRecoveryFlag ) && !is_opp )
+      else if( air_base.HasFlag( AirBase.XBaseIsCYREC ) && !is_opp )
       {
         DrawIcon( canvas, XCyberRecOffset );
       }
-      if( air_base.HasFlag( AirBase.XBingoFlag ) )
+      if( air_base.HasFlag( AirBase.XBaseRadiation ) )
       {
         DrawIcon( canvas, XNuclearOffset );
       }
-      if( air_base.HasFlag( AirBase.XNuclearFlag ) )
+      if( air_base.HasFlag( AirBase.XBaseChemical ) )
       {
         DrawIcon( canvas, XChemicalOffset );
       }
-      if( air_base.HasFlag( AirBase.XEMDamageFlag ) )
+      if( air_base.HasFlag( AirBase.XBaseEMDamage ) )
       {
         DrawIcon( canvas, XEMDamageOffset );
       }
-      else if( air_base.HasFlag( AirBase.XEMPulseFlag ) )
+      else if( air_base.HasFlag( AirBase.XBaseEMPulse ) )
       {
         DrawIcon( canvas, XEMPulseOffset );
       }
-      if( air_base.HasFlag( AirBase.XJTACFlag ) )
+      if( air_base.HasFlag( AirBase.XBaseUnderAttack ) )
       {
         DrawIcon( canvas, XFightingOffset );
       }
@@ -2094,7 +2106,7 @@ namespace MapView
           continue;
         }
 
-        if( site.HasFlagTS( Target.XHiddenFlag ) && _scenario.IsFOW( side ) )
+        if( site.HasFlagTS( Target.XTargetPhantom ) && _scenario.IsFOW( side ) )
         {
           DrawTarget( canvas, site, site.False );
         }
@@ -2134,11 +2146,11 @@ namespace MapView
       }
       else if( _scenario.KnownTarget( target ) )
       {
-        if( target.HasFlag( Target.XHardpointFlag ) )
+        if( target.HasFlag( Target.XTargetIsHard ) )
         {
           index = (int)( side == SideValue.XSideA ? XHardOffsetA : XHardOffsetB );
         }
-        else if( target.HasFlag( Target.XAreaFlag ) )
+        else if( target.HasFlag( Target.XTargetIsArea ) )
         {
           index = (int)( side == SideValue.XSideA ? XAreaOffsetA : XAreaOffsetB );
         }
@@ -2169,43 +2181,43 @@ namespace MapView
       bool is_fow = _scenario.IsFOW( target.Side );
       bool is_opp = _scenario.IsFOW( Misc.OtherSide( target.Side ) );
 
-      if( target.HasFlag( Target.XDisruptFlag ) && target.HasFlag( Target.XDegradeFlag ) )
+      if( target.HasFlag( Target.XTargetIsCYDIS ) && target.HasFlag( Target.XTargetIsCYDEF ) )
       {
         DrawIcon( canvas, XCyberBlkOffset );
       }
-      else if( target.HasFlag( Target.XDisruptFlag ) )
+      else if( target.HasFlag( Target.XTargetIsCYDIS ) )
       {
         DrawIcon( canvas, XCyberDisOffset );
       }
-      else if( target.HasFlag( Target.XSpoofedFlag ) && !is_opp )
+      else if( target.HasFlag( Target.XTargetIsCYSPO ) && !is_opp )
       {
         DrawIcon( canvas, XCyberSpoOffset );
       }
-      else if( target.HasFlag( Target.XDegradeFlag ) && !is_fow )
+      else if( target.HasFlag( Target.XTargetIsCYDEF ) && !is_fow )
       {
         DrawIcon( canvas, XCyberDefOffset );
       }
-      else if( target.HasFlag( Target.XBlockFlag ) && !is_opp )
+      else if( target.HasFlag( Target.XTargetIsCYPRB ) && !is_opp )
       {
         DrawIcon( canvas, XCyberPrbOffset );
       }
-      else if( target.HasFlag( Target.XRecoveryFlag ) && !is_opp )
+      else if( target.HasFlag( Target.XTargetIsCYREC ) && !is_opp )
       {
         DrawIcon( canvas, XCyberRecOffset );
       }
-      if( target.HasFlag( Target.XBingoFlag ) )
+      if( target.HasFlag( Target.XTargetRadiation ) )
       {
         DrawIcon( canvas, XNuclearOffset );
       }
-      if( target.HasFlag( Target.XNuclearFlag ) )
+      if( target.HasFlag( Target.XTargetChemical ) )
       {
         DrawIcon( canvas, XChemicalOffset );
       }
-      if( target.HasFlag( Target.XEMDamageFlag ) )
+      if( target.HasFlag( Target.XTargetEMDamage ) )
       {
         DrawIcon( canvas, XEMDamageOffset );
       }
-      else if( target.HasFlag( Target.XEMPulseFlag ) )
+      else if( target.HasFlag( Target.XTargetEMPulse ) )
       {
         DrawIcon( canvas, XEMPulseOffset );
       }
@@ -2280,7 +2292,7 @@ namespace MapView
           continue;
         }
 
-        if( site.HasFlagTS( SMSite.XHiddenFlag ) && _scenario.IsFOW( side ) )
+        if( site.HasFlagTS( SMSite.XSMPhantom ) && _scenario.IsFOW( side ) )
         {
           continue;
         }
@@ -2288,7 +2300,7 @@ namespace MapView
         float x_center = MilesToPixels( site.Coor.X );
         float y_center = MilesToPixels( site.Coor.Y );
 
-        double range = StealthRange( site.MaxRange(), site.HasXFlag( Ordnance.XVHFFlag ) );
+        double range = StealthRange( site.MaxRange(), site.HasXFlag( SMSite.XXSMVHF ) );
         double min_range = site.MinRange();
         if( min_range >= range )
         {
@@ -2364,7 +2376,7 @@ namespace MapView
         SideValue side = child.Side;
 
         if( !_scenario.VisibleAirBase( child )
-            || child.HasFlagTS( AirBase.XHiddenFlag ) && _scenario.IsFOW( side ) )
+            || child.HasFlagTS( AirBase.XBasePhantom ) && _scenario.IsFOW( side ) )
         {
           continue;
         }
@@ -2381,17 +2393,17 @@ namespace MapView
     {
       foreach( RadarSite child in _scenario.RadarSites )
       {
-        bool is_vhf = child.HasFlag( RadarSite.XVHFFlag );
+        bool is_vhf = child.HasFlag( RadarSite.XRadarVHF );
         double range = StealthRange( child.Range(), is_vhf );
         SideValue side = child.Side;
 
         if( !_scenario.VisibleRadarSite( child )
-            || child.HasFlagTS( RadarSite.XHiddenFlag ) && _scenario.IsFOW( side ) )
+            || child.HasFlagTS( RadarSite.XRadarPhantom ) && _scenario.IsFOW( side ) )
         {
           continue;
         }
-        if( ( arc == RadarArcValue.XELINTArc ) != child.HasFlag( RadarSite.XELINTFlag )
-          || ( arc == RadarArcValue.XOTHArc ) != child.HasFlag( RadarSite.XOTHFlag ) )
+        if( ( arc == RadarArcValue.XELINTArc ) != child.HasFlag( RadarSite.XRadarELINT )
+          || ( arc == RadarArcValue.XOTHArc ) != child.HasFlag( RadarSite.XRadarOTH ) )
         {
           continue;
         }
@@ -2473,13 +2485,13 @@ namespace MapView
         if( site.Side != side ) continue;
         if( !is_aaa && site.IsSAM() != is_sam ) continue;
         if( !_scenario.VisibleSM( site ) ) continue;
-        if( site.HasFlagTS( SMSite.XHiddenFlag ) && _scenario.IsFOW( side ) ) continue;
+        if( site.HasFlagTS( SMSite.XSMPhantom ) && _scenario.IsFOW( side ) ) continue;
         if( is_aaa && site.AAARange() == 0 ) continue;
-        if( is_aaa && site.HasFlag( SMSite.XAAAOFFFlag ) ) continue;
-        if( !is_aaa && site.HasFlag( SMSite.XNoTgtFlag + SMSite.XEffKillFlag ) ) continue;
+        if( is_aaa && site.HasFlag( SMSite.XSMSuppressed ) ) continue;
+        if( !is_aaa && site.HasFlag( SMSite.XSMRadarOut + SMSite.XSMAIDormant ) ) continue;
         double x_center = site.Coor.X;
         double y_center = site.Coor.Y;
-        double radius = is_aaa ? site.AAARange() : StealthRange( site.MaxRange(), site.HasXFlag( Ordnance.XVHFFlag ) );
+        double radius = is_aaa ? site.AAARange() : StealthRange( site.MaxRange(), site.HasXFlag( SMSite.XXSMVHF ) );
         Point center = new Point( x_center, y_center );
 
         Circle circle = new Circle( center, radius );
@@ -2517,13 +2529,13 @@ namespace MapView
       foreach( AirBase child in _scenario.AirBases )
       {
         if( child.Side != side || !_scenario.VisibleAirBase( child )
-            || child.HasFlagTS( AirBase.XHiddenFlag ) && _scenario.IsFOW( side ) )
+            || child.HasFlagTS( AirBase.XBasePhantom ) && _scenario.IsFOW( side ) )
         {
           continue;
         }
 
         if( is_aaa && child.AAARange() == 0 ) continue;
-        if( is_aaa && child.HasFlag( AirBase.XAAAOFFFlag ) ) continue;
+        if( is_aaa && child.HasFlag( AirBase.XBaseSuppressed ) ) continue;
         double x_center = child.Coor.X;
         double y_center = child.Coor.Y;
         double radius = is_aaa ? child.AAARange() : StealthRange( child.Range(), false );
@@ -2538,12 +2550,12 @@ namespace MapView
       foreach( AAASite child in _scenario.AAASites )
       {
         // Under fog of war, AAA is shown only when it is pristine or known, or when operating.
-        if( child.Side != side || _scenario.IsFOW( side ) && !child.HasFlag( AAASite.XPristineFlag+AAASite.XKnownFlag )
-            && !child.HasFlag( AAASite.XOpsFlag ) )
+        if( child.Side != side || _scenario.IsFOW( side ) && !child.HasFlag( AAASite.XAAAReconned+AAASite.XAAASpotted )
+            && !child.HasFlag( AAASite.XAAASpotted ) )
         {
           continue;
         }
-        if( child.HasFlag( AAASite.XOFFFlag ) ) continue;
+        if( child.HasFlag( AAASite.XAAASuppressed ) ) continue;
         double x_center = child.Coor.X;
         double y_center = child.Coor.Y;
         double radius = child.Range();
@@ -2561,13 +2573,13 @@ namespace MapView
         {
           continue;
         }
-        if( child.HasFlagTS( Target.XHiddenFlag ) && _scenario.IsFOW( side ) )
+        if( child.HasFlagTS( Target.XTargetPhantom ) && _scenario.IsFOW( side ) )
         {
           continue;
         }
 
         if( child.AAARange() == 0 ) continue;
-        if( child.HasFlag( Target.XDamagedFlag+Target.XEmptyFlag ) ) continue;
+        if( child.HasFlag( Target.XTargetSuppressed+Target.XTargetPickedUp ) ) continue;
         double x_center = child.Coor.X;
         double y_center = child.Coor.Y;
         double radius = child.AAARange();
@@ -2581,21 +2593,21 @@ namespace MapView
     {
       foreach( RadarSite child in _scenario.RadarSites )
       {
-        bool is_vhf = child.HasFlag( RadarSite.XVHFFlag );
+        bool is_vhf = child.HasFlag( RadarSite.XRadarVHF );
         double range = StealthRange( child.Range(), is_vhf );
         if( child.Side != side || !_scenario.VisibleRadarSite( child ) )
         {
           continue;
         }
-        if( child.HasFlagTS( RadarSite.XHiddenFlag ) && _scenario.IsFOW( side ) )
+        if( child.HasFlagTS( RadarSite.XRadarPhantom ) && _scenario.IsFOW( side ) )
         {
           continue;
         }
         if( is_aaa && child.AAARange() == 0 ) continue;
-        if( is_aaa && child.HasFlag( RadarSite.XAAAOFFFlag ) ) continue;
+        if( is_aaa && child.HasFlag( RadarSite.XRadarSuppressed ) ) continue;
         if( !is_aaa && range == 0 ) continue;
-        if( ( arc == RadarArcValue.XELINTArc ) != child.HasFlag( RadarSite.XELINTFlag )
-          || ( arc == RadarArcValue.XOTHArc ) != child.HasFlag( RadarSite.XOTHFlag ) )
+        if( ( arc == RadarArcValue.XELINTArc ) != child.HasFlag( RadarSite.XRadarELINT )
+          || ( arc == RadarArcValue.XOTHArc ) != child.HasFlag( RadarSite.XRadarOTH ) )
         {
           continue;
         }
@@ -2616,13 +2628,13 @@ namespace MapView
         {
           continue;
         }
-        if( child.HasFlagTS( CommandNode.XHiddenFlag ) && _scenario.IsFOW( side ) )
+        if( child.HasFlagTS( CommandNode.XNodePhantom ) && _scenario.IsFOW( side ) )
         {
           continue;
         }
 
         if( child.AAARange() == 0 ) continue;
-        if( child.HasFlag( CommandNode.XOFFFlag ) ) continue;
+        if( child.HasFlag( CommandNode.XNodeSuppressed ) ) continue;
         double x_center = child.Coor.X;
         double y_center = child.Coor.Y;
         double radius = child.AAARange();
@@ -2643,7 +2655,7 @@ namespace MapView
           continue;
         }
 
-        if( site.HasFlagTS( SMSite.XHiddenFlag ) && _scenario.IsFOW( side ) )
+        if( site.HasFlagTS( SMSite.XSMPhantom ) && _scenario.IsFOW( side ) )
         {
           DrawSMSite( canvas, site, site.False );
         }
@@ -2682,50 +2694,50 @@ namespace MapView
 
       int index = XActiveOffset;
 
-      if( sm_site.HasFlag( SMSite.XSubBaseFlag ) )
+      if( sm_site.HasFlag( SMSite.XSMOnSub ) )
       { 
         index = (int)XSubActiveOffset;
         if( !sm_site.IsSAM() ) 
         {
           index = (int)XSubSSMOffset;
         }
-        else if( sm_site.HasFlag( SMSite.XInactiveFlag ) ) 
+        else if( sm_site.HasFlag( SMSite.XSMInactive ) ) 
         {
           index = (int)XSubInactiveOffset;
         }
-        else if( sm_site.HasAuto( SMSite.XAutoDispFlag ) )
+        else if( sm_site.HasAuto( SMSite.XSMAutoFire ) )
         {
           index = (int)XSubAutoOffset;
         }
       }
-      else if( sm_site.HasFlag( SMSite.XShipBaseFlag ) )
+      else if( sm_site.HasFlag( SMSite.XSMOnShip ) )
       {
         index = XShipActiveOffset;
         if( !sm_site.IsSAM() ) 
         {
           index = XShipSSMOffset;
         }
-        else if( sm_site.HasFlag( SMSite.XInactiveFlag ) ) 
+        else if( sm_site.HasFlag( SMSite.XSMInactive ) ) 
         {
           index = XShipInactiveOffset;
         }
-        else if( sm_site.HasAuto( SMSite.XAutoDispFlag ) )
+        else if( sm_site.HasAuto( SMSite.XSMAutoFire ) )
         {
           index = XShipAutoOffset;
         }
       }
-      else if( sm_site.HasFlag( SMSite.XMobileFlag ) )
+      else if( sm_site.HasFlag( SMSite.XSMIsMobile ) )
       {
         index = XMobActiveOffset;
         if( !sm_site.IsSAM() ) 
         {
           index = XMobSSMOffset;
         }
-        else if( sm_site.HasFlag( SMSite.XInactiveFlag ) ) 
+        else if( sm_site.HasFlag( SMSite.XSMInactive ) ) 
         {
           index = XMobInactiveOffset;
         }
-        else if( sm_site.HasAuto( SMSite.XAutoDispFlag ) )
+        else if( sm_site.HasAuto( SMSite.XSMAutoFire ) )
         {
           index = XMobAutoOffset;
         }
@@ -2734,11 +2746,11 @@ namespace MapView
       {
         index = XSSMOffset;
       }
-      else if( sm_site.HasFlag( SMSite.XInactiveFlag ) )
+      else if( sm_site.HasFlag( SMSite.XSMInactive ) )
       {
         index = XInactiveOffset;
       }
-      else if( sm_site.HasAuto( SMSite.XAutoDispFlag ) )
+      else if( sm_site.HasAuto( SMSite.XSMAutoFire ) )
       {
         index = XAutoOffset;
       }
@@ -2755,9 +2767,9 @@ namespace MapView
 
       // Damaged or inactive sites show the disabled cyber icon, or the blocked one when switched,
       // ahead of every other cyber state.
-      if( sm_site.HasFlag( SMSite.XInactiveFlag + SMSite.XDamagedFlag ) || sm_site.HasFlagTS( SMSite.XIsDamagedFlag ) )
+      if( sm_site.HasFlag( SMSite.XSMInactive + SMSite.XSMIsCYDIS1 ) || sm_site.HasFlagTS( SMSite.XSMIsCYDIS2 ) )
       {
-        if( sm_site.HasFlag( SMSite.XSwitchedFlag ) )
+        if( sm_site.HasFlag( SMSite.XSMIsCYDEF ) )
         {
           DrawIcon( canvas, XCyberBlkOffset );
         }
@@ -2766,36 +2778,36 @@ namespace MapView
           DrawIcon( canvas, XCyberDisOffset );
         }
       }
-      else if( sm_site.HasFlag( SMSite.XSpoofedFlag ) && !is_opp )
+      else if( sm_site.HasFlag( SMSite.XSMIsCYSPO ) && !is_opp )
       {
         DrawIcon( canvas, XCyberSpoOffset );
       }
-      else if( sm_site.HasFlag( SMSite.XSwitchedFlag ) && !is_fow )
+      else if( sm_site.HasFlag( SMSite.XSMIsCYDEF ) && !is_fow )
       {
         DrawIcon( canvas, XCyberDefOffset );
       }
-      else if( sm_site.HasFlag( SMSite.XBlockedFlag ) && !is_opp )
+      else if( sm_site.HasFlag( SMSite.XSMIsCYPRB ) && !is_opp )
       {
         DrawIcon( canvas, XCyberPrbOffset );
       }
-      else if( sm_site.HasFlag( SMSite.XRecoverFlag ) && !is_opp )
+      else if( sm_site.HasFlag( SMSite.XSMIsCYREC ) && !is_opp )
       {
         DrawIcon( canvas, XCyberRecOffset );
       }
 
-      if( sm_site.HasFlag( SMSite.XBingoFlag ) )
+      if( sm_site.HasFlag( SMSite.XSMRadiation ) )
       {
         DrawIcon( canvas, XNuclearOffset );
       }
-      if( sm_site.HasXFlag( SMSite.XNuclearFlag ) )
+      if( sm_site.HasXFlag( SMSite.XXSMChemical ) )
       {
         DrawIcon( canvas, XChemicalOffset );
       }
-      if( sm_site.HasXFlag( SMSite.XEMDamageFlag ) )
+      if( sm_site.HasXFlag( SMSite.XXSMEMDamage ) )
       {
         DrawIcon( canvas, XEMDamageOffset );
       }
-      else if( sm_site.HasFlag( SMSite.XEMPulseFlag ) )
+      else if( sm_site.HasFlag( SMSite.XSMEMPulse ) )
       {
         DrawIcon( canvas, XEMPulseOffset );
       }
@@ -2812,7 +2824,7 @@ namespace MapView
           continue;
         }
 
-        if( site.HasFlagTS( RadarSite.XHiddenFlag ) && _scenario.IsFOW( side ) )
+        if( site.HasFlagTS( RadarSite.XRadarPhantom ) && _scenario.IsFOW( side ) )
         {
           DrawRadarSite( canvas, site, site.False );
         }
@@ -2846,11 +2858,11 @@ namespace MapView
 
       int index = XRadarOffset;
 
-      if( radar_site.HasFlag( RadarSite.XShipBaseFlag ) )
+      if( radar_site.HasFlag( RadarSite.XRadarOnShip ) )
       {
         index = XShipAutoOffset;
       }
-      else if( radar_site.HasFlag( RadarSite.XMobileFlag ) )
+      else if( radar_site.HasFlag( RadarSite.XRadarIsMobile ) )
       {
         index = XMobRadarOffset;
       }
@@ -2864,9 +2876,9 @@ namespace MapView
       bool is_fow = _scenario.IsFOW( radar_site.Side );
       bool is_opp = _scenario.IsFOW( Misc.OtherSide( radar_site.Side ) );
 
-      if( radar_site.HasFlag( RadarSite.XInactiveFlag + RadarSite.XDamagedFlag ) || radar_site.HasFlagTS( RadarSite.XIsDamagedFlag ) )
+      if( radar_site.HasFlag( RadarSite.XRadarOff + RadarSite.XRadarIsCYDIS1 ) || radar_site.HasFlagTS( RadarSite.XRadarIsCYDIS ) )
       {
-        if( radar_site.HasFlag( RadarSite.XSwitchedFlag ) )
+        if( radar_site.HasFlag( RadarSite.XRadarIsCYDEF ) )
         {
           DrawIcon( canvas, XCyberBlkOffset );
         }
@@ -2875,36 +2887,36 @@ namespace MapView
           DrawIcon( canvas, XCyberDisOffset );
         }
       }
-      else if( radar_site.HasFlag( RadarSite.XSpoofedFlag ) && !is_opp )
+      else if( radar_site.HasFlag( RadarSite.XRadarIsCYSPO ) && !is_opp )
       {
         DrawIcon( canvas, XCyberSpoOffset );
       }
-      else if( radar_site.HasFlag( RadarSite.XSwitchedFlag ) && !is_fow )
+      else if( radar_site.HasFlag( RadarSite.XRadarIsCYDEF ) && !is_fow )
       {
         DrawIcon( canvas, XCyberDefOffset );
       }
-      else if( radar_site.HasFlag( RadarSite.XBlockedFlag ) && !is_opp )
+      else if( radar_site.HasFlag( RadarSite.XRadarIsCYPRB ) && !is_opp )
       {
         DrawIcon( canvas, XCyberPrbOffset );
       }
-      else if( radar_site.HasFlag( RadarSite.XRecoverFlag ) && !is_opp )
+      else if( radar_site.HasFlag( RadarSite.XRadarIsCYREC ) && !is_opp )
       {
         DrawIcon( canvas, XCyberRecOffset );
       }
 
-      if( radar_site.HasFlag( RadarSite.XBingoFlag ) )
+      if( radar_site.HasFlag( RadarSite.XRadarRadiation ) )
       {
         DrawIcon( canvas, XNuclearOffset );
       }
-      if( radar_site.HasFlag( RadarSite.XNuclearFlag ) )
+      if( radar_site.HasFlag( RadarSite.XRadarChemical ) )
       {
         DrawIcon( canvas, XChemicalOffset );
       }
-      if( radar_site.HasFlag( RadarSite.XEMPDFlag ) )
+      if( radar_site.HasFlag( RadarSite.XRadarEMDamage ) )
       {
         DrawIcon( canvas, XEMDamageOffset );
       }
-      else if( radar_site.HasFlag( RadarSite.XEMPulseFlag ) )
+      else if( radar_site.HasFlag( RadarSite.XRadarEMPulse ) )
       {
         DrawIcon( canvas, XEMPulseOffset );
       }
@@ -2916,7 +2928,7 @@ namespace MapView
       {
         SideValue side = site.Side;
 
-        if( _scenario.IsFOW( side ) && !site.HasFlag( AAASite.XKnownFlag ) )
+        if( _scenario.IsFOW( side ) && !site.HasFlag( AAASite.XAAASpotted ) )
         {
           continue;
         }
@@ -2943,44 +2955,44 @@ namespace MapView
       bool is_fow = _scenario.IsFOW( aaa_site.Side );
       bool is_opp = _scenario.IsFOW( Misc.OtherSide( aaa_site.Side ) );
 
-      if( aaa_site.HasFlag( AAASite.XDamagedFlag ) && aaa_site.HasFlag( AAASite.XSwitchedFlag ) )
+      if( aaa_site.HasFlag( AAASite.XAAAIsCYDIS1 ) && aaa_site.HasFlag( AAASite.XAAAIsCYDEF ) )
       {
         DrawIcon( canvas, XCyberBlkOffset );
       }
-      else if( aaa_site.HasFlag( AAASite.XDamagedFlag ) )
+      else if( aaa_site.HasFlag( AAASite.XAAAIsCYDIS1 ) )
       {
         DrawIcon( canvas, XCyberDisOffset );
       }
-      else if( aaa_site.HasFlag( AAASite.XSpoofedFlag ) && !is_opp )
+      else if( aaa_site.HasFlag( AAASite.XAAAIsCYSPO ) && !is_opp )
       {
         DrawIcon( canvas, XCyberSpoOffset );
       }
-      else if( aaa_site.HasFlag( AAASite.XSwitchedFlag ) && !is_fow )
+      else if( aaa_site.HasFlag( AAASite.XAAAIsCYDEF ) && !is_fow )
       {
         DrawIcon( canvas, XCyberDefOffset );
       }
-      else if( aaa_site.HasFlag( AAASite.XBlockedFlag ) && !is_opp )
+      else if( aaa_site.HasFlag( AAASite.XAAAIsCYPRB ) && !is_opp )
       {
         DrawIcon( canvas, XCyberPrbOffset );
       }
-      else if( aaa_site.HasFlag( AAASite.XRecoverFlag ) && !is_opp )
+      else if( aaa_site.HasFlag( AAASite.XAAAIsCYREC ) && !is_opp )
       {
         DrawIcon( canvas, XCyberRecOffset );
       }
 
-      if( aaa_site.HasFlag( AAASite.XBingoFlag ) )
+      if( aaa_site.HasFlag( AAASite.XAAARadiation ) )
       {
         DrawIcon( canvas, XNuclearOffset );
       }
-      if( aaa_site.HasFlag( AAASite.XNuclearFlag ) )
+      if( aaa_site.HasFlag( AAASite.XAAAChemical ) )
       {
         DrawIcon( canvas, XChemicalOffset );
       }
-      if( aaa_site.HasFlag( AAASite.XEMDamageFlag ) )
+      if( aaa_site.HasFlag( AAASite.XAAAEMDamage ) )
       {
         DrawIcon( canvas, XEMDamageOffset );
       }
-      else if( aaa_site.HasFlag( AAASite.XEMPulseFlag ) )
+      else if( aaa_site.HasFlag( AAASite.XAAAEMPulse ) )
       {
         DrawIcon( canvas, XEMPulseOffset );
       }
@@ -2997,7 +3009,7 @@ namespace MapView
           continue;
         }
 
-        if( site.HasFlagTS( CommandNode.XHiddenFlag ) && _scenario.IsFOW( side ) )
+        if( site.HasFlagTS( CommandNode.XNodePhantom ) && _scenario.IsFOW( side ) )
         {
           DrawCommandNode( canvas, site, site.False );
         }
@@ -3041,10 +3053,10 @@ namespace MapView
       bool is_fow = _scenario.IsFOW( command_node.Side );
       bool is_opp = _scenario.IsFOW( Misc.OtherSide( command_node.Side ) );
 
-      if( command_node.HasFlag( CommandNode.XDisabledFlag + CommandNode.XDestroyedFlag ) 
-        || command_node.HasFlagTS( CommandNode.XIsDamagedFlag ) )
+      if( command_node.HasFlag( CommandNode.XNodeIsCYDIS1 + CommandNode.XNodeIsCYDIS2 ) 
+        || command_node.HasFlagTS( CommandNode.XNodeIsCYDIS4 ) )
       {
-        if( command_node.HasFlag( CommandNode.XSwitchedFlag ) )
+        if( command_node.HasFlag( CommandNode.XNodeIsCYDEF ) )
         {
           DrawIcon( canvas, XCyberBlkOffset );
         }
@@ -3053,36 +3065,36 @@ namespace MapView
           DrawIcon( canvas, XCyberDisOffset );
         }
       }
-      else if( command_node.HasFlag( CommandNode.XSpoofedFlag ) && !is_opp )
+      else if( command_node.HasFlag( CommandNode.XNodeIsCYSPO ) && !is_opp )
       {
         DrawIcon( canvas, XCyberSpoOffset );
       }
-      else if( command_node.HasFlag( CommandNode.XSwitchedFlag ) && !is_fow )
+      else if( command_node.HasFlag( CommandNode.XNodeIsCYDEF ) && !is_fow )
       {
         DrawIcon( canvas, XCyberDefOffset );
       }
-      else if( command_node.HasFlag( CommandNode.XBlockedFlag ) && !is_opp )
+      else if( command_node.HasFlag( CommandNode.XNodeIsCYPRB ) && !is_opp )
       {
         DrawIcon( canvas, XCyberPrbOffset );
       }
-      else if( command_node.HasFlag( CommandNode.XRecoverFlag ) && !is_opp )
+      else if( command_node.HasFlag( CommandNode.XNodeIsCYREC ) && !is_opp )
       {
         DrawIcon( canvas, XCyberRecOffset );
       }
 
-      if( command_node.HasFlag( CommandNode.XBingoFlag ) )
+      if( command_node.HasFlag( CommandNode.XNodeRadiation ) )
       {
         DrawIcon( canvas, XNuclearOffset );
       }
-      if( command_node.HasFlag( CommandNode.XNuclearFlag ) )
+      if( command_node.HasFlag( CommandNode.XNodeChemical ) )
       {
         DrawIcon( canvas, XChemicalOffset );
       }
-      if( command_node.HasFlag( CommandNode.XEMDamageFlag ) )
+      if( command_node.HasFlag( CommandNode.XNodeEMDamage ) )
       {
         DrawIcon( canvas, XEMDamageOffset );
       }
-      else if( command_node.HasFlag( CommandNode.XEMPulseFlag ) )
+      else if( command_node.HasFlag( CommandNode.XNodeEMPulse ) )
       {
         DrawIcon( canvas, XEMPulseOffset );
       }
@@ -3097,11 +3109,11 @@ namespace MapView
         {
           continue;
         }
-        if( site.HasFlagTS( RadarSite.XHiddenFlag ) && _scenario.IsFOW( side ) )
+        if( site.HasFlagTS( RadarSite.XRadarPhantom ) && _scenario.IsFOW( side ) )
         {
           continue;
         }
-        if( site.HasFlag( RadarSite.XAAAOFFFlag ) )
+        if( site.HasFlag( RadarSite.XRadarSuppressed ) )
         {
           continue;
         }
@@ -3124,11 +3136,11 @@ namespace MapView
         {
           continue;
         }
-        if( site.HasFlagTS( CommandNode.XHiddenFlag ) && _scenario.IsFOW( side ) )
+        if( site.HasFlagTS( CommandNode.XNodePhantom ) && _scenario.IsFOW( side ) )
         {
           continue;
         }
-        if( site.HasFlag( CommandNode.XAAAOFFFlag ) )
+        if( site.HasFlag( CommandNode.XNodeSuppressed ) )
         {
           continue;
         }
@@ -3150,11 +3162,11 @@ namespace MapView
         {
           continue;
         }
-        if( site.HasFlagTS( SMSite.XHiddenFlag ) && _scenario.IsFOW( side ) )
+        if( site.HasFlagTS( SMSite.XSMPhantom ) && _scenario.IsFOW( side ) )
         {
           continue;
         }
-        if( site.HasFlag( SMSite.XAAAOFFFlag ) )
+        if( site.HasFlag( SMSite.XSMSuppressed ) )
         {
           continue;
         }
@@ -3173,12 +3185,12 @@ namespace MapView
       {
         SideValue side = site.Side;
 
-        if( _scenario.IsFOW( side ) && !site.HasFlag( AAASite.XPristineFlag+AAASite.XKnownFlag )
-          && !site.HasFlag( AAASite.XOpsFlag ) )
+        if( _scenario.IsFOW( side ) && !site.HasFlag( AAASite.XAAAReconned+AAASite.XAAASpotted )
+          && !site.HasFlag( AAASite.XAAASpotted ) )
         {
           continue;
         }
-        if( site.HasFlag( AAASite.XOFFFlag ) )
+        if( site.HasFlag( AAASite.XAAASuppressed ) )
         {
           continue;
         }
@@ -3200,11 +3212,11 @@ namespace MapView
         {
           continue;
         }
-        if( site.HasFlagTS( Target.XHiddenFlag ) && _scenario.IsFOW( side ) )
+        if( site.HasFlagTS( Target.XTargetPhantom ) && _scenario.IsFOW( side ) )
         {
           continue;
         }
-        if( site.AAARange() == 0 || site.HasFlag( Target.XDamagedFlag+Target.XEmptyFlag ) )
+        if( site.AAARange() == 0 || site.HasFlag( Target.XTargetSuppressed+Target.XTargetPickedUp ) )
         {
           continue;
         }
@@ -3224,7 +3236,7 @@ namespace MapView
         SideValue side = child.Side;
 
         if( !_scenario.VisibleAirBase( child ) 
-          || child.HasFlagTS( AirBase.XHiddenFlag ) && _scenario.IsFOW( side ) )
+          || child.HasFlagTS( AirBase.XBasePhantom ) && _scenario.IsFOW( side ) )
         {
           continue;
         }
@@ -3341,11 +3353,11 @@ namespace MapView
         {
           continue;
         }
-        if( site.HasFlagTS( SMSite.XHiddenFlag ) && _scenario.IsFOW( side ) )
+        if( site.HasFlagTS( SMSite.XSMPhantom ) && _scenario.IsFOW( side ) )
         {
           continue;
         }
-        double range = StealthRange( site.MaxRange(), site.HasXFlag( Ordnance.XVHFFlag ) );
+        double range = StealthRange( site.MaxRange(), site.HasXFlag( SMSite.XXSMVHF ) );
         DrawJammingRange( canvas, site.Coor, range, _sm_pie[i] );
       }
     }
@@ -3358,14 +3370,14 @@ namespace MapView
       foreach( RadarSite site in _scenario.RadarSites )
       {
         i++;
-        bool is_vhf = site.HasFlag( RadarSite.XVHFFlag );
+        bool is_vhf = site.HasFlag( RadarSite.XRadarVHF );
         double range = StealthRange( site.Range(), is_vhf );
         SideValue side = site.Side;
         if( !_scenario.VisibleRadarSite( site ) )
         {
           continue;
         }
-        if( site.HasFlagTS( RadarSite.XHiddenFlag ) && _scenario.IsFOW( side ) )
+        if( site.HasFlagTS( RadarSite.XRadarPhantom ) && _scenario.IsFOW( side ) )
         {
           continue;
         }
@@ -3440,7 +3452,7 @@ namespace MapView
         double counter_x = counter.Coor.X;
         double counter_y = counter.Coor.Y;
         double secondary = counter.Secondary();
-        if( counter.HasFlag( Counter.XNoMapFlag + Counter.XBaseFlag + Counter.XPatrolFlag ) || !counter.CanJam() 
+        if( counter.HasFlag( Counter.XOffMap + Counter.XInHangar + Counter.XOnGround ) || !counter.CanJam() 
             || unit.Side == side || !_scenario.InSecondarySector( counter, site_coor ) )
         {
           continue;
@@ -3638,14 +3650,14 @@ namespace MapView
 
 		void DrawUnitNames( Canvas canvas )
 		{
-			if( IsNames && HasNameFlag( Counter.XCallsignFlag ) )
+			if( IsNames && HasNameFlag( XUnitNames ) )
 			{
 				foreach( Counter counter in _scenario.Counters )
 				{
-					if( counter.HasFlag( Counter.XOrganizationFlag ) ) continue;
+					if( counter.HasFlag( Counter.XOffMap ) ) continue;
 
 					SideValue side = counter.Unit.Side;
-					if( counter.HasXFlagTS( Counter.XCrewedFlag ) && _scenario.IsFOW( side ) ) continue;
+					if( counter.HasXFlagTS( Counter.XXPhantom ) && _scenario.IsFOW( side ) ) continue;
 					if( !_scenario.KnownFlight( counter ) ) continue;
 					Aircraft plane = counter.Unit.Base;
 					if( plane.IsLand() )
@@ -3660,7 +3672,7 @@ namespace MapView
 
 		void DrawBaseNames( Canvas canvas )
 		{
-			if( HasNameFlag( AirBase.XNameFlag ) )
+			if( HasNameFlag( XBaseNames ) )
 			{
 				int size = _scenario.AirBases.Count;
 				int idx = -1;
@@ -3674,7 +3686,7 @@ namespace MapView
 						continue;
 					}
 
-					if( air_base.HasFlagTS( AirBase.XHiddenFlag ) && _scenario.IsFOW( side ) )
+					if( air_base.HasFlagTS( AirBase.XBasePhantom ) && _scenario.IsFOW( side ) )
 					{
 						continue;
 					}
@@ -3710,7 +3722,7 @@ namespace MapView
 				++idx;
 				SideValue side = air_base.Side;
 				if( !_scenario.VisibleAirBase( air_base ) ) continue;
-				if( air_base.HasFlagTS( AirBase.XHiddenFlag ) && _scenario.IsFOW( side ) ) continue;
+				if( air_base.HasFlagTS( AirBase.XBasePhantom ) && _scenario.IsFOW( side ) ) continue;
 				_tih[idx] = _scenario.TotalAtHangar( air_base.Coor );
 			}
 		}
@@ -3776,7 +3788,7 @@ namespace MapView
 
 		void DrawTargetNames( Canvas canvas )
 		{
-			if( HasNameFlag( Target.XNameFlag ) )
+			if( HasNameFlag( XTargetNames ) )
 			{
 				foreach( Target site in _scenario.Targets )
 				{
@@ -3787,13 +3799,13 @@ namespace MapView
 						continue;
 					}
 
-					if( site.HasFlagTS( Target.XHiddenFlag ) && _scenario.IsFOW( side ) )
+					if( site.HasFlagTS( Target.XTargetPhantom ) && _scenario.IsFOW( side ) )
 					{
 						continue;
 					}
 
 					string name = site.Name;
-					if( site.HasFlag( Target.XCapturedFlag ) )
+					if( site.HasFlag( Target.XTargetCaptured ) )
 					{
 						name = MsgCapturedCrew;
 					}
@@ -3826,7 +3838,7 @@ namespace MapView
 							{
 								_builder.AppendFormat( "{0}%", site.Status );
 							}
-							if( site.HasFlag( Target.XTargetedFlag ) )
+							if( site.HasFlag( Target.XTargetGPSJammer ) )
 							{
 								_builder.Append( " GPS" );
 							}
@@ -3845,7 +3857,7 @@ namespace MapView
 
 		void DrawSMSiteNames( Canvas canvas )
 		{
-			if( HasNameFlag( SMSite.XNameFlag ) )
+			if( HasNameFlag( XSMSiteNames ) )
 			{
 				foreach( SMSite site in _scenario.SMSites )
 				{
@@ -3855,11 +3867,11 @@ namespace MapView
 					{
 						continue;
 					}
-					if( _scenario.IsFOW( side ) && !site.HasFlag( SMSite.XOpsFlag+SMSite.XJammedFlag+SMSite.XKnownFlag ) )
+					if( _scenario.IsFOW( side ) && !site.HasFlag( SMSite.XSMSpotted+SMSite.XSMReconned+SMSite.XSMHasBeenSeen ) )
 					{
 						continue;
 					}
-					if( site.HasFlagTS( SMSite.XHiddenFlag ) && _scenario.IsFOW( side ) )
+					if( site.HasFlagTS( SMSite.XSMPhantom ) && _scenario.IsFOW( side ) )
 					{
 						continue;
 					}
@@ -3891,7 +3903,7 @@ namespace MapView
 
 					Color color = Color.Rgb( 255, 255, 0 );
 
-					if( site.HasFlag( SMSite.XWMDFlag ) )
+					if( Ordnance.IsWMD( site.Weapon ) )
 					{
 						color = Color.Rgb( 255, 255, 255 );
 					}
@@ -3903,17 +3915,17 @@ namespace MapView
 
 		void DrawAAASiteNames( Canvas canvas )
 		{
-			if( HasNameFlag( AAASite.XNameFlag ) )
+			if( HasNameFlag( XAAASiteNames ) )
 			{
 				foreach( AAASite site in _scenario.AAASites )
 				{
 					SideValue side = site.Side;
 
-					if( !site.HasFlag( AAASite.XOpsFlag ) )
+					if( !site.HasFlag( AAASite.XAAASpotted ) )
 					{
 						continue;
 					}
-					if( _scenario.IsFOW( side ) && !site.HasFlag( AAASite.XKnownFlag + AAASite.XPristineFlag ) )
+					if( _scenario.IsFOW( side ) && !site.HasFlag( AAASite.XAAASpotted + AAASite.XAAAReconned ) )
 					{
 						continue;
 					}
@@ -3933,7 +3945,7 @@ namespace MapView
 
 					Color color = Color.Rgb( 255, 255, 0 );
 
-					if( site.HasFlag( AAASite.XWMDFlag ) )
+					if( Ordnance.IsWMD( site.Weapon ) )
 					{
 						color = Color.Rgb( 255, 255, 255 );
 					}
@@ -3945,7 +3957,7 @@ namespace MapView
 
 		void DrawRadarNames( Canvas canvas )
 		{
-			if( HasNameFlag( RadarSite.XNameFlag ) )
+			if( HasNameFlag( XRadarNames ) )
 			{
 				foreach( RadarSite site in _scenario.RadarSites )
 				{
@@ -3956,7 +3968,7 @@ namespace MapView
 						continue;
 					}
 
-					if( site.HasFlagTS( RadarSite.XHiddenFlag ) && _scenario.IsFOW( side ) )
+					if( site.HasFlagTS( RadarSite.XRadarPhantom ) && _scenario.IsFOW( side ) )
 					{
 						continue;
 					}
@@ -3977,7 +3989,7 @@ namespace MapView
 
 		void DrawCommandNames( Canvas canvas )
 		{
-			if( HasNameFlag( CommandNode.XNameFlag ) )
+			if( HasNameFlag( XCommandNames ) )
 			{
 				foreach( CommandNode site in _scenario.CommandNodes )
 				{
@@ -3988,7 +4000,7 @@ namespace MapView
 						continue;
 					}
 
-					if( site.HasFlagTS( CommandNode.XHiddenFlag ) && _scenario.IsFOW( side ) )
+					if( site.HasFlagTS( CommandNode.XNodePhantom ) && _scenario.IsFOW( side ) )
 					{
 						continue;
 					}
@@ -4030,9 +4042,9 @@ namespace MapView
 				{
 					SideValue side = counter.Unit.Side;
 
-					if( counter.HasFlag( Counter.XOrganizationFlag ) ) continue;
+					if( counter.HasFlag( Counter.XOffMap ) ) continue;
 
-					if( _scenario.IsFOW( side ) && !counter.HasXFlag( Counter.XOrgSeenFlag ) ) continue;
+					if( _scenario.IsFOW( side ) && !counter.HasXFlag( Counter.XXIsCYREC ) ) continue;
 
 					DrawMission( canvas, counter, counter.Coor );
 				}
@@ -4137,8 +4149,8 @@ namespace MapView
 
     void DrawNuclearLimit( Canvas canvas, SideValue side, ref int xoff, ref int yoff )
     {
-      bool is_hold = _scenario.HasROE( XNuclearFlag, side );
-      bool is_release = _scenario.HasROE( XNuclearLaunchFlag, side ) || _scenario.HasROE( XNuclearSalvoFlag, side );
+      bool is_hold = _scenario.HasROE( Scenario.XROENuclearHold, side );
+      bool is_release = _scenario.HasROE( Scenario.XROENuclearTrigger, side ) || _scenario.HasROE( Scenario.XROENuclearTimer, side );
 
       _builder.Clear();
       if( is_hold )
@@ -4247,7 +4259,7 @@ namespace MapView
     {
       AAASite site = _scenario.AAASites[target];
 
-      if( site.HasFlag( AAASite.XDisruptFlag ) )
+      if( site.HasFlag( AAASite.XAAAIsCYDIS ) )
       {
         SideValue side = site.Side;
 
@@ -4266,7 +4278,7 @@ namespace MapView
     {
       AirBase air_base = _scenario.AirBases[target];
 
-      if( air_base.HasFlag( AirBase.XNoAttackFlag ) )
+      if( air_base.HasFlag( AirBase.XBaseIsCYDIS ) )
       {
         SideValue side = air_base.Side;
 
@@ -4285,7 +4297,7 @@ namespace MapView
     {
       CommandNode command_node = _scenario.CommandNodes[target];
 
-      if( command_node.HasFlag( CommandNode.XOffNetworkFlag ) )
+      if( command_node.HasFlag( CommandNode.XNodeIsCYDIS ) )
       {
         SideValue side = command_node.Side;
 
@@ -4311,7 +4323,7 @@ namespace MapView
     {
       RadarSite site = _scenario.RadarSites[target];
 
-      if( site.HasFlag( RadarSite.XNoAttackFlag ) )
+      if( site.HasFlag( RadarSite.XRadarIsCYDIS ) )
       {
         SideValue side = site.Side;
 
@@ -4337,7 +4349,7 @@ namespace MapView
     {
       Target site = _scenario.Targets[target];
 
-      if( site.HasFlag( Target.XNoAttackFlag ) )
+      if( site.HasFlag( Target.XTargetIsCYDIS ) )
       {
         SideValue side = site.Side;
 
@@ -4356,7 +4368,7 @@ namespace MapView
     {
       Counter counter = _scenario.Counters[target];
 
-      if( counter.HasFlag( Counter.XNoAttackFlag + Counter.XHumanTargetedFlag ) )
+      if( counter.HasFlag( Counter.XIsCYDIS1 + Counter.XIsCYDIS2 ) )
       {
         UnitItem unit = counter.Unit;
         SideValue side = unit.Side;
@@ -4384,7 +4396,7 @@ namespace MapView
     {
       SMSite site = _scenario.SMSites[target];
 
-      if( site.HasFlag( SMSite.XNoAttackFlag ) )
+      if( site.HasFlag( SMSite.XSMIsCYDIS ) )
       {
         SideValue side = site.Side;
 
@@ -4412,7 +4424,7 @@ namespace MapView
       {
         SideValue side = site.Side;
 
-        bool is_fow = side != SideValue.XNoSide && _scenario.IsFOW( side ) && !site.HasFlag( CommandNode.XKnownFlag+CommandNode.XDisabledFlag+CommandNode.XDamagedFlag );
+        bool is_fow = side != SideValue.XNoSide && _scenario.IsFOW( side ) && !site.HasFlag( CommandNode.XNodeReconned+CommandNode.XNodeIsCYDIS1+CommandNode.XNodeHasBeenSeen );
 
         DrawLink( canvas, site.Coor, site.Links, is_fow );
       }
@@ -4496,7 +4508,7 @@ namespace MapView
 			if( sel_counter != null )
 			{
 				// Cyber units are tracked only while on land.
-				if( !sel_counter.Unit.Base.IsCyber() || sel_counter.HasFlag( Counter.XLandFlag ) )
+				if( !sel_counter.Unit.Base.IsCyber() || sel_counter.HasFlag( Counter.XOnGround ) )
 				{
 					Hot = sel_counter.Coor; // track both surface and airborne aircraft, also cyber when airborne
 				}
@@ -4815,7 +4827,7 @@ namespace MapView
         return;
       }
       Ordnance weapon = shot.Weapon;
-      bool is_laser = weapon != null && weapon.HasFlag( Ordnance.XLaserFlag );
+      bool is_laser = weapon != null && weapon.HasFlag( Ordnance.XLaser );
       LaserLine laser = new LaserLine( shot.Shooter, shot.ShooterIndex, coor, shot.Target, shot.TargetIndex, 8, is_laser );
 
       // Any earlier line from the same shooter is removed, so each shooter shows at most one beam

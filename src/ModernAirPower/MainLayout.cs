@@ -1803,7 +1803,7 @@ namespace ModernAirPower
 				string message = _control.SideString(side);
 				message += MsgWMDShot;
 				_draw.AddMessage(message);
-				PlaySoundId(Resource.Raw.nuclear_blast);
+				PlaySoundId(Resource.Raw.AlarmWMD);
 				_has_wmd[(int)side] = true;
 			}
 			// Each directed-energy shot is drawn as a laser once. The shot flag marks it, so
@@ -1889,7 +1889,7 @@ namespace ModernAirPower
 			foreach(MapModel.Shot shot in hits)
 			{
 				MapModel.Ordnance weapon = shot.Weapon;
-				bool is_land = _control.Area(shot.Coor) != MapModel.AreaValue.XOffMapArea;
+				bool is_land = _control.Area(shot.Coor) != MapModel.AreaValue.XWaterArea;
 				// Each hit sound id plays at most once per tick. The land or water choice comes
 				// from the first hit that uses that sound.
 				if(weapon != null && !played.Contains(weapon.HitSound))
@@ -1980,16 +1980,16 @@ namespace ModernAirPower
 		{
 			switch(fire_sound)
 			{
-			case 0: return Resource.Raw.Cannon1;
-			case 1: return Resource.Raw.Cannon2;
-			case 2: return Resource.Raw.Cruisemissilelaunch;
-			case 5: return Resource.Raw.Gunfire2;
-			case 7: return Resource.Raw.Gunfire4;
-			case 12: return Resource.Raw.Missile1;
-			case 14: return Resource.Raw.Missile3;
-			case 17: return Resource.Raw.Missile6;
-			case 19: return Resource.Raw.Missile8;
-			case 20: return Resource.Raw.Radar1;
+			case 0: return Resource.Raw.Weapon0;
+			case 1: return Resource.Raw.Weapon1;
+			case 2: return Resource.Raw.Weapon2;
+			case 5: return Resource.Raw.Weapon5;
+			case 7: return Resource.Raw.Weapon7;
+			case 12: return Resource.Raw.Weapon12;
+			case 14: return Resource.Raw.Weapon14;
+			case 17: return Resource.Raw.Weapon17;
+			case 19: return Resource.Raw.Weapon19;
+			case 20: return Resource.Raw.Weapon20;
 			default: return -1;
 			}
 		}
@@ -1997,23 +1997,23 @@ namespace ModernAirPower
 		{
 			switch (fire_sound)
 			{
-			    case 0: return Resource.Raw.Explosion1;
-			    case 1: return Resource.Raw.Explosion2;
-				case 2: return Resource.Raw.Explosion3;
-				case 3: return Resource.Raw.Explosion4;
-				case 4: return Resource.Raw.Explosion5;
-				case 5: return Resource.Raw.Explosion6;
-				case 6: return Resource.Raw.Explosion7;
-				case 7: return Resource.Raw.Explosion8;
-				case 8: return Resource.Raw.Explosion9;
-				case 9: return Resource.Raw.Explosion10;
-				case 10: return Resource.Raw.Explosionbig1;
-				case 11: return Resource.Raw.Explosionbig2;
-			    case 12: return suffix == 'l' ?  Resource.Raw.Explosionbigground : Resource.Raw.Explosionbigwater;
-				case 13: return Resource.Raw.Explosionbigtail1;
-				case 14: return Resource.Raw.Explosionbigtail2;
-				case 15: return Resource.Raw.Explosionbigtail3;
-				case 18: return Resource.Raw.Nuclear_blast;
+			    case 0: return Resource.Raw.Explosion0;
+			    case 1: return Resource.Raw.Explosion1;
+				case 2: return Resource.Raw.Explosion2;
+				case 3: return Resource.Raw.Explosion3;
+				case 4: return Resource.Raw.Explosion4;
+				case 5: return Resource.Raw.Explosion5;
+				case 6: return Resource.Raw.Explosion6;
+				case 7: return Resource.Raw.Explosion7;
+				case 8: return Resource.Raw.Explosion8;
+				case 9: return Resource.Raw.Explosion9;
+				case 10: return Resource.Raw.Explosion10;
+				case 11: return Resource.Raw.Explosion11;
+			    case 12: return suffix == 'l' ?  Resource.Raw.Explosion12l : Resource.Raw.Explosion12w;
+				case 13: return Resource.Raw.Explosion13;
+				case 14: return Resource.Raw.Explosion14;
+				case 15: return Resource.Raw.Explosion15;
+				case 18: return Resource.Raw.Explosion18;
 				default: return -1;
 			}
 		}
@@ -2023,91 +2023,91 @@ namespace ModernAirPower
 			// They only satisfy the compiler.
 			switch(_random.Next(10))
 			{
-			    case 0: return Resource.Raw.F_lg1;
-			    case 1: return Resource.Raw.F_lg2;
-				case 2: return Resource.Raw.F_lg3;
-				case 3: return Resource.Raw.F_lg4;
-				case 4: return Resource.Raw.F_lg5;
-				case 5: return Resource.Raw.F_lg6;
-				case 6: return Resource.Raw.F_lg7;
-				case 7: return Resource.Raw.F_lg8;
-				case 8: return Resource.Raw.F_lg9;
-				case 9: return Resource.Raw.F_lg10;
-				default: return Resource.Raw.F_lg1;
+			    case 0: return Resource.Raw.Fighter0;
+			    case 1: return Resource.Raw.Fighter1;
+				case 2: return Resource.Raw.Fighter2;
+				case 3: return Resource.Raw.Fighter3;
+				case 4: return Resource.Raw.Fighter4;
+				case 5: return Resource.Raw.Fighter5;
+				case 6: return Resource.Raw.Fighter6;
+				case 7: return Resource.Raw.Fighter7;
+				case 8: return Resource.Raw.Fighter8;
+				case 9: return Resource.Raw.Fighter9;
+				default: return Resource.Raw.Fighter0;
 			}
 		}
 		private int FighterPSoundId()
 		{
 			switch(_random.Next(4))
 			{
-			case 0: return Resource.Raw.F_lg_p1;
-			case 1: return Resource.Raw.F_lg_p2;
-			case 2: return Resource.Raw.F_lg_p3;
-			case 3: return Resource.Raw.F_lg_p4;
-			default: return Resource.Raw.F_lg_p1;
+			case 0: return Resource.Raw.FighterP0;
+			case 1: return Resource.Raw.FighterP1;
+			case 2: return Resource.Raw.FighterP2;
+			case 3: return Resource.Raw.FighterP3;
+			default: return Resource.Raw.FighterP0;
 			}
 		}
 		private int BomberSoundId()
 		{
 			switch(_random.Next(8))
 			{
-			    case 0: return Resource.Raw.B_lg1;
-			    case 1: return Resource.Raw.B_lg2;
-				case 2: return Resource.Raw.B_lg3;
-				case 3: return Resource.Raw.B_lg4;
-				case 4: return Resource.Raw.B_lg5;
-				case 5: return Resource.Raw.B_lg6;
-				case 6: return Resource.Raw.B_lg7;
-				case 7: return Resource.Raw.B_lg8;
-				default: return Resource.Raw.B_lg1;
+			    case 0: return Resource.Raw.Bomber0;
+			    case 1: return Resource.Raw.Bomber1;
+				case 2: return Resource.Raw.Bomber2;
+				case 3: return Resource.Raw.Bomber3;
+				case 4: return Resource.Raw.Bomber4;
+				case 5: return Resource.Raw.Bomber5;
+				case 6: return Resource.Raw.Bomber6;
+				case 7: return Resource.Raw.Bomber7;
+				default: return Resource.Raw.Bomber0;
 			}
 		}
 		private int BomberPSoundId()
 		{
 			switch(_random.Next(4))
 			{
-			case 0: return Resource.Raw.B_lg_p1;
-			case 1: return Resource.Raw.B_lg_p2;
-			case 2: return Resource.Raw.B_lg_p3;
-			case 3: return Resource.Raw.B_lg_p4;
-			default: return Resource.Raw.B_lg_p1;
+			case 0: return Resource.Raw.BomberP0;
+			case 1: return Resource.Raw.BomberP1;
+			case 2: return Resource.Raw.BomberP2;
+			case 3: return Resource.Raw.BomberP3;
+			default: return Resource.Raw.BomberP0;
 			}
 		}
 		private int HvyCopterSoundId()
 		{
 			switch(_random.Next(6))
 			{
-			    case 0: return Resource.Raw.Hv_copter1;
-			    case 1: return Resource.Raw.Hv_copter2;
-				case 2: return Resource.Raw.Hv_copter3;
-				case 3: return Resource.Raw.Hv_copter4;
-				case 4: return Resource.Raw.Hv_copter5;
-				case 5: return Resource.Raw.Hv_copter6;
-				default: return Resource.Raw.Hv_copter1;
+			    case 0: return Resource.Raw.HvyCopter0;
+			    case 1: return Resource.Raw.HvyCopter1;
+				case 2: return Resource.Raw.HvyCopter2;
+				case 3: return Resource.Raw.HvyCopter3;
+				case 4: return Resource.Raw.HvyCopter4;
+				case 5: return Resource.Raw.HvyCopter5;
+				default: return Resource.Raw.HvyCopter0;
 			}
 		}
 		private int LtCopterSoundId()
 		{
 			switch(_random.Next(7))
 			{
-			    case 0: return Resource.Raw.Lt_copter1;
-			    case 1: return Resource.Raw.Lt_copter2;
-				case 2: return Resource.Raw.Lt_copter3;
-				case 3: return Resource.Raw.Lt_copter4;
-				case 4: return Resource.Raw.Lt_copter5;
-				case 5: return Resource.Raw.Lt_copter6;
-				case 6: return Resource.Raw.Lt_copter7;
-				default: return Resource.Raw.Lt_copter1;
+			    case 0: return Resource.Raw.LtCopter0;
+			    case 1: return Resource.Raw.LtCopter1;
+				case 2: return Resource.Raw.LtCopter2;
+				case 3: return Resource.Raw.LtCopter3;
+				case 4: return Resource.Raw.LtCopter4;
+				case 5: return Resource.Raw.LtCopter5;
+				case 6: return Resource.Raw.LtCopter6;
+				default: return Resource.Raw.LtCopter0;
 			}
 		}
 		private int ShipSoundId()
 		{
 			switch(_random.Next(3))
 			{
-			    case 0: return Resource.Raw.Ship1;
-			    case 1: return Resource.Raw.Ship2;
-				case 2: return Resource.Raw.Ship3;
-				default: return Resource.Raw.Ship1;
+			    case 0: return Resource.Raw.Ship0;
+			    case 1: return Resource.Raw.Ship1;
+				case 2: return Resource.Raw.Ship2;
+				default: return Resource.Raw.Ship0;
 			}
 		}
 		private void FireSound(List<MapModel.Shot> shots)
@@ -2158,11 +2158,11 @@ namespace ModernAirPower
 				MapModel.Aircraft aircraft = _control.Counters[shot.Shooter].Unit.Base;
 				if(aircraft.HasFlag(1) || aircraft.IsCopter())
 				{
-					PlaySoundId(Resource.Raw.Plane_loop);
+					PlaySoundId(Resource.Raw.DogfightP);
 				}
 				else
 				{
-					PlaySoundId(Resource.Raw.Plane_loop_fighter);
+					PlaySoundId(Resource.Raw.Dogfight);
 				}
 			}
 		    catch{}
@@ -2198,7 +2198,7 @@ namespace ModernAirPower
 			MapModel.Ordnance weapon = shot.Weapon;
 			// A radar warning sounds only when the selected flight is the target, and only for
 			// radar-guided, non-AAA weapons aimed at a counter.
-			if(weapon != null && weapon.UsesRadar() && !weapon.IsAAA() && !weapon.HasFlag(32768) && shot.TargetIndex == MapModel.IndexValue.XCounterIndex)
+			if(weapon != null && weapon.UsesRadar() && !weapon.IsAAA() && !weapon.HasFlag(32768) && shot.TargetIndex == MapModel.IndexValue.XAirIndex)
 			{
 		        try
 		        {
@@ -2214,7 +2214,7 @@ namespace ModernAirPower
 		private void LockSound(MapModel.Shot shot)
 		{
 			MapModel.Ordnance weapon = shot.Weapon;
-			if(weapon != null && !weapon.IsGuided() && !weapon.HasFlag(134250496) && weapon.Type == MapModel.OrdnanceType.XAGMissile)
+			if(weapon != null && !weapon.IsGuided() && !weapon.HasFlag(134250496) && weapon.Type == MapModel.OrdnanceValue.XAirToGround)
 			{
 		        try
 		        {
@@ -2229,11 +2229,11 @@ namespace ModernAirPower
 		}
 		private void RWRSound()
 		{
-			PlaySoundId(Resource.Raw.Radar_locked);
+			PlaySoundId(Resource.Raw.RWR);
 		}
 		private void LockSound()
 		{
-			PlaySoundId(Resource.Raw.Ir_locked);
+			PlaySoundId(Resource.Raw.Lock);
 		}
 		private void ELTSound()
 		{
@@ -2241,15 +2241,15 @@ namespace ModernAirPower
 		}
 		private void ReconSound()
 		{
-			PlaySoundId(Resource.Raw.Ir_locked1);
+			PlaySoundId(Resource.Raw.Recon);
 		}
 		private void InjectSound()
 		{
-			PlaySoundId(Resource.Raw.Turntoheading1);
+			PlaySoundId(Resource.Raw.Inject);
 		}
 		private void CyberSound()
 		{
-			PlaySoundId(Resource.Raw.ChallengeCodeReceived);
+			PlaySoundId(Resource.Raw.Cyberattack);
 		}
 		private void SetCrashedHits(List<MapModel.Crashed> crashed, List<MapModel.Shot> hits, string message)
 		{
@@ -2366,7 +2366,7 @@ namespace ModernAirPower
 			MapModel.Target target = _control.FindTarget(hot, ref range, false);
 			MapModel.AirBase air_base = _control.FindAirBase(hot, ref range);
 			MapModel.Counter ship = _control.FindShip(hot, ref range);
-			MapModel.Coordinate to = null;
+			MapModel.Coordinate to = MapModel.Coordinate.Invalid;
 			// A land order prefers an air base, then a ground target, then a ship, among those the
 			// flight may land on.
 			if(air_base != null && _control.CanLand(selected, air_base))
@@ -2381,7 +2381,7 @@ namespace ModernAirPower
 			{
 				to = ship.Coor;
 			}
-			if(to == null)
+			if(!MapModel.Coordinate.IsValid(to))
 			{
 				return false;
 			}
@@ -2403,7 +2403,7 @@ namespace ModernAirPower
 			// found there.
 			MapModel.AirBase air_base = _control.FindAirBase(home, ref range);
 			MapModel.Counter ship = _control.FindShip(home, ref range);
-			MapModel.Coordinate to = null;
+			MapModel.Coordinate to = MapModel.Coordinate.Invalid;
 			if(air_base != null && air_base.Side == unit.Side)
 			{
 				to = air_base.Coor;
@@ -2412,7 +2412,7 @@ namespace ModernAirPower
 			{
 				to = ship.Coor;
 			}
-			if(to == null)
+			if(!MapModel.Coordinate.IsValid(to))
 			{
 				return false;
 			}
@@ -2433,11 +2433,11 @@ namespace ModernAirPower
 			}
 			// Ships may only patrol off-map areas, meaning water, and land units may only patrol
 			// on-map areas.
-			if(MapModel.Counter.IsShip(selected) && _control.Area(hot) != MapModel.AreaValue.XOffMapArea)
+			if(MapModel.Counter.IsShip(selected) && _control.Area(hot) != MapModel.AreaValue.XWaterArea)
 			{
 				return false;
 			}
-			if(MapModel.Counter.IsLand(selected) && _control.Area(hot) == MapModel.AreaValue.XOffMapArea)
+			if(MapModel.Counter.IsLand(selected) && _control.Area(hot) == MapModel.AreaValue.XWaterArea)
 			{
 				return false;
 			}
@@ -2474,7 +2474,7 @@ namespace ModernAirPower
 			MapModel.Target target = _control.FindTarget(hot, ref range, false);
 			MapModel.AAASite aaa_site = _control.FindAAASite(hot, ref range, false);
 			MapModel.CommandNode command_node = _control.FindCommandNode(hot, ref range, false);
-			MapModel.Coordinate to = null;
+			MapModel.Coordinate to = MapModel.Coordinate.Invalid;
 			// Target types are tried in a fixed priority. When something was found but none can be
 			// attacked, an error is shown and false lets DetermineOrder fall through to a fly-to.
 			if(target != null && _control.CanAttack(selected, target))
@@ -2501,7 +2501,7 @@ namespace ModernAirPower
 			{
 				to = command_node.Coor;
 			}
-			if(to != null)
+			if(MapModel.Coordinate.IsValid(to))
 			{
 				MapModel.Order order = new MapModel.Order(MapModel.OrderValue.XAttackOrder, to.X, to.Y, 0.0, 0.0, index, 0, 0.0, 0, MapModel.ProfileValue.XDefaultAttack);
 				_control.AddOrder(order, immediate, true);
@@ -2687,7 +2687,7 @@ namespace ModernAirPower
 			{
 				MakeCyberOrder(counter);
 			}
-			else if(aircraft.IsShip() && _control.Area(hot) != MapModel.AreaValue.XOffMapArea)
+			else if(aircraft.IsShip() && _control.Area(hot) != MapModel.AreaValue.XWaterArea)
 			{
 				MakeFiring(counter);
 			}
@@ -3104,7 +3104,7 @@ namespace ModernAirPower
 			_draw.OnPoke += OnPoke;
 			_draw.OnPump += OnPump;
 			_draw.OnSelect += OnSelect;
-			_draw.SetMainBitmap(Resource.Drawable.map_2, 2);
+			_draw.SetMainBitmap(Resource.Drawable.Main_50, 2);
 			_multiple = 0;
 			_sel_counter = -1;
 			_last_time = 0;

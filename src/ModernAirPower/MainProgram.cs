@@ -218,25 +218,25 @@ namespace ModernAirPower
 
 		public override bool OnCreateOptionsMenu (Android.Views.IMenu menu) {
 			base.OnCreateOptionsMenu(menu);
-      menu.Add(0, XRunItem,   0, Resource.String.run_single);
-      menu.Add(0, XRun5Item,  0, Resource.String.run_five);
-      menu.Add(0, XRun10Item, 0, Resource.String.run_ten);
-      menu.Add(0, XLoadItem,  0, Resource.String.load);
+      menu.Add(0, XRunItem,   0, Resource.String.run_item);
+      menu.Add(0, XRun5Item,  0, Resource.String.run5_item);
+      menu.Add(0, XRun10Item, 0, Resource.String.run10_item);
+      menu.Add(0, XLoadItem,  0, Resource.String.load_item);
       menu.Add(0, XSoundItem, 0, _view.SoundOn() ?
-                                 Resource.String.sound_off :
-                                 Resource.String.sound_on);
-      menu.Add(0, XHelpItem,  0, Resource.String.help);
+                                 Resource.String.soundoff_item :
+                                 Resource.String.soundon_item);
+      menu.Add(0, XHelpItem,  0, Resource.String.help_item);
 			return true;
 		}
 
 		public override bool OnPrepareOptionsMenu (Android.Views.IMenu menu) {
 			base.OnPrepareOptionsMenu(menu);
       menu.FindItem(XRunItem).SetTitle(_view.IsRunning() ?
-                                       Resource.String.halt :
-                                       Resource.String.run_single);
+                                       Resource.String.pause_item :
+                                       Resource.String.run_item);
       menu.FindItem(XSoundItem).SetTitle(_view.SoundOn() ?
-                                         Resource.String.sound_off :
-                                         Resource.String.sound_on);
+                                         Resource.String.soundoff_item :
+                                         Resource.String.soundon_item);
 			return true;
 		}
 

@@ -1,0 +1,140 @@
+// Stand-in for the Java API (Java.Util): Timer runs its TimerTasks on its own thread, as java.util.Timer.
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace Java.Util
+{
+	public abstract class TimerTask
+	{
+		internal readonly object _lock = new object();
+		internal bool _scheduled;
+		internal bool _cancelled;
+
+		protected TimerTask() {}
+
+		public abstract void Run();
+
+		// Stops future runs of this task; true if that prevented a run.
+		public bool Cancel()
+		{
+			lock (_lock)
+			{
+				bool was = _scheduled && !_cancelled;
+				_cancelled = true;
+				return was;
+			}
+		}
+	}
+
+	// One background thread per Timer. Schedule(task, delay, period) repeats with fixed delay.
+	// Cancel stops future runs (a Run in progress finishes). An exception thrown by a task ends the
+	// timer (its thread), as in Java; the stand-in writes it to standard error.
+	public class Timer
+	{
+		private readonly object _lock = new object();
+		private List<Entry> _queue = new List<Entry>();
+		private bool _cancelled;
+		private Thread _thread;
+
+		private class Entry
+		{
+			public TimerTask Task;
+			public long Due;
+			public long Period;
+		}
+
+		public Timer() : this(false) {}
+
+		public Timer(bool isDaemon)
+		{
+			_thread = new Thread(Loop);
+			_thread.IsBackground = true;
+			_thread.Name = "Timer";
+			_thread.Start();
+		}
+
+		private static readonly System.Diagnostics.Stopwatch _clock = System.Diagnostics.Stopwatch.StartNew();
+
+		// Real time (like Java's System.currentTimeMillis), not moved by StandIn.AdvanceClock.
+		private static long Now() { return _clock.ElapsedMilliseconds; }
+
+		public void Schedule(TimerTask task, long delay) { Add(task, delay, 0); }
+
+		public void Schedule(TimerTask task, long delay, long period)
+		{
+			if (period <= 0) throw new ArgumentException("Non-positive period.");
+			Add(task, delay, period);
+		}
+
+		public void ScheduleAtFixedRate(TimerTask task, long delay, long period) { Schedule(task, delay, period); }
+
+		private void Add(TimerTask task, long delay, long period)
+		{
+			if (delay < 0) throw new ArgumentException("Negative delay.");
+			lock (_lock)
+			{
+				if (_cancelled) throw new InvalidOperationException("Timer already cancelled.");
+				lock (task._lock)
+				{
+					if (task._scheduled || task._cancelled) throw new InvalidOperationException("Task already scheduled or cancelled");
+					task._scheduled = true;
+				}
+				_queue.Add(new Entry { Task = task, Due = Now() + delay, Period = period });
+				Monitor.PulseAll(_lock);
+			}
+		}
+
+		public void Cancel()
+		{
+			lock (_lock)
+			{
+				_cancelled = true;
+				_queue.Clear();
+				Monitor.PulseAll(_lock);
+			}
+		}
+
+		public int Purge()
+		{
+			lock (_lock) { return _queue.RemoveAll(e => e.Task._cancelled); }
+		}
+
+		private void Loop()
+		{
+			while (true)
+			{
+				Entry next = null;
+				lock (_lock)
+				{
+					while (true)
+					{
+						if (_cancelled) return;
+						_queue.RemoveAll(e => e.Task._cancelled);
+						next = null;
+						foreach (Entry e in _queue) if (next == null || e.Due < next.Due) next = e;
+						if (next == null) { Monitor.Wait(_lock); continue; }
+						long wait = next.Due - Now();
+						if (wait <= 0) break;
+						Monitor.Wait(_lock, (int)Math.Min(wait, int.MaxValue));
+					}
+					if (next.Period == 0) _queue.Remove(next);
+				}
+				try
+				{
+					next.Task.Run();
+				}
+				catch (Exception ex)
+				{
+					Console.Error.WriteLine("Exception in Timer thread: " + ex);
+					Cancel();
+					return;
+				}
+				lock (_lock)
+				{
+					if (next.Period > 0) next.Due = Now() + next.Period;	// fixed delay
+				}
+			}
+		}
+	}
+}
