@@ -1,0 +1,336 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+
+using MapModel;
+using Xunit;
+
+
+namespace Tests
+{
+   // The model keeps its weapon and aircraft lists and its random generator in statics: its tests
+   // run one after another, and apart from the other tests.
+   [CollectionDefinition("Model", DisableParallelization=true)]
+   public class ModelCollection
+   {
+   }
+
+   /// <summary>
+   /// The model's rules through its own entry points, as MainLayout uses them, on the app's
+   /// assets (copied to Assets/ next to the test assembly).
+   /// </summary>
+   [Collection("Model")]
+   public class ModelTests
+   {
+      // MainLayout._scenario_list.
+      public static readonly TheoryData<string> XScenarios = new TheoryData<string>
+      {
+         "!Started.scn", "Flight01_CT.scn", "Flight01_XT.scn", "Flight02_CT.scn",
+         "Flight02_XT.scn", "Flight03_CT.scn", "Flight03_XT.scn", "Flight04_CT.scn",
+         "Flight04_XT.scn", "Flight05.scn", "Flight06.scn", "Flight07.scn",
+         "Flight08.scn", "Flight09.scn", "Flight10m.scn", "Flight11.scn",
+         "Flight12.scn", "Flight13m.scn", "Flight14_CT.scn", "Flight14_XT.scn",
+         "Scenario01.scn", "Scenario02.scn", "Scenario03.scn", "Scenario04.scn",
+         "Scenario05.scn", "Scenario06.scn", "Scenario07.scn", "Scenario08.scn",
+         "Scenario09.scn"
+      };
+
+      // Seconds of game time per step.
+      private const double XDelta = 0.5;
+
+      [Theory]
+      [MemberData(nameof(XScenarios))]
+      public void ScenarioLoadsAndPlaysTenMinutes(string name)
+      {
+         Control control = Load(name);
+         Assert.NotEmpty(control.Counters);
+         double start = control.Current.Total();
+
+         Assert.True(Play(control, 600), name + " ended early");
+         Assert.Equal(600, control.Current.Total() - start, 3);
+      }
+
+      [Fact]
+      public void SavedBattleReadsBackTheSame()
+      {
+         Control control = Load("Scenario09.scn");
+         Play(control, 300);
+         string saved = Write(control);
+
+         Control read = new Control(AssetsFileRead);
+         read.SetAreaName("Main.dat");
+         Assert.True(read.Read(new StringReader(saved)));
+         Assert.Equal(saved, Write(read));
+      }
+
+      [Fact]
+      public void FlightFliesToThePointOfItsFlyToOrderAndBurnsFuel()
+      {
+         // Getting Started: Viper 1 patrols at (100,150), 480 knots, far from the Red flights.
+         Control control = Load("!Started.scn");
+         Counter viper = control.Counters[0];
+         double fuel = viper.Fuel;
+         // Fuel burns in proportion to the range used: Aircraft.dat fuel per TopRange.
+         double burn = viper.Unit.Base.Fuel * 60 / viper.TopRange();
+         Coordinate to = new Coordinate(100, 90);
+         Order(control, viper, OrderValue.XFlyToOrder, to);
+
+         double time = 0;
+         Assert.True(Play(control, 600, (t, shots) => { time = t; return !control.HasOrder(viper); }));
+
+         Assert.Equal(60 * 3600 / viper.Speed, time, XDelta);
+         Assert.Equal(to, viper.Coor);
+         // Within the burn of one step: the arrival step burns for a full step.
+         Assert.Equal(fuel - burn, viper.Fuel, burn * viper.Speed * XDelta / 3600 / 60);
+      }
+
+      [Fact]
+      public void FlightFliesItsPatrolLegBackAndForth()
+      {
+         Control control = Load("!Started.scn");
+         Counter viper = control.Counters[0];
+         Coordinate from = viper.Coor;
+         Coordinate to = new Coordinate(100, 110);
+         Order(control, viper, OrderValue.XPatrolOrder, to, from);
+
+         // Out to the far end (300 s), back to the near end and out again.
+         int legs = 0;
+         Coordinate end = to;
+         Assert.True(Play(control, 1000, (t, shots) =>
+         {
+            if (viper.Coor == end)
+            {
+               ++legs;
+               end = (end == to) ? from : to;
+            }
+            return legs == 3;
+         }));
+         Assert.True(control.HasPatrolOrder(viper));
+      }
+
+      [Fact]
+      public void AttackOrderDamagesItsTarget()
+      {
+         Control control = Load("!Started.scn");
+         Counter viper = Striker(control);
+         Target works = control.Targets[0];
+         int fired = 0;
+
+         // Each pass drops one GBU-12 an aircraft, a hit takes about 1 % off the works; the
+         // order is given again while bombs are left and the works stand undamaged.
+         Assert.True(Play(control, 600, (t, shots) =>
+         {
+            foreach (Shot shot in shots)
+            {
+               Assert.Equal(control.IndexOf(works), shot.Target);
+               Assert.Equal(IndexValue.XGroundIndex, shot.TargetIndex);
+               Assert.Equal("GBU-12", shot.Weapon.Notation);
+               fired += shot.Number;
+            }
+            if (!control.HasOrder(viper) && viper.Count[2] > 0 && works.Status == 100)
+            {
+               Order(control, viper, OrderValue.XAttackOrder, works.Coor, target: 0);
+            }
+            return works.Status < 100;
+         }), "the works are undamaged after " + fired + " bombs");
+         Assert.Equal(4 - fired, viper.Count[2]);
+      }
+
+      [Fact]
+      public void FlightTurnsWinchesterWhenItsLastWeaponIsSpent()
+      {
+         Control control = Load("!Started.scn");
+         Counter viper = Striker(control);
+         Target works = control.Targets[0];
+         // Its missiles spent; the GBU-12s go in two passes; the drop tanks are no weapons.
+         viper.Count[0] = viper.Count[1] = 0;
+
+         for (int pass = 1; pass <= 2; ++pass)
+         {
+            Order(control, viper, OrderValue.XAttackOrder, works.Coor, target: 0);
+            Assert.True(Play(control, 600, (t, shots) => !control.HasOrder(viper)));
+            Play(control, 2 * XDelta);
+            Assert.Equal(4 - 2 * pass, viper.Count[2]);
+            Assert.Equal(pass == 2, viper.HasFlag(Counter.XWinchester));
+         }
+         Assert.Equal(4, viper.Count[3]);
+      }
+
+      [Fact]
+      public void FlightTurnsBingoWhenItsRangeNoLongerReachesHome()
+      {
+         // Viper 1, 40 nm east of Westfield with fuel for 70 nm, flies further east.
+         Control control = Load("!Started.scn");
+         Counter viper = control.Counters[0];
+         viper.Fuel = 70 * viper.Unit.Base.Fuel / viper.TopRange();
+         Order(control, viper, OrderValue.XFlyToOrder, new Coordinate(200, 150));
+
+         double short_of_home = -1;
+         Assert.True(Play(control, 600, (t, shots) =>
+         {
+            if (short_of_home < 0 && viper.Range() <= viper.BaseDistance())
+            {
+               short_of_home = t;
+            }
+            if (viper.HasFlag(Counter.XBingo))
+            {
+               // At the step its range falls short, or the next.
+               Assert.InRange(t - short_of_home, 0, XDelta);
+               return true;
+            }
+            return false;
+         }));
+      }
+
+      [Fact]
+      public void AAASiteFiresAtAnEnemyFlightInRange()
+      {
+         // Flight 2 XT: Eagle 1 goes low and crosses the ZSU-23-4 at (242,122) by the 7th Armored
+         // Brigade. (At cruise altitude guns reach only copters and aircraft with a low ceiling.)
+         Control control = Load("Flight02_XT.scn");
+         Counter eagle = control.Counters[1];
+         AAASite aaa = control.AAASites[0];
+         eagle.Coor = new Coordinate(aaa.Coor.X - 6, aaa.Coor.Y);
+         Order(control, eagle, OrderValue.XFlyLowOrder, eagle.Coor);
+         Order(control, eagle, OrderValue.XFlyToOrder, new Coordinate(aaa.Coor.X + 6, aaa.Coor.Y), immediate: false);
+
+         Assert.True(Play(control, 120, (t, shots) => FiresInRange(control, shots, IndexValue.XAAASiteIndex,
+                                                                   0, aaa.Coor, aaa.Range(), eagle)));
+      }
+
+      [Fact]
+      public void MissileSiteFiresAtAnEnemyFlightInRange()
+      {
+         // Flight 2 XT: Eagle 1 flies at the SA-6 battery at (250,100) from 25 nm north.
+         Control control = Load("Flight02_XT.scn");
+         Counter eagle = control.Counters[1];
+         SMSite sam = control.SMSites[0];
+         eagle.Coor = new Coordinate(sam.Coor.X, sam.Coor.Y + 25);
+         Order(control, eagle, OrderValue.XFlyToOrder, new Coordinate(sam.Coor.X, sam.Coor.Y - 25));
+
+         Assert.True(Play(control, 300, (t, shots) => FiresInRange(control, shots, IndexValue.XSMSiteIndex,
+                                                                   0, sam.Coor, sam.Weapon.MaxRange, eagle)));
+      }
+
+      [Fact]
+      public void TimedArrivalEntersTheMapWhenItsTimeComes()
+      {
+         // Flight 9 starts at 13:00; Eagle 3 arrives at (0,100) at 13:20, Buff 1 at 13:40.
+         Control control = Load("Flight09.scn");
+         Counter eagle = control.Counters[1];
+         Counter buff = control.Counters[2];
+
+         Play(control, 1200);
+         Assert.True(eagle.HasFlag(Counter.XOffMap));
+         Play(control, XDelta);
+         Assert.False(eagle.HasFlag(Counter.XOffMap));
+         Assert.Equal(new Coordinate(0, 100), eagle.Coor);
+         Assert.True(buff.HasFlag(Counter.XOffMap));
+      }
+
+      //
+      // Helpers
+      //
+
+      // Getting Started: Viper 2 (two F-16s, each with two AIM-9X, two AIM-120C, two GBU-12 and two
+      // drop tanks) waits at Westfield; it is put 10 nm west of the undefended steel works at
+      // Redhaven, as if it had crossed the Strait.
+      private static Counter Striker(Control control)
+      {
+         Counter viper = control.Counters[1];
+         Target works = control.Targets[0];
+         viper.Coor = new Coordinate(works.Coor.X - 10, works.Coor.Y);
+         return viper;
+      }
+
+      // Whether shots hold one by the site kind index and number at the counter, with the counter
+      // in range; any shot of that kind at it out of range fails.
+      private static bool FiresInRange(Control control, List<Shot> shots, IndexValue index, int site,
+                                       Coordinate at, double range, Counter counter)
+      {
+         bool fires = false;
+         foreach (Shot shot in shots)
+         {
+            if (shot.ShooterIndex == index && shot.Target == control.IndexOf(counter))
+            {
+               Assert.Equal(site, shot.Shooter);
+               Assert.InRange(Coordinate.Range(at, counter.Coor), 0, range);
+               fires = true;
+            }
+         }
+         return fires;
+      }
+
+      // An order for the counter as MainLayout's Make...Order gives it (from only for a patrol).
+      private static void Order(Control control, Counter counter, OrderValue type, Coordinate to,
+                                Coordinate from = default, int target = -1, bool immediate = true)
+      {
+         var order = new Order(type, to.X, to.Y, from.X, from.Y, control.IndexOf(counter), target,
+                               0.0, 0, ProfileValue.XDefaultAttack);
+         control.AddOrder(order, immediate, true);
+      }
+
+      // MainLayout.AssetsFileRead on the test's copy of the assets.
+      private static StreamReader AssetsFileRead(string file_name)
+      {
+         string path = System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", file_name);
+         if (!File.Exists(path))
+         {
+            return null;
+         }
+         return new StreamReader(path, Encoding.Latin1);
+      }
+
+      // Loads a scenario as MainLayout.LoadFile does: side B is the computer's, behind fog of war.
+      private static Control Load(string name)
+      {
+         Control control = new Control(AssetsFileRead);
+         control.SetAreaName("Main.dat");
+         using (TextReader istr = AssetsFileRead(name))
+         {
+            Assert.True(control.New(istr), name + " does not load");
+         }
+         control.SetFOW(SideValue.XSideB, true);
+         control.SetAI(SideValue.XSideB, true);
+         return control;
+      }
+
+      // Plays seconds of game time as MainLayout.EngineIteration does. With until, it stops as
+      // soon as until(time played, shots fired in the step) holds and says whether it did. False
+      // when the scenario ends first.
+      private static bool Play(Control control, double seconds, Func<double, List<Shot>, bool> until = null)
+      {
+         var crashed = new List<Crashed>();
+         var hits = new List<Shot>();
+         var shots = new List<Shot>();
+         var cyberattacks = new List<PTarget>();
+         for (double t = 0; t < seconds - 1e-9; t += XDelta)
+         {
+            crashed.Clear();
+            hits.Clear();
+            shots.Clear();
+            cyberattacks.Clear();
+            string message = "";
+            if (!control.Iteration(XDelta, crashed, hits, shots, cyberattacks, ref message))
+            {
+               return false;
+            }
+            if (until != null && until(t + XDelta, shots))
+            {
+               return true;
+            }
+         }
+         return until == null;
+      }
+
+      // Control.Write into a string, with the '.' decimals of MainLayout.USStreamWriter.
+      private static string Write(Control control)
+      {
+         var ostr = new StringWriter(CultureInfo.InvariantCulture);
+         Assert.True(control.Write(ostr));
+         return ostr.ToString();
+      }
+   }
+}

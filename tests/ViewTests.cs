@@ -1,0 +1,320 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+
+using Android.App;
+using MapModel;
+using MapView;
+using TCode;
+using Xunit;
+
+
+namespace Tests
+{
+   // Issue 7: TScrollView's touches and limits, through the map (MapDraw) as the program uses it.
+   [Collection("Host")]
+   public class MapTouchTests
+   {
+      // Drags the map sideways so that the flights of the getting-started scenario are in view.
+      private static void ShowWest(App app)
+      {
+         app.Run("drag 200 300 500 300");
+         var v2=app.OnMap(app.Flight("Viper 2").Coor);
+         Assert.InRange(v2.X, 40, App.XWidth-40);
+      }
+
+      [Fact]
+      public void TapSelectsTheFlightUnderItAndATapOnOpenSeaClearsTheMapsSelection()
+      {
+         using(App app=new App())
+         {
+            Counter viper1=app.Flight("Viper 1");
+            Counter viper2=app.Flight("Viper 2");
+            app.TapInfo(260, 60);		// the panel's next flight: Viper 2, on the ramp (not on the map)
+            Assert.Same(viper2, app.Info.SelCounter);
+            ShowWest(app);
+
+            // Open sea 200 px south of Viper 1: the map's selection goes, the panel keeps its flight.
+            var p=app.OnMap(viper1.Coor);
+            app.Run(App.Line("tap", p.X, p.Y+200));
+            Assert.Null(app.Draw.SelCounter);
+            Assert.Same(viper2, app.Info.SelCounter);
+
+            app.Run(App.Line("tap", p.X, p.Y));
+            Assert.Same(viper1, app.Draw.SelCounter);
+            Assert.Same(viper1, app.Info.SelCounter);
+         }
+      }
+
+      [Fact]
+      public void LongPressMoveAndReleaseGivesTheSelectedFlightAnImmediateOrderWhereTheFingerLifts()
+      {
+         using(App app=new App())
+         {
+            ShowWest(app);
+            Counter viper1=app.Flight("Viper 1");
+            int index=app.Control.IndexOf(viper1);
+            var p=app.OnMap(viper1.Coor);
+            float x2=p.X+60, y2=p.Y+200;
+
+            app.Run(App.Line("long", p.X, p.Y, x2, y2));
+
+            Assert.Same(viper1, app.Info.SelCounter);
+            Order[] orders=app.Control.Orders.Where(o => o.Aircraft==index).ToArray();
+            Assert.Single(orders);
+            Assert.Equal(OrderValue.XFlyToOrder, orders[0].Type);
+            ForcesDraw draw=app.Draw;
+            Assert.Equal(draw.PixelsToMiles((x2+draw.LeftEdge)/draw.Scale), orders[0].To.X, 3);
+            Assert.Equal(draw.PixelsToMiles((y2-draw.Top+draw.TopEdge)/draw.Scale), orders[0].To.Y, 3);
+            // The other flights' orders stay.
+            Assert.Equal(2, app.Control.Orders.Count(o => o.Aircraft!=index));
+         }
+      }
+
+      [Fact]
+      public void DoubleTapTurnedLongPressAsksForACommandInsteadOfOrdering()
+      {
+         using(App app=new App())
+         {
+            ShowWest(app);
+            Counter viper1=app.Flight("Viper 1");
+            int index=app.Control.IndexOf(viper1);
+            var p=app.OnMap(viper1.Coor);
+            app.Said();
+
+            app.Run(App.Line("doublelong", p.X, p.Y, p.X+60, p.Y+200));
+
+            Assert.Contains("dialog: Select a command", app.Said());
+            Assert.Equal("Select a command", ((AlertDialog)app.Session.Activity.TopDialog).Title);
+            Assert.Empty(app.Control.Orders.Where(o => o.Aircraft==index));
+         }
+      }
+
+      private static float ContentWidth(TScrollView view)
+      {
+         return (int)typeof(TScrollView).GetField("_width", BindingFlags.NonPublic|BindingFlags.Instance).GetValue(view);
+      }
+
+      private static float ContentHeight(TScrollView view)
+      {
+         return (int)typeof(TScrollView).GetField("_height", BindingFlags.NonPublic|BindingFlags.Instance).GetValue(view);
+      }
+
+      [Fact]
+      public void PinchAndDragKeepScaleAndEdgesWithinTheirLimits()
+      {
+         using(App app=new App())
+         {
+            ForcesDraw draw=app.Draw;
+            float w=ContentWidth(draw), h=ContentHeight(draw);
+            Assert.True(w>0&&h>0);
+
+            // Pinching zooms about the fingers: the content under their middle stays there.
+            Assert.Equal(2, draw.Scale);
+            float under=(360+draw.LeftEdge)/draw.Scale;
+            app.Run("pinch 360 560 0.75");
+            Assert.Equal(1.5f, draw.Scale, 3);
+            Assert.Equal(under*1.5f-360, draw.LeftEdge, 1);
+
+            // Far out and far in: the scale stops at its limits (0.1 and 2), the edges at 0
+            // while the content is smaller than the view.
+            app.Run("pinch 360 560 0.01");
+            Assert.Equal(0.1f, draw.Scale, 4);
+            Assert.Equal(0, draw.LeftEdge);
+            Assert.Equal(0, draw.TopEdge);
+            app.Run("pinch 360 560 100");
+            Assert.Equal(2, draw.Scale, 4);
+
+            // Dragged well past the end and back past the start, the edges stop at the content's
+            // far side and at 0.
+            for(int i=0; i<4; i++)
+               app.Run("drag 700 1000 20 20");
+            Assert.Equal(Math.Max(0, w*2-draw.Width), draw.LeftEdge, 2);
+            Assert.Equal(Math.Max(0, h*2-draw.Height), draw.TopEdge, 2);
+            for(int i=0; i<4; i++)
+               app.Run("drag 20 20 700 1000");
+            Assert.Equal(0, draw.LeftEdge);
+            Assert.Equal(0, draw.TopEdge);
+         }
+      }
+   }
+
+   // Issue 9: the info panel's controls, tapped on the screen, through MainLayout's handlers.
+   // Content points (scale 1): picture 0-80, step 240-280, speed 280-320, loads 320-520,
+   // game speed 520-600, Load 600-680 (top half), menus 680-1000 (80x40 each).
+   [Collection("Host")]
+   public class InfoPanelTests
+   {
+      [Fact]
+      public void GameSpeedButtonsRunTheGameAtTheirMultipleAndStopIt()
+      {
+         using(App app=new App())
+         {
+            double t0=app.Control.Current.Total();
+            Stopwatch watch=Stopwatch.StartNew();
+            app.TapInfo(560, 50);		// 5X
+            Assert.True(app.Layout.IsRunning());
+            Assert.Equal(5, (int)typeof(Info).GetField("_speed", BindingFlags.NonPublic|BindingFlags.Instance).GetValue(app.Info));
+            app.Run("wait 1200");
+            app.TapInfo(560, 10);		// Stop
+            double wall=watch.Elapsed.TotalSeconds;
+            Assert.False(app.Layout.IsRunning());
+            Assert.Equal(0, (int)typeof(Info).GetField("_speed", BindingFlags.NonPublic|BindingFlags.Instance).GetValue(app.Info));
+            app.Run("wait 100");
+            double t1=app.Control.Current.Total();
+            Assert.InRange((t1-t0)/wall, 4.0, 6.0);
+
+            app.Run("wait 300");
+            Assert.Equal(t1, app.Control.Current.Total());
+         }
+      }
+
+      [Fact]
+      public void PickInTheViewMenuTogglesThatMapLayer()
+      {
+         using(App app=new App())
+         {
+            Assert.True(app.Draw.IsMap);
+            app.TapInfo(960, 20);		// View
+            AlertDialog menu=(AlertDialog)app.Session.Activity.TopDialog;
+            Assert.Equal("View", menu.Title);
+            Assert.Equal(11, menu.Items.Count);
+            Assert.Equal("Map (on)", menu.Items[6]);
+
+            app.Run("pick 6");
+            Assert.False(app.Draw.IsMap);
+            Assert.True(app.Draw.IsRange);
+            Assert.Null(app.Session.Activity.TopDialog);
+
+            app.TapInfo(960, 20);
+            menu=(AlertDialog)app.Session.Activity.TopDialog;
+            Assert.Equal("Map (off)", menu.Items[6]);
+         }
+      }
+
+      [Fact]
+      public void TapOnALoadMakesItTheFlightsActiveLoadAndAnEmptySlotDoesNothing()
+      {
+         using(App app=new App())
+         {
+            Counter viper1=app.Flight("Viper 1");
+            Assert.Same(viper1, app.Info.SelCounter);
+            Assert.Equal(2, viper1.CurrentLoad().Count);
+            Assert.Equal(0, viper1.Active);
+
+            app.TapInfo(370, 30);		// column 0, row 1
+            Assert.Equal(1, viper1.Active);
+            Assert.Equal(1, viper1.ActiveTS);
+
+            app.TapInfo(470, 10);		// column 1, row 0: slot 4, empty
+            Assert.Equal(1, viper1.Active);
+         }
+      }
+
+      [Fact]
+      public void SpeedButtonsStepTheFlightsSpeedAndStopAtItsLimits()
+      {
+         using(App app=new App())
+         {
+            Counter viper1=app.Flight("Viper 1");
+            Assert.Equal(viper1.CruiseSpeed, viper1.Speed);
+
+            app.TapInfo(300, 20);		// +
+            Assert.Equal(viper1.MilitarySpeed, viper1.Speed);
+            for(int i=0; i<3; i++)
+               app.TapInfo(300, 20);
+            double top=viper1.Speed;
+            Assert.True(top>viper1.MilitarySpeed&&top<=viper1.MaximumSpeed, "top speed "+top);
+
+            app.TapInfo(300, 60);		// -
+            Assert.Equal(viper1.MilitarySpeed, viper1.Speed);
+            for(int i=0; i<3; i++)
+               app.TapInfo(300, 60);
+            Assert.Equal(viper1.MinimumSpeed, viper1.Speed);
+         }
+      }
+
+      [Fact]
+      public void PictureTapTogglesTheFlightBetweenHighAndLow()
+      {
+         using(App app=new App())
+         {
+            Counter viper1=app.Flight("Viper 1");
+            Assert.False(viper1.HasFlag(Counter.XLowFlying));
+            app.TapInfo(40, 40);
+            Assert.True(viper1.HasFlag(Counter.XLowFlying));
+            app.TapInfo(40, 40);
+            Assert.False(viper1.HasFlag(Counter.XLowFlying));
+         }
+      }
+
+      [Fact]
+      public void PreviousAndNextStepThroughOwnFlightsOnlyAndWrapAround()
+      {
+         using(App app=new App())
+         {
+            Counter viper1=app.Flight("Viper 1");
+            Counter viper2=app.Flight("Viper 2");
+            Assert.Same(viper1, app.Info.SelCounter);
+
+            app.TapInfo(260, 60);		// >
+            Assert.Same(viper2, app.Info.SelCounter);
+            Assert.Same(viper2, app.Draw.SelCounter);
+            var p=app.OnMap(viper2.Coor);
+            Assert.InRange(p.X, 0, app.Draw.Width);
+            Assert.InRange(p.Y, 0, app.Draw.Height);
+
+            app.TapInfo(260, 60);		// > past the enemy flights, back to the first
+            Assert.Same(viper1, app.Info.SelCounter);
+            app.TapInfo(260, 20);		// < wraps back
+            Assert.Same(viper2, app.Info.SelCounter);
+            Assert.Same(viper2, app.Draw.SelCounter);
+         }
+      }
+
+      [Fact]
+      public void LoadButtonStopsTheGameAndOffersTheScenariosToLoad()
+      {
+         using(App app=new App())
+         {
+            app.Run("menu 1");
+            Assert.True(app.Layout.IsRunning());
+            app.TapInfo(640, 20);		// Load
+            Assert.False(app.Layout.IsRunning());
+            AlertDialog dialog=(AlertDialog)app.Session.Activity.TopDialog;
+            Assert.Equal("Select a new scenario", dialog.Title);
+            Assert.Equal(app.Layout.ScenarioList.Length, dialog.Items.Count);
+            Assert.All(dialog.Items, item => Assert.False(string.IsNullOrEmpty(item)));
+
+            app.Run("pick 1");
+            Assert.NotEqual("Getting Started: Defend Westfield", app.Control.Title);
+            Assert.Equal(app.Control.Title, app.Session.Activity.Title);
+         }
+      }
+
+      [Fact]
+      public void PinchAndDoubleTapOnThePanelResizeItAndTheMapTakesTheRest()
+      {
+         using(App app=new App())
+         {
+            Info info=app.Info;
+            Assert.Equal(2, info.Scale);
+            Assert.Equal(160, info.Height);
+
+            app.Run("pinch 360 1200 0.3");
+            Assert.Equal(1, info.Scale);
+            Assert.Equal(80, info.Height);
+            Assert.Equal(1200, info.Top);
+            Assert.Equal(1200, app.Draw.Height);
+
+            // Zoom-in: a double tap (on the flight text) toggles to the largest scale.
+            var p=app.OnInfo(160, 40);
+            app.Run(App.Line("double", p.X, p.Y));
+            Assert.Equal(2, info.Scale);
+            Assert.Equal(1120, info.Top);
+            Assert.Equal(1120, app.Draw.Height);
+         }
+      }
+   }
+}
