@@ -177,7 +177,7 @@ namespace Tests
                for(int x=0; x<App.XWidth; x+=29)
                   Assert.Equal(screen.GetPixel(x, y), shot.GetPixel(x, y));
             Assert.Equal(1120, app.Info.Top);
-            Assert.Equal(new Android.Graphics.Color(32, 32, 32).ToArgb(), shot.GetPixel(250, 1276));
+            Assert.Equal(new Android.Graphics.Color(32, 32, 32).ToArgb(), shot.GetPixel(460, 1124));	// the panel's background by the flight text
             Counter viper=app.Flight("Viper 1");
             Assert.Same(viper, app.Info.SelCounter);
             var at=app.OnMap(viper.Coor);
@@ -197,6 +197,9 @@ namespace Tests
                from[c.Desc()]=c.Coor;
             app.Run("menu 1");
             Assert.True(app.Layout.IsRunning());
+            app.Said();
+            app.Run("menu");
+            Assert.Contains("  1: Pause", app.Said());
             app.Run("wait 1500", "menu 1", "wait 100");
             Assert.False(app.Layout.IsRunning());
             Assert.InRange(app.Control.Current.Total()-time, 0.5, 3);
@@ -219,6 +222,10 @@ namespace Tests
                app.Run("menu 1", "wait 700", "menu 1", "wait 100");
                app.TapInfo(260, 60);		// next flight: Viper 2
                Assert.Equal("Viper 2", app.Info.SelCounter.Desc());
+               app.Run("pinch 360 1200 0.3", "drag 500 1240 400 1240");	// the panel at scale 1, scrolled
+               app.Run("pinch 360 560 0.75");				// the map at scale 1.5
+               Assert.Equal(1, app.Info.Scale);
+               Assert.Equal(100, app.Info.LeftEdge);
                foreach(Counter c in app.Control.Counters)
                   at[c.Desc()]=c.Coor;
                time=app.Control.Current.Total();
@@ -244,7 +251,15 @@ namespace Tests
                Assert.Equal("Viper 2", app.Info.SelCounter.Desc());
                Assert.Same(app.Info.SelCounter, app.Draw.SelCounter);
                Assert.Equal(briefing, app.Layout.Briefing());
+               Assert.True(app.Control.IsAI(SideValue.XSideB));
+               Assert.True(app.Control.IsFOW(SideValue.XSideB));
+               Assert.True(app.Flight("Viper 1").HasAuto(Counter.XAutoFire));
                Assert.False(app.Layout.IsRunning());
+               Assert.Equal(1, app.Info.Scale);
+               Assert.Equal(100, app.Info.LeftEdge);
+               Assert.Equal(App.XHeight-80, app.Info.Top);
+               Assert.Equal(App.XHeight-80, app.Draw.Height);
+               Assert.Equal(1.5f, app.Draw.Scale, 3);
             }
          }
          finally

@@ -19,7 +19,8 @@ namespace Tests
 
    /// <summary>
    /// The model's rules through its own entry points, as MainLayout uses them, on the app's
-   /// assets (copied to Assets/ next to the test assembly).
+   /// assets (copied to Assets/ next to the test assembly). Where a test needs a flight at a
+   /// particular spot, it moves a flight of a shipped scenario there, as a timed arrival does.
    /// </summary>
    [Collection("Model")]
    public class ModelTests
@@ -52,10 +53,13 @@ namespace Tests
          Assert.Equal(600, control.Current.Total() - start, 3);
       }
 
-      [Fact]
-      public void SavedBattleReadsBackTheSame()
+      // Each scenario holds other kinds of records, and after some minutes shots, orders of the
+      // computer side and downed crews too.
+      [Theory]
+      [MemberData(nameof(XScenarios))]
+      public void SavedBattleReadsBackTheSame(string name)
       {
-         Control control = Load("Scenario09.scn");
+         Control control = Load(name);
          Play(control, 300);
          string saved = Write(control);
 
@@ -70,11 +74,11 @@ namespace Tests
       {
          // Getting Started: Viper 1 patrols at (100,150), 480 knots, far from the Red flights.
          Control control = Load("!Started.scn");
-         Counter viper = control.Counters[0];
+         Counter viper = Flight(control, "Viper 1");
          double fuel = viper.Fuel;
          // Fuel burns in proportion to the range used: Aircraft.dat fuel per TopRange.
          double burn = viper.Unit.Base.Fuel * 60 / viper.TopRange();
-         Coordinate to = new Coordinate(100, 90);
+         Coordinate to = new Coordinate(viper.Coor.X, viper.Coor.Y - 60);
          Order(control, viper, OrderValue.XFlyToOrder, to);
 
          double time = 0;
@@ -90,9 +94,9 @@ namespace Tests
       public void FlightFliesItsPatrolLegBackAndForth()
       {
          Control control = Load("!Started.scn");
-         Counter viper = control.Counters[0];
+         Counter viper = Flight(control, "Viper 1");
          Coordinate from = viper.Coor;
-         Coordinate to = new Coordinate(100, 110);
+         Coordinate to = new Coordinate(from.X, from.Y - 40);
          Order(control, viper, OrderValue.XPatrolOrder, to, from);
 
          // Out to the far end (300 s), back to the near end and out again.
@@ -115,10 +119,10 @@ namespace Tests
       {
          Control control = Load("!Started.scn");
          Counter viper = Striker(control);
-         Target works = control.Targets[0];
+         Target works = Target(control, "Redhaven Steel Works");
          int fired = 0;
 
-         // Each pass drops one GBU-12 an aircraft, a hit takes about 1 % off the works; the
+         // Each pass drops one GBU-12 an aircraft, and a hit takes about 1 % off the works: the
          // order is given again while bombs are left and the works stand undamaged.
          Assert.True(Play(control, 600, (t, shots) =>
          {
@@ -143,7 +147,7 @@ namespace Tests
       {
          Control control = Load("!Started.scn");
          Counter viper = Striker(control);
-         Target works = control.Targets[0];
+         Target works = Target(control, "Redhaven Steel Works");
          // Its missiles spent; the GBU-12s go in two passes; the drop tanks are no weapons.
          viper.Count[0] = viper.Count[1] = 0;
 
@@ -158,19 +162,27 @@ namespace Tests
          Assert.Equal(4, viper.Count[3]);
       }
 
-      [Fact]
-      public void FlightTurnsBingoWhenItsRangeNoLongerReachesHome()
+      // Home is its base, or the nearest base it could land at when it has none.
+      [Theory]
+      [InlineData(false)]
+      [InlineData(true)]
+      public void FlightTurnsBingoWhenItsRangeNoLongerReachesHome(bool homeless)
       {
          // Viper 1, 40 nm east of Westfield with fuel for 70 nm, flies further east.
          Control control = Load("!Started.scn");
-         Counter viper = control.Counters[0];
+         Counter viper = Flight(control, "Viper 1");
+         Coordinate home = control.AirBases.Find(air_base => air_base.Name == "Westfield Air Base").Coor;
+         if (homeless)
+         {
+            viper.Base = Coordinate.Invalid;
+         }
          viper.Fuel = 70 * viper.Unit.Base.Fuel / viper.TopRange();
-         Order(control, viper, OrderValue.XFlyToOrder, new Coordinate(200, 150));
+         Order(control, viper, OrderValue.XFlyToOrder, new Coordinate(viper.Coor.X + 100, viper.Coor.Y));
 
          double short_of_home = -1;
          Assert.True(Play(control, 600, (t, shots) =>
          {
-            if (short_of_home < 0 && viper.Range() <= viper.BaseDistance())
+            if (short_of_home < 0 && viper.Range() <= Coordinate.Range(viper.Coor, home))
             {
                short_of_home = t;
             }
@@ -185,33 +197,58 @@ namespace Tests
       }
 
       [Fact]
+      public void FlightOutOfFuelCrashesAndItsCrewComesDown()
+      {
+         // Viper 1 with fuel for 10 nm flies on; search and rescue is on (New sets options 7).
+         Control control = Load("!Started.scn");
+         Counter viper = Flight(control, "Viper 1");
+         viper.Fuel = 10 * viper.Unit.Base.Fuel / viper.TopRange();
+         Order(control, viper, OrderValue.XFlyToOrder, new Coordinate(viper.Coor.X + 100, viper.Coor.Y));
+
+         Assert.True(Play(control, 120, (t, shots) => viper.HasFlag(Counter.XCrashed)));
+         Assert.Equal(10, viper.Coor.X - 100, 1);
+         Assert.False(control.HasOrder(viper));
+         Play(control, XDelta);
+         Target crew = control.Targets.Find(target => target.Asset == AssetValue.XCrewAsset);
+         Assert.Equal(SideValue.XSideA, crew.Side);
+         Assert.Equal(viper.Coor, crew.Coor);
+      }
+
+      [Fact]
       public void AAASiteFiresAtAnEnemyFlightInRange()
       {
          // Flight 2 XT: Eagle 1 goes low and crosses the ZSU-23-4 at (242,122) by the 7th Armored
          // Brigade. (At cruise altitude guns reach only copters and aircraft with a low ceiling.)
          Control control = Load("Flight02_XT.scn");
-         Counter eagle = control.Counters[1];
+         Counter eagle = Flight(control, "Eagle 1");
          AAASite aaa = control.AAASites[0];
          eagle.Coor = new Coordinate(aaa.Coor.X - 6, aaa.Coor.Y);
          Order(control, eagle, OrderValue.XFlyLowOrder, eagle.Coor);
          Order(control, eagle, OrderValue.XFlyToOrder, new Coordinate(aaa.Coor.X + 6, aaa.Coor.Y), immediate: false);
 
-         Assert.True(Play(control, 120, (t, shots) => FiresInRange(control, shots, IndexValue.XAAASiteIndex,
-                                                                   0, aaa.Coor, aaa.Range(), eagle)));
+         Assert.True(Play(control, 120, (t, shots) =>
+            FiresInRange(control, shots, IndexValue.XAAASiteIndex, 0, aaa.Coor, aaa.Range(), eagle)));
       }
 
-      [Fact]
-      public void MissileSiteFiresAtAnEnemyFlightInRange()
+      // An enemy site of the computer's side, and an own one that fires by itself (auto 1).
+      [Theory]
+      [InlineData("Flight03_CT.scn", "SA-6 Battery Gainful", "Weasel 1", -25, 0)]
+      [InlineData("Flight07.scn", "Patriot Battery Westfield", "Flanker 1", 0, -60)]
+      public void MissileSiteFiresAtAnEnemyFlightInRange(string name, string site, string flight,
+                                                         double x, double y)
       {
-         // Flight 2 XT: Eagle 1 flies at the SA-6 battery at (250,100) from 25 nm north.
-         Control control = Load("Flight02_XT.scn");
-         Counter eagle = control.Counters[1];
-         SMSite sam = control.SMSites[0];
-         eagle.Coor = new Coordinate(sam.Coor.X, sam.Coor.Y + 25);
-         Order(control, eagle, OrderValue.XFlyToOrder, new Coordinate(sam.Coor.X, sam.Coor.Y - 25));
+         // The flight crosses the site from (x,y) off it.
+         Control control = Load(name);
+         SMSite sam = control.SMSites.Find(item => item.Name == site);
+         Counter counter = Flight(control, flight);
+         counter.Coor = new Coordinate(sam.Coor.X + x, sam.Coor.Y + y);
+         Order(control, counter, OrderValue.XFlyToOrder, new Coordinate(sam.Coor.X - x, sam.Coor.Y - y));
 
-         Assert.True(Play(control, 300, (t, shots) => FiresInRange(control, shots, IndexValue.XSMSiteIndex,
-                                                                   0, sam.Coor, sam.Weapon.MaxRange, eagle)));
+         // The missile meets the flight within its range.
+         Ordnance weapon = sam.Weapon;
+         Assert.True(Play(control, 300, (t, shots) =>
+            FiresInRange(control, shots, IndexValue.XSMSiteIndex, control.IndexOf(sam), sam.Coor,
+                         weapon.MaxRange * (1 + counter.Speed / weapon.Speed), counter)));
       }
 
       [Fact]
@@ -219,8 +256,8 @@ namespace Tests
       {
          // Flight 9 starts at 13:00; Eagle 3 arrives at (0,100) at 13:20, Buff 1 at 13:40.
          Control control = Load("Flight09.scn");
-         Counter eagle = control.Counters[1];
-         Counter buff = control.Counters[2];
+         Counter eagle = Flight(control, "Eagle 3");
+         Counter buff = Flight(control, "Buff 1");
 
          Play(control, 1200);
          Assert.True(eagle.HasFlag(Counter.XOffMap));
@@ -234,19 +271,29 @@ namespace Tests
       // Helpers
       //
 
+      private static Counter Flight(Control control, string name)
+      {
+         return control.Counters.Find(counter => counter.Name == name);
+      }
+
+      private static Target Target(Control control, string name)
+      {
+         return control.Targets.Find(target => target.Name == name);
+      }
+
       // Getting Started: Viper 2 (two F-16s, each with two AIM-9X, two AIM-120C, two GBU-12 and two
       // drop tanks) waits at Westfield; it is put 10 nm west of the undefended steel works at
       // Redhaven, as if it had crossed the Strait.
       private static Counter Striker(Control control)
       {
-         Counter viper = control.Counters[1];
-         Target works = control.Targets[0];
+         Counter viper = Flight(control, "Viper 2");
+         Target works = Target(control, "Redhaven Steel Works");
          viper.Coor = new Coordinate(works.Coor.X - 10, works.Coor.Y);
          return viper;
       }
 
-      // Whether shots hold one by the site kind index and number at the counter, with the counter
-      // in range; any shot of that kind at it out of range fails.
+      // Whether shots hold one by the site of kind index and number site at the counter; each
+      // such shot must find the counter within range of at.
       private static bool FiresInRange(Control control, List<Shot> shots, IndexValue index, int site,
                                        Coordinate at, double range, Counter counter)
       {

@@ -14,7 +14,7 @@ namespace Tests
 {
    // Issue 7: TScrollView's touches and limits, through the map (MapDraw) as the program uses it.
    [Collection("Host")]
-   public class MapTouchTests
+   public class ScrollViewTests
    {
       // Drags the map sideways so that the flights of the getting-started scenario are in view.
       private static void ShowWest(App app)
@@ -56,7 +56,7 @@ namespace Tests
             Counter viper1=app.Flight("Viper 1");
             int index=app.Control.IndexOf(viper1);
             var p=app.OnMap(viper1.Coor);
-            float x2=p.X+60, y2=p.Y+200;
+            float x2=(float)Math.Round(p.X+60), y2=(float)Math.Round(p.Y+200);
 
             app.Run(App.Line("long", p.X, p.Y, x2, y2));
 
@@ -91,6 +91,55 @@ namespace Tests
          }
       }
 
+      [Fact]
+      public void DoubleTapOnAnAirBaseListsItsFlightsAndAPickSelectsOne()
+      {
+         using(App app=new App())
+         {
+            ShowWest(app);
+            Counter viper2=app.Flight("Viper 2");	// on the ramp of Westfield Air Base
+            var p=app.OnMap(viper2.Coor);
+            app.Said();
+
+            app.Run(App.Line("double", p.X, p.Y));
+
+            Assert.Contains("dialog: Select a flight", app.Said());
+            AlertDialog dialog=(AlertDialog)app.Session.Activity.TopDialog;
+            Assert.Equal("Select a flight", dialog.Title);
+            Assert.Single(dialog.Items);
+            Assert.Contains(viper2.Unit.Name, dialog.Items[0]);
+            Assert.Equal(2, app.Draw.Scale);		// the map has no zoom-in: a double tap does not zoom
+
+            app.Run("pick 0");
+            Assert.Same(viper2, app.Draw.SelCounter);
+            Assert.Same(viper2, app.Info.SelCounter);
+         }
+      }
+
+      [Fact]
+      public void PauseStopsAndResumeRestartsThePeriodicRedraw()
+      {
+         using(App app=new App())
+         {
+            app.Session.Screen();
+            System.Threading.Thread.Sleep(250);
+            Assert.True(app.Draw.IsInvalidated);
+            Assert.True(app.Info.IsInvalidated);
+
+            app.Run("pause");
+            app.Session.Screen();
+            System.Threading.Thread.Sleep(250);
+            Assert.False(app.Draw.IsInvalidated);
+            Assert.False(app.Info.IsInvalidated);
+
+            app.Run("resume");
+            app.Session.Screen();
+            System.Threading.Thread.Sleep(250);
+            Assert.True(app.Draw.IsInvalidated);
+            Assert.True(app.Info.IsInvalidated);
+         }
+      }
+
       private static float ContentWidth(TScrollView view)
       {
          return (int)typeof(TScrollView).GetField("_width", BindingFlags.NonPublic|BindingFlags.Instance).GetValue(view);
@@ -112,10 +161,29 @@ namespace Tests
 
             // Pinching zooms about the fingers: the content under their middle stays there.
             Assert.Equal(2, draw.Scale);
+            app.Run("drag 600 300 300 300");
             float under=(360+draw.LeftEdge)/draw.Scale;
+            Assert.True(under*1.5f-360>0);
             app.Run("pinch 360 560 0.75");
             Assert.Equal(1.5f, draw.Scale, 3);
             Assert.Equal(under*1.5f-360, draw.LeftEdge, 1);
+
+            // A drag scrolls by the whole way the finger went, the touch slop included.
+            // (Toward the side with more room, by half of it.)
+            float left=draw.LeftEdge;
+            float room=w*1.5f-draw.Width-left;
+            float d=(float)Math.Floor(Math.Max(room, left)/2);
+            Assert.True(d>TScrollView.XTouchSlop, "room to drag: "+d);
+            if(room>=left)
+            {
+               app.Run(App.Line("drag", 500, 300, 500-d, 300));
+               Assert.Equal(left+d, draw.LeftEdge, 2);
+            }
+            else
+            {
+               app.Run(App.Line("drag", 200, 300, 200+d, 300));
+               Assert.Equal(left-d, draw.LeftEdge, 2);
+            }
 
             // Far out and far in: the scale stops at its limits (0.1 and 2), the edges at 0
             // while the content is smaller than the view.
@@ -146,6 +214,17 @@ namespace Tests
    [Collection("Host")]
    public class InfoPanelTests
    {
+      [Fact]
+      public void EachAircraftTypeGetsThePictureRegisteredForIt()
+      {
+         using(App app=new App())
+         {
+            Assert.Equal(3, (int)app.Flight("Viper 1").Unit.Base.Picture);		// F-16
+            Assert.Equal(19, (int)app.Flight("Fishbed 1").Unit.Base.Picture);	// MiG-21
+            Assert.Equal(17, (int)app.Flight("Fresco 1").Unit.Base.Picture);		// MiG-17
+         }
+      }
+
       [Fact]
       public void GameSpeedButtonsRunTheGameAtTheirMultipleAndStopIt()
       {
@@ -182,10 +261,14 @@ namespace Tests
             Assert.Equal(11, menu.Items.Count);
             Assert.Equal("Map (on)", menu.Items[6]);
 
+            int gray=Android.Graphics.Color.Gray.ToArgb();
+            Assert.NotEqual(gray, app.Session.Screen().GetPixel(360, 900));
+
             app.Run("pick 6");
             Assert.False(app.Draw.IsMap);
             Assert.True(app.Draw.IsRange);
             Assert.Null(app.Session.Activity.TopDialog);
+            Assert.Equal(gray, app.Session.Screen().GetPixel(360, 900));	// no chart under the open sea
 
             app.TapInfo(960, 20);
             menu=(AlertDialog)app.Session.Activity.TopDialog;
@@ -206,6 +289,14 @@ namespace Tests
             app.TapInfo(370, 30);		// column 0, row 1
             Assert.Equal(1, viper1.Active);
             Assert.Equal(1, viper1.ActiveTS);
+
+            // The active load's box is framed in yellow, the others in white.
+            int yellow=Android.Graphics.Color.Rgb(255, 255, 0).ToArgb();
+            Android.Graphics.Bitmap screen=app.Session.Screen();
+            var load0=app.OnInfo(321, 10);
+            var load1=app.OnInfo(321, 30);
+            Assert.Equal(yellow, screen.GetPixel((int)load1.X, (int)load1.Y));
+            Assert.Equal(Android.Graphics.Color.White.ToArgb(), screen.GetPixel((int)load0.X, (int)load0.Y));
 
             app.TapInfo(470, 10);		// column 1, row 0: slot 4, empty
             Assert.Equal(1, viper1.Active);
@@ -287,9 +378,14 @@ namespace Tests
             Assert.Equal(app.Layout.ScenarioList.Length, dialog.Items.Count);
             Assert.All(dialog.Items, item => Assert.False(string.IsNullOrEmpty(item)));
 
+            app.Said();
             app.Run("pick 1");
-            Assert.NotEqual("Getting Started: Defend Westfield", app.Control.Title);
+            Assert.Equal("Flight 1 CT: Air Intercept", app.Control.Title);
             Assert.Equal(app.Control.Title, app.Session.Activity.Title);
+            Assert.Contains("dialog: Scenario Briefing", app.Said());
+            Assert.Contains("Eagle 1 is airborne", app.Layout.Briefing());
+            Assert.Contains(app.Info.SelCounter, app.Control.Counters);
+            Assert.False(app.Layout.IsRunning());
          }
       }
 
@@ -314,6 +410,12 @@ namespace Tests
             Assert.Equal(2, info.Scale);
             Assert.Equal(1120, info.Top);
             Assert.Equal(1120, app.Draw.Height);
+
+            // ... and back to the smallest.
+            p=app.OnInfo(160, 40);
+            app.Run(App.Line("double", p.X, p.Y));
+            Assert.Equal(1, info.Scale);
+            Assert.Equal(1200, info.Top);
          }
       }
    }

@@ -46,6 +46,12 @@ namespace TCode
         private int   _height;
         private bool  _is_zoom_in;
 
+        // A point that MinimalTo was asked for before the view had its size, brought into view
+        // at the first layout.
+        private bool  _is_minimal_pending;
+        private float _minimal_x;
+        private float _minimal_y;
+
         // The transform of the last OnDraw, undone by NominalCanvas.
         private float _draw_scale=1;
         private float _draw_left;
@@ -274,6 +280,15 @@ namespace TCode
         /// </summary>
         public void MinimalTo(float x, float y)
         {
+            if(Width==0)
+            {
+                _is_minimal_pending=true;
+                _minimal_x=x;
+                _minimal_y=y;
+
+                return;
+            }
+
             float view_x=x*_scale;
             float view_y=y*_scale;
 
@@ -309,6 +324,13 @@ namespace TCode
             base.OnLayout(changed,left,top,right,bottom);
 
             ClampEdges();
+
+            if(_is_minimal_pending&&Width>0)
+            {
+                _is_minimal_pending=false;
+
+                MinimalTo(_minimal_x,_minimal_y);
+            }
         }
 
         // drawing
