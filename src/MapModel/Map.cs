@@ -119,6 +119,14 @@ namespace MapModel
         return false;
       }
 
+      // A map read replaces the one read before; the area grid is loaded apart and stays.
+      _location.Clear();
+      _elevation.Clear();
+      _rough.Clear();
+      _forest.Clear();
+      _urban.Clear();
+      _roads.Clear();
+
       // Discards the remainder of the version line before the two name lines.
       istr.ReadLine();
       _map_name = istr.ReadLine();
