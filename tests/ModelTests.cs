@@ -70,6 +70,21 @@ namespace Tests
       }
 
       [Fact]
+      public void NextScenarioLoadedReplacesTheMapOfTheLast()
+      {
+         // As MainLayout's Load does, into the same Control; both use Map/Main.map.
+         Control control = Load("!Started.scn");
+         var counts = (control.Location.Count, control.Elevation.Count, control.Forest.Count,
+                       control.Urban.Count, control.Roads.Count);
+         using (TextReader istr = AssetsFileRead("Flight01_CT.scn"))
+         {
+            Assert.True(control.New(istr));
+         }
+         Assert.Equal(counts, (control.Location.Count, control.Elevation.Count, control.Forest.Count,
+                               control.Urban.Count, control.Roads.Count));
+      }
+
+      [Fact]
       public void FlightFliesToThePointOfItsFlyToOrderAndBurnsFuel()
       {
          // Getting Started: Viper 1 patrols at (100,150), 480 knots, far from the Red flights.
@@ -203,10 +218,11 @@ namespace Tests
          Control control = Load("!Started.scn");
          Counter viper = Flight(control, "Viper 1");
          viper.Fuel = 10 * viper.Unit.Base.Fuel / viper.TopRange();
-         Order(control, viper, OrderValue.XFlyToOrder, new Coordinate(viper.Coor.X + 100, viper.Coor.Y));
+         double x = viper.Coor.X;
+         Order(control, viper, OrderValue.XFlyToOrder, new Coordinate(x + 100, viper.Coor.Y));
 
          Assert.True(Play(control, 120, (t, shots) => viper.HasFlag(Counter.XCrashed)));
-         Assert.Equal(10, viper.Coor.X - 100, 1);
+         Assert.Equal(x + 10, viper.Coor.X, 0.1);
          Assert.False(control.HasOrder(viper));
          Play(control, XDelta);
          Target crew = control.Targets.Find(target => target.Asset == AssetValue.XCrewAsset);
@@ -214,20 +230,32 @@ namespace Tests
          Assert.Equal(viper.Coor, crew.Coor);
       }
 
-      [Fact]
-      public void AAASiteFiresAtAnEnemyFlightInRange()
+      // The guns of an AAA site and those of an air base; at cruise altitude they reach only
+      // copters and aircraft with a low ceiling.
+      [Theory]
+      [InlineData(IndexValue.XAAASiteIndex, true)]
+      [InlineData(IndexValue.XAirBaseIndex, true)]
+      [InlineData(IndexValue.XAAASiteIndex, false)]
+      public void GunsFireAtAnEnemyFlightInRange(IndexValue index, bool low)
       {
-         // Flight 2 XT: Eagle 1 goes low and crosses the ZSU-23-4 at (242,122) by the 7th Armored
-         // Brigade. (At cruise altitude guns reach only copters and aircraft with a low ceiling.)
+         // Flight 2 XT: Eagle 1 crosses the ZSU-23-4 at (242,122) by the 7th Armored Brigade, or
+         // Redstone Air Base with its ZSU-23-4.
          Control control = Load("Flight02_XT.scn");
          Counter eagle = Flight(control, "Eagle 1");
          AAASite aaa = control.AAASites[0];
-         eagle.Coor = new Coordinate(aaa.Coor.X - 6, aaa.Coor.Y);
-         Order(control, eagle, OrderValue.XFlyLowOrder, eagle.Coor);
-         Order(control, eagle, OrderValue.XFlyToOrder, new Coordinate(aaa.Coor.X + 6, aaa.Coor.Y), immediate: false);
+         AirBase redstone = control.AirBases.Find(air_base => air_base.Name == "Redstone Air Base");
+         bool is_site = index == IndexValue.XAAASiteIndex;
+         Coordinate at = is_site ? aaa.Coor : redstone.Coor;
+         eagle.Coor = new Coordinate(at.X - 6, at.Y);
+         if (low)
+         {
+            Order(control, eagle, OrderValue.XFlyLowOrder, eagle.Coor);
+         }
+         Order(control, eagle, OrderValue.XFlyToOrder, new Coordinate(at.X + 6, at.Y), immediate: !low);
 
-         Assert.True(Play(control, 120, (t, shots) =>
-            FiresInRange(control, shots, IndexValue.XAAASiteIndex, 0, aaa.Coor, aaa.Range(), eagle)));
+         Assert.Equal(low, Play(control, 120, (t, shots) =>
+            FiresInRange(control, shots, index, is_site ? 0 : control.IndexOf(redstone), at,
+                         is_site ? aaa.Range() : redstone.AAARange(), eagle)));
       }
 
       // An enemy site of the computer's side, and an own one that fires by itself (auto 1).
