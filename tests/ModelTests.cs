@@ -47,6 +47,8 @@ namespace Tests
       {
          Control control = Load(name);
          Assert.NotEmpty(control.Counters);
+         // MapDraw draws a label only in one of its fonts.
+         Assert.All(control.Location, label => Assert.InRange(label.Size, 0, MapLabel.XNumMapLabelSize - 1));
          double start = control.Current.Total();
 
          Assert.True(Play(control, 600), name + " ended early");
@@ -293,6 +295,37 @@ namespace Tests
          Assert.False(eagle.HasFlag(Counter.XOffMap));
          Assert.Equal(new Coordinate(0, 100), eagle.Coor);
          Assert.True(buff.HasFlag(Counter.XOffMap));
+      }
+
+      [Fact]
+      public void GenericOrderGivesEachFlightItsOwnCopyOfTheRoute()
+      {
+         // Flight09: CAP Station North is a patrol leg, then a land leg at the flight's own base.
+         Control control = Load("Flight09.scn");
+         GenericOrder cap = control.Generic.Find(generic => generic.Name == "CAP Station North");
+         Counter viper = Flight(control, "Viper 1"), eagle = Flight(control, "Eagle 3");
+         var first = new List<Order>();
+         var second = new List<Order>();
+         control.AddGeneric(cap, viper, first);
+         control.AddGeneric(cap, eagle, second);
+
+         Assert.All(first, order => Assert.Equal(control.IndexOf(viper), order.Aircraft));
+         Assert.All(second, order => Assert.Equal(control.IndexOf(eagle), order.Aircraft));
+         Assert.Equal(new Coordinate(-1, -1), cap.Orders[1].To);
+      }
+
+      [Fact]
+      public void TakeoffTimeOfAHoldingFlightLeavesTheClockAlone()
+      {
+         Control control = Load("!Started.scn");
+         Counter viper = Flight(control, "Viper 2");
+         control.AddOrder(new Order(OrderValue.XHoldOrder, viper.Coor.X, viper.Coor.Y, 0.0, 0,
+                                    control.IndexOf(viper), -1, 600.0, 0, ProfileValue.XDefaultAttack),
+                          true, true);
+         double now = control.Current.Total();
+
+         Assert.Equal(now + 600, control.TakeoffTime(viper).Total(), 3);
+         Assert.Equal(now, control.Current.Total());
       }
 
       //

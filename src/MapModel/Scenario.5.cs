@@ -480,7 +480,7 @@ namespace MapModel
     }
 
     public Date TakeoffTime(Counter counter)	{
-      Date time = Current;
+      Date time = new Date(Current);
       var node = NextOrder(counter);
 
       // Without a pending hold order, the takeoff time is the current time.

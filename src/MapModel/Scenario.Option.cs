@@ -309,7 +309,8 @@ namespace MapModel
                                List<Order> list)
         {
             int aircraft = IndexOf(counter);
-            foreach (Order order in generic.Orders) {
+            foreach (Order item in generic.Orders) {
+                Order order = new Order(item);
                 order.Aircraft = aircraft;
                 Coordinate coor = order.To;
                 if (order.Type == OrderValue.XLandOrder) {

@@ -854,7 +854,7 @@ namespace ModernAirPower
 			_builder.AppendFormat("{0}:\n", side_a);
 			_builder.AppendFormat("    Aircraft Points: {0}\n", _control.Points(MapModel.SideValue.XSideA, 0) + _control.Points(MapModel.SideValue.XSideA, 1));
 			_builder.AppendFormat("    Surface Points: {0}\n", _control.Points(MapModel.SideValue.XSideA, 2) + _control.Points(MapModel.SideValue.XSideA, 3) + 
-				                  _control.PointsN(MapModel.SideValue.XSideA, 2) + _control.Points(MapModel.SideValue.XSideA, 3));
+				                  _control.PointsN(MapModel.SideValue.XSideA, 2) + _control.PointsN(MapModel.SideValue.XSideA, 3));
 			_builder.AppendFormat("    Recon Points: {0}\n", _control.ReconPoints(MapModel.SideValue.XSideA));
 			_builder.AppendFormat("    Rescue Points: {0}\n", _control.RescuePoints(MapModel.SideValue.XSideA));
 			_builder.AppendFormat("    Airspace Points: {0}\n", _control.FZPoints(MapModel.SideValue.XSideA));
@@ -862,7 +862,7 @@ namespace ModernAirPower
 			_builder.AppendFormat("{0}:\n", side_b);
 			_builder.AppendFormat("    Aircraft Points: {0}\n", _control.Points(MapModel.SideValue.XSideB, 0) + _control.Points(MapModel.SideValue.XSideB, 1));
 			_builder.AppendFormat("    Surface Points: {0}\n", _control.Points(MapModel.SideValue.XSideB, 2) + _control.Points(MapModel.SideValue.XSideB, 3) + 
-				                  _control.PointsN(MapModel.SideValue.XSideB, 2) + _control.Points(MapModel.SideValue.XSideB, 3));
+				                  _control.PointsN(MapModel.SideValue.XSideB, 2) + _control.PointsN(MapModel.SideValue.XSideB, 3));
 			_builder.AppendFormat("    Recon Points: {0}\n", _control.ReconPoints(MapModel.SideValue.XSideB));
 			_builder.AppendFormat("    Rescue Points: {0}\n", _control.RescuePoints(MapModel.SideValue.XSideB));
 			_builder.AppendFormat("    Airspace Points: {0}\n", _control.FZPoints(MapModel.SideValue.XSideB));
