@@ -50,10 +50,8 @@ namespace Android.App
 		public void SetContentView(View view) { _content_view = view; }
 
 		protected virtual void OnCreate(Bundle savedInstanceState) {}
-		protected virtual void OnStart() {}
 		protected virtual void OnResume() {}
 		protected virtual void OnPause() {}
-		protected virtual void OnStop() {}
 		protected virtual void OnDestroy() {}
 
 		public virtual bool OnCreateOptionsMenu(IMenu menu) { return true; }
@@ -61,7 +59,6 @@ namespace Android.App
 		public virtual bool OnOptionsItemSelected(IMenuItem item) { return false; }
 
 		protected virtual Dialog OnCreateDialog(int id) { return null; }
-		protected virtual void OnPrepareDialog(int id, Dialog dialog) {}
 
 		// Builds the dialog through OnCreateDialog the first time (or after RemoveDialog), then shows it.
 		public void ShowDialog(int id)
@@ -73,15 +70,7 @@ namespace Android.App
 				if (dialog == null) throw new ArgumentException("Activity#onCreateDialog did not create a dialog for id " + id);
 				_managed_dialogs[id] = dialog;
 			}
-			OnPrepareDialog(id, dialog);
 			dialog.Show();
-		}
-
-		public void DismissDialog(int id)
-		{
-			Dialog dialog;
-			if (!_managed_dialogs.TryGetValue(id, out dialog)) throw new ArgumentException("no dialog with id " + id + " was ever shown via Activity#showDialog");
-			dialog.Dismiss();
 		}
 
 		// Drops the cached dialog (dismissing it if showing) so that the next ShowDialog builds it anew.
@@ -102,8 +91,6 @@ namespace Android.App
 			else StandIn.PostToUi(action, 0);
 		}
 
-		public virtual void Finish() {}
-
 		internal void DialogShown(Dialog dialog) { _showing.Remove(dialog); _showing.Add(dialog); }
 		internal void DialogDismissed(Dialog dialog) { _showing.Remove(dialog); }
 
@@ -111,16 +98,15 @@ namespace Android.App
 		// System side (not Android API): what the host calls.
 		///////////////////////////////////////////////////////////
 
-		public void PerformCreate(Bundle savedInstanceState) { OnCreate(savedInstanceState); OnStart(); }
+		public void PerformCreate(Bundle savedInstanceState) { OnCreate(savedInstanceState); }
 		public void PerformResume() { OnResume(); }
 		public void PerformPause() { OnPause(); }
-		public void PerformDestroy() { OnStop(); OnDestroy(); }
+		public void PerformDestroy() { OnDestroy(); }
 
 		// The view given to SetContentView.
 		public View ContentView { get { return _content_view; } }
 
-		// Dialogs showing, the top one last.
-		public IList<Dialog> ShowingDialogs { get { return _showing.AsReadOnly(); } }
+		// The dialog showing on top.
 		public Dialog TopDialog { get { return _showing.Count == 0 ? null : _showing[_showing.Count - 1]; } }
 
 		// Opens the options menu: OnCreateOptionsMenu the first time, OnPrepareOptionsMenu each time.
@@ -155,7 +141,6 @@ namespace Android.App
 
 		public Dialog(Context context) { _context = context; }
 
-		public Context Context { get { return _context; } }
 		public bool IsShowing { get { return _showing; } }
 
 		// Shows the dialog on top and prints it ("dialog: TITLE", the message, the items numbered from 0).
@@ -182,7 +167,6 @@ namespace Android.App
 		}
 
 		public void Cancel() { Dismiss(); }
-		public void Hide() { Dismiss(); }
 
 		internal virtual string DialogTitle { get { return ""; } }
 		internal virtual void PrintShown() { StandIn.Print("dialog: " + DialogTitle); }
@@ -198,14 +182,11 @@ namespace Android.App
 		private string _message;
 		private string[] _items;
 		private EventHandler<DialogClickEventArgs> _on_click;
-		private View _view;
 
 		protected AlertDialog(Context context) : base(context) {}
 
 		public string Title { get { return _title; } }
-		public string Message { get { return _message; } }
 		public IList<string> Items { get { return _items == null ? new string[0] : (IList<string>)Array.AsReadOnly(_items); } }
-		public View View { get { return _view; } }
 
 		internal override string DialogTitle { get { return _title ?? ""; } }
 
@@ -233,17 +214,13 @@ namespace Android.App
 			private string _message;
 			private string[] _items;
 			private EventHandler<DialogClickEventArgs> _on_click;
-			private View _view;
 
 			public Builder(Context context) { _context = context; }
 
-			public Context Context { get { return _context; } }
-
 			public Builder SetTitle(string title) { _title = title; return this; }
-			public Builder SetTitle(int titleId) { _title = _context.GetString(titleId); return this; }
 			public Builder SetMessage(string message) { _message = message; return this; }
 			public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { _items = items; _on_click = handler; return this; }
-			public Builder SetView(View view) { _view = view; return this; }
+			public Builder SetView(View view) { return this; }	// the stand-in prints no views
 
 			public AlertDialog Create()
 			{
@@ -252,7 +229,6 @@ namespace Android.App
 				d._message = _message;
 				d._items = _items == null ? null : (string[])_items.Clone();
 				d._on_click = _on_click;
-				d._view = _view;
 				return d;
 			}
 
@@ -276,15 +252,12 @@ namespace Android.App
 
 		public IMenuItem Add(int groupId, int itemId, int order, string title)
 		{
-			MenuItem item = new MenuItem(_context, groupId, itemId, order, title);
+			MenuItem item = new MenuItem(_context, itemId, order, title);
 			int at = _items.Count;
 			while (at > 0 && _items[at - 1].Order > order) at--;
 			_items.Insert(at, item);
 			return item;
 		}
-
-		public IMenuItem Add(string title) { return Add(0, 0, 0, title); }
-		public IMenuItem Add(int titleRes) { return Add(0, 0, 0, titleRes); }
 
 		public IMenuItem FindItem(int id)
 		{
@@ -294,25 +267,21 @@ namespace Android.App
 
 		public IMenuItem GetItem(int index) { return _items[index]; }
 		public int Size() { return _items.Count; }
-		public void Clear() { _items.Clear(); }
-		public void RemoveItem(int id) { _items.RemoveAll(i => i.ItemId == id); }
 	}
 
 	internal class MenuItem : IMenuItem
 	{
 		private Context _context;
 
-		public MenuItem(Context context, int groupId, int itemId, int order, string title)
+		public MenuItem(Context context, int itemId, int order, string title)
 		{
-			_context = context; GroupId = groupId; ItemId = itemId; Order = order; Title = title;
+			_context = context; ItemId = itemId; Order = order; Title = title;
 		}
 
 		public int ItemId { get; private set; }
-		public int GroupId { get; private set; }
 		public int Order { get; private set; }
 		public string Title { get; private set; }
 
 		public IMenuItem SetTitle(int titleRes) { Title = _context.GetString(titleRes); return this; }
-		public IMenuItem SetTitle(string title) { Title = title; return this; }
 	}
 }

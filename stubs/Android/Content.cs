@@ -12,11 +12,7 @@ namespace Android.Content
 {
 	public enum FileCreationMode
 	{
-		Private = 0,
 		WorldReadable = 1,
-		WorldWriteable = 2,
-		MultiProcess = 4,
-		Append = 0x8000,
 	}
 
 	public abstract class Context
@@ -64,16 +60,7 @@ namespace Android.Content
 
 		public virtual Stream OpenFileOutput(string name, FileCreationMode mode)
 		{
-			FileMode fm = (mode & FileCreationMode.Append) != 0 ? FileMode.Append : FileMode.Create;
-			return new FileStream(InternalPath(name), fm, FileAccess.Write);
-		}
-
-		public virtual bool DeleteFile(string name)
-		{
-			string path = InternalPath(name);
-			if (!File.Exists(path)) return false;
-			File.Delete(path);
-			return true;
+			return new FileStream(InternalPath(name), FileMode.Create, FileAccess.Write);
 		}
 
 		private static string InternalPath(string name)
@@ -116,12 +103,9 @@ namespace Android.Content
 
 	public interface ISharedPreferences
 	{
-		bool Contains(string key);
 		bool GetBoolean(string key, bool defValue);
 		int GetInt(string key, int defValue);
-		long GetLong(string key, long defValue);
 		float GetFloat(string key, float defValue);
-		string GetString(string key, string defValue);
 		ISharedPreferencesEditor Edit();
 	}
 
@@ -129,13 +113,8 @@ namespace Android.Content
 	{
 		ISharedPreferencesEditor PutBoolean(string key, bool value);
 		ISharedPreferencesEditor PutInt(string key, int value);
-		ISharedPreferencesEditor PutLong(string key, long value);
 		ISharedPreferencesEditor PutFloat(string key, float value);
-		ISharedPreferencesEditor PutString(string key, string value);
-		ISharedPreferencesEditor Remove(string key);
-		ISharedPreferencesEditor Clear();
 		bool Commit();
-		void Apply();
 	}
 
 	internal class SharedPreferences : ISharedPreferences
@@ -167,9 +146,7 @@ namespace Android.Content
 						{
 							case "boolean": map[key] = v == "true"; break;
 							case "int": map[key] = int.Parse(v, CultureInfo.InvariantCulture); break;
-							case "long": map[key] = long.Parse(v, CultureInfo.InvariantCulture); break;
 							case "float": map[key] = float.Parse(v, CultureInfo.InvariantCulture); break;
-							case "string": map[key] = e.InnerText; break;
 						}
 					}
 				}
@@ -187,12 +164,9 @@ namespace Android.Content
 			}
 		}
 
-		public bool Contains(string key) { lock (_lock) return _map.ContainsKey(key); }
 		public bool GetBoolean(string key, bool defValue) { return Get(key, defValue); }
 		public int GetInt(string key, int defValue) { return Get(key, defValue); }
-		public long GetLong(string key, long defValue) { return Get(key, defValue); }
 		public float GetFloat(string key, float defValue) { return Get(key, defValue); }
-		public string GetString(string key, string defValue) { return Get(key, defValue); }
 		public ISharedPreferencesEditor Edit() { return new Editor(this); }
 
 		private void Write()
@@ -204,21 +178,11 @@ namespace Android.Content
 			doc.AppendChild(root);
 			foreach (KeyValuePair<string, object> kv in _map)
 			{
-				XmlElement e;
-				if (kv.Value is string)
-				{
-					e = doc.CreateElement("string");
-					e.InnerText = (string)kv.Value;
-					e.SetAttribute("name", kv.Key);
-				}
-				else
-				{
-					string type = kv.Value is bool ? "boolean" : kv.Value is int ? "int" : kv.Value is long ? "long" : "float";
-					e = doc.CreateElement(type);
-					e.SetAttribute("name", kv.Key);
-					e.SetAttribute("value", kv.Value is bool ? ((bool)kv.Value ? "true" : "false") :
-					                        Convert.ToString(kv.Value, CultureInfo.InvariantCulture));
-				}
+				string type = kv.Value is bool ? "boolean" : kv.Value is int ? "int" : "float";
+				XmlElement e = doc.CreateElement(type);
+				e.SetAttribute("name", kv.Key);
+				e.SetAttribute("value", kv.Value is bool ? ((bool)kv.Value ? "true" : "false") :
+				                        Convert.ToString(kv.Value, CultureInfo.InvariantCulture));
 				root.AppendChild(e);
 			}
 			XmlWriterSettings settings = new XmlWriterSettings { Encoding = new System.Text.UTF8Encoding(false), Indent = true };
@@ -229,7 +193,6 @@ namespace Android.Content
 		{
 			private SharedPreferences _prefs;
 			private Dictionary<string, object> _changes = new Dictionary<string, object>();
-			private bool _clear;
 
 			public Editor(SharedPreferences prefs) { _prefs = prefs; }
 
@@ -237,30 +200,18 @@ namespace Android.Content
 
 			public ISharedPreferencesEditor PutBoolean(string key, bool value) { return Put(key, value); }
 			public ISharedPreferencesEditor PutInt(string key, int value) { return Put(key, value); }
-			public ISharedPreferencesEditor PutLong(string key, long value) { return Put(key, value); }
 			public ISharedPreferencesEditor PutFloat(string key, float value) { return Put(key, value); }
-			public ISharedPreferencesEditor PutString(string key, string value) { return Put(key, value); }
-			public ISharedPreferencesEditor Remove(string key) { return Put(key, null); }
-			public ISharedPreferencesEditor Clear() { _clear = true; return this; }
 
 			public bool Commit()
 			{
 				lock (_lock)
 				{
-					if (_clear) _prefs._map.Clear();
-					foreach (KeyValuePair<string, object> kv in _changes)
-					{
-						if (kv.Value == null) _prefs._map.Remove(kv.Key);
-						else _prefs._map[kv.Key] = kv.Value;
-					}
+					foreach (KeyValuePair<string, object> kv in _changes) _prefs._map[kv.Key] = kv.Value;
 					_changes.Clear();
-					_clear = false;
 					_prefs.Write();
 				}
 				return true;
 			}
-
-			public void Apply() { Commit(); }
 		}
 	}
 }
@@ -271,8 +222,6 @@ namespace Android.Content.PM
 	public enum ConfigChanges
 	{
 		Orientation = 0x80,
-		KeyboardHidden = 0x20,
-		ScreenSize = 0x400,
 	}
 }
 
@@ -290,16 +239,6 @@ namespace Android.Content.Res
 			string path = System.IO.Path.Combine(_root, fileName.Replace('/', System.IO.Path.DirectorySeparatorChar));
 			if (!File.Exists(path)) throw new FileNotFoundException(fileName);
 			return new FileStream(path, FileMode.Open, FileAccess.Read);
-		}
-
-		public string[] List(string path)
-		{
-			string dir = System.IO.Path.Combine(_root, path);
-			if (!Directory.Exists(dir)) return new string[0];
-			List<string> names = new List<string>();
-			foreach (string e in Directory.GetFileSystemEntries(dir)) names.Add(System.IO.Path.GetFileName(e));
-			names.Sort(StringComparer.Ordinal);
-			return names.ToArray();
 		}
 	}
 

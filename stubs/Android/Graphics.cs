@@ -9,7 +9,6 @@ namespace Android.Graphics
 	{
 		private uint _argb;
 
-		public Color(int argb) { _argb = unchecked((uint)argb); }
 		public Color(int r, int g, int b) : this(r, g, b, 255) {}
 		public Color(int r, int g, int b, int a)
 		{
@@ -17,9 +16,6 @@ namespace Android.Graphics
 		}
 
 		public byte A { get { return (byte)(_argb >> 24); } set { _argb = (_argb & 0x00ffffff) | ((uint)value << 24); } }
-		public byte R { get { return (byte)(_argb >> 16); } set { _argb = (_argb & 0xff00ffff) | ((uint)value << 16); } }
-		public byte G { get { return (byte)(_argb >> 8); } set { _argb = (_argb & 0xffff00ff) | ((uint)value << 8); } }
-		public byte B { get { return (byte)_argb; } set { _argb = (_argb & 0xffffff00) | value; } }
 
 		public int ToArgb() { return unchecked((int)_argb); }
 
@@ -29,39 +25,15 @@ namespace Android.Graphics
 		public static Color Black { get { return new Color(0, 0, 0); } }
 		public static Color White { get { return new Color(255, 255, 255); } }
 		public static Color Gray { get { return new Color(0x88, 0x88, 0x88); } }
-		public static Color DarkGray { get { return new Color(0x44, 0x44, 0x44); } }
-		public static Color LightGray { get { return new Color(0xcc, 0xcc, 0xcc); } }
 		public static Color Red { get { return new Color(255, 0, 0); } }
-		public static Color Green { get { return new Color(0, 255, 0); } }
-		public static Color Blue { get { return new Color(0, 0, 255); } }
-		public static Color Yellow { get { return new Color(255, 255, 0); } }
-		public static Color Cyan { get { return new Color(0, 255, 255); } }
-		public static Color Magenta { get { return new Color(255, 0, 255); } }
-		public static Color Transparent { get { return new Color(0, 0, 0, 0); } }
-
-		public static implicit operator int(Color c) { return c.ToArgb(); }
-		public static bool operator ==(Color a, Color b) { return a._argb == b._argb; }
-		public static bool operator !=(Color a, Color b) { return a._argb != b._argb; }
-		public override bool Equals(object o) { return o is Color && ((Color)o)._argb == _argb; }
-		public override int GetHashCode() { return (int)_argb; }
-		public override string ToString() { return "#" + _argb.ToString("x8"); }
 
 		internal SKColor ToSK() { return new SKColor(_argb); }
-	}
-
-	[Flags]
-	public enum PaintFlags
-	{
-		AntiAlias = 1,
-		FilterBitmap = 2,
-		Dither = 4,
 	}
 
 	public class Paint
 	{
 		public enum Style { Fill, Stroke, FillAndStroke }
 		public enum Align { Left, Center, Right }
-		public enum Cap { Butt, Round, Square }
 
 		// Android's defaults: opaque black, Fill, hairline stroke, text size 12, left aligned, no anti-aliasing.
 		private Color _color = Color.Black;
@@ -69,33 +41,16 @@ namespace Android.Graphics
 		private float _stroke_width = 0;
 		private float _text_size = 12;
 		private Align _text_align = Align.Left;
-		private bool _anti_alias = false;
-		private Cap _stroke_cap = Cap.Butt;
-		private bool _fake_bold = false;
 
 		public Paint() {}
-		public Paint(PaintFlags flags) { _anti_alias = (flags & PaintFlags.AntiAlias) != 0; }
-		public Paint(Paint paint) { Set(paint); }
-
-		public void Set(Paint src)
-		{
-			_color = src._color; _style = src._style; _stroke_width = src._stroke_width;
-			_text_size = src._text_size; _text_align = src._text_align; _anti_alias = src._anti_alias;
-			_stroke_cap = src._stroke_cap; _fake_bold = src._fake_bold;
-		}
 
 		public Color Color { get { return _color; } set { _color = value; } }
 		public int Alpha { get { return _color.A; } set { _color.A = (byte)Math.Max(0, Math.Min(255, value)); } }
 		public float StrokeWidth { get { return _stroke_width; } set { _stroke_width = value; } }
 		public float TextSize { get { return _text_size; } set { _text_size = value; } }
 		public Align TextAlign { get { return _text_align; } set { _text_align = value; } }
-		public bool AntiAlias { get { return _anti_alias; } set { _anti_alias = value; } }
-		public Cap StrokeCap { get { return _stroke_cap; } set { _stroke_cap = value; } }
-		public bool FakeBoldText { get { return _fake_bold; } set { _fake_bold = value; } }
 
 		public void SetStyle(Style style) { _style = style; }
-		public Style GetStyle() { return _style; }
-		public void SetARGB(int a, int r, int g, int b) { _color = Color.Argb(a, r, g, b); }
 
 		public float MeasureText(string text)
 		{
@@ -105,42 +60,20 @@ namespace Android.Graphics
 			}
 		}
 
-		// Distance above the baseline (negative), as Android's ascent().
-		public float Ascent()
-		{
-			using (SKFont font = ToSKFont())
-			{
-				return font.Metrics.Ascent;
-			}
-		}
-
-		// Distance below the baseline (positive), as Android's descent().
-		public float Descent()
-		{
-			using (SKFont font = ToSKFont())
-			{
-				return font.Metrics.Descent;
-			}
-		}
-
 		internal SKPaint ToSK()
 		{
 			SKPaint p = new SKPaint();
 			p.Color = _color.ToSK();
-			p.IsAntialias = _anti_alias;
 			p.StrokeWidth = _stroke_width;
 			p.Style = _style == Style.Fill ? SKPaintStyle.Fill :
 			          _style == Style.Stroke ? SKPaintStyle.Stroke : SKPaintStyle.StrokeAndFill;
-			p.StrokeCap = _stroke_cap == Cap.Butt ? SKStrokeCap.Butt :
-			              _stroke_cap == Cap.Round ? SKStrokeCap.Round : SKStrokeCap.Square;
 			return p;
 		}
 
 		internal SKFont ToSKFont()
 		{
 			SKFont f = new SKFont(SKTypeface.Default, _text_size);
-			f.Embolden = _fake_bold;
-			f.Edging = _anti_alias ? SKFontEdging.Antialias : SKFontEdging.Alias;
+			f.Edging = SKFontEdging.Alias;
 			return f;
 		}
 
@@ -160,10 +93,7 @@ namespace Android.Graphics
 		public void Reset() { _path.Reset(); }
 		public void MoveTo(float x, float y) { _path.MoveTo(x, y); }
 		public void LineTo(float x, float y) { _path.LineTo(x, y); }
-		public void QuadTo(float x1, float y1, float x2, float y2) { _path.QuadTo(x1, y1, x2, y2); }
-		public void CubicTo(float x1, float y1, float x2, float y2, float x3, float y3) { _path.CubicTo(x1, y1, x2, y2, x3, y3); }
 		public void Close() { _path.Close(); }
-		public bool IsEmpty { get { return _path.IsEmpty; } }
 	}
 
 	public class Rect
@@ -175,20 +105,10 @@ namespace Android.Graphics
 
 		public Rect() {}
 		public Rect(int left, int top, int right, int bottom) { Set(left, top, right, bottom); }
-		public Rect(Rect r) { Set(r.Left, r.Top, r.Right, r.Bottom); }
 
 		public void Set(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-		public int Width() { return Right - Left; }
-		public int Height() { return Bottom - Top; }
-		public int CenterX() { return (Left + Right) >> 1; }
-		public int CenterY() { return (Top + Bottom) >> 1; }
-		public bool Contains(int x, int y) { return Left < Right && Top < Bottom && x >= Left && x < Right && y >= Top && y < Bottom; }
-		public void Offset(int dx, int dy) { Left += dx; Right += dx; Top += dy; Bottom += dy; }
-		public bool IsEmpty { get { return Left >= Right || Top >= Bottom; } }
-		public override string ToString() { return "Rect(" + Left + ", " + Top + " - " + Right + ", " + Bottom + ")"; }
 
 		internal SKRect ToSK() { return new SKRect(Left, Top, Right, Bottom); }
-		internal SKRectI ToSKI() { return new SKRectI(Left, Top, Right, Bottom); }
 	}
 
 	public class RectF
@@ -199,26 +119,16 @@ namespace Android.Graphics
 		public float Bottom;
 
 		public RectF() {}
-		public RectF(float left, float top, float right, float bottom) { Set(left, top, right, bottom); }
-		public RectF(Rect r) { Set(r.Left, r.Top, r.Right, r.Bottom); }
 
 		public void Set(float left, float top, float right, float bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-		public float Width() { return Right - Left; }
-		public float Height() { return Bottom - Top; }
-		public float CenterX() { return (Left + Right) * 0.5f; }
-		public float CenterY() { return (Top + Bottom) * 0.5f; }
-		public bool Contains(float x, float y) { return Left < Right && Top < Bottom && x >= Left && x < Right && y >= Top && y < Bottom; }
-		public void Offset(float dx, float dy) { Left += dx; Right += dx; Top += dy; Bottom += dy; }
-		public bool IsEmpty { get { return Left >= Right || Top >= Bottom; } }
-		public override string ToString() { return "RectF(" + Left + ", " + Top + ", " + Right + ", " + Bottom + ")"; }
 
 		internal SKRect ToSK() { return new SKRect(Left, Top, Right, Bottom); }
 	}
 
 	public class Bitmap
 	{
-		public enum Config { Argb8888, Rgb565, Alpha8 }
-		public enum CompressFormat { Png, Jpeg, Webp }
+		public enum Config { Argb8888 }
+		public enum CompressFormat { Png }
 
 		internal SKBitmap _bitmap;
 
@@ -243,17 +153,13 @@ namespace Android.Graphics
 
 		public bool Compress(CompressFormat format, int quality, Stream stream)
 		{
-			SKEncodedImageFormat f = format == CompressFormat.Png ? SKEncodedImageFormat.Png :
-			                         format == CompressFormat.Jpeg ? SKEncodedImageFormat.Jpeg : SKEncodedImageFormat.Webp;
-			using (SKData data = _bitmap.Encode(f, quality))
+			using (SKData data = _bitmap.Encode(SKEncodedImageFormat.Png, quality))
 			{
 				if (data == null) return false;
 				data.SaveTo(stream);
 				return true;
 			}
 		}
-
-		public void Recycle() {}
 	}
 
 	public static class BitmapFactory
@@ -262,11 +168,6 @@ namespace Android.Graphics
 		{
 			public bool InScaled { get; set; } = true;
 			public int InSampleSize { get; set; } = 1;
-		}
-
-		public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id)
-		{
-			return DecodeResource(res, id, null);
 		}
 
 		// Reads Resources/drawable/NAME.png next to the app's assembly; an unknown id throws
@@ -295,50 +196,30 @@ namespace Android.Graphics
 			SKBitmap b = SKBitmap.Decode(path);
 			return b == null ? null : new Bitmap(b);
 		}
-
-		public static Bitmap DecodeStream(Stream stream)
-		{
-			SKBitmap b = SKBitmap.Decode(stream);
-			return b == null ? null : new Bitmap(b);
-		}
 	}
 
 	public class Canvas
 	{
 		internal SKCanvas _canvas;
-		private int _width;
-		private int _height;
 
 		// Draws into the bitmap, as Android's Canvas(Bitmap).
 		public Canvas(Bitmap bitmap)
 		{
 			_canvas = new SKCanvas(bitmap._bitmap);
-			_width = bitmap.Width;
-			_height = bitmap.Height;
 		}
-
-		public int Width { get { return _width; } }
-		public int Height { get { return _height; } }
 
 		public int Save() { return _canvas.Save(); }
 		public void Restore() { _canvas.Restore(); }
 		public void RestoreToCount(int count) { _canvas.RestoreToCount(count); }
-		public int SaveCount { get { return _canvas.SaveCount; } }
 
 		public void Translate(float dx, float dy) { _canvas.Translate(dx, dy); }
 		public void Scale(float sx, float sy) { _canvas.Scale(sx, sy); }
-		public void Scale(float sx, float sy, float px, float py) { _canvas.Scale(sx, sy, px, py); }
-		public void Rotate(float degrees) { _canvas.RotateDegrees(degrees); }
 		public void Rotate(float degrees, float px, float py) { _canvas.RotateDegrees(degrees, px, py); }
 
-		public bool ClipRect(Rect rect) { _canvas.ClipRect(rect.ToSK()); return !_canvas.LocalClipBounds.IsEmpty; }
-		public bool ClipRect(RectF rect) { _canvas.ClipRect(rect.ToSK()); return !_canvas.LocalClipBounds.IsEmpty; }
-		public bool ClipRect(float left, float top, float right, float bottom) { _canvas.ClipRect(new SKRect(left, top, right, bottom)); return !_canvas.LocalClipBounds.IsEmpty; }
 		public bool ClipRect(int left, int top, int right, int bottom) { _canvas.ClipRect(new SKRect(left, top, right, bottom)); return !_canvas.LocalClipBounds.IsEmpty; }
 
 		// Fills the clip with the colour, blended src-over as on Android.
 		public void DrawColor(Color color) { _canvas.DrawColor(color.ToSK(), SKBlendMode.SrcOver); }
-		public void DrawARGB(int a, int r, int g, int b) { DrawColor(Color.Argb(a, r, g, b)); }
 
 		public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint)
 		{
@@ -350,10 +231,6 @@ namespace Android.Graphics
 		}
 
 		public void DrawRect(RectF rect, Paint paint) { using (SKPaint p = paint.ToSK()) _canvas.DrawRect(rect.ToSK(), p); }
-		public void DrawRect(Rect rect, Paint paint) { using (SKPaint p = paint.ToSK()) _canvas.DrawRect(rect.ToSK(), p); }
-		public void DrawRect(float left, float top, float right, float bottom, Paint paint) { using (SKPaint p = paint.ToSK()) _canvas.DrawRect(new SKRect(left, top, right, bottom), p); }
-		public void DrawRoundRect(RectF rect, float rx, float ry, Paint paint) { using (SKPaint p = paint.ToSK()) _canvas.DrawRoundRect(rect.ToSK(), rx, ry, p); }
-		public void DrawOval(RectF oval, Paint paint) { using (SKPaint p = paint.ToSK()) _canvas.DrawOval(oval.ToSK(), p); }
 		public void DrawCircle(float cx, float cy, float radius, Paint paint) { using (SKPaint p = paint.ToSK()) _canvas.DrawCircle(cx, cy, radius, p); }
 		public void DrawPath(Path path, Paint paint) { using (SKPaint p = paint.ToSK()) _canvas.DrawPath(path._path, p); }
 
@@ -374,14 +251,6 @@ namespace Android.Graphics
 			using (SKFont f = paint.ToSKFont())
 			{
 				_canvas.DrawText(text, x, y, paint.ToSKAlign(), f, p);
-			}
-		}
-
-		public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint)
-		{
-			using (SKPaint p = BitmapPaint(paint))
-			{
-				_canvas.DrawBitmap(bitmap._bitmap, left, top, p);
 			}
 		}
 
@@ -412,7 +281,5 @@ namespace Android.Graphics
 			if (paint != null) p.Color = new SKColor(0, 0, 0, paint.Color.A);
 			return p;
 		}
-
-		internal void Flush() { _canvas.Flush(); }
 	}
 }

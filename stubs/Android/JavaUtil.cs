@@ -9,22 +9,10 @@ namespace Java.Util
 	{
 		internal readonly object _lock = new object();
 		internal bool _scheduled;
-		internal bool _cancelled;
 
 		protected TimerTask() {}
 
 		public abstract void Run();
-
-		// Stops future runs of this task; true if that prevented a run.
-		public bool Cancel()
-		{
-			lock (_lock)
-			{
-				bool was = _scheduled && !_cancelled;
-				_cancelled = true;
-				return was;
-			}
-		}
 	}
 
 	// One background thread per Timer. Schedule(task, delay, period) repeats with fixed delay.
@@ -44,9 +32,7 @@ namespace Java.Util
 			public long Period;
 		}
 
-		public Timer() : this(false) {}
-
-		public Timer(bool isDaemon)
+		public Timer()
 		{
 			_thread = new Thread(Loop);
 			_thread.IsBackground = true;
@@ -59,15 +45,11 @@ namespace Java.Util
 		// Real time (like Java's System.currentTimeMillis), not moved by StandIn.AdvanceClock.
 		private static long Now() { return _clock.ElapsedMilliseconds; }
 
-		public void Schedule(TimerTask task, long delay) { Add(task, delay, 0); }
-
 		public void Schedule(TimerTask task, long delay, long period)
 		{
 			if (period <= 0) throw new ArgumentException("Non-positive period.");
 			Add(task, delay, period);
 		}
-
-		public void ScheduleAtFixedRate(TimerTask task, long delay, long period) { Schedule(task, delay, period); }
 
 		private void Add(TimerTask task, long delay, long period)
 		{
@@ -77,7 +59,7 @@ namespace Java.Util
 				if (_cancelled) throw new InvalidOperationException("Timer already cancelled.");
 				lock (task._lock)
 				{
-					if (task._scheduled || task._cancelled) throw new InvalidOperationException("Task already scheduled or cancelled");
+					if (task._scheduled) throw new InvalidOperationException("Task already scheduled or cancelled");
 					task._scheduled = true;
 				}
 				_queue.Add(new Entry { Task = task, Due = Now() + delay, Period = period });
@@ -95,11 +77,6 @@ namespace Java.Util
 			}
 		}
 
-		public int Purge()
-		{
-			lock (_lock) { return _queue.RemoveAll(e => e.Task._cancelled); }
-		}
-
 		private void Loop()
 		{
 			while (true)
@@ -110,7 +87,6 @@ namespace Java.Util
 					while (true)
 					{
 						if (_cancelled) return;
-						_queue.RemoveAll(e => e.Task._cancelled);
 						next = null;
 						foreach (Entry e in _queue) if (next == null || e.Due < next.Due) next = e;
 						if (next == null) { Monitor.Wait(_lock); continue; }

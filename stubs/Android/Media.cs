@@ -36,8 +36,6 @@ namespace Android.Media
 		}
 
 		public void Stop() {}
-		public void Pause() {}
 		public void Release() { _released = true; }
-		public void Reset() {}
 	}
 }

@@ -5,7 +5,6 @@ namespace Android.OS
 {
 	public class Bundle
 	{
-		public Bundle() {}
 	}
 
 	public static class SystemClock

@@ -9,7 +9,7 @@ using Android.Util;
 
 namespace Android.Views
 {
-	public class View : IDisposable
+	public class View
 	{
 		private Context _context;
 		private int _left, _top, _right, _bottom;
@@ -17,7 +17,6 @@ namespace Android.Views
 
 		public View(Context context) { _context = context; }
 		public View(Context context, IAttributeSet attrs) : this(context) {}
-		public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context) {}
 
 		public Context Context { get { return _context; } }
 		public Resources Resources { get { return _context.Resources; } }
@@ -29,21 +28,16 @@ namespace Android.Views
 		public int Width { get { return _right - _left; } }
 		public int Height { get { return _bottom - _top; } }
 
-		// Sets the frame (in the parent's coordinates), calls OnSizeChanged when the size changed,
-		// then OnLayout, as Android's layout() does.
+		// Sets the frame (in the parent's coordinates), then calls OnLayout, as Android's layout() does.
 		public void Layout(int l, int t, int r, int b)
 		{
-			int old_w = Width, old_h = Height;
 			bool changed = l != _left || t != _top || r != _right || b != _bottom;
 			_left = l; _top = t; _right = r; _bottom = b;
-			if (changed && (old_w != Width || old_h != Height))
-				OnSizeChanged(Width, Height, old_w, old_h);
 			OnLayout(changed, l, t, r, b);
 			_invalidated = true;
 		}
 
 		protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) {}
-		protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) {}
 		protected virtual void OnDraw(Canvas canvas) {}
 
 		// Draws the view (OnDraw) and then its children (DispatchDraw), in the view's own coordinates.
@@ -61,18 +55,12 @@ namespace Android.Views
 		// Delivers a touch in the view's own coordinates.
 		public virtual bool DispatchTouchEvent(MotionEvent e) { return OnTouchEvent(e); }
 
-		public void Invalidate() { _invalidated = true; }
 		public void PostInvalidate() { _invalidated = true; }
-		public void PostInvalidateDelayed(long delayMilliseconds) { _invalidated = true; }
 
-		// Stand-in only: whether Invalidate/PostInvalidate was called since the last Draw.
+		// Stand-in only: whether PostInvalidate was called since the last Draw.
 		public bool IsInvalidated { get { return _invalidated; } }
 
-		public bool Post(Action action) { Android.Runtime.StandIn.PostToUi(action, 0); return true; }
-		public bool PostDelayed(Action action, long delayMillis) { Android.Runtime.StandIn.PostToUi(action, delayMillis); return true; }
-
-		public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
-		protected virtual void Dispose(bool disposing) {}
+		public void Dispose() {}
 	}
 
 	public class ViewGroup : View
@@ -80,18 +68,8 @@ namespace Android.Views
 		public class LayoutParams
 		{
 			public const int MatchParent = -1;
-			public const int FillParent = -1;
-			public const int WrapContent = -2;
 
-			public int Width;
-			public int Height;
-
-			public LayoutParams(int width, int height) { Width = width; Height = height; }
-		}
-
-		public class MarginLayoutParams : LayoutParams
-		{
-			public MarginLayoutParams(int width, int height) : base(width, height) {}
+			public LayoutParams(int width, int height) {}
 		}
 
 		private List<View> _children = new List<View>();
@@ -99,16 +77,11 @@ namespace Android.Views
 
 		public ViewGroup(Context context) : base(context) {}
 		public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) {}
-		public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) {}
 
 		public int ChildCount { get { return _children.Count; } }
 		public View GetChildAt(int index) { return index >= 0 && index < _children.Count ? _children[index] : null; }
 
-		public virtual void AddView(View child) { _children.Add(child); }
 		public virtual void AddView(View child, LayoutParams lp) { _children.Add(child); }
-		public virtual void AddView(View child, int index) { _children.Insert(index < 0 ? _children.Count : index, child); }
-		public virtual void RemoveView(View child) { _children.Remove(child); }
-		public virtual void RemoveAllViews() { _children.Clear(); }
 
 		// Draws each child translated to its frame and clipped to it.
 		protected override void DispatchDraw(Canvas canvas)
@@ -169,24 +142,9 @@ namespace Android.Views
 		Up = 1,
 		Move = 2,
 		Cancel = 3,
-		Outside = 4,
 		PointerDown = 5,
 		PointerUp = 6,
 		Mask = 0xff,
-		PointerIndexMask = 0xff00,
-		PointerIndexShift = 8,
-		Pointer1Down = 5,
-		Pointer1Up = 6,
-		Pointer2Down = 0x105,
-		Pointer2Up = 0x106,
-		Pointer3Down = 0x205,
-		Pointer3Up = 0x206,
-	}
-
-	[Flags]
-	public enum MetaKeyStates
-	{
-		None = 0,
 	}
 
 	public sealed class MotionEvent
@@ -196,25 +154,12 @@ namespace Android.Views
 		private MotionEventActions _action;
 		private float[] _x;
 		private float[] _y;
-		private int[] _ids;
 
 		private MotionEvent() {}
 
-		// Android's obtain(downTime, eventTime, action, x, y, metaState): one pointer, id 0.
-		public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, MetaKeyStates metaState)
-		{
-			return Obtain(downTime, eventTime, action, new float[] { x }, new float[] { y }, null);
-		}
-
-		public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y)
-		{
-			return Obtain(downTime, eventTime, action, new float[] { x }, new float[] { y }, null);
-		}
-
-		// Stand-in form of the multi-pointer obtain: pointer i at (xs[i], ys[i]) with id ids[i]
-		// (ids default to 0..n-1). For PointerDown/PointerUp put the pointer index in the action:
-		// (MotionEventActions)((index << 8) | (int)MotionEventActions.PointerUp).
-		public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float[] xs, float[] ys, int[] ids)
+		// Stand-in form of the multi-pointer obtain: pointer i at (xs[i], ys[i]). For PointerDown/PointerUp
+		// put the pointer index in the action: (MotionEventActions)((index << 8) | (int)MotionEventActions.PointerUp).
+		public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float[] xs, float[] ys)
 		{
 			MotionEvent e = new MotionEvent();
 			e._down_time = downTime;
@@ -222,23 +167,15 @@ namespace Android.Views
 			e._action = action;
 			e._x = (float[])xs.Clone();
 			e._y = (float[])ys.Clone();
-			if (ids == null)
-			{
-				ids = new int[xs.Length];
-				for (int i = 0; i < ids.Length; i++) ids[i] = i;
-			}
-			e._ids = (int[])ids.Clone();
 			return e;
 		}
 
 		public static MotionEvent Obtain(MotionEvent other)
 		{
-			return Obtain(other._down_time, other._event_time, other._action, other._x, other._y, other._ids);
+			return Obtain(other._down_time, other._event_time, other._action, other._x, other._y);
 		}
 
-		public MotionEventActions Action { get { return _action; } }
 		public MotionEventActions ActionMasked { get { return _action & MotionEventActions.Mask; } }
-		public int ActionIndex { get { return ((int)_action & 0xff00) >> 8; } }
 		public int PointerCount { get { return _x.Length; } }
 		public long DownTime { get { return _down_time; } }
 		public long EventTime { get { return _event_time; } }
@@ -247,47 +184,24 @@ namespace Android.Views
 		public float GetY() { return _y[0]; }
 		public float GetX(int pointerIndex) { return _x[pointerIndex]; }
 		public float GetY(int pointerIndex) { return _y[pointerIndex]; }
-		public float RawX { get { return _x[0]; } }
-		public float RawY { get { return _y[0]; } }
-		public int GetPointerId(int pointerIndex) { return _ids[pointerIndex]; }
-		public int FindPointerIndex(int pointerId) { return Array.IndexOf(_ids, pointerId); }
 
 		public void OffsetLocation(float deltaX, float deltaY)
 		{
 			for (int i = 0; i < _x.Length; i++) { _x[i] += deltaX; _y[i] += deltaY; }
-		}
-
-		public void SetLocation(float x, float y) { OffsetLocation(x - _x[0], y - _y[0]); }
-
-		public void Recycle() {}
-
-		public override string ToString()
-		{
-			return "MotionEvent { action=" + ActionMasked + " index=" + ActionIndex + " x=" + _x[0] + " y=" + _y[0] +
-			       " pointers=" + _x.Length + " eventTime=" + _event_time + " downTime=" + _down_time + " }";
 		}
 	}
 
 	[Flags]
 	public enum GravityFlags
 	{
-		NoGravity = 0,
-		Left = 3,
-		Right = 5,
 		Top = 48,
-		Bottom = 80,
 		CenterHorizontal = 1,
-		CenterVertical = 16,
-		Center = 17,
 	}
 
 	public interface IMenuItem
 	{
 		int ItemId { get; }
-		int GroupId { get; }
-		int Order { get; }
 		IMenuItem SetTitle(int titleRes);
-		IMenuItem SetTitle(string title);
 		// Stand-in: the title text as shown.
 		string Title { get; }
 	}
@@ -295,13 +209,8 @@ namespace Android.Views
 	public interface IMenu
 	{
 		IMenuItem Add(int groupId, int itemId, int order, int titleRes);
-		IMenuItem Add(int groupId, int itemId, int order, string title);
-		IMenuItem Add(string title);
-		IMenuItem Add(int titleRes);
 		IMenuItem FindItem(int id);
 		IMenuItem GetItem(int index);
 		int Size();
-		void Clear();
-		void RemoveItem(int id);
 	}
 }

@@ -9,16 +9,12 @@ namespace Android.Webkit
 	public class WebView : View
 	{
 		private const string XAssetPrefix = "file:///android_asset/";
-		private string _url;
 
 		public WebView(Context context) : base(context) {}
-
-		public string Url { get { return _url; } }
 
 		// Prints "web: URL"; an app asset that does not exist prints "web: URL (not found)".
 		public void LoadUrl(string url)
 		{
-			_url = url;
 			string note = "";
 			if (url.StartsWith(XAssetPrefix))
 			{

@@ -8,7 +8,7 @@ namespace Android.Widget
 {
 	public class LinearLayout : ViewGroup
 	{
-		public new class LayoutParams : ViewGroup.MarginLayoutParams
+		public new class LayoutParams : ViewGroup.LayoutParams
 		{
 			public LayoutParams(int width, int height) : base(width, height) {}
 		}
@@ -20,38 +20,24 @@ namespace Android.Widget
 	public enum ToastLength
 	{
 		Short = 0,
-		Long = 1,
 	}
 
 	// Show prints "toast: TEXT".
 	public class Toast
 	{
-		private Context _context;
 		private string _text;
 
-		public Toast(Context context) { _context = context; }
+		private Toast() {}
 
 		public static Toast MakeText(Context context, string text, ToastLength duration)
 		{
-			Toast t = new Toast(context);
+			Toast t = new Toast();
 			t._text = text;
-			t.Duration = duration;
 			return t;
 		}
 
-		public static Toast MakeText(Context context, int resId, ToastLength duration)
-		{
-			return MakeText(context, context.GetString(resId), duration);
-		}
-
-		public ToastLength Duration { get; set; }
-		public GravityFlags Gravity { get; private set; }
-		public int XOffset { get; private set; }
-		public int YOffset { get; private set; }
-
 		public void SetText(string s) { _text = s; }
-		public void SetGravity(GravityFlags gravity, int xOffset, int yOffset) { Gravity = gravity; XOffset = xOffset; YOffset = yOffset; }
+		public void SetGravity(GravityFlags gravity, int xOffset, int yOffset) {}
 		public void Show() { StandIn.Print("toast: " + _text); }
-		public void Cancel() {}
 	}
 }

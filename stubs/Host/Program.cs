@@ -27,7 +27,6 @@ namespace Host
 					height = int.Parse(wh[1], CultureInfo.InvariantCulture);
 				}
 				else if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
-				else if (args[i] == "--help" || args[i] == "-h") { Console.WriteLine(XUsage); return 0; }
 				else if (args[i].StartsWith("--")) { Console.Error.WriteLine(XUsage); return 2; }
 				else file = args[i];
 			}
@@ -37,10 +36,10 @@ namespace Host
 			{
 				using (TextReader reader = File.OpenText(file))
 				{
-					session.RunAll(reader, true);
+					session.RunAll(reader);
 				}
 			}
-			else session.RunAll(Console.In, Console.IsInputRedirected);
+			else session.RunAll(Console.In);
 			if (!session.IsQuit) session.Run("quit");
 			return 0;
 		}

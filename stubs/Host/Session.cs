@@ -29,26 +29,21 @@ namespace Host
 		private Bitmap _frame;
 
 		// Sets up the stand-in (output, data folder, app assembly, UI thread = the calling thread).
-		// app: the app's assembly (null: the assembly named ModernAirPower, else any assembly next to
-		// the host that has an [Activity(MainLauncher = true)] class).
+		// app: the app's assembly (null: the assembly named ModernAirPower).
 		public Session(TextWriter output, int width, int height, string dataDir, Assembly app)
 		{
 			StandIn.Out = output;
 			_out = StandIn.Out;	// one synchronized writer for the host's and the timer threads' lines
 			_width = width;
 			_height = height;
-			_app = app ?? FindApp();
+			_app = app ?? Assembly.Load("ModernAirPower");
 			if (dataDir != null) StandIn.DataDir = dataDir;
 			StandIn.AppAssembly = _app;
 			StandIn.UiThread = Thread.CurrentThread;
 			StandIn.ClearPending();
 		}
 
-		public Session(TextWriter output) : this(output, 720, 1280, null, null) {}
-
 		public Activity Activity { get { return _activity; } }
-		public int Width { get { return _width; } }
-		public int Height { get { return _height; } }
 		public bool IsQuit { get { return _quit; } }
 
 		// The class marked [Activity(MainLauncher = true)] in the assembly.
@@ -60,21 +55,6 @@ namespace Host
 				if (a != null && a.MainLauncher && typeof(Activity).IsAssignableFrom(t)) return t;
 			}
 			return null;
-		}
-
-		private static Assembly FindApp()
-		{
-			try { return Assembly.Load("ModernAirPower"); } catch {}
-			foreach (string dll in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
-			{
-				try
-				{
-					Assembly a = Assembly.LoadFrom(dll);
-					if (FindLauncher(a) != null) return a;
-				}
-				catch {}
-			}
-			throw new InvalidOperationException("no assembly with an [Activity(MainLauncher = true)] class found");
 		}
 
 		// Creates the launcher activity, runs OnCreate and OnResume, lays the content view out at the screen size.
@@ -95,13 +75,12 @@ namespace Host
 			if (content != null) content.Layout(0, 0, _width, _height);
 		}
 
-		// Runs every command line of the reader until quit or the end. echo: print each line as "> LINE".
-		public void RunAll(TextReader reader, bool echo)
+		// Runs every command line of the reader until quit or the end.
+		public void RunAll(TextReader reader)
 		{
 			string line;
 			while (!_quit && (line = reader.ReadLine()) != null)
 			{
-				if (echo && line.Trim().Length > 0) _out.WriteLine("> " + line.Trim());
 				Run(line);
 			}
 		}
@@ -111,7 +90,7 @@ namespace Host
 		{
 			if (_quit) return false;
 			string[] w = line.Trim().Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-			if (w.Length == 0 || w[0].StartsWith("#")) return true;
+			if (w.Length == 0) return true;
 			try
 			{
 				Command(w);
@@ -296,7 +275,7 @@ namespace Host
 			long last = 0;
 			foreach (Ev e in events)
 			{
-				MotionEvent m = MotionEvent.Obtain(t0 + e.Down, t0 + e.Time, e.Action, e.Xs, e.Ys, null);
+				MotionEvent m = MotionEvent.Obtain(t0 + e.Down, t0 + e.Time, e.Action, e.Xs, e.Ys);
 				content.DispatchTouchEvent(m);
 				last = e.Time;
 			}
@@ -372,8 +351,6 @@ namespace Host
 		public void Shot(string file)
 		{
 			Bitmap bitmap = Screen();
-			string dir = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(file));
-			Directory.CreateDirectory(dir);
 			using (FileStream s = File.Create(file))
 			{
 				bitmap.Compress(Bitmap.CompressFormat.Png, 100, s);
