@@ -192,7 +192,7 @@ namespace MapModel
                 // being spotted at the start of the turn.
                 if (counter.Unit.Side == side || !counter.Interceptable(side))
                     continue;
-                if (Counter.IsSurface(counter) || Counter.IsSatellite(counter) || Counter.IsCyber(counter))
+                if (!Counter.IsAircraft(counter))
                     continue;
                 if (!counter.AAAVulnerable() || Coordinate.Range(coor, counter.Coor) > range)
                     continue;

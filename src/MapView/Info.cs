@@ -95,7 +95,6 @@ namespace MapView
         /// </summary>
         enum StatusValue { XCloudsStatus, XGroundStatus, XWaterStatus, XCarrierStatus, XHangarStatus, XSpaceStatus, XCyberStatus };
 
-        private Context    _context;
         private Control    _control;
         private ForcesDraw _draw;
 
@@ -117,7 +116,6 @@ namespace MapView
         private Paint _frame_pen;
         private Paint _active_pen;
         private Paint _text_font;
-        private Paint _shadow_font;
 
         private Rect  _rect_src=new Rect();
         private RectF _rect_dest=new RectF();
@@ -137,9 +135,8 @@ namespace MapView
         public event InfoAction OnLoad;
         public event InfoActionMenuInt OnMenu;
 
-        private void Initialize(Context context, Control control, ForcesDraw draw)
+        private void Initialize(Control control, ForcesDraw draw)
         {
-            _context=context;
             _control=control;
             _draw=draw;
 
@@ -178,11 +175,6 @@ namespace MapView
             _text_font.Color=Color.White;
             _text_font.TextSize=12;
 
-            // Text is drawn over a black copy one pixel down and right, so it reads on any art.
-            _shadow_font=new Paint();
-            _shadow_font.Color=Color.Black;
-            _shadow_font.TextSize=12;
-
             if(_pictures==null)
             {
                 _pictures=BitmapFactory.DecodeResource(Resources,Resource.Drawable.Aircraft,_options);
@@ -215,12 +207,12 @@ namespace MapView
 
         public Info(Context context, Control control, ForcesDraw draw) : base(context,100)
         {
-              Initialize(context,control,draw);
+              Initialize(control,draw);
         }
 
         public Info(Context context, IAttributeSet attrs, Control control, ForcesDraw draw) : base(context,attrs,100)
         {
-              Initialize(context,control,draw);
+              Initialize(control,draw);
         }
 
         // properties
@@ -553,7 +545,7 @@ namespace MapView
         {
             _menu=menu;
 
-            AlertDialog.Builder builder=new AlertDialog.Builder(_context);
+            AlertDialog.Builder builder=new AlertDialog.Builder(Context);
 
             builder.SetTitle(XMenuNames[(int)menu]);
             builder.SetItems(MenuItems(menu),MenuClicked);
@@ -568,10 +560,12 @@ namespace MapView
 
         // drawing
 
+        /// <summary>
+        /// Text is drawn over a black shadow one pixel down and right, so it reads on any art.
+        /// </summary>
         private void DrawLabel(Canvas canvas, string text, float x, float y)
         {
-            canvas.DrawText(text,x+1,y+1,_shadow_font);
-            canvas.DrawText(text,x,y,_text_font);
+            ForcesDraw.DrawShadow(canvas,text,x,y,1,_text_font);
         }
 
         private void DrawButton(Canvas canvas, string text, float left, float top, float width, float height, bool is_active)

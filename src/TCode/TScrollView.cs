@@ -52,11 +52,6 @@ namespace TCode
         private float _minimal_x;
         private float _minimal_y;
 
-        // The transform of the last OnDraw, undone by NominalCanvas.
-        private float _draw_scale=1;
-        private float _draw_left;
-        private float _draw_top;
-
         private TouchValue _touch=TouchValue.XNoTouch;
         private float _down_x;
         private float _down_y;
@@ -182,14 +177,20 @@ namespace TCode
         /// </summary>
         private void ZoomAbout(float scale, float x, float y, bool is_notify)
         {
+            ZoomAbout(scale,ContentX(x),ContentY(y),x,y,is_notify);
+        }
+
+        /// <summary>
+        /// Zooms, within the limits, so that content pixel (content_x,content_y) comes under view
+        /// pixel (x,y).
+        /// </summary>
+        private void ZoomAbout(float scale, float content_x, float content_y, float x, float y, bool is_notify)
+        {
             if(scale>_max_scale)
                 scale=_max_scale;
 
             if(scale<_min_scale)
                 scale=_min_scale;
-
-            float content_x=(x+_left_edge)/_scale;
-            float content_y=(y+_top_edge)/_scale;
 
             bool is_change=scale!=_scale;
 
@@ -342,12 +343,8 @@ namespace TCode
         {
             base.OnDraw(canvas);
 
-            _draw_scale=_scale;
-            _draw_left=_left_edge;
-            _draw_top=_top_edge;
-
-            canvas.Translate(-_draw_left,-_draw_top);
-            canvas.Scale(_draw_scale,_draw_scale);
+            canvas.Translate(-_left_edge,-_top_edge);
+            canvas.Scale(_scale,_scale);
         }
 
         /// <summary>
@@ -355,8 +352,8 @@ namespace TCode
         /// </summary>
         protected void NominalCanvas(Canvas canvas)
         {
-            canvas.Scale(1/_draw_scale,1/_draw_scale);
-            canvas.Translate(_draw_left,_draw_top);
+            canvas.Scale(1/_scale,1/_scale);
+            canvas.Translate(_left_edge,_top_edge);
         }
 
         // touch hooks: content pixels at scale 1
@@ -450,23 +447,7 @@ namespace TCode
 
             float scale=_pinch_scale*Distance(x0,y0,x1,y1)/_pinch_distance;
 
-            if(scale>_max_scale)
-                scale=_max_scale;
-
-            if(scale<_min_scale)
-                scale=_min_scale;
-
-            bool is_change=scale!=_scale;
-
-            _scale=scale;
-
-            _left_edge=_pinch_x*_scale-(x0+x1)/2;
-            _top_edge=_pinch_y*_scale-(y0+y1)/2;
-
-            ClampEdges();
-
-            if(is_change)
-                OnScaleChange();
+            ZoomAbout(scale,_pinch_x,_pinch_y,(x0+x1)/2,(y0+y1)/2,true);
         }
 
         private void Release(MotionEvent e)

@@ -88,7 +88,7 @@ namespace Android.App
 		public void RunOnUiThread(Action action)
 		{
 			if (StandIn.OnUiThread()) action();
-			else StandIn.PostToUi(action, 0);
+			else StandIn.PostToUi(action);
 		}
 
 		internal void DialogShown(Dialog dialog) { _showing.Remove(dialog); _showing.Add(dialog); }
@@ -147,13 +147,9 @@ namespace Android.App
 		public void Show()
 		{
 			Activity activity = _context as Activity;
-			if (_showing)
-			{
-				if (activity != null) activity.DialogShown(this);
-				return;
-			}
-			_showing = true;
 			if (activity != null) activity.DialogShown(this);
+			if (_showing) return;
+			_showing = true;
 			PrintShown();
 		}
 

@@ -263,19 +263,17 @@ namespace Android.Content.Res
 			_dir = System.IO.Path.Combine(appDir, "Resources");
 		}
 
-		// Stand-in: the kind ("drawable", "string", "raw") and the name of a resource id, or null.
-		public string GetResourceEntryName(int id)
-		{
-			KeyValuePair<string, string> e;
-			if (!Ids().TryGetValue(id, out e)) throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
-			return e.Value;
-		}
+		public string GetResourceEntryName(int id) { return Entry(id).Value; }
 
-		public string GetResourceTypeName(int id)
+		public string GetResourceTypeName(int id) { return Entry(id).Key; }
+
+		// The kind ("drawable", "string", "raw") and the name of a resource id; an unknown id throws
+		// NotFoundException.
+		private KeyValuePair<string, string> Entry(int id)
 		{
 			KeyValuePair<string, string> e;
 			if (!Ids().TryGetValue(id, out e)) throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
-			return e.Key;
+			return e;
 		}
 
 		public string GetString(int id)

@@ -48,11 +48,6 @@ namespace Java.Util
 		public void Schedule(TimerTask task, long delay, long period)
 		{
 			if (period <= 0) throw new ArgumentException("Non-positive period.");
-			Add(task, delay, period);
-		}
-
-		private void Add(TimerTask task, long delay, long period)
-		{
 			if (delay < 0) throw new ArgumentException("Negative delay.");
 			lock (_lock)
 			{
@@ -94,7 +89,6 @@ namespace Java.Util
 						if (wait <= 0) break;
 						Monitor.Wait(_lock, (int)Math.Min(wait, int.MaxValue));
 					}
-					if (next.Period == 0) _queue.Remove(next);
 				}
 				try
 				{
@@ -108,7 +102,7 @@ namespace Java.Util
 				}
 				lock (_lock)
 				{
-					if (next.Period > 0) next.Due = Now() + next.Period;	// fixed delay
+					next.Due = Now() + next.Period;	// fixed delay
 				}
 			}
 		}

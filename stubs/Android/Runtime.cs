@@ -20,17 +20,9 @@ namespace Android.Runtime
 		private static readonly object _lock = new object();
 		private static TextWriter _out = TextWriter.Synchronized(Console.Out);
 		private static string _data_dir;
-		private static List<Pending> _pending = new List<Pending>();
+		private static Queue<Action> _pending = new Queue<Action>();
 		private static Stopwatch _uptime = Stopwatch.StartNew();
 		private static long _clock_offset;
-		private static long _sequence;
-
-		private class Pending
-		{
-			public long Due;
-			public long Seq;
-			public Action Action;
-		}
 
 		// Where Android's output goes (thread-safe).
 		public static TextWriter Out
@@ -77,33 +69,28 @@ namespace Android.Runtime
 			Interlocked.Add(ref _clock_offset, ms);
 		}
 
-		internal static void PostToUi(Action action, long delayMs)
+		internal static void PostToUi(Action action)
 		{
 			lock (_lock)
 			{
-				_pending.Add(new Pending { Due = UptimeMillis() + Math.Max(0, delayMs), Seq = _sequence++, Action = action });
+				_pending.Enqueue(action);
 			}
 		}
 
-		// Runs, on the calling thread (the UI thread), every queued UI action that is due, in order.
+		// Runs, on the calling thread (the UI thread), every queued UI action, in order.
 		// Returns the number run.
 		public static int RunPending()
 		{
 			int n = 0;
 			while (true)
 			{
-				Pending next = null;
+				Action next;
 				lock (_lock)
 				{
-					long now = UptimeMillis();
-					foreach (Pending p in _pending)
-					{
-						if (p.Due <= now && (next == null || p.Due < next.Due || (p.Due == next.Due && p.Seq < next.Seq))) next = p;
-					}
-					if (next != null) _pending.Remove(next);
+					if (_pending.Count == 0) return n;
+					next = _pending.Dequeue();
 				}
-				if (next == null) return n;
-				next.Action();
+				next();
 				n++;
 			}
 		}

@@ -211,14 +211,8 @@ namespace Host
 
 		private static List<Ev> Long(float x, float y, float x2, float y2, bool moves, bool doubled)
 		{
-			List<Ev> l = new List<Ev>();
-			long d = 0;
-			if (doubled)
-			{
-				l.Add(E(0, 0, MotionEventActions.Down, x, y));
-				l.Add(E(0, 100, MotionEventActions.Up, x, y));
-				d = 200;
-			}
+			List<Ev> l = doubled ? Tap(x, y) : new List<Ev>();
+			long d = doubled ? 200 : 0;	// a double presses again after its first tap, as in Double
 			l.Add(E(d, d, MotionEventActions.Down, x, y));
 			l.Add(E(d, d + 600, MotionEventActions.Move, x, y));
 			if (moves)
