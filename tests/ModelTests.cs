@@ -408,7 +408,7 @@ namespace Tests
       // Plays seconds of game time as MainLayout.EngineIteration does. With until, it stops as
       // soon as until(time played, shots fired in the step) holds and says whether it did. False
       // when the scenario ends first.
-      private static bool Play(Control control, double seconds, Func<double, List<Shot>, bool> until = null)
+      internal static bool Play(Control control, double seconds, Func<double, List<Shot>, bool> until = null)
       {
          var crashed = new List<Crashed>();
          var hits = new List<Shot>();

@@ -419,4 +419,75 @@ namespace Tests
          }
       }
    }
+   // Issue 13: the orders a press on the map gives, and what the Display menu shows, in the
+   // shipped scenarios.
+   [Collection("Host")]
+   public class MapOrderTests
+   {
+      // Loads the scenario at this place in MainLayout's list, as the Load button does.
+      private static void Load(App app, int scenario)
+      {
+         app.TapInfo(640, 20);		// Load
+         app.Run("pick "+scenario);
+         app.CloseDialogs();
+      }
+
+      [Theory]
+      [InlineData(22, "Hawkeye 1")]	// Scenario03: the E-2's carrier is an air base
+      [InlineData(9, "Rhino 1")]		// Flight05: the F/A-18's carrier is a ship
+      public void LongPressReleasedOnItsCarrierLandsACarrierFlightThere(int scenario, string name)
+      {
+         using(App app=new App())
+         {
+            Load(app, scenario);
+            Counter flight=app.Flight(name);
+            int index=app.Control.IndexOf(flight);
+            var p=app.OnMap(flight.Coor);
+            var home=app.OnMap(flight.Base);
+
+            app.Run(App.Line("long", p.X, p.Y, home.X, home.Y));
+
+            Order order=Assert.Single(app.Control.Orders, o => o.Aircraft==index);
+            Assert.Equal(OrderValue.XLandOrder, order.Type);
+            Assert.Equal(flight.Base, order.To);
+            Assert.True(ModelTests.Play(app.Control, 1800, (t, shots) => flight.HasFlag(Counter.XInHangar)));
+         }
+      }
+
+      [Theory]
+      [InlineData(21, true)]		// Scenario02: the own M163 site
+      [InlineData(20, false)]		// Scenario01: an enemy S-60 site, under fog and not spotted
+      public void AAASiteNamesShowTheNamesOfTheSitesTheSideMaySee(int scenario, bool shown)
+      {
+         using(App app=new App())
+         {
+            Load(app, scenario);
+            AAASite site=app.Control.AAASites[0];
+            var p=app.OnMap(site.Coor);
+            for(int i=0; i<5&&p.X>App.XWidth-100; i++, p=app.OnMap(site.Coor))
+               app.Run("drag 600 400 300 400");
+            Assert.InRange(p.X, 0, App.XWidth-100);
+            Assert.InRange(p.Y, 30, app.Draw.Height);
+            int yellow=Android.Graphics.Color.Rgb(255, 255, 0).ToArgb();
+            // Yellow pixels of the name, drawn right of the site.
+            Func<int> names=() =>
+            {
+               Android.Graphics.Bitmap screen=app.Session.Screen();
+               int count=0;
+               for(int y=(int)p.Y-30; y<=p.Y; y++)
+                  for(int x=(int)p.X; x<p.X+100; x++)
+                     if(screen.GetPixel(x, y)==yellow)
+                        count++;
+               return count;
+            };
+            Assert.Equal(shown, names()>20);		// the names are on from the start
+
+            app.TapInfo(720, 60);		// Display
+            app.Run("pick 9");
+
+            Assert.False(app.Draw.HasNameFlag(ForcesDraw.XAAASiteNames));
+            Assert.Equal(0, names());
+         }
+      }
+   }
 }

@@ -368,7 +368,7 @@ namespace MapModel
       Aircraft aircraft    = unit.Base;
 
       if (air_base.Side != unit.Side) return false;
-      if (air_base.HasFlag(AirBase.XBaseCarrier) && !aircraft.HasFlag(Aircraft.XVTOL) &&
+      if (air_base.HasFlag(AirBase.XBaseCarrier) && !aircraft.HasFlag(Aircraft.XVTOL + Aircraft.XCarrier) &&
           !aircraft.IsCopter()) return false;
       return true;
     }
@@ -397,7 +397,7 @@ namespace MapModel
       Aircraft ship_unit   = other.Base;
 
       if (other.Side != unit.Side) return false;
-      if (!aircraft.HasFlag(Aircraft.XVTOL) && !aircraft.IsCopter()) return false;
+      if (!aircraft.HasFlag(Aircraft.XVTOL + Aircraft.XCarrier) && !aircraft.IsCopter()) return false;
       // A ship with no fixed-wing slots accepts only helicopters, even VTOL aircraft are refused.
       if (ship_unit.Aircrafts == 0 && !aircraft.IsCopter()) return false;
       return true;

@@ -3921,7 +3921,7 @@ namespace MapView
 				{
 					SideValue side = site.Side;
 
-					if( !site.HasFlag( AAASite.XAAASpotted ) )
+					if( _scenario.IsFOW( side ) && !site.HasFlag( AAASite.XAAASpotted ) )
 					{
 						continue;
 					}

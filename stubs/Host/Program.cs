@@ -1,5 +1,5 @@
 // The host's console program: Host [--size WxH] [--data DIR] [FILE]
-// Reads commands one a line from FILE or standard input (see Session and shared/PLAN.md "The host").
+// Reads commands one a line from FILE or standard input (see Session and README.md).
 using System;
 using System.Globalization;
 using System.IO;

@@ -179,7 +179,7 @@ namespace Host
 		}
 
 		/////////////////////////////////////////////////////
-		// Touches: events with synthetic times (see notes/android-api.md).
+		// Touches: events with synthetic times.
 		/////////////////////////////////////////////////////
 
 		private class Ev
