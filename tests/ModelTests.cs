@@ -110,11 +110,14 @@ namespace Tests
       [Fact]
       public void FlightFliesItsPatrolLegBackAndForth()
       {
+         // Getting Started: Viper 1 is on patrol east of Westfield.
          Control control = Load("!Started.scn");
          Counter viper = Flight(control, "Viper 1");
-         Coordinate from = viper.Coor;
-         Coordinate to = new Coordinate(from.X, from.Y - 40);
-         Order(control, viper, OrderValue.XPatrolOrder, to, from);
+         Order patrol = control.Orders.First.Value;
+         Assert.Equal(OrderValue.XPatrolOrder, patrol.Type);
+         Assert.Equal(control.IndexOf(viper), patrol.Aircraft);
+         Coordinate from = patrol.From;
+         Coordinate to = patrol.To;
 
          // Out to the far end (300 s), back to the near end and out again.
          int legs = 0;
@@ -279,6 +282,31 @@ namespace Tests
          Assert.True(Play(control, 300, (t, shots) =>
             FiresInRange(control, shots, IndexValue.XSMSiteIndex, control.IndexOf(sam), sam.Coor,
                          weapon.MaxRange * (1 + counter.Speed / weapon.Speed), counter)));
+      }
+
+      // Flight04 CT: Raptor 1 (F-22s, short of fuel) intercepts Shell 1, the KC-135, as a long
+      // press on the tanker orders.
+      [Fact]
+      public void InterceptOnAFriendlyTankerRefuelsTheFlight()
+      {
+         Control control = Load("Flight04_CT.scn");
+         Counter raptor = Flight(control, "Raptor 1");
+         Counter tanker = Flight(control, "Shell 1");
+         Order(control, raptor, OrderValue.XInterceptOrder, tanker.Coor, default, control.IndexOf(tanker));
+
+         Assert.True(Play(control, 1800, (t, shots) => raptor.Fuel == raptor.MaximumFuel()));
+      }
+
+      // Scenario09: Shell 1, a KC-135, takes boom receivers (the F-15E) and probe receivers (the
+      // F/A-18E/F); the C-130 takes no fuel in the air.
+      [Fact]
+      public void KC135RefuelsBoomAndProbeReceivers()
+      {
+         Control control = Load("Scenario09.scn");
+         Counter tanker = Flight(control, "Shell 1");
+         Assert.True(control.CanRefuel(Flight(control, "Strike 1"), tanker));
+         Assert.True(control.CanRefuel(Flight(control, "Rhino 1"), tanker));
+         Assert.False(control.CanRefuel(Flight(control, "Herky 1"), tanker));
       }
 
       [Fact]

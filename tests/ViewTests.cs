@@ -87,7 +87,8 @@ namespace Tests
 
             Assert.Contains("dialog: Select a command", app.Said());
             Assert.Equal("Select a command", ((AlertDialog)app.Session.Activity.TopDialog).Title);
-            Assert.Empty(app.Control.Orders.Where(o => o.Aircraft==index));
+            Order patrol=Assert.Single(app.Control.Orders, o => o.Aircraft==index);
+            Assert.Equal(OrderValue.XPatrolOrder, patrol.Type);	// the scenario's own, kept
          }
       }
 
