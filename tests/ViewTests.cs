@@ -420,6 +420,7 @@ namespace Tests
          }
       }
    }
+
    // Issue 13: the orders a press on the map gives, and what the Display menu shows, in the
    // shipped scenarios.
    [Collection("Host")]
