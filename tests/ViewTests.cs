@@ -456,6 +456,25 @@ namespace Tests
          }
       }
 
+      [Fact]
+      public void AddGenericGivesTheFlightTheSideAOrderPickedInTheDialog()
+      {
+         using(App app=new App())
+         {
+            Load(app, 13);		// Flight09
+            GenericOrder red=app.Control.Generic.Find(g => g.Side==SideValue.XSideB);
+            app.Control.Generic.Remove(red);
+            app.Control.Generic.Insert(0, red);		// Red's generic order comes first
+            Counter flight=app.Info.SelCounter;
+            var p=app.OnMap(flight.Coor);
+
+            app.Run(App.Line("doublelong", p.X, p.Y), "pick 14", "pick 0");	// Add Generic, CAP Station North
+
+            int index=app.Control.IndexOf(flight);
+            Assert.Contains(app.Control.Orders, o => o.Aircraft==index&&o.Type==OrderValue.XPatrolOrder);
+         }
+      }
+
       [Theory]
       [InlineData(21, true)]		// Scenario02: the own M163 site
       [InlineData(20, false)]		// Scenario01: an enemy S-60 site, under fog and not spotted

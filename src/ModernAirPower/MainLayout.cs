@@ -547,6 +547,10 @@ namespace ModernAirPower
 			{
 				ReadDescription(istr);
 			}
+			if(istr != null)
+			{
+				istr.Close();
+			}
 			Startup();
 		}
 		private void Startup()
@@ -971,10 +975,8 @@ namespace ModernAirPower
 			{
 				try
 				{
-					// A bad index is ignored. idx indexes all generic orders, while Generic()
-					// lists only side-A ones, so the two match only when the side-A orders come
-					// first.
-					MapModel.GenericOrder generic = _control.Generic[idx];
+					// A bad index is ignored. idx indexes the side-A orders that Generic() lists.
+					MapModel.GenericOrder generic = _control.Generic.FindAll(g => g.Side == MapModel.SideValue.XSideA)[idx];
 					AddGeneric(generic, counter);
 				}
 				catch{}
@@ -2853,6 +2855,10 @@ namespace ModernAirPower
 			{
 				ReadDescription(istr);
 			}	   
+			if(istr != null)
+			{
+				istr.Close();
+			}
 			AIScript(idx);
  		    _control.SetFOW(MapModel.SideValue.XSideB, true);
 		    _control.SetAI(MapModel.SideValue.XSideB, true);

@@ -111,6 +111,7 @@ namespace ModernAirPower
 				else {
 					istr.ReadLine();
 					desc_list[i] = istr.ReadLine();	// scenario's description
+					istr.Close();
 				}
 			}
 			builder.SetTitle("Select a new scenario");
