@@ -214,11 +214,11 @@ namespace MapModel
                     _rescue[(int)side] += rescue_pts;
             }
             else {
-                // Counters without flag 536870912 that are unloading store 200 times the total
-                // with no per-aircraft division, and always credit rescue points.
+                // Counters without flag 536870912 that are unloading store 200 times the
+                // passengers per aircraft as above, and always credit rescue points.
                 int bp = Counter.PaxOnBoard(counter);
                 int total_pax = bp + pax;
-                double medcare = 200.0 * total_pax;
+                double medcare = 200.0 * total_pax / counter.Number;
                 if (medcare == 0)
                     counter.DelFlag(32768u);
                 counter.Carry = medcare;

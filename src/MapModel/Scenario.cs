@@ -236,7 +236,7 @@ namespace MapModel
 				// null, so the guard above never reloads it.
 				_ordnances = new List<Ordnance>();
 
-				StreamReader istr = _file_open("Ordnance.dat");
+				using StreamReader istr = _file_open("Ordnance.dat");
 
 				if (istr != null)
 				{
@@ -255,7 +255,7 @@ namespace MapModel
 				// against it while reading.
 				_aircrafts = new List<Aircraft>();
 
-				StreamReader istr = _file_open("Aircraft.dat");
+				using StreamReader istr = _file_open("Aircraft.dat");
 
 				if (istr != null)
 				{
@@ -1020,7 +1020,7 @@ namespace MapModel
 			// Map files are looked up under the "Map/" folder, relative to wherever _file_open
 			// resolves paths.
 			string path = "Map/" + _map_file;
-			StreamReader istr = _file_open(path);
+			using StreamReader istr = _file_open(path);
 
 			if (istr == null)
 			{

@@ -1063,9 +1063,7 @@ namespace MapModel {
                 {
                     aaa.DelFlag(AAASite.XAAAIsCYPRB);
                     aaa.AddFlag(AAASite.XAAAIsCYREC);
-                    // XAirBaseIndex is used here, where the other attack and recovery methods use
-                    // an index specific to their site type.
-                    new PTarget(IndexOf(aaa), IndexValue.XAirBaseIndex);
+                    new PTarget(IndexOf(aaa), IndexValue.XAAASiteIndex);
                 }
             }
         }
