@@ -510,5 +510,36 @@ namespace Tests
             Assert.Equal(0, names());
          }
       }
+
+      [Fact]
+      public void EnvelopesOutlineTheAAAOfACommandNodeAsTheRingsDo()
+      {
+         using(App app=new App())
+         {
+            Load(app, 11);		// Flight07
+            CommandNode node=app.Control.CommandNodes.Find(n => n.Name=="Westfield Control and Reporting Centre");
+            node.AAAWeapon=Ordnance.ToOrdnance("S-60", Scenario.Ordnances);
+            var p=app.OnMap(node.Coor);
+            int gray=Android.Graphics.Color.Rgb(64, 64, 64).ToArgb();
+            // The AAA pen's pixels about the node, once the envelopes have been rebuilt.
+            Func<int> aaa=() =>
+            {
+               Android.Graphics.Bitmap screen=null;
+               for(int i=0; i<6; i++)
+                  screen=app.Session.Screen();
+               int count=0;
+               for(int y=(int)p.Y-20; y<=p.Y+20; y++)
+                  for(int x=(int)p.X-20; x<=p.X+20; x++)
+                     if(screen.GetPixel(x, y)==gray)
+                        count++;
+               return count;
+            };
+            Assert.True(app.Draw.IsEnvelopes);
+            int envelope=aaa();
+            app.Draw.IsEnvelopes=false;
+            Assert.Equal(aaa(), envelope);
+            Assert.True(envelope>20, "AAA outline: "+envelope+" pixels");
+         }
+      }
    }
 }

@@ -237,7 +237,8 @@ namespace MapView
         }
 
         /// <summary>
-        /// True when the centre lies in another circle at least as large.
+        /// True when the centre lies in another circle at least as large; of identical circles the
+        /// first is kept.
         /// </summary>
         private static bool Inside(List<Circle> circles, Circle circle0)
         {
@@ -246,7 +247,8 @@ namespace MapView
             foreach(Circle circle1 in circles)
                 if(circle1!=circle0&&circle1.Inside(center0))
                 {
-                    if(circle0.Radius<=circle1.Radius)
+                    if(circle0.Radius<circle1.Radius||circle0.Radius==circle1.Radius&&
+                       (!circle1.Center.Equals(center0)||circles.IndexOf(circle1)<circles.IndexOf(circle0)))
                         return true;
                 }
 

@@ -722,6 +722,8 @@ namespace MapView
       y = ( y_nose + diff/2*Math.Sin( angle ) );
       _polygon.LineTo( (float)x, (float)y );
 
+      _polygon.Close();
+
       //draw sub
       canvas.DrawPath( _polygon, brush );
       canvas.DrawPath( _polygon, _black_pen );
@@ -775,10 +777,12 @@ namespace MapView
       float x = (float)( xcoor + diff*Math.Cos( angle ) );
       float y = (float)( ycoor + diff*Math.Sin( angle ) );
 
+      _polygon.MoveTo( x, y );
+
       x = (float)( xcoor + diff*Math.Cos( angle ) );
       y = (float)( ycoor - diff*Math.Sin( angle ) );
 
-      _polygon.MoveTo( x, y );
+      _polygon.LineTo( x, y );
 
       x = (float)( xcoor - diff*Math.Cos( angle ) );
       y = (float)( ycoor - diff*Math.Sin( angle ) );
@@ -1200,7 +1204,7 @@ namespace MapView
         float min_radius = MilesToPixels( minrange );
         double angle = counter.IRSTAngle();
 
-        DrawPie( canvas, x_center, y_center, radius, counter.Facing, angle, _irst_pen );
+        DrawPie( canvas, x_center, y_center, radius, counter.Facing, angle, _irst_pen, min_radius );
       }
     }
 
@@ -1884,6 +1888,7 @@ namespace MapView
       hit_str.Append( _scenario.SideString( side ) );
       hit_str.Append( ' ' );
       hit_str.Append( MsgAAASite );
+      hit_str.Append( ' ' );
       _scenario.ShotString( hit_str, shot );
     }
 
@@ -2257,6 +2262,7 @@ namespace MapView
 				MakeRadarCircles( _circles, side, true, RadarArcValue.XRadarArc );
         MakeAAACircles( _circles, side );
         MakeTargetCircles( _circles, side );
+        MakeCommandCircles( _circles, side );
         Ark.IArcs( _circles, _aaa_arcs[(int)side] );
       }
 
