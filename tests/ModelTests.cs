@@ -71,6 +71,20 @@ namespace Tests
          Assert.Equal(saved, Write(read));
       }
 
+      // Flight07's SAM sites answer to its command nodes; a resumed battle, read as MainLayout
+      // reads it, keeps them under command from its first steps.
+      [Fact]
+      public void ResumedBattleKeepsItsSitesUnderCommand()
+      {
+         Control control = Load("Flight07.scn");
+         Control read = new Control(AssetsFileRead);
+         read.SetAreaName("Main.dat");
+         Assert.True(read.Read(new StringReader(Write(control))));
+
+         Play(read, 2 * XDelta);
+         Assert.All(read.SMSites, sm_site => Assert.Equal(100, sm_site.Command));
+      }
+
       [Fact]
       public void NextScenarioLoadedReplacesTheMapOfTheLast()
       {
@@ -151,6 +165,8 @@ namespace Tests
                Assert.Equal(control.IndexOf(works), shot.Target);
                Assert.Equal(IndexValue.XGroundIndex, shot.TargetIndex);
                Assert.Equal("GBU-12", shot.Weapon.Notation);
+               // Laser guidance counts as none: the shallow profile keeps its full hit probability.
+               Assert.Equal(ProfileValue.XShallowAttack, shot.Profile);
                fired += shot.Number;
             }
             if (!control.HasOrder(viper) && viper.Count[2] > 0 && works.Status == 100)
@@ -233,6 +249,31 @@ namespace Tests
          Target crew = control.Targets.Find(target => target.Asset == AssetValue.XCrewAsset);
          Assert.Equal(SideValue.XSideA, crew.Side);
          Assert.Equal(viper.Coor, crew.Coor);
+      }
+
+      // Of its AIM-9X (11.5 nm) and AIM-120C (46 nm), a fighter fires the shortest-range missile
+      // that reaches.
+      [Theory]
+      [InlineData(8, "AIM-9X")]
+      [InlineData(30, "AIM-120C")]
+      public void FlightFiresItsShortestRangeMissileThatReaches(double range, string weapon)
+      {
+         // Getting Started: Fishbed 1 ahead of Viper 1 on its patrol; Viper 1 fires by itself, as
+         // MainLayout's AllAutoFire sets it.
+         Control control = Load("!Started.scn");
+         Counter viper = Flight(control, "Viper 1");
+         Counter fishbed = Flight(control, "Fishbed 1");
+         fishbed.Coor = new Coordinate(viper.Coor.X, viper.Coor.Y - range);
+         viper.AddAuto(Counter.XAutoFire);
+
+         Shot fired = null;
+         Assert.True(Play(control, 60, (t, shots) =>
+         {
+            fired = shots.Find(shot => shot.ShooterIndex == IndexValue.XAirIndex &&
+                                       shot.Shooter == control.IndexOf(viper));
+            return fired != null;
+         }));
+         Assert.Equal(weapon, fired.Weapon.Notation);
       }
 
       // The guns of an AAA site and those of an air base; at cruise altitude they reach only

@@ -78,6 +78,7 @@ namespace MapModel {
       _direction = -1.0;
       _collateral = 0.0;
       _flags = 0;
+      _electrical = 100; // Calculated.
     }
     public CommandNode(string name, SideValue side, double x_coor, double y_coor,
                        Ordnance aaa_weapon, int status,

@@ -744,7 +744,7 @@ public class Counter
     {
         // This mirrors HasTankerFuel: either the tank is drained, or the amount given is added to
         // the carry.
-        if (_unit.Base.HasFlag(262144))
+        if (!_unit.Base.HasFlag(32) || _unit.Base.HasFlag(262144))
             _fuel -= amount;
         else
             _carry += amount;
@@ -1594,7 +1594,6 @@ public class Counter
         // This looks for the shortest-range air-to-air weapon that can still hit, so longer-range
         // missiles are saved.
         double min_range = double.MaxValue;
-        double status = StatusOf(this) / 100.0;
 
         List<Load> loads = CurrentLoad();
         int len = loads.Count;
@@ -1606,7 +1605,7 @@ public class Counter
                     weapon.Type == OrdnanceValue.XAirToAir &&
                     CanHit(weapon, coor, heading,
                         flying_low, false, false, flying_high,
-                        stealth, status, true))
+                        stealth, OrdnanceMaxRange(this, weapon), true))
                 {
                     min_range = weapon.MaxRange;
                     _active = i;

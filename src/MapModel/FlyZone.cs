@@ -243,7 +243,7 @@ namespace MapModel
     } 
 
     public override bool Read (TextReader istr, int version) {
-      base.Read(istr, version);
+      if (!base.Read(istr, version)) return false;
       this._vertices.Clear();
       int  n;
       if (!StreamIO.Read(istr, out n)) return false;

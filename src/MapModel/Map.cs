@@ -74,7 +74,7 @@ namespace MapModel
       // Area files are looked up under the "Dat/" prefix relative to whatever root the opener
       // uses.
       string area_name = "Dat/" + _area_name;
-      TextReader istr = _file_open(area_name);
+      using TextReader istr = _file_open(area_name);
       if (istr == null)
       {
         return false;

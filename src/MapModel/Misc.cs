@@ -163,7 +163,7 @@ namespace MapModel
 
       const double WingLoad0 = 120.0, WingLoad1 = 60.0;
       // Line through (120, 0.1) and (60, 0.9): a load of 90 gives 0.5, results clamped to 0.05..1.
-      double Damage0 = XEMDamageMax, Damage1 = (1.0 - XEMDamageMax) / (WingLoad1 - WingLoad0) * (wing_loading - WingLoad0) + Damage0;
+      double Damage0 = XEMDamageMax, Damage1 = (1.0 - XEMDamageMax - Damage0) / (WingLoad1 - WingLoad0) * (wing_loading - WingLoad0) + Damage0;
 
       // Zero wing loading means no value and gives no damage instead of the line's value.
       if (wing_loading == 0)

@@ -608,8 +608,14 @@ namespace MapModel
             if (item.IsUnit())
             {
                 var unit = (UnitItem)item;
-                // The copy constructor does not carry side, name or training from the source unit.
+                // The copy constructor does not carry side, name or training from the source unit,
+                // so they are set here, with the category and, for the top copy, the parent.
                 var unit1 = new UnitItem(unit);
+                unit1.Side = side;
+                unit1.Category = category;
+                unit1.Up = up;
+                unit1.Name = unit.Name;
+                unit1.Training = unit.Training;
                 if (increment && (FromIndex(unit.Index) != null))
                     unit1.Index = _max_index++;
                 else

@@ -286,7 +286,7 @@ namespace MapModel
             _builder.Clear();
             int minutes = (int)(delay/60);
             int seconds = (int)(delay - 60*minutes);
-            _builder.Append("{0}:{02:1}",minutes,seconds);
+            _builder.AppendFormat("{0}:{1:00}",minutes,seconds);
             return _builder.ToString();
         }
 

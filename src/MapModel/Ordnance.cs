@@ -942,7 +942,7 @@ namespace MapModel
 		public static ProfileValue DefaultProfile(Ordnance ordnance)
 		{
 			if (ordnance.HasFlag(XRetarded)) return ProfileValue.XLevelAttack;
-			if (ordnance.HasFlag(XSubmunition)) return ProfileValue.XShallowAttack;
+			if (ordnance.HasFlag(XSubmunition) || !ordnance.IsGuided()) return ProfileValue.XShallowAttack;
 			return ProfileValue.XSteepAttack;
 		}
 

@@ -56,7 +56,9 @@ namespace MapModel
 		
 		public static bool operator ==(PTarget ptarget0, PTarget ptarget1)
 		{
-			// Both operands must be non-null.
+			// A null operand equals only another null.
+			if ((object)ptarget0 == null || (object)ptarget1 == null)
+				return (object)ptarget0 == (object)ptarget1;
 			return ptarget0.Target == ptarget1.Target && ptarget0.Index == ptarget1.Index;
 		}
 		
