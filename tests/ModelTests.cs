@@ -100,6 +100,26 @@ namespace Tests
                                control.Urban.Count, control.Roads.Count));
       }
 
+      // A tap on the map snaps to the nearest flight, air base or missile site within the hot
+      // radius (MapDraw.OnSingleUp). Scenario09: Weasel 1, searched before the named one, flies
+      // 5 nm east of it, and the tap falls 2 nm east of it.
+      [Theory]
+      [InlineData(IndexValue.XAirIndex, "Sentry 1")]
+      [InlineData(IndexValue.XAirBaseIndex, "Northgate Air Base")]
+      [InlineData(IndexValue.XSMSiteIndex, "Patriot Battery Westfield")]
+      public void TapSnapsToTheNearestFlightBaseOrSite(IndexValue index, string name)
+      {
+         Control control = Load("Scenario09.scn");
+         Coordinate at = index == IndexValue.XAirIndex ? Flight(control, name).Coor
+                       : index == IndexValue.XAirBaseIndex ? control.AirBases.Find(item => item.Name == name).Coor
+                       : control.SMSites.Find(item => item.Name == name).Coor;
+         Flight(control, "Weasel 1").Coor = new Coordinate(at.X + 5, at.Y);
+         Coordinate tap = new Coordinate(at.X + 2, at.Y);
+
+         Assert.True(control.Quantum(ref tap, 5));
+         Assert.Equal(at, tap);
+      }
+
       [Fact]
       public void FlightFliesToThePointOfItsFlyToOrderAndBurnsFuel()
       {
@@ -274,6 +294,23 @@ namespace Tests
             return fired != null;
          }));
          Assert.Equal(weapon, fired.Weapon.Notation);
+      }
+
+      [Fact]
+      public void DroneOutOfFuelCrashesAndLeavesTheOtherDroneCounted()
+      {
+         // Flight 11: Beast 1, an MQ-170, is airborne; Reaper 1, an MQ-9B, takes off. Beast 1 then
+         // flies on with fuel for 10 nm.
+         Control control = Load("Flight11.scn");
+         Counter beast = Flight(control, "Beast 1");
+         Counter reaper = Flight(control, "Reaper 1");
+         Order(control, reaper, OrderValue.XFlyToOrder, new Coordinate(reaper.Coor.X, reaper.Coor.Y - 50));
+         Assert.True(Play(control, 600, (t, shots) => control.AirborneUAV(SideValue.XSideA) == 2));
+         beast.Fuel = 10 * beast.Unit.Base.Fuel / beast.TopRange();
+         Order(control, beast, OrderValue.XFlyToOrder, new Coordinate(beast.Coor.X + 100, beast.Coor.Y));
+
+         Assert.True(Play(control, 300, (t, shots) => beast.HasFlag(Counter.XCrashed)));
+         Assert.Equal(1, control.AirborneUAV(SideValue.XSideA));
       }
 
       // The guns of an AAA site and those of an air base; at cruise altitude they reach only

@@ -3433,7 +3433,7 @@ namespace MapModel
             }
             if (counter.HasXFlag(1048576))
             {  // task force strike
-                if (counter.Mission == MissionValue.XStrikeMission)
+                if (counter.Mission != MissionValue.XStrikeMission)
                 {
                     return false;
                 }

@@ -10,7 +10,7 @@ namespace MapModel
     bool ReadOB()
     {
       string file_name = "Oob/" + _oob_file;
-      StreamReader stream = _file_open(file_name);
+      using StreamReader stream = _file_open(file_name);
       if (stream == null)
         return false;
       if (!_oob.Read(stream, _aircrafts))
@@ -21,7 +21,7 @@ namespace MapModel
     bool ReadPdt()
     {
       string file_name = "Pdt/" + _pdt_file;
-      StreamReader stream = _file_open(file_name);
+      using StreamReader stream = _file_open(file_name);
       if (stream == null)
         return false;
       if (!_pdata.Read(stream))
@@ -506,14 +506,15 @@ namespace MapModel
     }
 
     /// <summary>
-    /// Snaps coor to the nearest known flight no farther than min_distance and narrows min_distance
-    /// to that distance. With &lt;=, a later equal-range counter replaces an earlier one.
+    /// Snaps coor to the known flight nearest to point, no farther than min_distance from it, and
+    /// narrows min_distance to that distance. With &lt;=, a later equal-range counter replaces an
+    /// earlier one.
     /// </summary>
-    void QuantumCounter(ref Coordinate coor, ref double min_distance)
+    void QuantumCounter(Coordinate point, ref Coordinate coor, ref double min_distance)
     {
       foreach (Counter counter in _counters) {
         if (KnownFlight(counter)) {
-          double dist = Coordinate.Range(counter.Coor, coor);
+          double dist = Coordinate.Range(counter.Coor, point);
 	  if (dist <= min_distance) {
             min_distance = dist;
             coor = counter.Coor;	
@@ -525,11 +526,11 @@ namespace MapModel
     /// <summary>
     /// Same snapping as QuantumCounter, limited to visible air bases.
     /// </summary>
-    void QuantumAirBase(ref Coordinate coor, ref double min_distance)
+    void QuantumAirBase(Coordinate point, ref Coordinate coor, ref double min_distance)
     {
       foreach (AirBase air_base in _air_bases) {
         if (VisibleAirBase(air_base)) {
-          double dist = Coordinate.Range(air_base.Coor, coor);
+          double dist = Coordinate.Range(air_base.Coor, point);
 	  if (dist <= min_distance) {
             min_distance = dist;
             coor = air_base.Coor;	
@@ -541,11 +542,11 @@ namespace MapModel
     /// <summary>
     /// Same snapping as QuantumCounter, limited to visible missile sites.
     /// </summary>
-    void QuantumSMSite(ref Coordinate coor, ref double min_distance)
+    void QuantumSMSite(Coordinate point, ref Coordinate coor, ref double min_distance)
     {
       foreach (SMSite sm_site in _sm_sites) {
         if (VisibleSM(sm_site)) {
-          double dist = Coordinate.Range(sm_site.Coor, coor);
+          double dist = Coordinate.Range(sm_site.Coor, point);
 	  if (dist <= min_distance) {
             min_distance = dist;
             coor = sm_site.Coor;	
@@ -714,10 +715,11 @@ namespace MapModel
           ToCrash(counter, crashed);
       }
       bool update_airborne_uav = Counter.IsAirborneUAV(counter);
+      // A drone that crashed was already taken off the count by ToCrash.
       if (update_airborne_uav && !is_airborne_uav) {
         _airborne_uav[(int)side]++;
       }
-      else if (!update_airborne_uav && is_airborne_uav && _airborne_uav[(int)side] > 0) {
+      else if (!update_airborne_uav && is_airborne_uav && !counter.HasFlag(0x2u) && _airborne_uav[(int)side] > 0) {
         _airborne_uav[(int)side]--;
       }
     }
@@ -785,10 +787,11 @@ namespace MapModel
       if (node == null)
         TaskingUpdate(counter);
       bool update_airborne_uav = Counter.IsAirborneUAV(counter);
+      // A drone that crashed was already taken off the count by ToCrash.
       if (update_airborne_uav && !is_airborne_uav) {
         _airborne_uav[(int)side]++;
       }
-      else if (!update_airborne_uav && is_airborne_uav && _airborne_uav[(int)side] > 0) {
+      else if (!update_airborne_uav && is_airborne_uav && !counter.HasFlag(0x2u) && _airborne_uav[(int)side] > 0) {
         _airborne_uav[(int)side]--;
       }
     }

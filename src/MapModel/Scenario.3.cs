@@ -510,9 +510,10 @@ namespace MapModel {
             // Each search narrows nearest as it goes, so the result is true only if something was
             // found closer than quant; coor is then snapped to it.
             double nearest = quant;
-            QuantumCounter(ref coor, ref nearest);
-            QuantumAirBase(ref coor, ref nearest);
-            QuantumSMSite(ref coor, ref nearest);
+            Coordinate point = coor;
+            QuantumCounter(point, ref coor, ref nearest);
+            QuantumAirBase(point, ref coor, ref nearest);
+            QuantumSMSite(point, ref coor, ref nearest);
             return nearest < quant;
         }
 

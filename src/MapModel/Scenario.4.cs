@@ -732,7 +732,7 @@ namespace MapModel
                     // A shot counts as slow when its weapon has flag 0x10, or when it has a
                     // non-zero speed at or below the shooter's cruise speed. A speed of zero is
                     // never treated as slow.
-                    if (weapon.HasXFlag(0x10) || (speed != 0 && speed <= cruise_speed))
+                    if ((weapon != null && weapon.HasXFlag(0x10)) || (speed != 0 && speed <= cruise_speed))
                         return true;
                 }
             }
@@ -1333,7 +1333,7 @@ namespace MapModel
                 return false;
             if (!Ordnance.ToSurface(ordnance))
                 return false;
-            if (side != target.Side)
+            if (side == target.Side)
                 return false;
 
             double range = Coordinate.Range(sm_site.Coor, target.Coor);
