@@ -475,6 +475,33 @@ namespace Tests
          }
       }
 
+      [Fact]
+      public void VictoryDialogCountsSAMSiteHitsInTheSurfacePoints()
+      {
+         using(App app=new App())
+         {
+            Load(app, 5);		// Flight03_CT
+            Counter weasel=app.Flight("Weasel 1");
+            SMSite sam=app.Control.SMSites.Find(s => s.Name=="SA-6 Battery Gainful");
+            var p=app.OnMap(weasel.Coor);
+            var q=app.OnMap(sam.Coor);
+            app.Run(App.Line("long", p.X, p.Y, q.X, q.Y));
+            Assert.True(ModelTests.Play(app.Control, 1800, (t, shots) => sam.Status<100));
+
+            app.TapInfo(880, 20);		// Status
+            app.Said();
+            app.Run("pick 2");		// Victory
+            string said=app.Said();
+            Control control=app.Control;
+            Assert.True(control.Points(SideValue.XSideA, 3)+control.Points(SideValue.XSideB, 3)>0);
+            foreach(SideValue side in new[] { SideValue.XSideA, SideValue.XSideB })
+            {
+               int surface=control.Points(side, 2)+control.Points(side, 3)+control.PointsN(side, 2)+control.PointsN(side, 3);
+               Assert.Contains("Surface Points: "+surface+"\n", said);
+            }
+         }
+      }
+
       [Theory]
       [InlineData(21, true)]		// Scenario02: the own M163 site
       [InlineData(20, false)]		// Scenario01: an enemy S-60 site, under fog and not spotted
