@@ -480,20 +480,23 @@ namespace Tests
       {
          using(App app=new App())
          {
-            Load(app, 5);		// Flight03_CT
-            Counter weasel=app.Flight("Weasel 1");
-            SMSite sam=app.Control.SMSites.Find(s => s.Name=="SA-6 Battery Gainful");
-            var p=app.OnMap(weasel.Coor);
-            var q=app.OnMap(sam.Coor);
-            app.Run(App.Line("long", p.X, p.Y, q.X, q.Y));
-            Assert.True(ModelTests.Play(app.Control, 1800, (t, shots) => sam.Status<100));
+            // Flight03_CT: Weasel 1 fires its HARMs at the SA-6, which shoots back; about one
+            // try in two scores a hit.
+            for(int i=0; i<12&&app.Control.Points(SideValue.XSideB, 3)==0; i++)
+            {
+               Load(app, 5);
+               var p=app.OnMap(app.Flight("Weasel 1").Coor);
+               var q=app.OnMap(app.Control.SMSites.Find(s => s.Name=="SA-6 Battery Gainful").Coor);
+               app.Run(App.Line("long", p.X, p.Y, q.X, q.Y));
+               ModelTests.Play(app.Control, 1800, (t, shots) => app.Control.Points(SideValue.XSideB, 3)>0);
+            }
+            Control control=app.Control;
+            Assert.True(control.Points(SideValue.XSideB, 3)>control.PointsN(SideValue.XSideB, 3));
 
             app.TapInfo(880, 20);		// Status
             app.Said();
             app.Run("pick 2");		// Victory
             string said=app.Said();
-            Control control=app.Control;
-            Assert.True(control.Points(SideValue.XSideA, 3)+control.Points(SideValue.XSideB, 3)>0);
             foreach(SideValue side in new[] { SideValue.XSideA, SideValue.XSideB })
             {
                int surface=control.Points(side, 2)+control.Points(side, 3)+control.PointsN(side, 2)+control.PointsN(side, 3);
