@@ -9,7 +9,7 @@ namespace Clash
     public static class Misc
     {
         /// <summary>
-        /// Returns true for an empty string.
+        /// Returns true for an empty string or one of white space only.
         /// </summary>
         public static bool IsWhiteSpace(string str)
         {
@@ -26,7 +26,7 @@ namespace Clash
         // private methods
 
         // statics
-        static System.Text.StringBuilder _builder=new System.Text.StringBuilder();
+        static StringBuilder _builder=new StringBuilder();
 
         // builds substring of white space ended sequence of text
         static bool ReadBuild(TextReader istr)

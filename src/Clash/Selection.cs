@@ -18,7 +18,7 @@ namespace Clash
       {
          _random=new Random();
 
-         _factor=(1);
+         _factor=1;
       }
 
 
@@ -26,14 +26,14 @@ namespace Clash
       {
          _random=new Random(seed);
 
-         _factor=(1);
+         _factor=1;
       }
 
       public Selection(Random random)
       {
          _random=(random!=null)?random:new Random();
 
-         _factor=(1);
+         _factor=1;
       }
       // methods
       //
@@ -44,7 +44,7 @@ namespace Clash
 
       public bool Select()
       {
-         // select with probabilty 1/factor in creasing factor
+         // select with probability 1/factor, increasing factor
          double random=_random.NextDouble();
 
          // The factor goes up after use: after Reset(), chances are 1, 1/2, 1/3 and so on.
