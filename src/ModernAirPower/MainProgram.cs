@@ -185,19 +185,19 @@ namespace ModernAirPower
 		protected override Dialog OnCreateDialog (int idx) {
 			AlertDialog.Builder  builder = new AlertDialog.Builder(this);
 			switch (idx) {
-			  case 0:		CreateFileLoadDialog(builder);	break;
-			  case 1:		CreateAirBaseDialog(builder);		break;
-			  case 2:		CreateCommandDialog(builder);		break;
-			  case 3:		CreateAboutDialog(builder);			break;
-			  case 4:		CreateBriefingDialog(builder);	break;
-			  case 5:		CreateCargoLoadDialog(builder);	break;
-			  case 6:		CreateVictoryDialog(builder);		break;
-			  case 12:	CreateCyberDialog(builder);			break;
-			  case 7:		CreateROEDialog(builder);				break;
-			  case 8:		CreateArrivalsDialog(builder);	break;
-			  case 9:		CreateQuickDialog(builder);			break;
-			  case 10:	CreateStartedDialog(builder);		break;
-			  case 11:	CreateAddGenericDialog(builder);break;
+			  case MainLayout.XFileLoadDialog:	CreateFileLoadDialog(builder);	break;
+			  case MainLayout.XAirBaseDialog:	CreateAirBaseDialog(builder);		break;
+			  case MainLayout.XCommandDialog:	CreateCommandDialog(builder);		break;
+			  case MainLayout.XAboutDialog:	CreateAboutDialog(builder);			break;
+			  case MainLayout.XBriefingDialog:	CreateBriefingDialog(builder);	break;
+			  case MainLayout.XCargoLoadDialog:	CreateCargoLoadDialog(builder);	break;
+			  case MainLayout.XVictoryDialog:	CreateVictoryDialog(builder);		break;
+			  case MainLayout.XCyberDialog:	CreateCyberDialog(builder);			break;
+			  case MainLayout.XROEDialog:	CreateROEDialog(builder);				break;
+			  case MainLayout.XArrivalsDialog:	CreateArrivalsDialog(builder);	break;
+			  case MainLayout.XQuickDialog:	CreateQuickDialog(builder);			break;
+			  case MainLayout.XStartedDialog:	CreateStartedDialog(builder);		break;
+			  case MainLayout.XAddGenericDialog:	CreateAddGenericDialog(builder);break;
 			}
 			return  builder.Create();
 		}
