@@ -603,9 +603,9 @@ namespace ModernAirPower
 		/// </summary>
 		private bool ShouldAllAutoFire()
 		{
-			if(_control.HasAutoSet(1))
+			if(_control.HasAutoSet(MapModel.Scenario.XSetAutoFire))
 			{
-				return _control.HasAutoIs(1);
+				return _control.HasAutoIs(MapModel.Scenario.XSetAutoFire);
 			}
 			else
 			{
@@ -614,9 +614,9 @@ namespace ModernAirPower
 		}
 		private bool ShouldAllAutoReturn()
 		{
-	        if(_control.HasAutoSet(2))
+	        if(_control.HasAutoSet(MapModel.Scenario.XSetAutoReturn))
 			{
-				return _control.HasAutoIs(2);
+				return _control.HasAutoIs(MapModel.Scenario.XSetAutoReturn);
 			}
 			else
 			{
@@ -625,9 +625,9 @@ namespace ModernAirPower
 		}
 		private bool ShouldAllAutoIntercept()
 		{
-	        if(_control.HasAutoSet(4))
+	        if(_control.HasAutoSet(MapModel.Scenario.XSetAutoIntercept))
 			{
-				return _control.HasAutoIs(4);
+				return _control.HasAutoIs(MapModel.Scenario.XSetAutoIntercept);
 			}
 			else
 			{
@@ -640,9 +640,9 @@ namespace ModernAirPower
 		/// </summary>
 		private bool ShouldAllAutoRescue()
 		{
-	        if(_control.HasAutoSet(8))
+	        if(_control.HasAutoSet(MapModel.Scenario.XSetAutoRescue))
 			{
-				return _control.HasAutoIs(8);
+				return _control.HasAutoIs(MapModel.Scenario.XSetAutoRescue);
 			}
 			else
 			{
@@ -651,9 +651,9 @@ namespace ModernAirPower
 		}
 		private bool ShouldAllAutoRefuel()
 		{
-	        if(_control.HasAutoSet(16))
+	        if(_control.HasAutoSet(MapModel.Scenario.XSetAutoRefuel))
 			{
-				return _control.HasAutoIs(16);
+				return _control.HasAutoIs(MapModel.Scenario.XSetAutoRefuel);
 			}
 			else
 			{
@@ -671,7 +671,7 @@ namespace ModernAirPower
 				MapModel.SideValue side = counter.Unit.Side;
 				if(!_control.IsAI(side) && InCommand(counter) && counter.CanFire())
 				{
-					counter.AddAuto(1);
+					counter.AddAuto(MapModel.Counter.XAutoFire);
 				}
 			}
 		}
@@ -683,7 +683,7 @@ namespace ModernAirPower
 				if(!_control.IsAI(side) && InCommand(counter) && !MapModel.Counter.IsShip(counter) &&
 				   !MapModel.Counter.IsSatellite(counter) && !MapModel.Counter.IsCyber(counter) && !MapModel.Counter.IsLand(counter))
 				{
-					counter.AddAuto(2);
+					counter.AddAuto(MapModel.Counter.XAutoReturn);
 				}
 			}
 		}
@@ -695,7 +695,7 @@ namespace ModernAirPower
 				if(!_control.IsAI(side) && InCommand(counter) && !MapModel.Counter.IsShip(counter) &&
 				   !MapModel.Counter.IsSatellite(counter) && !MapModel.Counter.IsCyber(counter) && !MapModel.Counter.IsLand(counter))
 				{
-					counter.AddAuto(64);
+					counter.AddAuto(MapModel.Counter.XAutoRefuel);
 				}
 			}
 		}
@@ -708,7 +708,7 @@ namespace ModernAirPower
 				   !MapModel.Counter.IsShip(counter) && !MapModel.Counter.IsSatellite(counter) && !MapModel.Counter.IsCyber(counter) &&
 				   !MapModel.Counter.IsLand(counter) && counter.CanIntercept())
 				{
-					counter.AddAuto(4);
+					counter.AddAuto(MapModel.Counter.XAutoIntercept);
 				}
 			}
 		}
@@ -719,7 +719,7 @@ namespace ModernAirPower
 				MapModel.SideValue side = counter.Unit.Side;
 				if(!_control.IsAI(side) && InCommand(counter) && MapModel.MissionClass.IsMissionRescue(counter))
 				{
-					counter.AddAuto(32);
+					counter.AddAuto(MapModel.Counter.XAutoRescue);
 				}
 			}
 		}
@@ -1369,7 +1369,7 @@ namespace ModernAirPower
 			// A scenario restriction is checked before command, so a restricted scenario reports
 			// that even for flights the player does not command. An existing auto flag can always
 			// be cleared, whatever the aircraft type.
-			if(_control.HasAutoSet(1) && !_control.HasAutoIs(1))
+			if(_control.HasAutoSet(MapModel.Scenario.XSetAutoFire) && !_control.HasAutoIs(MapModel.Scenario.XSetAutoFire))
 			{
 				ErrorMessage(MsgNoAutoFire);
 			}
@@ -1377,13 +1377,13 @@ namespace ModernAirPower
 			{
 				ErrorMessage(MsgNoCommand);
 			}
-			else if(counter.HasAuto(1))
+			else if(counter.HasAuto(MapModel.Counter.XAutoFire))
 			{
-				counter.DelAuto(1);
+				counter.DelAuto(MapModel.Counter.XAutoFire);
 			}
 			else if(counter.CanFire())
 			{
-				counter.AddAuto(1);
+				counter.AddAuto(MapModel.Counter.XAutoFire);
 			}
 			else
 			{
@@ -1392,7 +1392,7 @@ namespace ModernAirPower
 		}
 		private void OnAutoReturn(MapModel.Counter counter)
 		{
-			if(_control.HasAutoSet(2) && !_control.HasAutoIs(2))
+			if(_control.HasAutoSet(MapModel.Scenario.XSetAutoReturn) && !_control.HasAutoIs(MapModel.Scenario.XSetAutoReturn))
 			{
 				ErrorMessage(MsgNoAutoReturn);
 			}
@@ -1400,14 +1400,14 @@ namespace ModernAirPower
 			{
 				ErrorMessage(MsgNoCommand);
 			}
-			else if(counter.HasAuto(2))
+			else if(counter.HasAuto(MapModel.Counter.XAutoReturn))
 			{
-				counter.DelAuto(2);
+				counter.DelAuto(MapModel.Counter.XAutoReturn);
 			}
 			else if(!MapModel.Counter.IsShip(counter) && !MapModel.Counter.IsSatellite(counter) && !MapModel.Counter.IsCyber(counter)
 				    && !MapModel.Counter.IsLand(counter))
 			{
-				counter.AddAuto(2);
+				counter.AddAuto(MapModel.Counter.XAutoReturn);
 			}
 			else
 			{
@@ -1416,7 +1416,7 @@ namespace ModernAirPower
 		}
 		private void OnAutoIntercept(MapModel.Counter counter)
 		{
-			if(_control.HasAutoSet(4) && !_control.HasAutoIs(4))
+			if(_control.HasAutoSet(MapModel.Scenario.XSetAutoIntercept) && !_control.HasAutoIs(MapModel.Scenario.XSetAutoIntercept))
 			{
 				ErrorMessage(MsgNoAutoIntercept);
 			}
@@ -1424,14 +1424,14 @@ namespace ModernAirPower
 			{
 				ErrorMessage(MsgNoCommand);
 			}
-			else if(counter.HasAuto(4))
+			else if(counter.HasAuto(MapModel.Counter.XAutoIntercept))
 			{
-				counter.DelAuto(4);
+				counter.DelAuto(MapModel.Counter.XAutoIntercept);
 			}
 			else if(!MapModel.Counter.IsShip(counter) && !MapModel.Counter.IsSatellite(counter) && !MapModel.Counter.IsCyber(counter) 
 				    && !MapModel.Counter.IsLand(counter) && counter.CanIntercept())
 			{
-				counter.AddAuto(4);
+				counter.AddAuto(MapModel.Counter.XAutoIntercept);
 			}
 			else
 			{
@@ -1440,7 +1440,7 @@ namespace ModernAirPower
 		}
 		private void OnAutoRescue(MapModel.Counter counter)
 		{
-			if(_control.HasAutoSet(8) && !_control.HasAutoIs(8))
+			if(_control.HasAutoSet(MapModel.Scenario.XSetAutoRescue) && !_control.HasAutoIs(MapModel.Scenario.XSetAutoRescue))
 			{
 				ErrorMessage(MsgNoAutoRescue);
 			}
@@ -1448,13 +1448,13 @@ namespace ModernAirPower
 			{
 				ErrorMessage(MsgNoCommand);
 			}
-			else if(counter.HasAuto(32))
+			else if(counter.HasAuto(MapModel.Counter.XAutoRescue))
 			{
-				counter.DelAuto(32);
+				counter.DelAuto(MapModel.Counter.XAutoRescue);
 			}
 			else if(MapModel.MissionClass.IsMissionRescue(counter))
 			{
-				counter.AddAuto(32);
+				counter.AddAuto(MapModel.Counter.XAutoRescue);
 			}
 			else
 			{
@@ -1463,7 +1463,7 @@ namespace ModernAirPower
 		}
 		private void OnAutoRefuel(MapModel.Counter counter)
 		{
-			if(_control.HasAutoSet(16) && !_control.HasAutoIs(16))
+			if(_control.HasAutoSet(MapModel.Scenario.XSetAutoRefuel) && !_control.HasAutoIs(MapModel.Scenario.XSetAutoRefuel))
 			{
 				ErrorMessage(MsgNoAutoRefuel);
 			}
@@ -1471,14 +1471,14 @@ namespace ModernAirPower
 			{
 				ErrorMessage(MsgNoCommand);
 			}
-			else if(counter.HasAuto(64))
+			else if(counter.HasAuto(MapModel.Counter.XAutoRefuel))
 			{
-				counter.DelAuto(64);
+				counter.DelAuto(MapModel.Counter.XAutoRefuel);
 			}
 			else if(!MapModel.Counter.IsShip(counter) && !MapModel.Counter.IsSatellite(counter) && !MapModel.Counter.IsCyber(counter) 
 				    && !MapModel.Counter.IsLand(counter))
 			{
-				counter.AddAuto(64);
+				counter.AddAuto(MapModel.Counter.XAutoRefuel);
 			}
 			else
 			{
