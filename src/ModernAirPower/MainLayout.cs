@@ -931,23 +931,23 @@ namespace ModernAirPower
 		}
 		private void AppendROE(MapModel.SideValue side)
 		{
-			if(_control.HasROE(1, side))
+			if(_control.HasROE(MapModel.Scenario.XROENoFirstFire, side))
 			{
 				_builder.Append(MsgNoFirstFire);
 			}
-			if(_control.HasROE(2, side))
+			if(_control.HasROE(MapModel.Scenario.XROENoFireBVR, side))
 			{
 				_builder.Append(MsgNoFireBVR);
 			}
-			if(_control.HasROE(4, side))
+			if(_control.HasROE(MapModel.Scenario.XROENuclearHold, side))
 			{
 				_builder.Append(MsgNuclearHold);
 			}
-			if(_control.HasROE(8, side))
+			if(_control.HasROE(MapModel.Scenario.XROENuclearTrigger, side))
 			{
 				_builder.Append(MsgNuclearTrigger);
 			}
-			if(_control.HasROE(16, side))
+			if(_control.HasROE(MapModel.Scenario.XROENuclearTimer, side))
 			{
 				_builder.Append(MsgNuclearTimer);
 			}
@@ -1569,14 +1569,14 @@ namespace ModernAirPower
 			case 1: SetHighlight(MapView.HighlightValue.XBingoHigh); break;
 			case 2: SetHighlight(MapView.HighlightValue.XWinchesterHigh); break;
 			case 3: SetHighlight(MapView.HighlightValue.XPackageHigh); break;
-			case 4: ToggleNames(1); break; 
-			case 5: ToggleNames(2); break; 
-			case 6: ToggleNames(4); break; 
-			case 7: ToggleNames(8); break; 
-			case 8: ToggleNames(16); break; 
-			case 9: ToggleNames(32); break; 	
-			case 10: ToggleNames(64); break; 	
-			case 11: ToggleNames(128); break; 					
+			case 4: ToggleNames(MapView.MapDraw.XLocationNames); break; 
+			case 5: ToggleNames(MapView.MapDraw.XUnitNames); break; 
+			case 6: ToggleNames(MapView.MapDraw.XBaseNames); break; 
+			case 7: ToggleNames(MapView.MapDraw.XTargetNames); break; 
+			case 8: ToggleNames(MapView.MapDraw.XSMSiteNames); break; 
+			case 9: ToggleNames(MapView.MapDraw.XAAASiteNames); break; 	
+			case 10: ToggleNames(MapView.MapDraw.XRadarNames); break; 	
+			case 11: ToggleNames(MapView.MapDraw.XCommandNames); break; 					
 			}
 		}
 		private void SetHighlight(MapView.HighlightValue highlight)
