@@ -734,11 +734,11 @@ namespace ModernAirPower
 			{
 				return false;
 			}
-			if(counter.HasFlag(134217728))
+			if(counter.HasFlag(MapModel.Counter.XAIMission))
 			{
 				return false;
 			}
-			if(counter.HasXFlag(65554))
+			if(counter.HasXFlag(MapModel.Counter.XXOutOfCom | MapModel.Counter.XXRadiation | MapModel.Counter.XXC3Failure))
 			{
 				return false;
 			}
@@ -749,7 +749,7 @@ namespace ModernAirPower
 			MapModel.Counter counter = _info.SelCounter;
 			if(counter != null)
 			{
-				if(counter.HasFlag(128))
+				if(counter.HasFlag(MapModel.Counter.XLowFlying))
 				{
 				    counter.HighAltitude();
 				}
@@ -1020,7 +1020,7 @@ namespace ModernAirPower
 			
 			// The runway tag takes priority over the takeoff time. The time is shown only while
 			// the current time is before takeoff.
-			if(counter.HasFlag(4096))
+			if(counter.HasFlag(MapModel.Counter.XOnRunway))
 			{
 				_builder.AppendFormat("[{0}] {1} ({2} x {3})", MsgOnRunway, unit.Name, counter.Number, aircraft.Notation);
 			}
@@ -1032,15 +1032,15 @@ namespace ModernAirPower
 			{
 				_builder.AppendFormat("{0} ({1} x {2})", unit.Name, counter.Number, aircraft.Notation);
 			}
-			if(counter.HasXFlag(2048))
+			if(counter.HasXFlag(MapModel.Counter.XXPackageLead))
 			{
 				_builder.Append(MsgPL);
 			}
-			else if(counter.HasXFlag(4096))
+			else if(counter.HasXFlag(MapModel.Counter.XXPackageMember))
 			{
 				_builder.Append(MsgPM);
 			}
-			if(counter.HasFlag(134217728))
+			if(counter.HasFlag(MapModel.Counter.XAIMission))
 			{
 				_builder.Append(MsgAIMission);
 			}
@@ -1085,7 +1085,7 @@ namespace ModernAirPower
 				if(side == MapModel.SideValue.XSideA && aircraft.IsCyber())
 				{
 					_builder.Clear();
-					if(counter.HasFlag(4))
+					if(counter.HasFlag(MapModel.Counter.XOnGround))
 					{
 						_builder.Append("[Mission] ");
 					}
@@ -1227,13 +1227,13 @@ namespace ModernAirPower
 		{
 			// Dispensing is a toggle. It can only be switched on while the flight still carries
 			// chaff, but it can always be switched off.
-			if(counter.HasFlag(131072))
+			if(counter.HasFlag(MapModel.Counter.XIsDispensing))
 			{
-				counter.DelFlag(131072);
+				counter.DelFlag(MapModel.Counter.XIsDispensing);
 			}
 			else if(counter.TotalChaff() != 0)
 			{
-				counter.AddFlag(131072);
+				counter.AddFlag(MapModel.Counter.XIsDispensing);
 			}
 			else
 			{
@@ -1919,7 +1919,7 @@ namespace ModernAirPower
 		{
 			// No engine sound plays while the simulation is stopped, or for counters with certain
 			// flags set.
-			if(_multiple != 0 && !counter.HasFlag(18))
+			if(_multiple != 0 && !counter.HasFlag(MapModel.Counter.XCrashed | MapModel.Counter.XInHangar))
 			{
 			    MapModel.Aircraft aircraft = counter.Unit.Base;
 			    switch(aircraft.Class)
@@ -2343,7 +2343,7 @@ namespace ModernAirPower
 				_control.DeleteCyberOrder(counter);
 			}
 			// For flights with this flag, the hot point moves back to the flight.
-			if(counter.HasFlag(4))
+			if(counter.HasFlag(MapModel.Counter.XOnGround))
 			{
 				_draw.Hot = counter.Coor;
 			}
