@@ -1810,10 +1810,10 @@ namespace ModernAirPower
 			}
 			// Each directed-energy shot is drawn as a laser once. The shot flag marks it, so
 			// repeated passes over the same shot do not redraw it.
-			if(MapModel.Ordnance.IsDirectedEnergy(weapon) && !shot.HasFlag(1024))
+			if(MapModel.Ordnance.IsDirectedEnergy(weapon) && !shot.HasFlag(MapModel.Shot.XShotLasered))
 			{
 				_draw.MakeLaser(shot);
-				shot.AddFlag(1024);
+				shot.AddFlag(MapModel.Shot.XShotLasered);
 			}
 		}
 		private void EndOfGame()
@@ -1925,7 +1925,7 @@ namespace ModernAirPower
 			    switch(aircraft.Class)
 			    {
 			    case MapModel.AircraftClass.XLgPlane: 
-					if(aircraft.HasFlag(1))
+					if(aircraft.HasFlag(MapModel.Aircraft.XProp))
 					{
 						LgPlanePSound(); 
 					}
@@ -1935,7 +1935,7 @@ namespace ModernAirPower
 					}
 					break;
 				case MapModel.AircraftClass.XSmPlane: 
-					if(aircraft.HasFlag(1))
+					if(aircraft.HasFlag(MapModel.Aircraft.XProp))
 					{
 					    SmPlanePSound(); 									
 					}
@@ -2127,7 +2127,7 @@ namespace ModernAirPower
 				// A recon shot and a gunfire shot with no weapon each play once per tick. Weapon
 				// fire sounds are deduplicated by sound id. Radar-warning and lock checks run for
 				// every shot.
-				if (shot.HasFlag(8))
+				if (shot.HasFlag(MapModel.Shot.XShotRecon))
 				{
 					if (!played_recon)
 					{
@@ -2158,7 +2158,7 @@ namespace ModernAirPower
 			{
 				// The catch covers a shooter index that is no longer valid in Counters.
 				MapModel.Aircraft aircraft = _control.Counters[shot.Shooter].Unit.Base;
-				if(aircraft.HasFlag(1) || aircraft.IsCopter())
+				if(aircraft.HasFlag(MapModel.Aircraft.XProp) || aircraft.IsCopter())
 				{
 					PlaySoundId(Resource.Raw.DogfightP);
 				}
@@ -2200,12 +2200,12 @@ namespace ModernAirPower
 			MapModel.Ordnance weapon = shot.Weapon;
 			// A radar warning sounds only when the selected flight is the target, and only for
 			// radar-guided, non-AAA weapons aimed at a counter.
-			if(weapon != null && weapon.UsesRadar() && !weapon.IsAAA() && !weapon.HasFlag(32768) && shot.TargetIndex == MapModel.IndexValue.XAirIndex)
+			if(weapon != null && weapon.UsesRadar() && !weapon.IsAAA() && !weapon.HasFlag(MapModel.Ordnance.XLaser) && shot.TargetIndex == MapModel.IndexValue.XAirIndex)
 			{
 		        try
 		        {
 			        MapModel.Counter counter = _control.Counters[shot.Target];
-			        if(counter.Unit.Base.HasFlag(16) && counter == _info.SelCounter)
+			        if(counter.Unit.Base.HasFlag(MapModel.Aircraft.XHasRWR) && counter == _info.SelCounter)
 			        {
 				        RWRSound();
 		        	}
@@ -2216,7 +2216,7 @@ namespace ModernAirPower
 		private void LockSound(MapModel.Shot shot)
 		{
 			MapModel.Ordnance weapon = shot.Weapon;
-			if(weapon != null && !weapon.IsGuided() && !weapon.HasFlag(134250496) && weapon.Type == MapModel.OrdnanceValue.XAirToGround)
+			if(weapon != null && !weapon.IsGuided() && !weapon.HasFlag(MapModel.Ordnance.XEMPulse | MapModel.Ordnance.XLaser) && weapon.Type == MapModel.OrdnanceValue.XAirToGround)
 			{
 		        try
 		        {
@@ -2538,7 +2538,7 @@ namespace ModernAirPower
 		}
 		private bool MakeFlyHighOrder(MapModel.Counter selected, int index, MapModel.Coordinate hot, bool immediate)
 		{
-			if(MapModel.Counter.IsSurface(selected) || selected.Unit.Base.HasFlag(128))
+			if(MapModel.Counter.IsSurface(selected) || selected.Unit.Base.HasFlag(MapModel.Aircraft.XHighCeiling))
 			{
 				return false;
 			}
@@ -2555,7 +2555,7 @@ namespace ModernAirPower
 		}
 		private bool MakeFlyLowOrder(MapModel.Counter selected, int index, MapModel.Coordinate hot, bool immediate)
 		{
-			if(MapModel.Counter.IsSurface(selected) || selected.Unit.Base.HasFlag(128))
+			if(MapModel.Counter.IsSurface(selected) || selected.Unit.Base.HasFlag(MapModel.Aircraft.XHighCeiling))
 			{
 				return false;
 			}
@@ -2783,14 +2783,14 @@ namespace ModernAirPower
 				{
 					ErrorMessage(MsgSMSiteEnemy);
 				}
-				else if(sm_site.HasFlag(1))
+				else if(sm_site.HasFlag(MapModel.SMSite.XSMInactive))
 				{
 					// Tapping your own missile site toggles its flag. Enemy sites are refused.
-					sm_site.DelFlag(1);
+					sm_site.DelFlag(MapModel.SMSite.XSMInactive);
 				}
 				else
 				{
-					sm_site.AddFlag(1);
+					sm_site.AddFlag(MapModel.SMSite.XSMInactive);
 				}
 			}
 		}
@@ -2917,7 +2917,7 @@ namespace ModernAirPower
 			{
 				MapModel.Coordinate coordinate = radar_site.Coor;
 				MapModel.SideValue side = radar_site.Side;
-				bool recognize = radar_site.HasFlag(524288);
+				bool recognize = radar_site.HasFlag(MapModel.RadarSite.XRadarIsMobile);
 				string fire_message = _control.CanFireX(counter, side, coordinate, true, false, false, recognize);
 				if(fire_message == "")
 				{
@@ -3002,7 +3002,7 @@ namespace ModernAirPower
 			{
 				MapModel.Coordinate coordinate = command_node.Coor;
 				MapModel.SideValue side = command_node.Side;
-				bool cyber = command_node.HasFlag(262144); 
+				bool cyber = command_node.HasFlag(MapModel.CommandNode.XNodeIsMobile); 
 				string fire_message = _control.CanFireX(counter, side, coordinate, false, false, false, cyber);
 				if(fire_message == "")
 				{
