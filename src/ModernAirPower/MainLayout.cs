@@ -463,7 +463,7 @@ namespace ModernAirPower
 		/// </summary>
 		public class USStreamWriter : StreamWriter
 		{
-			public USStreamWriter(Stream istr) : base(istr) {}
+			public USStreamWriter(Stream ostr) : base(ostr) {}
 			public override void Write(uint value)
 			{
 				base.Write(String.Format(CultureInfo.GetCultureInfo("en-US"), "{0}", value));
@@ -1102,16 +1102,16 @@ namespace ModernAirPower
 		   Postcondition: add selected cargo to selected flight. Called by MapView::Activty.*/
 		public void LoadCargo(int idx)
 		{
-			MapModel.Counter fighter = _info.SelCounter;
-			if(fighter == null)
+			MapModel.Counter counter = _info.SelCounter;
+			if(counter == null)
 			{
 				return;
 			}
-			MapModel.Aircraft aircraft = fighter.Unit.Base;
+			MapModel.Aircraft aircraft = counter.Unit.Base;
 			// The tiny search radius means cargo only comes from an air base the flight is
 			// actually sitting on, not one merely near the tap point.
 			double range = 0.001;
-			MapModel.AirBase air_base = _control.FindAirBase(fighter.Coor, ref range);
+			MapModel.AirBase air_base = _control.FindAirBase(counter.Coor, ref range);
 			if(air_base == null)
 			{
 				return;
@@ -1127,11 +1127,11 @@ namespace ModernAirPower
 				// of explosive 500 shared by 2 aircraft gives 10*500/2 = 2500. With a capacity of
 				// 2000 the quantity drops to (int)(2000*2/500) = 8. A Number or Explosive of zero
 				// would divide by zero here, and the catch below swallows that.
-				if(quantity * weapon.Explosive / fighter.Number > aircraft.Capacity)
+				if(quantity * weapon.Explosive / counter.Number > aircraft.Capacity)
 				{
-					quantity = (int)(aircraft.Capacity * fighter.Number / weapon.Explosive);
+					quantity = (int)(aircraft.Capacity * counter.Number / weapon.Explosive);
 				}
-			    MapModel.Inventory.AddToInventory(quantity, weapon, fighter.Cargo);
+			    MapModel.Inventory.AddToInventory(quantity, weapon, counter.Cargo);
 			    MapModel.Inventory.TakeFromInventory(quantity, weapon, air_base.Supply(), true);
 			}
 			catch{}
@@ -1144,10 +1144,10 @@ namespace ModernAirPower
 			{
 				try
 				{
-					MapModel.Counter fighter = _air_base_sel[idx];
-			        _draw.SelCounter = fighter;
-			        _draw.Org = fighter.Org();
-			        _info.SelCounter = fighter;
+					MapModel.Counter counter = _air_base_sel[idx];
+			        _draw.SelCounter = counter;
+			        _draw.Org = counter.Org();
+			        _info.SelCounter = counter;
 				}
 				catch{}
 			}
@@ -1995,9 +1995,9 @@ namespace ModernAirPower
 			default: return -1;
 			}
 		}
-	    private int ExplosionSoundId(int fire_sound, char suffix)
+	    private int ExplosionSoundId(int hit_sound, char suffix)
 		{
-			switch (fire_sound)
+			switch (hit_sound)
 			{
 			    case 0: return Resource.Raw.Explosion0;
 			    case 1: return Resource.Raw.Explosion1;
@@ -2917,8 +2917,8 @@ namespace ModernAirPower
 			{
 				MapModel.Coordinate coordinate = radar_site.Coor;
 				MapModel.SideValue side = radar_site.Side;
-				bool recognize = radar_site.HasFlag(MapModel.RadarSite.XRadarIsMobile);
-				string fire_message = _control.CanFireX(counter, side, coordinate, true, false, false, recognize);
+				bool moving = radar_site.HasFlag(MapModel.RadarSite.XRadarIsMobile);
+				string fire_message = _control.CanFireX(counter, side, coordinate, true, false, false, moving);
 				if(fire_message == "")
 				{
 				    MapModel.Shot shot = new MapModel.Shot();
@@ -3002,8 +3002,8 @@ namespace ModernAirPower
 			{
 				MapModel.Coordinate coordinate = command_node.Coor;
 				MapModel.SideValue side = command_node.Side;
-				bool cyber = command_node.HasFlag(MapModel.CommandNode.XNodeIsMobile); 
-				string fire_message = _control.CanFireX(counter, side, coordinate, false, false, false, cyber);
+				bool moving = command_node.HasFlag(MapModel.CommandNode.XNodeIsMobile); 
+				string fire_message = _control.CanFireX(counter, side, coordinate, false, false, false, moving);
 				if(fire_message == "")
 				{
 				    MapModel.Shot shot = new MapModel.Shot();
