@@ -2275,7 +2275,6 @@ namespace ModernAirPower
 			}
 			// clear is always false here, so a new cyber order does not clear existing ones.
 			bool clear = false;
-			MapModel.UnitItem unit = counter.Unit;
 			double range = _draw.PixelsToMiles(16.0f);
 			MapModel.RadarSite radar_site = _control.FindRadarSite(hot, ref range, false);
 			MapModel.SMSite sm_site = _control.FindSMSite(hot, ref range, false);
