@@ -208,13 +208,13 @@ namespace ModernAirPower
 			_info.Layout(0, draw_height, _width, _height);
 			
 			/* Yes, we need this cruft. */
-			int info_height = _height - (int)_info.InfoHeight();
-			if(draw_height != info_height)
+			int new_draw_height = _height - (int)_info.InfoHeight();
+			if(draw_height != new_draw_height)
 			{
-				_draw.Layout(0, 0, _width, info_height);
-				_info.Layout(0, info_height, _width, _height);
+				_draw.Layout(0, 0, _width, new_draw_height);
+				_info.Layout(0, new_draw_height, _width, _height);
 			}
-			_error_message.SetGravity(GravityFlags.Top | GravityFlags.CenterHorizontal, 0, info_height);
+			_error_message.SetGravity(GravityFlags.Top | GravityFlags.CenterHorizontal, 0, new_draw_height);
 		}
 		protected override void OnLayout(bool changed, int left, int top, int right, int bottom)
 		{
