@@ -964,13 +964,13 @@ namespace MapModel
             CommandNode command = HigherCommand(value, index);
             while (command != null)
             {
-                int tmp = command.Effect();
+                int effect = command.Effect();
                 SideValue side = command.Side;
                 Coordinate coor = command.Coor;
-                tmp = (int)(COMJAMEffect(side, coor) * tmp);
-                if (tmp < level)
+                effect = (int)(COMJAMEffect(side, coor) * effect);
+                if (effect < level)
                 {
-                    level = tmp;
+                    level = effect;
                 }
                 int i = IndexOf(command);
                 command = HigherCommand(LinkToValue.XCommandNodeLink, i);
@@ -1025,16 +1025,16 @@ namespace MapModel
         private int ElectricalLevel(LinkToValue value, int index)
         {
             int level = 100;
-            Target payer = PowerSource(value, index);
-            while (payer != null)
+            Target source = PowerSource(value, index);
+            while (source != null)
             {
-                int tmp = payer.Effect(); 
-				if (tmp < level)
+                int effect = source.Effect(); 
+				if (effect < level)
                 {
-                    level = tmp;
+                    level = effect;
                 }
-                int i = IndexOf(payer);
-                payer = PowerSource(LinkToValue.XTargetLink, i);
+                int i = IndexOf(source);
+                source = PowerSource(LinkToValue.XTargetLink, i);
             }
             return level;
         }

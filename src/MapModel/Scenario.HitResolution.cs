@@ -423,12 +423,12 @@ namespace MapModel
         {
             var from = counter.Coor;
             var range = Coordinate.Range(from, to);
-            var fact = counter.Facing;
+            var facing = counter.Facing;
             var loads = counter.CurrentLoad();
             foreach (var load in loads)
             {
                 var ord = load.Weapon;
-                var ao = ord.Angle;
+                var angle = ord.Angle;
                 // Only ordnance with ELINT flag 2u counts, and the target must lie between min and
                 // max range and inside the weapon's arc from the current facing.
                 if (ord.HasXFlag(2u))
@@ -437,7 +437,7 @@ namespace MapModel
                     {
                         if (range <= ord.MaxRange)
                         {
-                            if (Misc.InAngle(fact, ao, from, to))
+                            if (Misc.InAngle(facing, angle, from, to))
                             {
                                 return true;
                             }
@@ -659,7 +659,7 @@ namespace MapModel
                 }
                 var ui = target.Unit;
                 var type = ui.Base;
-                var num = target.Number;
+                var number = target.Number;
                 var prob = HitProb(shot);
                 var weapon = shot.Weapon;
                 if (weapon == null)
@@ -708,7 +708,7 @@ namespace MapModel
                 // The chance is passed through the logistic curve with 1/training modifier, so
                 // better trained units shift the chance.
                 prob = Misc.Logistical(prob, 1 / tm);
-                var num2 = 0;
+                var hits = 0;
                 var max = shot.Number;
                 if (weapon != null)
                 {
@@ -716,19 +716,19 @@ namespace MapModel
                     // per round. Their damage is recorded but ToDrop is not called.
                     if (weapon.HasFlag(134217728u))
                     {
-                        max = num;
+                        max = number;
                     }
                 }
                 // The loop stops once every aircraft in the counter is hit, so damage never
                 // exceeds Number.
-                for (var j = 0; num2 < num && j < max; j++)
+                for (var j = 0; hits < number && j < max; j++)
                 {
                     if (Misc.Randomm() < prob)
                     {
-                        num2++;
+                        hits++;
                     }
                 }
-                shot.Damage = num2;
+                shot.Damage = hits;
                 if (weapon != null)
                 {
                     if (weapon.HasFlag(134217728u))
@@ -736,7 +736,7 @@ namespace MapModel
                         return;
                     }
                 }
-                ToDrop(target, num2, true);
+                ToDrop(target, hits, true);
             }
             catch { }
         }
@@ -789,7 +789,7 @@ namespace MapModel
                 var target = _counters[tar];
                 var ui = target.Unit;
                 var type = ui.Base;
-                var num = target.Number;
+                var number = target.Number;
                 var prob = HitProb(shot);
                 var weapon = shot.Weapon;
                 if (weapon == null)
@@ -826,20 +826,20 @@ namespace MapModel
                 {
                     prob *= _pdata.ElevationMod;
                 }
-                var num2 = 0;
+                var hits = 0;
                 var max = shot.Number;
                 if (weapon.HasFlag(134217728u))
                 {
-                    max = num;
+                    max = number;
                 }
-                for (var j = 0; num2 < num && j < max; j++)
+                for (var j = 0; hits < number && j < max; j++)
                 {
                     if (Misc.Randomm() < prob)
                     {
-                        num2++;
+                        hits++;
                     }
                 }
-                shot.Damage = num2;
+                shot.Damage = hits;
             }
             catch { }
         }
@@ -891,54 +891,54 @@ namespace MapModel
                 var ord = shot.Weapon;
                 double size = _pdata.AirBaseSize;
                 double sz = target.MaxStatus();
-                // ttq scales the final damage for runway, ramp or building strikes. One third of
-                // the base size is used for each component.
-                var ttq = 1;
+                // The multiplier scales the final damage for runway, ramp or building strikes. One third
+                // of the base size is used for each component.
+                var multiplier = 1;
                 if (shot.HasFlag(16u))
                 {
                     sz = target.Runway;
                     size /= 3;
-                    ttq = 3;
+                    multiplier = 3;
                     if (ord != null && ord.HasFlag(1024u))
                     {
-                        ttq = XDropCode;
+                        multiplier = XDropCode;
                     }
                 }
                 else if (shot.HasFlag(32u))
                 {
                     sz = target.Ramp;
                     size /= 3;
-                    ttq = 3;
+                    multiplier = 3;
                 }
                 else if (shot.HasFlag(64u))
                 {
                     sz = target.Buildings;
                     size /= 3;
-                    ttq = 3;
+                    multiplier = 3;
                 }
                 var stat = (int)sz;
                 ResolveTarget(shot, size, stat, (target.AAAWeapon != null),
                     target.HasFlag(4u), 1, false, false, false, false, false, 1, false);
-                if (ttq != 1)
+                if (multiplier != 1)
                 {
-                    // Component damage is multiplied by ttq, plus a random remainder below ttq.
-                    // Example: ttq 3 and Damage 5 give 15 to 17.
-                    var num = (ttq * shot.Damage) + (int)(Misc.Randomm() * ttq);
+                    // Component damage is multiplied by the multiplier, plus a random remainder below it.
+                    // Example: multiplier 3 and Damage 5 give 15 to 17.
+                    var damage = (multiplier * shot.Damage) + (int)(Misc.Randomm() * multiplier);
                     if (target.HasFlag(16u))
                     {
                         if (ord == null || !ord.HasFlag(2099200u))
                         {
                             if (shot.HasFlag(32u))
                             {
-                                num /= 3;
+                                damage /= 3;
                             }
                         }
                     }
-                    if (num > stat)
+                    if (damage > stat)
                     {
-                        num = stat;
+                        damage = stat;
                     }
-                    shot.Damage = num;
+                    shot.Damage = damage;
                 }
                 var da = shot.Damage / 100.0;
                 // For a base with flag 16u, aircraft attrition is cut a hundredfold unless the
@@ -1159,25 +1159,25 @@ namespace MapModel
             }
             // Ships pass their size through unscaled; other targets shrink with remaining status.
             // Example: size 40 at status 50 gives 20 before dividing by the footprint.
-            var num = is_ship ? size : (size * status / 100.0);
-            num /= foot;
+            var hit_prob = is_ship ? size : (size * status / 100.0);
+            hit_prob /= foot;
             var weapon = shot.Weapon;
             if (weapon != null)
             {
                 if (weapon.HasFlag(8192u) && has_gps)
                 {
-                    num = 0;
+                    hit_prob = 0;
                 }
             }
             if (weapon != null)
             {
                 if (weapon.UsesRadar())
                 {
-                    num *= ecm_mod;
+                    hit_prob *= ecm_mod;
                 }
             }
-            // Size is forced to at least 1 only after num is computed, so the divisions below are
-            // safe while num still reflects a zero size as zero.
+            // Size is forced to at least 1 only after hit_prob is computed, so the divisions below are
+            // safe while hit_prob still reflects a zero size as zero.
             if (size == 0)
             {
                 size = 1;
@@ -1187,7 +1187,7 @@ namespace MapModel
             var sum2 = 0.0;
             for (var i = 0; i < shot.Number; i++)
             {
-                if (Misc.Randomm() < num)
+                if (Misc.Randomm() < hit_prob)
                 {
                     // Each hit deals between 0.75 and 1.25 times the attrition value, so with
                     // attrit 4 one hit adds 3 to 5 to sum1.
@@ -1227,13 +1227,13 @@ namespace MapModel
             // Loss chance grows with rounds fired times footprint over size. Example: 4 rounds,
             // footprint 2, size 16 gives 0.5.
             var loss_prob = shot.Number * foot / size;
-            // The flags are only set when the target could be hit at all (num non-zero). The AAA
+            // The flags are only set when the target could be hit at all (hit_prob non-zero). The AAA
             // and GPS checks each draw their own random number.
-            if (num != 0 && Misc.Randomm() < loss_prob && has_aaa)
+            if (hit_prob != 0 && Misc.Randomm() < loss_prob && has_aaa)
             {
                 shot.AddFlag(4u);
             }
-            if (num != 0 && Misc.Randomm() < loss_prob && has_gps)
+            if (hit_prob != 0 && Misc.Randomm() < loss_prob && has_gps)
             {
                 shot.AddFlag(512u);
             }

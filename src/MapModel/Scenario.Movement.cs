@@ -985,7 +985,7 @@ namespace MapModel
     void AddIntercept(LinkedList<Counter> pushed, Order order)
     {
       try {
-        Counter ifr = _counters[order.Aircraft];
+        Counter interceptor = _counters[order.Aircraft];
         Counter bog = _counters[order.Target];
         LinkedListNode<Counter> bog_node = pushed.First;
         while (bog_node != null) {
@@ -994,10 +994,10 @@ namespace MapModel
           bog_node = bog_node.Next;
         }
         if (bog_node != null) {
-          pushed.AddLast(ifr);
+          pushed.AddLast(interceptor);
         }
         else {
-          pushed.AddFirst(ifr);
+          pushed.AddFirst(interceptor);
         }
       } catch {
       }
