@@ -70,8 +70,7 @@ namespace MapModel
 		    {
 		        // ReconPre is a percentage; e.g. ReconPre 25 and lethality 200 add 50 recon
 		        // points.
-		        double tmp = _pdata.ReconPre / 100.0;
-		        _recon[1 - (int)side] += (int)(tmp * lethality);
+		        _recon[1 - (int)side] += (int)(_pdata.ReconPre / 100.0 * lethality);
 		    }			
 			
             // Submarines stop being active once status falls to 80 or below, not only when killed.
@@ -270,8 +269,7 @@ namespace MapModel
             }
             if (air_base.HasFlag(AirBase.XBaseReconned))
             {
-                double tmp = _pdata.ReconPre / 100.0;
-                _recon[1 - (int)side] += (int)(tmp * lethal);
+                _recon[1 - (int)side] += (int)(_pdata.ReconPre / 100.0 * lethal);
             }
 
             GroundLosses(side, damage, lethal, ordnance);
@@ -379,8 +377,7 @@ namespace MapModel
 
             if (sm_site.HasFlag(SMSite.XSMReconned))
             {
-                double tmp = _pdata.ReconPre / 100.0;
-                _recon[1 - (int)side] += (int)(tmp * lethality);
+                _recon[1 - (int)side] += (int)(_pdata.ReconPre / 100.0 * lethality);
             }
 
             if (ordnance != null && ordnance.HasXFlag(Ordnance.XXChemical))
@@ -448,8 +445,7 @@ namespace MapModel
             int lethality = (int)(_pdata.RadarDamage * damage * factor);
             if (radar_site.HasFlag(RadarSite.XRadarReconned))
             {
-                double tmp = _pdata.ReconPre / 100.0;
-                _recon[1 - (int)side] += (int)(tmp * lethality);
+                _recon[1 - (int)side] += (int)(_pdata.ReconPre / 100.0 * lethality);
             }
 
             if (ordnance != null && ordnance.HasXFlag(Ordnance.XXChemical))

@@ -535,8 +535,7 @@ namespace MapModel
             // the line is drawn.
             foreach (var node in _chaffing)
             {
-                var ci = node.Intersects(pos0, pos1);
-                if (ci)
+                if (node.Intersects(pos0, pos1))
                 {
                     return true;
                 }
@@ -596,8 +595,7 @@ namespace MapModel
             {
                 return;
             }
-            var iti = shot.TargetIndex;
-            switch (iti)
+            switch (shot.TargetIndex)
             {
                 case IndexValue.XAirIndex:
                     ResolveAirTarget(shot, crashed);
@@ -1191,8 +1189,7 @@ namespace MapModel
                 {
                     // Each hit deals between 0.75 and 1.25 times the attrition value, so with
                     // attrit 4 one hit adds 3 to 5 to sum1.
-                    var num2 = (0.75 + (2 * Misc.Randomm() * 0.25)) * attrit;
-                    sum1 += num2;
+                    sum1 += (0.75 + (2 * Misc.Randomm() * 0.25)) * attrit;
                     // When a hit's attrition exceeds the target size, the excess is counted as
                     // collateral spill.
                     if (attrit > size)
@@ -1221,8 +1218,7 @@ namespace MapModel
             shot.Damage = dam;
             if (has_collateral)
             {
-                var coll = (int)(100 * sum2 / size);
-                shot.Collateral = coll;
+                shot.Collateral = (int)(100 * sum2 / size);
             }
             // Loss chance grows with rounds fired times footprint over size. Example: 4 rounds,
             // footprint 2, size 16 gives 0.5.
