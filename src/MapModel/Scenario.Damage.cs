@@ -368,11 +368,11 @@ namespace MapModel
 		
             double factor = sm_site.Factor;
             int lethality = (int)(_pdata.SMDamage * factor * damage);
-            // A ReconDestroyed hit adds the fixed XDropCode bonus on top of the damage-based
-            // lethality.
+            // A ReconDestroyed hit adds a fixed bonus of 10 x SMDamage x factor on top of the
+            // damage-based lethality.
             if (shot.HasFlag(Shot.XShotSMRadar)) // drop code, scale up by 10
             {
-                lethality = lethality + (int)(XDropCode * _pdata.SMDamage * factor);
+                lethality = lethality + (int)(10 * _pdata.SMDamage * factor);
             }
 
             if (sm_site.HasFlag(SMSite.XSMReconned))

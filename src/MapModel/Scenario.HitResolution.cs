@@ -754,10 +754,10 @@ namespace MapModel
                 var is_radar = false;
                 var is_gps = false;
                 var ecm_mod = target.ECM();
-                var coef = XFlyZoneCode;
+                var coef = 12;
                 if (Counter.IsSubmarine(target))
                 {
-                    coef *= XDropCode;
+                    coef *= 10;
                 }
                 // The coefficient is divided per ship in the counter; a Number of zero makes it
                 // non-finite.
@@ -859,9 +859,9 @@ namespace MapModel
                     target.Asset == AssetValue.XLeaderAsset);
                 if (target.Asset == AssetValue.XSubmarineAsset)
                 {
-                    // Submarine damage is scaled by XDropCode and then capped at the remaining
+                    // Submarine damage is scaled by 10 and then capped at the remaining
                     // status.
-                    var i = shot.Damage * XDropCode;
+                    var i = shot.Damage * 10;
                     if (i > target.Status)
                     {
                         i = target.Status;
@@ -899,7 +899,7 @@ namespace MapModel
                     multiplier = 3;
                     if (ord != null && ord.HasFlag(1024u))
                     {
-                        multiplier = XDropCode;
+                        multiplier = 10;
                     }
                 }
                 else if (shot.HasFlag(32u))
