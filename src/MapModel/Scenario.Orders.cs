@@ -780,15 +780,15 @@ namespace MapModel
 
             double size = 0;
             int status = 0;
-            bool td = false, intel = false, hit_collateral = false;
+            bool is_hard = false, is_area = false, hit_collateral = false;
 
             switch (index) {
             case IndexValue.XSMSiteIndex:
                 SMSite sm_site = SMSites[target_index];
                 size = sm_site.Size;
                 status = sm_site.Status;
-                td = sm_site.HasFlag(128u);
-                intel = false;
+                is_hard = sm_site.HasFlag(128u);
+                is_area = false;
                 hit_collateral = false;
                 break;
             case IndexValue.XRadarSiteIndex:
@@ -800,24 +800,24 @@ namespace MapModel
                 AirBase air_base = AirBases[target_index];
                 size = _pdata.AirBaseSize;
                 status = air_base.Status();
-                td = air_base.HasFlag(16u);
-                intel = false;
+                is_hard = air_base.HasFlag(16u);
+                is_area = false;
                 hit_collateral = false;
                 break;
             case IndexValue.XCommandNodeIndex:
                 CommandNode command_node = CommandNodes[target_index];
                 size = _pdata.CommandNodeSize;
                 status = command_node.Status;
-                td = command_node.HasFlag(4u);
-                intel = false;
+                is_hard = command_node.HasFlag(4u);
+                is_area = false;
                 hit_collateral = (command_node.Collateral == 0) ? false : true;
                 break;
             case IndexValue.XGroundIndex:
                 Target target = Targets[target_index];
                 size = target.Size;
                 status = target.Status;
-                td = target.HasFlag(512u);
-                intel = target.HasFlag(1024u);
+                is_hard = target.HasFlag(512u);
+                is_area = target.HasFlag(1024u);
                 hit_collateral = (target.Collateral == 0) ? false : true;
                 break;
             case IndexValue.XAAASiteIndex:
@@ -827,7 +827,7 @@ namespace MapModel
                 break;
             }
 
-            int damage = Estimate(counter, size, status, td, intel,
+            int damage = Estimate(counter, size, status, is_hard, is_area,
                                   ref has_collateral);
             if (!hit_collateral)
                 has_collateral = false;
