@@ -169,14 +169,14 @@ namespace MapModel
             {
                 if (counter.Range() == 0)
                     return false;
-                if (counter.HasXFlag(4))
+                if (counter.HasXFlag(Counter.XXNotReady))
                     return false;
                 // A satcom value of -1 disables the limit. Otherwise a UAV may not move once the
                 // side's airborne UAV count reaches the satcom value; for example, with satcom 2
                 // and 2 UAVs airborne, a third UAV stays put.
                 if (_satcom[(int)side] != -1 && Counter.IsUAV(counter) && _airborne_uav[(int)side] >= _satcom[(int)side])
                     return false;
-                if (Counter.HasNuclear(counter) && HasROE(4, side))
+                if (Counter.HasNuclear(counter) && HasROE(XROENuclearHold, side))
                     return false;
             }
             return true;
@@ -188,7 +188,7 @@ namespace MapModel
         /// </summary>
         private bool CanMove(Counter counter, Order order, double delta)
         {
-            if (order.Type == OrderValue.XHoldOrder && order.Delay != 0 && counter.HasFlag(16))
+            if (order.Type == OrderValue.XHoldOrder && order.Delay != 0 && counter.HasFlag(Counter.XInHangar))
             {
                 double delay = order.Delay;
                 delay -= delta;
@@ -205,10 +205,10 @@ namespace MapModel
                 return false;
             // The halt-launch flag is cleared on every call and set again below only while the
             // counter is still blocked, so it never outlives the condition.
-            counter.DelFlag(0x1000);
+            counter.DelFlag(Counter.XOnRunway);
             // Only a counter with flag 16 and a non-zero speed goes through the launch queue
             // below. All others move freely.
-            if (!counter.HasFlag(16) || counter.Speed == 0)
+            if (!counter.HasFlag(Counter.XInHangar) || counter.Speed == 0)
                 return true;
             // A tiny search radius, so only a base or ship at practically the counter's own
             // position counts as its launch point.
@@ -220,7 +220,7 @@ namespace MapModel
             {
                 if (!IsNumberOne(counter, air_base))
                 {
-                    counter.AddFlag(0x1000);   //halt launch
+                    counter.AddFlag(Counter.XOnRunway);   //halt launch
                     return false;
                 }
                 counter.Base = air_base.Coor;
@@ -233,7 +233,7 @@ namespace MapModel
             {
                 if (!IsNumberOne(counter, ship))
                 {
-                    counter.AddFlag(0x1000);   //halt launch
+                    counter.AddFlag(Counter.XOnRunway);   //halt launch
                     return false;
                 }  
                 counter.Base = ship.Coor;
@@ -517,7 +517,7 @@ namespace MapModel
                 if (order.Type == OrderValue.XHoldOrder && order.Aircraft == index &&
                         (order.To == counter.Coor && NextOrder(counter, node) == null))
                     return true;
-                if (order.Type == OrderValue.XHoldOrder && order.Aircraft == index && counter.HasXFlag(0x100000))
+                if (order.Type == OrderValue.XHoldOrder && order.Aircraft == index && counter.HasXFlag(Counter.XXHasTasking))
                     return true;
                 if (order.Aircraft == index)
                     has_orders = true;
@@ -732,7 +732,7 @@ namespace MapModel
                     // A shot counts as slow when its weapon has flag 0x10, or when it has a
                     // non-zero speed at or below the shooter's cruise speed. A speed of zero is
                     // never treated as slow.
-                    if ((weapon != null && weapon.HasXFlag(0x10)) || (speed != 0 && speed <= cruise_speed))
+                    if ((weapon != null && weapon.HasXFlag(Ordnance.XXLaunchedBomb)) || (speed != 0 && speed <= cruise_speed))
                         return true;
                 }
             }
@@ -744,7 +744,7 @@ namespace MapModel
             foreach (Shot shot in _shots)
             {
                 Ordnance weapon = shot.Weapon;
-                if (shot.ShooterIndex == IndexValue.XAirIndex && shot.Shooter == index && weapon !=null && weapon.HasFlag(0x000001))
+                if (shot.ShooterIndex == IndexValue.XAirIndex && shot.Shooter == index && weapon !=null && weapon.HasFlag(Ordnance.XSemiActive))
                     return true;
             }
             return false;
@@ -755,7 +755,7 @@ namespace MapModel
             foreach (Shot shot in _shots)
             {
                 Ordnance weapon = shot.Weapon;
-                if (shot.ShooterIndex == IndexValue.XAirIndex && shot.Shooter == index && weapon != null && weapon.HasFlag(0x000008))
+                if (shot.ShooterIndex == IndexValue.XAirIndex && shot.Shooter == index && weapon != null && weapon.HasFlag(Ordnance.XOptical))
                     return true;
             }
             return false;
@@ -769,27 +769,27 @@ namespace MapModel
         public bool CanFire(Counter counter)
         {
             SideValue side = counter.Unit.Side;
-            if (counter.HasXFlag(0x0010))
+            if (counter.HasXFlag(Counter.XXRadiation))
             {
                 Desc = MsgFireRadiation;
                 return false;
             }
-            if (counter.HasXFlag(0x0100))
+            if (counter.HasXFlag(Counter.XXEMPulse))
             {
                 Desc = MsgFireEMPulse;
                 return false;
             }
-            if (counter.HasXFlag(0x0002))
+            if (counter.HasXFlag(Counter.XXOutOfCom))
             {
                 Desc = MsgFireOutOfCom;
                 return false;
             }
-            if (counter.HasFlag(0x000002))
+            if (counter.HasFlag(Counter.XCrashed))
             {
                 Desc = MsgFireCrashed;
                 return false;
             }
-            if (counter.HasFlag(0x800000))
+            if (counter.HasFlag(Counter.XOffMap))
             {
                 Desc = MsgFireOffMap;
                 return false;
@@ -799,7 +799,7 @@ namespace MapModel
                 Desc = MsgFireOnGround;
                 return false;
             }
-            if (counter.HasFlag(0x010000))
+            if (counter.HasFlag(Counter.XIsRefueling))
             {
                 Desc = MsgFireIsRefueling;
                 return false;
@@ -822,12 +822,12 @@ namespace MapModel
                 Desc = MsgFireCanFire;
                 return false;
             }
-            if (HasROE(0x1, side))
+            if (HasROE(XROENoFirstFire, side))
             {
                 Desc = MsgFireFirstFire;
                 return false;
             }
-            if (ordnance.HasFlag(0x200000) && HasROE(0x4, side))
+            if (ordnance.HasFlag(Ordnance.XNuclear) && HasROE(XROENuclearHold, side))
             {
                 Desc = MsgFireNuclearHold;
                 return false;
@@ -839,7 +839,7 @@ namespace MapModel
                 Desc = MsgFireTimed;
                 return false;
             }
-            if (ordnance.HasFlag(0x8000) && InCloud(counter))
+            if (ordnance.HasFlag(Ordnance.XLaser) && InCloud(counter))
             {
                 Desc = MsgFireLaserCloud;
                 return false;
@@ -896,7 +896,7 @@ namespace MapModel
             }
             // A weapon with flag 0x80000000 aimed at the firing counter itself is allowed over
             // open sea only. It returns early and skips every target check after this one.
-            if (ordnance.HasFlag(0x80000000) && counter == target)
+            if (ordnance.HasFlag(Ordnance.XSonobuoy) && counter == target)
             {
                 if (Area(counter.Coor) != AreaValue.XWaterArea)
                 {
@@ -912,7 +912,7 @@ namespace MapModel
             }
             // Flag 0x0008 on an enemy target blocks fire. Fire at own-side targets was already
             // screened by FriendlyFire.
-            if (my_side != target_unit.Side && target.HasXFlag(0x0008))
+            if (my_side != target_unit.Side && target.HasXFlag(Counter.XXNotIFF))
             {
                 Desc = MsgFireIFF;
                 return false;
@@ -921,7 +921,7 @@ namespace MapModel
             {
                 // A low shooter can reach a high target only with a weapon that has flag 0x40000,
                 // and only when the shooter lacks flag 0x000080.
-                if (!ordnance.HasFlag(0x40000) || counter.HasFlag(0x000080))
+                if (!ordnance.HasFlag(Ordnance.XCanFireHigh) || counter.HasFlag(Counter.XLowFlying))
                 {
                     Desc = MsgFireHigh;
                     return false;
@@ -934,7 +934,7 @@ namespace MapModel
                     Desc = MsgFireLand;
                     return false;
                 }
-                if (ordnance.HasFlag(0x4000))
+                if (ordnance.HasFlag(Ordnance.XASWCapable))
                 {
                     Desc = MsgFireASW;
                     return false;
@@ -947,7 +947,7 @@ namespace MapModel
                     Desc = MsgFireShip;
                     return false;
                 }
-                else if (!Counter.IsSubmarine(counter) && Counter.IsSubmarine(target) != ordnance.HasFlag(0x004000))
+                else if (!Counter.IsSubmarine(counter) && Counter.IsSubmarine(target) != ordnance.HasFlag(Ordnance.XASWCapable))
                 {
                     Desc = MsgFireSubmarine;
                     return false;
@@ -959,7 +959,7 @@ namespace MapModel
                 return false;
             }
          
-            if (ordnance.HasFlag(0x008000) && ordnance.HasFlag(0x400000))
+            if (ordnance.HasFlag(Ordnance.XLaser) && ordnance.HasFlag(Ordnance.XAntiBallistic))
             {
                 Desc = MsgFireLaserABM;
                 return false;
@@ -976,7 +976,7 @@ namespace MapModel
                 Desc = MsgFireOutOfEnv;
                 return false;
             }
-            if (ordnance.HasFlag(0x000002) && !Counter.InRadar(target, counter.Coor))
+            if (ordnance.HasFlag(Ordnance.XAntiRadiation) && !Counter.InRadar(target, counter.Coor))
             {
                 Desc = MsgFireAntiRadiation;
                 return false;
@@ -984,13 +984,13 @@ namespace MapModel
             double detect = 0; 
             // A weapon with flag 0x000001 needs a radar contact on the target; the detect value it
             // fills is not used.
-            if (ordnance.HasFlag(0x000001) && !CanRadar(counter, target, ref detect))
+            if (ordnance.HasFlag(Ordnance.XSemiActive) && !CanRadar(counter, target, ref detect))
             {
                 Desc = MsgFireSemiRadar;
                 return false;
             }
             // With ROE bit 0x2 set, the target must carry TS flag 0x000400.
-            if (HasROE(0x2, my_side) && !target.HasFlagTS(0x000400))
+            if (HasROE(XROENoFireBVR, my_side) && !target.HasFlagTS(Counter.XIsVisible))
             {
                 Desc = MsgFireBVR;
                 return false;
@@ -1000,7 +1000,7 @@ namespace MapModel
                 Desc = MsgFireNOE;
                 return false;
             }
-            if (ordnance.HasFlag(0x000038) && !CanSee(counter, target))
+            if (ordnance.HasFlag(Ordnance.XSwarm) && !CanSee(counter, target))
             {
                 Desc = MsgFireNoSee;
                 return false;
@@ -1033,7 +1033,7 @@ namespace MapModel
                 Desc = MsgFireLand;
                 return false;
             }
-            if (ordnance.HasFlag(0x000002) && !sm_site.IsSAM())
+            if (ordnance.HasFlag(Ordnance.XAntiRadiation) && !sm_site.IsSAM())
             {
                 Desc = MsgFireAntiRadiation;
                 return false;
@@ -1045,7 +1045,7 @@ namespace MapModel
             }
             double range = Coordinate.Range(counter.Coor, sm_site.Coor);
             // A land shooter beyond the horizon needs base flag 0x8000000 to fire indirectly.
-            if (Counter.IsLand(counter) && range > _pdata.Horizon && !my_base.HasFlag(0x8000000))
+            if (Counter.IsLand(counter) && range > _pdata.Horizon && !my_base.HasFlag(Aircraft.XIndirect))
             {
                 Desc = MsgFireIndirect;
                 return false;
@@ -1055,21 +1055,21 @@ namespace MapModel
                 Desc = MsgFireHorizon;
                 return false;
             }
-            if (HasROE(0x1, my_side))
+            if (HasROE(XROENoFirstFire, my_side))
             {
                 Desc = MsgFireFirstFire;
                 return false;
             }
-            if (ordnance.HasFlag(0x200000) && HasROE(0x4, my_side))
+            if (ordnance.HasFlag(Ordnance.XNuclear) && HasROE(XROENuclearHold, my_side))
             {
                 Desc = MsgFireNuclearHold;
                 return false;
             }
             // A weapon with flag 0x000002 is decided here. It returns true before the later weapon
             // and spotting checks, which therefore never apply to it.
-            if (ordnance.HasFlag(0x000002))
+            if (ordnance.HasFlag(Ordnance.XAntiRadiation))
             {
-                if (sm_site.HasFlag( 0x11))
+                if (sm_site.HasFlag( SMSite.VisibilityMask))
                 {
                     Desc = MsgFireAntiRadiation;
                     return false;
@@ -1077,22 +1077,22 @@ namespace MapModel
                 else
                     return true;
             }
-            if (ordnance.HasFlag(0x020000) && !sm_site.HasFlag(0x002400))
+            if (ordnance.HasFlag(Ordnance.XNavalOnly) && !sm_site.HasFlag(0x002400))
             {
                 Desc = MsgFireShip;
                 return false;
             }
-            if (ordnance.HasXFlag(8) && sm_site.HasFlag(0x020000))
+            if (ordnance.HasXFlag(Ordnance.XXFixedOnly) && sm_site.HasFlag(SMSite.XSMIsMobile))
             {
                 Desc = MsgFireNoMobile;
                 return false;
             }
-            if (ordnance.HasFlag(0x008000) && InCloud(sm_site.Coor))
+            if (ordnance.HasFlag(Ordnance.XLaser) && InCloud(sm_site.Coor))
             {
                 Desc = MsgFireLaserToCloud;
                 return false;
             }
-            if (!sm_site.HasFlagTS(0x000002))
+            if (!sm_site.HasFlagTS(SMSite.XSMSpotted))
             {
                     Desc = "Target is not spotted";
                     return false;
@@ -1135,7 +1135,7 @@ namespace MapModel
                 Desc = MsgFireLand;
                 return false;
             }
-            if (ordnance.HasFlag(0x000002) && !has_radar)
+            if (ordnance.HasFlag(Ordnance.XAntiRadiation) && !has_radar)
             {
                 Desc = MsgFireAntiRadiation;
                 return false;
@@ -1146,7 +1146,7 @@ namespace MapModel
                 return false;
             }
             double range = Coordinate.Range(counter.Coor, to);
-            if (Counter.IsLand(counter) && range  > _pdata.Horizon && !my_base.HasFlag(0x8000000))
+            if (Counter.IsLand(counter) && range  > _pdata.Horizon && !my_base.HasFlag(Aircraft.XIndirect))
             {
                 Desc = MsgFireIndirect;
                 return false;
@@ -1156,12 +1156,12 @@ namespace MapModel
                 Desc = MsgFireHorizon;
                 return false;
             }
-            if (ordnance.HasFlag(0x8000) && InCloud(to))
+            if (ordnance.HasFlag(Ordnance.XLaser) && InCloud(to))
             {
                 Desc = MsgFireLaserToCloud;
                 return false;
             }
-            if (ordnance.HasFlag(0x000038) && !CanSeePoint(counter, to))
+            if (ordnance.HasFlag(Ordnance.XSwarm) && !CanSeePoint(counter, to))
             {
                 Desc = MsgFireNoSee;
                 return false;
@@ -1198,9 +1198,9 @@ namespace MapModel
             }
             // Targets with XFlag 1 need a ship, or base flag 0x008000, plus a weapon that
             // CanFireCruise accepts at the shooter's altitude.
-            if (target.HasXFlag(1))
+            if (target.HasXFlag(Ordnance.XXLowFlying))
             {
-                if (!Counter.IsShip(counter) && !my_base.HasFlag(0x008000))
+                if (!Counter.IsShip(counter) && !my_base.HasFlag(Aircraft.XHasDoppler))
                 {
                     Desc = MsgFireLowFlying;
                     return false;
@@ -1214,7 +1214,7 @@ namespace MapModel
             }
             else if (Ordnance.ToSurface(target))   
             {
-                if (!ordnance.HasFlag(0x400000))
+                if (!ordnance.HasFlag(Ordnance.XAntiBallistic))
                 {
                     Desc = MsgFireAntiBallistic;
                     return false;
@@ -1244,7 +1244,7 @@ namespace MapModel
                 Desc = MsgFireHorizon;
                 return false;
             }
-            if (ordnance.HasFlag(0x8000) && InCloud(to) && target.HasXFlag(1))
+            if (ordnance.HasFlag(Ordnance.XLaser) && InCloud(to) && target.HasXFlag(Ordnance.XXLowFlying))
             {
                 Desc = MsgFireLaserToCloud;
                 return false;
@@ -1264,20 +1264,20 @@ namespace MapModel
                 return false;
             if (sm_site.Effect() == 0)
                 return false;
-            if (sm_site.HasFlag(0x000010))
+            if (sm_site.HasFlag(SMSite.XSMRadarOut))
                 return false;
             if (sm_site.HasFlag(0x300000))
                 return false;
-            if (HasROE(0x1, side))
+            if (HasROE(XROENoFirstFire, side))
                 return false;
-            if (ordnance.HasFlag(0x200000) && HasROE(0x4, side))
+            if (ordnance.HasFlag(Ordnance.XNuclear) && HasROE(XROENuclearHold, side))
                 return false;
             // The site stays unable to fire until its delay reaches zero or below.
             if (sm_site.Delay > 0)
                 return false;
-            if (sm_site.HasFlagTS(0x000800) && !sm_site.HasFlag(0x10000))
+            if (sm_site.HasFlagTS(SMSite.XSMIsCyberPod) && !sm_site.HasFlag(SMSite.XSMIsCYDEF))
                 return false;
-            if (sm_site.HasFlag(0x081200) || sm_site.HasXFlag(0x0001))
+            if (sm_site.HasFlag(0x081200) || sm_site.HasXFlag(SMSite.XXSMChemical))
                 return false;
             return true;
         }
@@ -1290,7 +1290,7 @@ namespace MapModel
 
             if (!CanFire(sm_site))
                 return false;
-            if (my_unit.Side != side && counter.HasXFlag(0x0008))
+            if (my_unit.Side != side && counter.HasXFlag(Counter.XXNotIFF))
                 return false;
             if (FriendlyFire(sm_site, counter))
                 return false;
@@ -1304,14 +1304,14 @@ namespace MapModel
                 return false;
             if (!Counter.IsSurface(counter) && InSAMExclusion(sm_site, counter))
                 return false;
-            if (HasROE(0x2, side) && !counter.HasFlagTS( 0x00400))
+            if (HasROE(XROENoFireBVR, side) && !counter.HasFlagTS( Counter.XIsVisible))
                 return false;
-            if (counter.FlyingHigh() && !ordnance.HasFlag(0x40000))
+            if (counter.FlyingHigh() && !ordnance.HasFlag(Ordnance.XCanFireHigh))
                 return false;
-            if (ordnance.HasFlag(0x40000000) && !Counter.LowAltitude(counter))
+            if (ordnance.HasFlag(Ordnance.XLowAltitude) && !Counter.LowAltitude(counter))
                 return false;
             // An optical weapon with the target in sight skips the range and radar checks.
-            if (ordnance.HasFlag(0x000008) && CanSee(sm_site, counter) && !sm_site.HasFlag(0x000010))
+            if (ordnance.HasFlag(Ordnance.XOptical) && CanSee(sm_site, counter) && !sm_site.HasFlag(SMSite.XSMRadarOut))
                 return true;
             double range = Coordinate.Range(sm_site.Coor, counter.Coor);
             if (range < sm_site.MinRange())

@@ -47,7 +47,7 @@ namespace MapModel
                 return false;
             }
             // Sites with flag 17u emit nothing to detect, so ELINT and RWR both reject them.
-            if (sm_site.HasFlag(17u))
+            if (sm_site.HasFlag(SMSite.VisibilityMask))
             {
                 return false;
             }
@@ -93,7 +93,7 @@ namespace MapModel
             }
             var range = Coordinate.Range(counter.Coor, air_base.Coor);
             // With flag 4u the counter sees a base only from the same hex.
-            if (counter.HasFlag(4u))
+            if (counter.HasFlag(Counter.XOnGround))
             {
                 return range == 0;
             }
@@ -142,7 +142,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (type.HasFlag(8192u))
+            if (type.HasFlag(Aircraft.XBombingRadar))
             {
                 // The counter's own radar or the base's 2u flag each allows radar detection of the
                 // base.
@@ -151,7 +151,7 @@ namespace MapModel
                     return true;
                 }
             }
-            if (air_base.HasFlag(2u))
+            if (air_base.HasFlag(AirBase.XBaseCarrier))
             {
                 if (counter.CanRadar(air_base.Coor, 0, true, _pdata.Horizon))
                 {
@@ -196,9 +196,9 @@ namespace MapModel
             }
             // Sites with 8192u are found only by 524288u types flying low inside ground radar
             // cover. No other method applies to them.
-            if (sm_site.HasFlag(8192u))
+            if (sm_site.HasFlag(SMSite.XSMOnSub))
             {
-                if (type.HasFlag(524288u))
+                if (type.HasFlag(Aircraft.XIsASW))
                 {
                     if (counter.FlyingLOW())
                     {
@@ -214,7 +214,7 @@ namespace MapModel
             {
                 return true;
             }
-            if (type.HasFlag(8192u))
+            if (type.HasFlag(Aircraft.XBombingRadar))
             {
                 if (counter.CanRadar(sm_site.Coor, 0, true, _pdata.Horizon))
                 {
@@ -431,7 +431,7 @@ namespace MapModel
                 var angle = ord.Angle;
                 // Only ordnance with ELINT flag 2u counts, and the target must lie between min and
                 // max range and inside the weapon's arc from the current facing.
-                if (ord.HasXFlag(2u))
+                if (ord.HasXFlag(Ordnance.XXELINTPod))
                 {
                     if (ord.MinRange <= range)
                     {
@@ -455,7 +455,7 @@ namespace MapModel
                 return false;
             }
             var f_type = first.Unit.Base;
-            if (!f_type.HasFlag(16u))
+            if (!f_type.HasFlag(Aircraft.XHasRWR))
             {
                 return false;
             }
@@ -496,11 +496,11 @@ namespace MapModel
             {
                 return false;
             }
-            if (sm_site.HasFlag(17u))
+            if (sm_site.HasFlag(SMSite.VisibilityMask))
             {
                 return false;
             }
-            if (!type.HasFlag(16u))
+            if (!type.HasFlag(Aircraft.XHasRWR))
             {
                 return false;
             }
@@ -641,7 +641,7 @@ namespace MapModel
             try
             {
                 var target = _counters[tar];
-                if (target.HasFlag(2u))
+                if (target.HasFlag(Counter.XCrashed))
                 {
                     return;
                 }
@@ -666,7 +666,7 @@ namespace MapModel
                 }
                 else if (weapon.IsAAA() || weapon.IsIRSAM())
                 {
-                    if (shot.HasFlag(1u))
+                    if (shot.HasFlag(Shot.XShotAAADefense))
                     {
                         prob *= type.AAAParam;
                     }
@@ -690,7 +690,7 @@ namespace MapModel
                     try
                     {
                         var shooter = _sm_sites[si];
-                        if (weapon.HasFlag(1u))
+                        if (weapon.HasFlag(Ordnance.XSemiActive))
                         {
                             if (!CanGuide(shooter, target))
                             {
@@ -712,7 +712,7 @@ namespace MapModel
                 {
                     // Weapons with flag 134217728u roll once per target aircraft instead of once
                     // per round. Their damage is recorded but ToDrop is not called.
-                    if (weapon.HasFlag(134217728u))
+                    if (weapon.HasFlag(Ordnance.XEMPulse))
                     {
                         max = number;
                     }
@@ -729,7 +729,7 @@ namespace MapModel
                 shot.Damage = hits;
                 if (weapon != null)
                 {
-                    if (weapon.HasFlag(134217728u))
+                    if (weapon.HasFlag(Ordnance.XEMPulse))
                     {
                         return;
                     }
@@ -802,7 +802,7 @@ namespace MapModel
                 prob = Misc.Logistical(prob, 1 / tm);
                 // Targets without 67108864u scale by the weapon's explosive power. Those with it
                 // take only 1% unless the weapon has 2099200u.
-                if (!type.HasFlag(67108864u))
+                if (!type.HasFlag(Aircraft.XHard))
                 {
                     prob = Misc.Logistical(prob, weapon.Explosive / 100.0);
                 }
@@ -813,20 +813,20 @@ namespace MapModel
                 // Foot units take a tenth of the chance unless the weapon has 4096u.
                 if (type.Class == AircraftClass.XFoot)
                 {
-                    if (!weapon.HasFlag(4096u))
+                    if (!weapon.HasFlag(Ordnance.XSubmunition))
                     {
                         prob /= 10;
                     }
                 }
                 prob *= type.Vulnerable;
                 prob *= CombatMod(target);
-                if (shot.HasFlag(4096u))
+                if (shot.HasFlag(Shot.XShotElevation))
                 {
                     prob *= _pdata.ElevationMod;
                 }
                 var hits = 0;
                 var max = shot.Number;
-                if (weapon.HasFlag(134217728u))
+                if (weapon.HasFlag(Ordnance.XEMPulse))
                 {
                     max = number;
                 }
@@ -851,10 +851,10 @@ namespace MapModel
                 var ord = shot.Weapon;
                 ResolveTarget(shot, target.Size, target.Status,
                     (target.AAAWeapon != null),
-                    target.HasFlag(256u), target.Factor,
-                    target.HasFlag(512u), target.HasFlag(1024u),
+                    target.HasFlag(Target.XTargetReconned), target.Factor,
+                    target.HasFlag(Target.XTargetIsHard), target.HasFlag(Target.XTargetIsArea),
                     false,
-                    target.HasFlag(1048576u),
+                    target.HasFlag(Target.XTargetGPSJammer),
                     (target.Collateral != 0), 1,
                     target.Asset == AssetValue.XLeaderAsset);
                 if (target.Asset == AssetValue.XSubmarineAsset)
@@ -892,23 +892,23 @@ namespace MapModel
                 // The multiplier scales the final damage for runway, ramp or building strikes. One third
                 // of the base size is used for each component.
                 var multiplier = 1;
-                if (shot.HasFlag(16u))
+                if (shot.HasFlag(Shot.XShotRunway))
                 {
                     sz = target.Runway;
                     size /= 3;
                     multiplier = 3;
-                    if (ord != null && ord.HasFlag(1024u))
+                    if (ord != null && ord.HasFlag(Ordnance.XRunwayPen))
                     {
                         multiplier = 10;
                     }
                 }
-                else if (shot.HasFlag(32u))
+                else if (shot.HasFlag(Shot.XShotRamp))
                 {
                     sz = target.Ramp;
                     size /= 3;
                     multiplier = 3;
                 }
-                else if (shot.HasFlag(64u))
+                else if (shot.HasFlag(Shot.XShotBuildings))
                 {
                     sz = target.Buildings;
                     size /= 3;
@@ -916,17 +916,17 @@ namespace MapModel
                 }
                 var stat = (int)sz;
                 ResolveTarget(shot, size, stat, (target.AAAWeapon != null),
-                    target.HasFlag(4u), 1, false, false, false, false, false, 1, false);
+                    target.HasFlag(AirBase.XBaseReconned), 1, false, false, false, false, false, 1, false);
                 if (multiplier != 1)
                 {
                     // Component damage is multiplied by the multiplier, plus a random remainder below it.
                     // Example: multiplier 3 and Damage 5 give 15 to 17.
                     var damage = (multiplier * shot.Damage) + (int)(Misc.Randomm() * multiplier);
-                    if (target.HasFlag(16u))
+                    if (target.HasFlag(AirBase.XBaseIsHard))
                     {
                         if (ord == null || !ord.HasFlag(2099200u))
                         {
-                            if (shot.HasFlag(32u))
+                            if (shot.HasFlag(Shot.XShotRamp))
                             {
                                 damage /= 3;
                             }
@@ -941,7 +941,7 @@ namespace MapModel
                 var da = shot.Damage / 100.0;
                 // For a base with flag 16u, aircraft attrition is cut a hundredfold unless the
                 // weapon carries 2099200u.
-                if (target.HasFlag(16u))
+                if (target.HasFlag(AirBase.XBaseIsHard))
                 {
                     if (ord == null || !ord.HasFlag(2099200u))
                     {
@@ -977,9 +977,9 @@ namespace MapModel
                 ResolveARM(shot, target);
                 ResolveTarget(shot, target.Size, target.Status,
                     (target.AAAWeapon != null),
-                    target.HasFlag(64u), target.Factor,
-                    target.HasFlag(128u), false,
-                    target.HasFlag(16u), false, false, 1, false);
+                    target.HasFlag(SMSite.XSMReconned), target.Factor,
+                    target.HasFlag(SMSite.XSMIsHard), false,
+                    target.HasFlag(SMSite.XSMRadarOut), false, false, 1, false);
             }
             catch { }
         }
@@ -993,7 +993,7 @@ namespace MapModel
                 var ord = shot.Weapon;
                 if (ord != null)
                 {
-                    if (ord.HasFlag(2u))
+                    if (ord.HasFlag(Ordnance.XAntiRadiation))
                     {
                         var prob = ord.HitProb;
                         // A 2u weapon kills the radar site outright on the first successful roll,
@@ -1011,7 +1011,7 @@ namespace MapModel
                 }
                 ResolveTarget(shot, _pdata.RadarSiteSize, target.Status,
                     (target.AAAWeapon != null),
-                    target.HasFlag(2u), 1, false, false,
+                    target.HasFlag(RadarSite.XRadarReconned), 1, false, false,
                     false, false, false, 1, false);
             }
             catch { }
@@ -1024,7 +1024,7 @@ namespace MapModel
             {
                 var target = AAASites[tar];
                 ResolveTarget(shot, _pdata.AAASiteSize, target.Status, true,
-                    target.HasFlag(4u), 1, false, false,
+                    target.HasFlag(AAASite.XAAAReconned), 1, false, false,
                     false, false, false, 1, false);
             }
             catch { }
@@ -1038,8 +1038,8 @@ namespace MapModel
                 var target = CommandNodes[tar];
                 ResolveTarget(shot, _pdata.CommandNodeSize, target.Status,
                     (target.AAAWeapon != null),
-                    target.HasFlag(2u), target.Factor,
-                    target.HasFlag(4u), false,
+                    target.HasFlag(CommandNode.XNodeReconned), target.Factor,
+                    target.HasFlag(CommandNode.XNodeIsHard), false,
                     false, false, false, 1, false);
             }
             catch { }
@@ -1058,7 +1058,7 @@ namespace MapModel
                 var ord = shot.Weapon;
                 if (ord != null)
                 {
-                    if (ord.HasFlag(134217728u))
+                    if (ord.HasFlag(Ordnance.XEMPulse))
                     {
                         max = stat;
                     }
@@ -1087,7 +1087,7 @@ namespace MapModel
         {
             // The attack path passes a multiplier of 1 and is_ship false, so ship scaling is used
             // only through ResolveShipTarget.
-            if (shot.HasFlag(8u))
+            if (shot.HasFlag(Shot.XShotRecon))
             {
                 if (!reconned)
                 {
@@ -1162,7 +1162,7 @@ namespace MapModel
             var weapon = shot.Weapon;
             if (weapon != null)
             {
-                if (weapon.HasFlag(8192u) && has_gps)
+                if (weapon.HasFlag(Ordnance.XGPSGuidance) && has_gps)
                 {
                     hit_prob = 0;
                 }
@@ -1227,11 +1227,11 @@ namespace MapModel
             // and GPS checks each draw their own random number.
             if (hit_prob != 0 && Misc.Randomm() < loss_prob && has_aaa)
             {
-                shot.AddFlag(4u);
+                shot.AddFlag(Shot.XShotAAASuppressed);
             }
             if (hit_prob != 0 && Misc.Randomm() < loss_prob && has_gps)
             {
-                shot.AddFlag(512u);
+                shot.AddFlag(Shot.XShotGPSJammer);
             }
             if (shot.ShooterIndex == IndexValue.XAirIndex)
             {
@@ -1241,7 +1241,7 @@ namespace MapModel
                     var shooter = _counters[shooter_index];
                     if (shooter.FlyingNOE())
                     {
-                        shot.AddFlag(128u);
+                        shot.AddFlag(Shot.XShotNOE);
                     }
                 }
                 catch { }
@@ -1254,7 +1254,7 @@ namespace MapModel
             var weapon = shot.Weapon;
             if (weapon != null)
             {
-                if (weapon.HasFlag(134217728u))
+                if (weapon.HasFlag(Ordnance.XEMPulse))
                 {
                     var rng = shot.Range;
                     double md = 0.1 * weapon.MaxRange;
@@ -1270,7 +1270,7 @@ namespace MapModel
                         double dist = Math.Pow(md / rng, 2);
                         if (Misc.Randomm() < Misc.Logistical(prob, dist))
                         {
-                            shot.AddFlag(2048u);
+                            shot.AddFlag(Shot.XShotEMDamage);
                         }
                     }
                 }
@@ -1303,16 +1303,16 @@ namespace MapModel
             var weapon = shot.Weapon;
             if (weapon != null)
             {
-                if (!weapon.HasFlag(134217728u))
+                if (!weapon.HasFlag(Ordnance.XEMPulse))
                 {
                     if (site.IsSAM())
                     {
-                        if (!site.HasFlag(16u))
+                        if (!site.HasFlag(SMSite.XSMRadarOut))
                         {
                             var prob = weapon.HitProb;
-                            if (!weapon.HasFlag(2048u))
+                            if (!weapon.HasFlag(Ordnance.XPenetrating))
                             {
-                                if (site.HasFlag(128u))
+                                if (site.HasFlag(SMSite.XSMIsHard))
                                 {
                                     // Sites with 128u cut the hit chance to 1% unless the weapon
                                     // has 2048u. Sites with 1u cut it a further tenfold for 2u
@@ -1320,9 +1320,9 @@ namespace MapModel
                                     prob *= 0.01;
                                 }
                             }
-                            if (weapon.HasFlag(2u))
+                            if (weapon.HasFlag(Ordnance.XAntiRadiation))
                             {
-                                if (site.HasFlag(1u))
+                                if (site.HasFlag(SMSite.XSMInactive))
                                 {
                                     prob *= 0.1;
                                 }
@@ -1332,7 +1332,7 @@ namespace MapModel
                                 {
                                     if (Misc.Randomm() < prob)
                                     {
-                                        shot.AddFlag(2u);
+                                        shot.AddFlag(Shot.XShotSMRadar);
                                         return;
                                     }
                                 }
@@ -1340,7 +1340,7 @@ namespace MapModel
                             }
                             if (Misc.Randomm() < prob)
                             {
-                                shot.AddFlag(2u);
+                                shot.AddFlag(Shot.XShotSMRadar);
                             }
                         }
                     }
@@ -1411,7 +1411,7 @@ namespace MapModel
             // only as nuclear.
             if (weapon != null)
             {
-                if (weapon.HasFlag(2097152u))
+                if (weapon.HasFlag(Ordnance.XNuclear))
                 {
                     _lossesN[(int)side, 2] += damage;
                     _pointsN[(int)side, 2] += points;
@@ -1528,9 +1528,9 @@ namespace MapModel
             var ord = shot.Weapon;
             if (ord != null)
             {
-                if (ord.HasFlag(2097152u))
+                if (ord.HasFlag(Ordnance.XNuclear))
                 {
-                    counter.AddXFlag(16u);
+                    counter.AddXFlag(Counter.XXRadiation);
                 }
             }
             if (Counter.IsShip(counter))
@@ -1559,9 +1559,9 @@ namespace MapModel
             counter.DropTanks();
             // Option 4u drops ordnance on air-to-air or weaponless hits, and option 8u on SAM
             // hits.
-            if ((HasOption(4u)
+            if ((HasOption(XOptDropOrdnanceAir)
                     && (ord == null || ord.Type == OrdnanceValue.XAirToAir))
-                    || (HasOption(8u) && ord != null && ord.IsSAM()))
+                    || (HasOption(XOptDropOrdnanceSAM) && ord != null && ord.IsSAM()))
             {
                 counter.DropOrdnance();
             }
@@ -1574,7 +1574,7 @@ namespace MapModel
             var loss = LossValue.XAALoss;
             if (ord != null)
             {
-                if (ord.HasFlag(2097152u))
+                if (ord.HasFlag(Ordnance.XNuclear))
                 {
                     loss = LossValue.XNuclearLoss;
                 }
