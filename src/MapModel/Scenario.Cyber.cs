@@ -621,7 +621,7 @@ namespace MapModel {
                 Counter drone = new Counter(ui);
                 drone.Number = 1;
                 drone.AddFlag(Counter.XOffMap);
-                if (ord.HasXFlag(1)) {
+                if (ord.HasXFlag(Ordnance.XXLowFlying)) {
                     drone.LowAltitude();
                 }
                 Counters.Add(drone);
@@ -884,14 +884,14 @@ namespace MapModel {
             foreach (Counter counter in Counters) {
                 if (counter.Base == coor) {
                     if (recon | spoof | attack) {
-                        counter.AddXFlag(1);
+                        counter.AddXFlag(Counter.XXIsCYREC);
                     } else {
-                        counter.DelXFlag(1);
+                        counter.DelXFlag(Counter.XXIsCYREC);
                     }
                     if (spoof) {
-                        counter.AddXFlag(32);
+                        counter.AddXFlag(Counter.XXIsCYSPO);
                     } else {
-                        counter.DelXFlag(32);
+                        counter.DelXFlag(Counter.XXIsCYSPO);
                     }
                     // Only attacker counters get CyberBaseFlags, and that happens only during an
                     // active cyber attack on their base.
@@ -1166,7 +1166,7 @@ namespace MapModel {
             foreach (Counter c in Counters) {
                 // Counters use XFlag 64 for the phantom state. Clearing the list on non-phantom
                 // units means a phantom always starts out fresh.
-                if (!c.HasXFlag(64)) {
+                if (!c.HasXFlag(Counter.XXPhantom)) {
                     c.False.Clear();
                     continue;
                 }

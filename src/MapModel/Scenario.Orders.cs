@@ -63,8 +63,8 @@ namespace MapModel
             double post = _pdata.ReconPost / 100.0;
             foreach (Counter counter in Counters) {
                 if (counter.Unit.Side == side && 
-                    counter.HasFlag(16384u) &&
-                    !counter.HasFlag(2u)) {
+                    counter.HasFlag(Counter.XHasRecon) &&
+                    !counter.HasFlag(Counter.XCrashed)) {
                     // Carry is cast to int, so a fractional part is dropped before scaling.
                     int pax = (int)counter.Carry;
                     recon += (int)(post * _pdata.TargetDamage * pax);
@@ -81,7 +81,7 @@ namespace MapModel
             int rescue = _rescue[(int)side];
             foreach (Counter counter in Counters) {
                 if (counter.Unit.Side == side &&
-                    counter.HasFlag(32768u) &&
+                    counter.HasFlag(Counter.XHasCrew) &&
                     !counter.HasFlag(536870914u)) {
                     // Carry times Number halved, which is the inverse of the 200 * pax / n that
                     // LoadPax stores. For example 3 passengers in 2 aircraft give Carry 300, and
@@ -134,7 +134,7 @@ namespace MapModel
         /// </summary>
         public void DeleteOrder(Counter counter)
         {
-            if (counter.HasFlag(1073741824u))
+            if (counter.HasFlag(Counter.XIsCYDIS1))
                 return;
 
             LinkedListNode<Order> order = LastOrder(counter);
@@ -167,7 +167,7 @@ namespace MapModel
             if (!HasOrder(counter)) {
                 if (counter.HasFlag(71700u)) {
                     counter.SetSpeed(0);
-                    counter.DelFlag(4096u);
+                    counter.DelFlag(Counter.XOnRunway);
                 }
             }
         }
@@ -186,7 +186,7 @@ namespace MapModel
             int rescue_pts = 100 * _pdata.RescuePoints[(int)side] *
                              _pdata.AircraftDamage[(int)side] * (-pax);
 
-            if (counter.HasFlag(536870912u) || pax > 0) {
+            if (counter.HasFlag(Counter.XHasPassengers) || pax > 0) {
                 int capacity = air_base.Passengers;
                 int medcap = air_base.TotalMedicalCare();
                 // Passengers are not unloaded when the base's medical capacity would be exceeded.
@@ -210,7 +210,7 @@ namespace MapModel
 
                 counter.Carry = medcare;
                 // In this branch rescue points are credited only at a base with flag 32.
-                if (air_base.HasFlag(32u))
+                if (air_base.HasFlag(AirBase.XBaseIsEvacuation))
                     _rescue[(int)side] += rescue_pts;
             }
             else {
@@ -220,7 +220,7 @@ namespace MapModel
                 int total_pax = bp + pax;
                 double medcare = 200.0 * total_pax / counter.Number;
                 if (medcare == 0)
-                    counter.DelFlag(32768u);
+                    counter.DelFlag(Counter.XHasCrew);
                 counter.Carry = medcare;
                 _rescue[(int)side] += rescue_pts;
             }
@@ -244,8 +244,8 @@ namespace MapModel
         public int MaxPassenger(Counter counter)
         {
             Aircraft aircraft = counter.Unit.Base;
-            if (counter.HasFlag(2u) ||
-                !counter.HasFlag(16u))
+            if (counter.HasFlag(Counter.XCrashed) ||
+                !counter.HasFlag(Counter.XInHangar))
                 return 0;
             if (aircraft.Capacity == 0)
                 return 0;
@@ -254,7 +254,7 @@ namespace MapModel
             if (air_base == null)
                 return 0;
 
-            if (counter.HasFlag(536870912u)) {
+            if (counter.HasFlag(Counter.XHasPassengers)) {
                 int available_pax = Counter.PaxOnBoard(counter);
                 int ab_carry = air_base.Passengers;
                 int medcap = air_base.TotalMedicalCare();
@@ -286,8 +286,8 @@ namespace MapModel
         public bool CanLoadCargo(Counter counter)
         {
             Aircraft aircraft = counter.Unit.Base;
-            if (counter.HasFlag(2u) ||
-                !counter.HasFlag(16u))
+            if (counter.HasFlag(Counter.XCrashed) ||
+                !counter.HasFlag(Counter.XInHangar))
                 return false;
             if (aircraft.Capacity == 0 || counter.Cargo.Count != 0)
                 return false;
@@ -299,8 +299,8 @@ namespace MapModel
         }
         public bool CanUnloadCargo(Counter counter)
         {
-            if (counter.HasFlag(2u) ||
-                !counter.HasFlag(16u))
+            if (counter.HasFlag(Counter.XCrashed) ||
+                !counter.HasFlag(Counter.XInHangar))
                 return false;
 
             return (counter.Cargo.Count != 0);
@@ -379,8 +379,8 @@ namespace MapModel
         public void DeleteCyberOrder(Counter counter)
         {
             UnitItem unit = counter.Unit;
-            if (counter.HasFlag(4u)) {
-                counter.DelFlag(4u);
+            if (counter.HasFlag(Counter.XOnGround)) {
+                counter.DelFlag(Counter.XOnGround);
                 Coordinate coor = counter.Coor;
                 // The search radius is passed by ref and may be narrowed by each Find call, so
                 // later searches use the distance already found.
@@ -388,50 +388,50 @@ namespace MapModel
                 Target cyber_target = FindTarget(coor, ref nothing, true);
                 if (cyber_target != null) {
                     if (unit.Side == cyber_target.Side)
-                        cyber_target.DelFlag(262144u);
+                        cyber_target.DelFlag(Target.XTargetIsCYDEF);
                     else
-                        cyber_target.DelFlag(16977920u);
+                        cyber_target.DelFlag(Target.XTargetIsCYATT);
                     return;
                 }
                 AirBase air_base = FindAirBase(coor, ref nothing);
                 if (air_base != null) {
                     if (unit.Side == air_base.Side)
-                        air_base.DelFlag(32768u);
+                        air_base.DelFlag(AirBase.XBaseIsCYDEF);
                     else
-                        air_base.DelFlag(286912u);
+                        air_base.DelFlag(AirBase.XBaseIsCYATT);
                     return;
                 }
                 SMSite sm_site = FindSMSite(coor, ref nothing, true);
                 if (sm_site != null) {
                     if (unit.Side == sm_site.Side)
-                        sm_site.DelFlag(65536u);
+                        sm_site.DelFlag(SMSite.XSMIsCYDEF);
                     else
-                        sm_site.DelFlag(4244224u);
+                        sm_site.DelFlag(SMSite.XSMIsCYATT);
                     return;
                 }
                 RadarSite radar_site = FindRadarSite(coor, ref nothing, true);
                 if (radar_site != null) {
                     if (unit.Side == radar_site.Side)
-                        radar_site.DelFlag(16384u);
+                        radar_site.DelFlag(RadarSite.XRadarIsCYDEF);
                     else
-                        radar_site.DelFlag(143872u);
+                        radar_site.DelFlag(RadarSite.XRadarIsCYATT);
                     return;
                 }
                 AAASite aaa_site = FindAAASite(coor, ref nothing, true);
                 if (aaa_site != null) {
                     if (unit.Side == aaa_site.Side)
-                        aaa_site.DelFlag(128u);
+                        aaa_site.DelFlag(AAASite.XAAAIsCYDEF);
                     else
-                        aaa_site.DelFlag(616u);
+                        aaa_site.DelFlag(AAASite.XAAAIsCYATT);
                     return;
                 }
                 CommandNode command_node = FindCommandNode(coor, ref nothing,
                                                            true);
                 if (command_node != null) {
                     if (unit.Side == command_node.Side)
-                        command_node.DelFlag(16384u);
+                        command_node.DelFlag(CommandNode.XNodeIsCYDEF);
                     else
-                        command_node.DelFlag(78720u);
+                        command_node.DelFlag(CommandNode.XNodeIsCYATT);
                     return;
                 }
             }
@@ -520,19 +520,19 @@ namespace MapModel
             int index = target.Target;
             switch (target.Index) {
             case IndexValue.XAirBaseIndex:
-                return AirBases[index].HasFlag(192u);
+                return AirBases[index].HasFlag(AirBase.XBaseIsCYDIS);
             case IndexValue.XCommandNodeIndex:
-                return CommandNodes[index].HasFlag(896u);
+                return CommandNodes[index].HasFlag(CommandNode.XNodeIsCYDIS);
             case IndexValue.XRadarSiteIndex:
-                return RadarSites[index].HasFlag(512u);
+                return RadarSites[index].HasFlag(RadarSite.XRadarIsCYDIS);
             case IndexValue.XSMSiteIndex:
-                return SMSites[index].HasFlag(768u);
+                return SMSites[index].HasFlag(SMSite.XSMIsCYDIS);
             case IndexValue.XGroundIndex:
-                return Targets[index].HasFlag(4096u);
+                return Targets[index].HasFlag(Target.XTargetIsCYDIS);
             case IndexValue.XAAASiteIndex:
-                return AAASites[index].HasFlag(8u);
+                return AAASites[index].HasFlag(AAASite.XAAAIsCYDIS);
             case IndexValue.XAirIndex:
-                return Counters[index].HasFlag(3221225472u);
+                return Counters[index].HasFlag(Counter.XIsCYDIS);
             }
             return false;
         }
@@ -541,17 +541,17 @@ namespace MapModel
             int index = target.Target;
             switch (target.Index) {
             case IndexValue.XAirBaseIndex:
-                return AirBases[index].HasFlag(16384u);
+                return AirBases[index].HasFlag(AirBase.XBaseIsCYREC);
             case IndexValue.XCommandNodeIndex:
-                return CommandNodes[index].HasFlag(8192u);
+                return CommandNodes[index].HasFlag(CommandNode.XNodeIsCYREC);
             case IndexValue.XRadarSiteIndex:
-                return RadarSites[index].HasFlag(8192u);
+                return RadarSites[index].HasFlag(RadarSite.XRadarIsCYREC);
             case IndexValue.XSMSiteIndex:
-                return SMSites[index].HasFlag(32768u);
+                return SMSites[index].HasFlag(SMSite.XSMIsCYREC);
             case IndexValue.XGroundIndex:
-                return Targets[index].HasFlag(131072u);
+                return Targets[index].HasFlag(Target.XTargetIsCYREC);
             case IndexValue.XAAASiteIndex:
-                return AAASites[index].HasFlag(64u);
+                return AAASites[index].HasFlag(AAASite.XAAAIsCYREC);
             case IndexValue.XAirIndex:
                 return false;
             }
@@ -583,7 +583,7 @@ namespace MapModel
                 int current = counter.Count[active];
                 if (Ordnance.IsDirectedEnergy(ordnance))
                     n = 1;
-                else if (ordnance.HasFlag(1048576u))
+                else if (ordnance.HasFlag(Ordnance.XIsDrone))
                     n = 1;
                 else if (current == -1)
                     n = counter.Number;
@@ -606,8 +606,8 @@ namespace MapModel
                 if (Counter.IsLand(counter) && Counter.IsLand(target) &&
                     HeightTerrain(target.Coor) > HeightTerrain(counter.Coor) && 
                     ordnance != null &&
-                    !aircraft.HasFlag(134217728u))
-                    shot.AddFlag(4096u);
+                    !aircraft.HasFlag(Aircraft.XIndirect))
+                    shot.AddFlag(Shot.XShotElevation);
 
                 NewShot(shot);
             }
@@ -679,9 +679,9 @@ namespace MapModel
             if (idx != -1)
                 _tasking.RemoveAt(idx);
             if (!tasking.IsEmpty()) {
-                counter.AddXFlag(1048576u);
+                counter.AddXFlag(Counter.XXHasTasking);
                 _tasking.Add(tasking);
-                if (!counter.HasFlag(8u)) {
+                if (!counter.HasFlag(Counter.XOtherControl)) {
                     LinkedListNode<Order> 	order = LastOrder(counter);
                     if (order != null) {
                         Order order_value = order.Value;
@@ -700,7 +700,7 @@ namespace MapModel
             int idx = TaskingOf(n);
             if (idx != -1)
                 _tasking.RemoveAt(idx);
-            counter.DelXFlag(1048576u);
+            counter.DelXFlag(Counter.XXHasTasking);
         }
         public List<MissionBox> Tasking {get {return _tasking;}}
         /// <summary>
@@ -787,7 +787,7 @@ namespace MapModel
                 SMSite sm_site = SMSites[target_index];
                 size = sm_site.Size;
                 status = sm_site.Status;
-                is_hard = sm_site.HasFlag(128u);
+                is_hard = sm_site.HasFlag(SMSite.XSMIsHard);
                 is_area = false;
                 hit_collateral = false;
                 break;
@@ -800,7 +800,7 @@ namespace MapModel
                 AirBase air_base = AirBases[target_index];
                 size = _pdata.AirBaseSize;
                 status = air_base.Status();
-                is_hard = air_base.HasFlag(16u);
+                is_hard = air_base.HasFlag(AirBase.XBaseIsHard);
                 is_area = false;
                 hit_collateral = false;
                 break;
@@ -808,7 +808,7 @@ namespace MapModel
                 CommandNode command_node = CommandNodes[target_index];
                 size = _pdata.CommandNodeSize;
                 status = command_node.Status;
-                is_hard = command_node.HasFlag(4u);
+                is_hard = command_node.HasFlag(CommandNode.XNodeIsHard);
                 is_area = false;
                 hit_collateral = (command_node.Collateral == 0) ? false : true;
                 break;
@@ -816,8 +816,8 @@ namespace MapModel
                 Target target = Targets[target_index];
                 size = target.Size;
                 status = target.Status;
-                is_hard = target.HasFlag(512u);
-                is_area = target.HasFlag(1024u);
+                is_hard = target.HasFlag(Target.XTargetIsHard);
+                is_area = target.HasFlag(Target.XTargetIsArea);
                 hit_collateral = (target.Collateral == 0) ? false : true;
                 break;
             case IndexValue.XAAASiteIndex:
@@ -1000,8 +1000,8 @@ namespace MapModel
                 int leader = -1;
                 foreach (Counter iter in Counters) {
                     if (iter.Coor == coor &&
-                        iter.HasFlag(16u) &&
-                        !iter.HasFlag(2u)) {
+                        iter.HasFlag(Counter.XInHangar) &&
+                        !iter.HasFlag(Counter.XCrashed)) {
                         LinkedListNode<Order> order = NextOrder(iter);
                         if (order != null) {
                             Order order_value = order.Value;
@@ -1032,7 +1032,7 @@ namespace MapModel
             Coordinate coor = counter.Coor;
             foreach (Counter iter in Counters) {
                 if (iter != counter && iter.Coor == coor &&
-                    iter.HasFlag(16u) &&
+                    iter.HasFlag(Counter.XInHangar) &&
                     !iter.HasFlag(10u)) {
                     LinkedListNode<Order> order = NextOrder(iter);
                     if (order == null)
@@ -1077,9 +1077,9 @@ namespace MapModel
         ////////////////////////////////////////////////////////////////////////
         private void ToSpotted(Counter counter, bool is_iff = true)
         {
-            counter.AddFlag(1u);
+            counter.AddFlag(Counter.XIsSpotted);
             if (is_iff)
-                counter.DelXFlag(8u);
+                counter.DelXFlag(Counter.XXNotIFF);
         }
         /// <summary>
         /// Marks the counter spotted. IFF identification is also granted within the other side's
@@ -1089,10 +1089,10 @@ namespace MapModel
         private void ToSpotted(Counter counter, double max_range, double range)
         {
             SideValue other = Misc.OtherSide(counter.Unit.Side);
-            counter.AddFlag(1u);
+            counter.AddFlag(Counter.XIsSpotted);
             double db = max_range - Visibility;
             if (range - Visibility <= _pdata.IFF[(int)other] * db / 100)
-                counter.DelXFlag(8u);
+                counter.DelXFlag(Counter.XXNotIFF);
         }
         /// <summary>
         /// Updates about one in 1/delta counters per call, e.g. delta 0.25 updates every 4th. The

@@ -499,7 +499,7 @@ namespace MapModel
 						bool acquisition = !radar_site.HasFlag(RadarSite.XRadarOTH);
 						ToSpotted(counter, acquisition);
 
-						if (radar_site.HasFlag(131072u))
+						if (radar_site.HasFlag(RadarSite.XRadarIsCYSPO))
 							counter.AddXFlag(Counter.XXDetected);
 					}
 				}
@@ -534,7 +534,7 @@ namespace MapModel
 				{
 					 // A friendly air base at the counter's base coordinate with that flag makes
 					 // the counter visible.
-					 if (air_base.Coor == counter.Base && air_base.HasFlag(256u))
+					 if (air_base.Coor == counter.Base && air_base.HasFlag(AirBase.XBaseIsCYDIS4))
 						Counter.ToVisible(counter);
 
 					if (_pdata.C3Failure[(int)side] != 0 && !counter.HasXFlag(Counter.XXC3Failure) &&
@@ -1192,7 +1192,7 @@ namespace MapModel
 			double range = Coordinate.Range(radar_site.Coor, counter.Coor);
 
 			// This flag lifts the NOE and low-altitude horizon limits for the site.
-			if (!radar_site.HasFlag(4194304u))
+			if (!radar_site.HasFlag(RadarSite.XRadarOTH))
 			{
 			if (counter.FlyingNOE() && range > _pdata.Horizon / 4)
 				return false;

@@ -644,7 +644,7 @@ namespace MapModel {
                 // Counters with these flags, satellites, and aircraft types with flag 1048576 take
                 // no orders, so the order is dropped without notice.
                 if (counter.HasFlag(8388610u) || aircraft.IsSatellite() ||
-                    counter.HasFlag(1073741824u) || aircraft.HasFlag(1048576u)) {
+                    counter.HasFlag(Counter.XIsCYDIS1) || aircraft.HasFlag(Aircraft.XNoControl)) {
                     return;
                 }
                 // An immediate order replaces every queued order for the aircraft; otherwise it is
@@ -779,7 +779,7 @@ namespace MapModel {
             if (!IsHost) {
                 return;
             }
-            if ((sm_site.HasFlag(1048576u)) &&
+            if ((sm_site.HasFlag(SMSite.XSMNotThere)) &&
                 (sm_site.AppearStart != 0)) {
                 // AppearStart, AppearEnd and Duration are in minutes while delta and _elapsed are
                 // in seconds, hence the factor of 60.
@@ -801,7 +801,7 @@ namespace MapModel {
                     }
                 }
                 if (Misc.Randomm() < probability) {
-                    sm_site.DelFlag(1048576u);
+                    sm_site.DelFlag(SMSite.XSMNotThere);
                 }
             }
             // Duration applies only to a site that is neither hidden nor already marked with
@@ -811,7 +811,7 @@ namespace MapModel {
                 double period = 60 * sm_site.Duration;
                 double probability = 0.5 * delta / period;
                 if (Misc.Randomm() < probability) {
-                    sm_site.AddFlag(2097152u);
+                    sm_site.AddFlag(SMSite.XSMDisappeared);
                 }
             }
         }
@@ -1036,9 +1036,9 @@ namespace MapModel {
             SideValue side = counter.Unit.Side;
             // XFlag 2 marks a UAV already out of com; setting it once keeps _airborne_uav from
             // being decremented twice for the same drone.
-            if (!counter.HasXFlag(2u)) {
+            if (!counter.HasXFlag(Counter.XXOutOfCom)) {
                 --_airborne_uav[(int) side];
-                counter.AddXFlag(2u);
+                counter.AddXFlag(Counter.XXOutOfCom);
                 ReturnToBase(counter);
                 return true;
             }
@@ -1073,7 +1073,7 @@ namespace MapModel {
             }
             // A weapon with flag 2 always counts as one, and a timed weapon always counts as one
             // per aircraft; the timed check comes last, so it wins over both caps.
-            if (ordnance.HasFlag(2u)) {
+            if (ordnance.HasFlag(Ordnance.XAntiRadiation)) {
                 number = 1;
             }
             if (ordnance.IsTimed()) {
@@ -1164,9 +1164,9 @@ namespace MapModel {
                     Misc.XFuelRefueled[(int) side] += amount;
 
                     counter.Fuel += amount;
-                    counter.DelFlag(32u);
-                    counter.DelXFlag(512u);
-                    counter.AddFlag(65536u);
+                    counter.DelFlag(Counter.XBingo);
+                    counter.DelXFlag(Counter.XXBingo);
+                    counter.AddFlag(Counter.XIsRefueling);
                     CheckBingo(counter);
 
                     // The fuel amount is per aircraft, so the tanker's total transfer is shared
@@ -1174,7 +1174,7 @@ namespace MapModel {
                     // costs each tanker 200.
                     double tanker_amount = amount * counter.Number / tanker.Number;
                     tanker.UseTankerFuel(tanker_amount);
-                    tanker.AddFlag(512u);
+                    tanker.AddFlag(Counter.XHasRefueled);
                 }
                 // The refuel order ends when the tanker is dry or the receiver is full, but only
                 // if another order follows. The receiver then resumes at least cruise speed.
@@ -1194,8 +1194,8 @@ namespace MapModel {
             UnitItem receiver = counter.Unit;
             SideValue side = receiver.Side;
             
-            if (counter.HasFlag(16u) &&
-                    (!counter.HasFlag(2u)) &&
+            if (counter.HasFlag(Counter.XInHangar) &&
+                    (!counter.HasFlag(Counter.XCrashed)) &&
                     counter.Fuel < counter.MaximumFuel()) {
                 double epsilon = 0.001;
                 AirBase to_air_base = FindAirBase(counter.Coor, ref epsilon);
@@ -1208,7 +1208,7 @@ namespace MapModel {
                 double r_train = Item.TrainingMod(receiver.Training);
                 refueling *= r_train;
                 // Flag 2048 halves both ground refuel and rearm rates.
-                if (counter.HasFlag(2048u)) {
+                if (counter.HasFlag(Counter.XOnCarrier)) {
                     refueling /= 2;
                 }
                 double amount = refueling * delta;
@@ -1231,8 +1231,8 @@ namespace MapModel {
             UnitItem unit = counter.Unit;
             SideValue side = unit.Side;
 
-            if (counter.HasFlag(16u) &&
-                (!counter.HasFlag(2u)) && counter.LowAmmo()) {
+            if (counter.HasFlag(Counter.XInHangar) &&
+                (!counter.HasFlag(Counter.XCrashed)) && counter.LowAmmo()) {
                 double epsilon = 0.001;
                 System.Collections.Generic.LinkedList<Inventory> ordnance;
                 AirBase air_base = FindAirBase(counter.Coor, ref epsilon);
@@ -1249,19 +1249,19 @@ namespace MapModel {
                 double r_train = Item.TrainingMod(unit.Training);
                 rearm *= r_train;
                 // Base flag 131072 halves the rearm chance.
-                if (air_base != null && air_base.HasFlag(131072u)) {
+                if (air_base != null && air_base.HasFlag(AirBase.XBaseUnderAttack)) {
                     rearm /= 2;
                 }
-                if (counter.HasFlag(2048u)) {
+                if (counter.HasFlag(Counter.XOnCarrier)) {
                     rearm /= 2;
                 }
                 if (Misc.Randomm() < rearm) {
                     // Flag 2097152 is set when a rearm attempt finds nothing to load and is
                     // cleared when one succeeds.
                     if (Rearm(counter, ordnance)) {
-                        counter.DelFlag(2097152u);
+                        counter.DelFlag(Counter.XNoAmmo);
                     } else {
-                        counter.AddFlag(2097152u);
+                        counter.AddFlag(Counter.XNoAmmo);
                     }
                     if (air_base != null) {
                         // Supply returns a list that Rearm changes, so it is written back to the
@@ -1279,8 +1279,8 @@ namespace MapModel {
             
             // Rearm works in a fixed order: first clearing flag 256, then refilling the cannon,
             // then one weapon round. Each call does only the first step that applies.
-            if (counter.HasFlag(256u)) {
-                counter.DelFlag(256u);
+            if (counter.HasFlag(Counter.XHasStrafed)) {
+                counter.DelFlag(Counter.XHasStrafed);
                 return true;
             }
             if (counter.Cannon < aircraft.Cannon) {
@@ -1312,7 +1312,7 @@ namespace MapModel {
 
             if (found_load != -1) {
                 ++counter.Count[found_load];
-                counter.DelFlag(64u);
+                counter.DelFlag(Counter.XWinchester);
                 Load load = counter.CurrentLoad()[found_load];
                 Inventory.TakeFromInventory(1, load.Weapon, supply, false);
                 return true;
@@ -1325,9 +1325,9 @@ namespace MapModel {
             // An active load that is empty loses flag 268435456, so the search below tries every
             // load.
             if (counter.Count[save] <= 0) {
-                counter.DelFlag(268435456u);
+                counter.DelFlag(Counter.XAIFixedLoad);
             }
-            if (counter.HasFlag(268435456u)) {
+            if (counter.HasFlag(Counter.XAIFixedLoad)) {
                 return CanFire(counter, shot);
             }
             int n_loads = counter.CurrentLoad().Count;

@@ -551,8 +551,8 @@ namespace MapModel
 			// 0x00000010 is cleared, whatever the file held.
 			if (base_.IsCyber())
 			{
-				x.AddFlag(0x00800000u);
-				x.DelFlag(0x00000010u);
+				x.AddFlag(Counter.XOffMap);
+				x.DelFlag(Counter.XInHangar);
 			}
 
 			Coordinate dest = x.Base;
