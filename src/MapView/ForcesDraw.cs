@@ -1931,13 +1931,13 @@ namespace MapView
           // text size is 37, the line gap is about 42.7, and about 60 characters fit on a line.
           int minor = Math.Min( Width, 800 ); //arbitrarily decided and applied
           _hit_font.TextSize = (int)( minor*28/600f );
-          float mojiheight = ( minor*32/600f );
+          float char_height = ( minor*32/600f );
           float ygap = ( minor*32/600f );
           int numstr = Width*40/minor;
           canvas.Save();
           NominalCanvas( canvas );
           float xcoor = Width/2;
-          float ycoor = mojiheight;
+          float ycoor = char_height;
           int ibeg = 0;
           while( ibeg < hits.Length )
           {
@@ -2446,13 +2446,13 @@ namespace MapView
 
     void DrawArcs( Canvas canvas, List<Ark> arcs, Paint paint )
     {
-      foreach( Ark xark in arcs )
+      foreach( Ark arc in arcs )
       {
-        Circle basis = xark.Basis;
+        Circle basis = arc.Basis;
         Point center = basis.Center;
         double radius = basis.Radius;
-        Point start = xark.Start;
-        Point end = xark.End;
+        Point start = arc.Start;
+        Point end = arc.End;
 
         float xcenter = MilesToPixels( center.X );
         float ycenter = MilesToPixels( center.Y );
@@ -2472,14 +2472,14 @@ namespace MapView
           _rect_dest.Set( xleft, xtop, xright, xbottom );
           // Angles are taken in pixel space and converted to degrees, because Android measures
           // arcs clockwise from the positive x axis.
-          float radive = (float)( 180*Math.Atan2( ystart - ycenter, xstart - xcenter )/Math.PI );
-          float radipod = (float)( 180*Math.Atan2( ystop - ycenter, xstop - xcenter )/Math.PI );
+          float start_angle = (float)( 180*Math.Atan2( ystart - ycenter, xstart - xcenter )/Math.PI );
+          float stop_angle = (float)( 180*Math.Atan2( ystop - ycenter, xstop - xcenter )/Math.PI );
           // Equal start and end angles mean a full turn. A negative sweep is wrapped by adding
-          // Straight, so the sweep always runs from radipod to radive.
-          float angle = radive == radipod ? Straight : radive - radipod;
+          // Straight, so the sweep always runs from stop_angle to start_angle.
+          float angle = start_angle == stop_angle ? Straight : start_angle - stop_angle;
           if( angle < 0 ) angle += Straight;
           _weapon_pen.StrokeWidth = Scale > 1.0F ? 1 : (int)(1/Scale + 0.5);
-          canvas.DrawArc( _rect_dest, radipod, angle, false, paint );
+          canvas.DrawArc( _rect_dest, stop_angle, angle, false, paint );
         }
       }
     }
@@ -4110,8 +4110,8 @@ namespace MapView
 
 		void DrawLaser( Canvas canvas, LaserLine laser )
 		{
-			Coordinate skoor = Coordinate.Invalid;
-			if( !_scenario.GetIndexCoor( laser.Shooter, laser.ShooterIndex, out skoor, true ) )
+			Coordinate scoor = Coordinate.Invalid;
+			if( !_scenario.GetIndexCoor( laser.Shooter, laser.ShooterIndex, out scoor, true ) )
 			{
 				return;
 			}
@@ -4126,8 +4126,8 @@ namespace MapView
 
 			Paint paint = laser.IsLaser ? _laser_pen : _emp_pen;
 
-			float xa = MilesToPixels( skoor.X );
-			float ya = MilesToPixels( skoor.Y );
+			float xa = MilesToPixels( scoor.X );
+			float ya = MilesToPixels( scoor.Y );
 			float xb = MilesToPixels( tcoor.X );
 			float yb = MilesToPixels( tcoor.Y );
 
