@@ -105,14 +105,14 @@ namespace MapView
     const int XWMDOffset = 47;
     // maximum offset set to number of columns times number of rows
 
-    const int cxUavCircle = XIconSize/2; // radius of the WMD disc under a unit or site
+    const int XWMDRadius = XIconSize/2; // radius of the WMD disc under a unit or site
     const int cyPlaneWide = XIconSize; // width of a drawn unit symbol, inside the 18 px highlight ring
-    const int cyIconBitmap = XIconSize/2; // half an icon: mission square, status line step, double tap reach
+    const int XHalfIcon = XIconSize/2; // half an icon: mission square, status line step, double tap reach
     const int XDeltaName = 2; // text shadow offset
 
     const int Perpendicular = 90; // degrees
     const int Supplementary = 180;
-    const int Straight = 360; // a full turn
+    const int FullTurn = 360; // a full turn
 
     // brush index of _plane_brush; the first two are side A and side B
     enum PlaneIndex { XUnknownPlane, XFriendlyPlane, XTargetPlane, XHighlightPlane, XKnownPlane };
@@ -589,7 +589,7 @@ namespace MapView
 
       if( Counter.HasWMD( counter ) )
       {
-        canvas.DrawCircle( xcoor, ycoor, cxUavCircle, _wmd_brush );
+        canvas.DrawCircle( xcoor, ycoor, XWMDRadius, _wmd_brush );
       }
 
       int outline = (int)plane.Outline;
@@ -2475,9 +2475,9 @@ namespace MapView
           float start_angle = (float)( 180*Math.Atan2( ystart - ycenter, xstart - xcenter )/Math.PI );
           float stop_angle = (float)( 180*Math.Atan2( ystop - ycenter, xstop - xcenter )/Math.PI );
           // Equal start and end angles mean a full turn. A negative sweep is wrapped by adding
-          // Straight, so the sweep always runs from stop_angle to start_angle.
-          float angle = start_angle == stop_angle ? Straight : start_angle - stop_angle;
-          if( angle < 0 ) angle += Straight;
+          // FullTurn, so the sweep always runs from stop_angle to start_angle.
+          float angle = start_angle == stop_angle ? FullTurn : start_angle - stop_angle;
+          if( angle < 0 ) angle += FullTurn;
           _weapon_pen.StrokeWidth = Scale > 1.0F ? 1 : (int)(1/Scale + 0.5);
           canvas.DrawArc( _rect_dest, stop_angle, angle, false, paint );
         }
@@ -2695,7 +2695,7 @@ namespace MapView
 
       if( Ordnance.IsWMD( sm_site.Weapon ) )
       {
-        canvas.DrawCircle( xcoor, ycoor, cxUavCircle, _wmd_brush );
+        canvas.DrawCircle( xcoor, ycoor, XWMDRadius, _wmd_brush );
       }
 
       int index = XActiveOffset;
@@ -3740,7 +3740,7 @@ namespace MapView
 			SideValue side = air_base.Side;
 			double xcoor = air_base.Coor.X;
 			double ycoor = air_base.Coor.Y;
-			double diff = PixelsToMiles( cyIconBitmap );
+			double diff = PixelsToMiles( XHalfIcon );
 
 			// Own-side status text starts half an icon higher, so its extra lines fit below.
 			if( !_scenario.IsFOW( side ) )
@@ -4067,7 +4067,7 @@ namespace MapView
 				return;
 			}
 
-			int diff = cyIconBitmap;
+			int diff = XHalfIcon;
 			float xcoor = MilesToPixels( coor.X );
 			float ycoor = MilesToPixels( coor.Y );
 			_polygon.Reset();
@@ -4567,7 +4567,7 @@ namespace MapView
 
 		protected override void OnDoubleUp( float pixel_x, float pixel_y )
 		{
-			double range = PixelsToMiles( cyIconBitmap );
+			double range = PixelsToMiles( XHalfIcon );
 
 			// Each finder gets range by ref, so later searches are limited by what earlier ones
 			// found.
