@@ -811,7 +811,7 @@ namespace MapView
       _polygon.MoveTo( x, y );
 
       angle = Math.PI*( direction - 225 )/180;
-      x = (float)( (double)xcoor + 0.75*diff*Math.Cos( angle ) );
+      x = (float)( xcoor + 0.75*diff*Math.Cos( angle ) );
       y = (float)( ycoor + 0.75*diff*Math.Sin( angle ) );
       _polygon.LineTo( x, y );
 
@@ -947,7 +947,7 @@ namespace MapView
       float xcoor = MilesToPixels( coor.X );
       float ycoor = MilesToPixels( coor.Y );
       int radius = 18;
-      canvas.DrawCircle( xcoor, ycoor, (float)radius, paint );
+      canvas.DrawCircle( xcoor, ycoor, radius, paint );
     }
 
     void DrawOrders( Canvas canvas )
@@ -2144,7 +2144,7 @@ namespace MapView
       float ycoor = MilesToPixels( coor.Y );
       _icon_dest.Set( xcoor - XIconSize/2, ycoor - XIconSize/2, xcoor + XIconSize/2, ycoor + XIconSize/2 );
 
-      int index = (int)( side == SideValue.XSideA ? XTargetOffsetA : XTargetOffsetB );
+      int index = side == SideValue.XSideA ? XTargetOffsetA : XTargetOffsetB;
       if( target.Asset == AssetValue.XCrewAsset )
       {
         index = side == SideValue.XSideA ? XCrewOffsetA : XCrewOffsetB;
@@ -2153,11 +2153,11 @@ namespace MapView
       {
         if( target.HasFlag( Target.XTargetIsHard ) )
         {
-          index = (int)( side == SideValue.XSideA ? XHardOffsetA : XHardOffsetB );
+          index = side == SideValue.XSideA ? XHardOffsetA : XHardOffsetB;
         }
         else if( target.HasFlag( Target.XTargetIsArea ) )
         {
-          index = (int)( side == SideValue.XSideA ? XAreaOffsetA : XAreaOffsetB );
+          index = side == SideValue.XSideA ? XAreaOffsetA : XAreaOffsetB;
         }
       }
       DrawIcon( canvas, index );
@@ -2702,18 +2702,18 @@ namespace MapView
 
       if( sm_site.HasFlag( SMSite.XSMOnSub ) )
       { 
-        index = (int)XSubActiveOffset;
+        index = XSubActiveOffset;
         if( !sm_site.IsSAM() ) 
         {
-          index = (int)XSubSSMOffset;
+          index = XSubSSMOffset;
         }
         else if( sm_site.HasFlag( SMSite.XSMInactive ) ) 
         {
-          index = (int)XSubInactiveOffset;
+          index = XSubInactiveOffset;
         }
         else if( sm_site.HasAuto( SMSite.XSMAutoFire ) )
         {
-          index = (int)XSubAutoOffset;
+          index = XSubAutoOffset;
         }
       }
       else if( sm_site.HasFlag( SMSite.XSMOnShip ) )
@@ -3607,7 +3607,7 @@ namespace MapView
       {
         // The bar width grows with distance below the middle. At -50 in that example it is
         // 2*w*50/100 = w, half the doubled frame width.
-        int diff = (int)(2*( victory_w*( middle - _points ) )/( middle - max_defeat ));
+        int diff = 2*( victory_w*( middle - _points ) )/( middle - max_defeat );
         _rect_dest.Set( xcoor, ycoor, xcoor+diff, ycoor + 2*victory_h); 
         canvas.DrawBitmap( _victory[2], _rect_src, _rect_dest, null ); //mostly right red
       }

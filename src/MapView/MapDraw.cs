@@ -371,7 +371,7 @@ namespace MapView
 
             // The snapping step is the default hot radius in miles, so it shrinks as the map zooms
             // in.
-            double quantum=(double)PixelsToMiles(XHotRadius);
+            double quantum=PixelsToMiles(XHotRadius);
 
             _map.Quantum(ref _hot, quantum);
 
@@ -389,7 +389,7 @@ namespace MapView
             _hot.X=PixelsToMiles(pixel_x);
             _hot.Y=PixelsToMiles(pixel_y);
 
-            double quantum=(double)PixelsToMiles(XHotRadius);
+            double quantum=PixelsToMiles(XHotRadius);
 
             _map.Quantum(ref _hot, quantum);
 
