@@ -2170,9 +2170,7 @@ namespace MapView
 
         if( !_scenario.KnownTarget( target ) )
         {
-          // Uses the XSubSSMOffset value as a column number in the target sheet, not in the icon
-          // sheet.
-          type_col = XSubSSMOffset; // land mobiles
+          type_col = 29; // land mobiles
         }
 
         _icon_src.Set( type_col*XIconSrc, 0, ( type_col + 1 )*XIconSrc, XIconSrc );
@@ -2433,7 +2431,7 @@ namespace MapView
 
         // Air base radar rings are merged only into the plain radar arc, not into the ELINT or OTH
         // arcs.
-        if( (int)arc == 0 )
+        if( arc == RadarArcValue.XRadarArc )
         {
           MakeBaseCircles( circles, side, false );
         }
@@ -3582,9 +3580,9 @@ namespace MapView
       _rect_dest.Set( xcoor, ycoor, xcoor+2*victory_w, ycoor + 2*victory_h); 
       canvas.DrawBitmap( _victory[0], _rect_src, _rect_dest, null );
 
-      // Victory points are fetched only every XSSMOffset frames, so between refreshes the gauge
+      // Victory points are fetched only every 10 frames, so between refreshes the gauge
       // shows the value from the last fetch.
-      if( _iteration%XSSMOffset == 0 )
+      if( _iteration%10 == 0 )
       {
         _points = _scenario.VPoints();
       }

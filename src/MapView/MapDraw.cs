@@ -42,8 +42,7 @@ namespace MapView
         public const  uint XAllNames=255;
 
         /// <summary>
-        /// Default hot circle radius in pixels; also the snapping quantum for taps and the cap on
-        /// the bitmap load loop.
+        /// Default hot circle radius in pixels; also the snapping quantum for taps.
         /// </summary>
         private const int XHotRadius=16;
 
@@ -467,7 +466,7 @@ namespace MapView
 
                    // Each failed decode doubles the sample size and retries; the loop stops when
                    // _chart_scaling reaches 16, which can leave _main_chart null.
-                   while(_main_chart==null&&_chart_scaling<XHotRadius)
+                   while(_main_chart==null&&_chart_scaling<16)
                    {
                          try
                          {
