@@ -194,11 +194,11 @@ namespace MapView
         {
             _polygon.Reset();
 
-            bool b=true;
+            bool is_first=true;
 
             foreach(var c in contour)
             {
-                if(b)
+                if(is_first)
                 {
                     _polygon.MoveTo((float)c.X,(float)c.Y);
                 }
@@ -207,7 +207,7 @@ namespace MapView
                     _polygon.LineTo((float)c.X,(float)c.Y);
                 }
 
-                b=false;
+                is_first=false;
             }
 
             canvas.DrawPath(_polygon, paint);
@@ -223,11 +223,11 @@ namespace MapView
         {
             _polygon.Reset();
 
-            bool b=true;
+            bool is_first=true;
 
             foreach(var c in path)
             {
-                if(b)
+                if(is_first)
                 {
                     _polygon.MoveTo((float)c.X,(float)c.Y);
                 }
@@ -236,7 +236,7 @@ namespace MapView
                     _polygon.LineTo((float)c.X,(float)c.Y);
                 }
 
-                b=false;
+                is_first=false;
             }
 
             canvas.DrawPath(_polygon, paint);
@@ -256,13 +256,13 @@ namespace MapView
         /// </summary>
         private void DrawLocation(Canvas canvas, MapLabel label)
         {
-            int type=label.Size;
-            if(type>=4)
+            int size=label.Size;
+            if(size>=4)
                 return;
 
             // The shared paint is changed in place, so alignment and colour carry over from the
             // previous label unless reset.
-            Paint paint=_map_font[type];
+            Paint paint=_map_font[size];
             switch(label.Alignment)
             {
             case AlignValue.XLeftAlign:
