@@ -115,7 +115,7 @@ namespace MapView
     const int FullTurn = 360; // a full turn
 
     // brush index of _plane_brush; the first two are side A and side B
-    enum PlaneIndex { XUnknownPlane, XFriendlyPlane, XTargetPlane, XHighlightPlane, XKnownPlane };
+    enum PlaneIndex { XSideAPlane, XSideBPlane, XTargetPlane, XHighlightPlane, XKnownPlane };
 
     public const int XNumRadarArc = 3;
 
@@ -426,13 +426,13 @@ namespace MapView
       _wmd_brush.Color = Color.Rgb( 235, 0, 0 );
       _wmd_brush.SetStyle( Android.Graphics.Paint.Style.FillAndStroke );
 
-      _plane_brush[(int)PlaneIndex.XUnknownPlane] = new Paint();
-      _plane_brush[(int)PlaneIndex.XUnknownPlane].Color = Color.Rgb( 0, 0, 255 ); // blue
-      _plane_brush[(int)PlaneIndex.XUnknownPlane].SetStyle( Paint.Style.Fill );
+      _plane_brush[(int)PlaneIndex.XSideAPlane] = new Paint();
+      _plane_brush[(int)PlaneIndex.XSideAPlane].Color = Color.Rgb( 0, 0, 255 ); // blue
+      _plane_brush[(int)PlaneIndex.XSideAPlane].SetStyle( Paint.Style.Fill );
 
-      _plane_brush[(int)PlaneIndex.XFriendlyPlane] = new Paint();
-      _plane_brush[(int)PlaneIndex.XFriendlyPlane].Color = Color.Rgb( 255, 0, 0 ); //red
-      _plane_brush[(int)PlaneIndex.XFriendlyPlane].SetStyle( Paint.Style.Fill );
+      _plane_brush[(int)PlaneIndex.XSideBPlane] = new Paint();
+      _plane_brush[(int)PlaneIndex.XSideBPlane].Color = Color.Rgb( 255, 0, 0 ); //red
+      _plane_brush[(int)PlaneIndex.XSideBPlane].SetStyle( Paint.Style.Fill );
 
       _plane_brush[(int)PlaneIndex.XTargetPlane] = new Paint();
       _plane_brush[(int)PlaneIndex.XTargetPlane].Color = Color.Rgb( 255, 255, 0 );
