@@ -1132,7 +1132,7 @@ namespace MapView
         float xradius = MilesToPixels( counter.Range() );
         float jradius = xradius;
 
-        // A satellite-flagged land unit uses its capacity as the ring radius.
+        // An HQ-flagged land unit uses its capacity as the ring radius.
         if( plane.IsLand() && plane.HasFlag( Aircraft.XHQ ) )
         {
           jradius = MilesToPixels( plane.Capacity );
@@ -1550,8 +1550,8 @@ namespace MapView
 		{
 			Ordnance weapon = shot.Weapon;
 
-			// No trail is kept for stationary weapons, for helo-flagged ordnance, or for
-			// surface-to-surface weapons that are not theatre-flagged.
+			// No trail is kept for stationary weapons, for launched bombs, or for
+			// surface-to-surface weapons that cannot fly low.
 			if( weapon == null || weapon.Speed == 0 || weapon.HasXFlag( Ordnance.XXLaunchedBomb ) ||
 					weapon.Type == OrdnanceValue.XSurfToSurf && !weapon.HasXFlag( Ordnance.XXLowFlying ) ) return;
 			// Trail lifetime in seconds is the time the weapon needs to cover the IScale(16)
