@@ -2083,11 +2083,11 @@ namespace MapView
 
     void DrawIcon( Canvas canvas, int offset )
     {
-      Contact( offset );
+      SetIconSource( offset );
       canvas.DrawBitmap( _icons, _icon_src, _icon_dest, null );
     }
 
-    void Contact( int offset )
+    void SetIconSource( int offset )
     {
       // The icon sheet has XRowSize columns of XIconSrc-pixel cells. Offset 25 gives column 1, row
       // 1, so the source is (64,64)-(128,128).
