@@ -3475,20 +3475,20 @@ namespace MapView
       double site_y = site_coor.Y;
       float xsite = MilesToPixels( site_x );
       float ysite = MilesToPixels( site_y );
-      float xsited = MilesToPixels( site_range );
+      float site_radius = MilesToPixels( site_range );
 
       foreach( JPie pie in list_pie )
       {
         Coordinate coor = pie.Coor;
         double fraction = pie.Fraction;
-        double main_x = coor.X;
-        double main_y = coor.Y;
-        double angle = 180*Math.Atan2( site_y - main_y, site_x - main_x )/Math.PI - Perpendicular;
+        double jammer_x = coor.X;
+        double jammer_y = coor.Y;
+        double angle = 180*Math.Atan2( site_y - jammer_y, site_x - jammer_x )/Math.PI - Perpendicular;
 
         // min_radius is the burn-through fraction of the site range. With fraction 0.4 and a site
         // radius of 100 px, the wedge starts 40 px from the site. The angle points from the site
         // toward the jammer.
-        DrawPie( canvas, xsite, ysite, xsited, angle, _scenario.Parameter.JamAngle, (int)(fraction*xsited) );
+        DrawPie( canvas, xsite, ysite, site_radius, angle, _scenario.Parameter.JamAngle, (int)(fraction*site_radius) );
       }
     }
 
@@ -3622,9 +3622,9 @@ namespace MapView
         canvas.DrawBitmap( _victory[1], _rect_src, _rect_dest, null ); // mostly left blue
       }
 
-      float ncoor = Width - 2*victory_w - 14*flag_w/4;
+      float xflag = Width - 2*victory_w - 14*flag_w/4;
 
-      _rect_dest.Set( ncoor, ycoor, ncoor+2*flag_w, ycoor + 2*flag_h );
+      _rect_dest.Set( xflag, ycoor, xflag+2*flag_w, ycoor + 2*flag_h );
 
       // The flag shows the leading side only outside the minor band. Inside it no flag is drawn.
       if( _points < low_defeat && _points < low_victory )
@@ -3760,7 +3760,7 @@ namespace MapView
 			{
 				_builder.Clear();
 
-				Coordinate my_coor = Coordinate.Set( xcoor, ycoor );
+				Coordinate second_coor = Coordinate.Set( xcoor, ycoor );
 
 				// Usable capacity is scaled by the ramp percentage. A capacity of 24 at 50% ramp
 				// gives 12.
@@ -3771,7 +3771,7 @@ namespace MapView
 				else
 					_builder.AppendFormat( "{0}A/{1}C", _tih[idx], capacity );
 
-				DrawName( canvas, _builder.ToString(), my_coor, Color.Rgb( 0, 235, 0 ) );
+				DrawName( canvas, _builder.ToString(), second_coor, Color.Rgb( 0, 235, 0 ) );
 				ycoor += diff;
 
 				int passengers = air_base.Passengers;
@@ -3781,11 +3781,11 @@ namespace MapView
 				if( passengers != 0 || medical != -1 || construction != 0 )
 				{
 					_builder.Clear();
-					Coordinate own_coor = Coordinate.Set( xcoor, ycoor );
+					Coordinate third_coor = Coordinate.Set( xcoor, ycoor );
 
 					_builder.AppendFormat( "{0}P/{1}M/{2}C", passengers, medical, construction );
 
-					DrawName( canvas, _builder.ToString(), own_coor, Color.Rgb( 0, 235, 0 ) );
+					DrawName( canvas, _builder.ToString(), third_coor, Color.Rgb( 0, 235, 0 ) );
 				}
 			}
 		}
