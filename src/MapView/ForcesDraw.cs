@@ -1129,8 +1129,7 @@ namespace MapView
 
         float xcoor = MilesToPixels( counter.Coor.X );
         float ycoor = MilesToPixels( counter.Coor.Y );
-        float xradius = MilesToPixels( counter.Range() );
-        float jradius = xradius;
+        float jradius = MilesToPixels( counter.Range() );
 
         // An HQ-flagged land unit uses its capacity as the ring radius.
         if( plane.IsLand() && plane.HasFlag( Aircraft.XHQ ) )
@@ -2947,9 +2946,7 @@ namespace MapView
       float ycoor = MilesToPixels( aaa_site.Coor.Y );
       _icon_dest.Set( xcoor - XIconSize/2, ycoor - XIconSize/2, xcoor + XIconSize/2, ycoor + XIconSize/2 );
 
-      int index = XAAAOffset;
-
-      DrawIcon( canvas, index );
+      DrawIcon( canvas, XAAAOffset );
 
       if( aaa_site.Status == 0 )
       {
@@ -3045,9 +3042,7 @@ namespace MapView
       float ycoor = MilesToPixels( coor.Y );
       _icon_dest.Set( xcoor - XIconSize/2, ycoor - XIconSize/2, xcoor + XIconSize/2, ycoor + XIconSize/2 );
 
-      int index = XCommandOffset;
-
-      DrawIcon( canvas, index );
+      DrawIcon( canvas, XCommandOffset );
 
       if( command_node.Status == 0 )
       {
