@@ -317,7 +317,7 @@ namespace MapModel {
             // keeping entries from an earlier read.
             _supply.Clear();
             _links.Clear();
-            int asset, aaa_weapon, link_count;
+            int side, asset, link_count;
             string weapon_name = "";
 
             if (!_coor.Read(istr)) {
@@ -329,7 +329,7 @@ namespace MapModel {
             if (!StreamIO.Read(istr, out weapon_name)) {
                 return false;
             }
-            if (!StreamIO.Read(istr, out asset)) {
+            if (!StreamIO.Read(istr, out side)) {
                 return false;
             }
             if (!StreamIO.Read(istr, out _status)) {
@@ -338,7 +338,7 @@ namespace MapModel {
             if (!StreamIO.Read(istr, out _size)) {
                 return false;
             }
-            if (!StreamIO.Read(istr, out aaa_weapon)) {
+            if (!StreamIO.Read(istr, out asset)) {
                 return false;
             }
             if (!StreamIO.Read(istr, out _factor)) {
@@ -385,8 +385,8 @@ namespace MapModel {
                     return false;
                 }
             }
-            _side = (SideValue) asset;
-            _asset = (AssetValue) aaa_weapon;
+            _side = (SideValue) side;
+            _asset = (AssetValue) asset;
             // The saved notation is matched against the ordnance list. Write saves "None" when
             // there is no weapon.
             _aaa_weapon = Ordnance.ToOrdnance(weapon_name, ordnance);
