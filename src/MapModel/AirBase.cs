@@ -331,10 +331,10 @@ _side = (SideValue) side;
 // Supplies sit on their own line only when the inventory flag is set; reading stops at the first
 // item that fails to parse.
 if (HasFlag(XBaseInventory)) {
-  StringReader str = new StringReader(istr.ReadLine());
+  StringReader line = new StringReader(istr.ReadLine());
   while (true) {
     Inventory inventory = new Inventory(0, null);
-    if (!inventory.Read(str, ordnance))
+    if (!inventory.Read(line, ordnance))
       break;
     _supply.AddLast(inventory);
   }

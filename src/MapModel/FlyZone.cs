@@ -56,13 +56,13 @@ namespace MapModel
 
     public virtual bool Read (TextReader istr, int version) {
       this.Clear();
-      int  i1;
-      if (!StreamIO.Read(istr, out i1)) return false;
+      int  side;
+      if (!StreamIO.Read(istr, out side)) return false;
       if (!StreamIO.Read(istr, out this._points)) return false;
-      int  i2 = 0;
-      if (version >= 23 && !StreamIO.Read(istr, out i2 )) return false;
-      this._value = (ZoneValue) i2;
-      this._side = (SideValue) i1;
+      int  value = 0;
+      if (version >= 23 && !StreamIO.Read(istr, out value )) return false;
+      this._value = (ZoneValue) value;
+      this._side = (SideValue) side;
       return true;
     } 
 

@@ -165,12 +165,12 @@ namespace MapModel
     } 
 
     public bool Read (TextReader istr, List<Ordnance> ordnance, int version) {
-      int  i1;
-      string  str;
-      if (!StreamIO.Read(istr, out i1)) return false;
+      int  side;
+      string  aaa_notation;
+      if (!StreamIO.Read(istr, out side)) return false;
       if (!this._coor.Read(istr)) return false;
       if (!StreamIO.Read(istr, out this._range)) return false;
-      if (!StreamIO.Read(istr, out str)) return false;
+      if (!StreamIO.Read(istr, out aaa_notation)) return false;
       if (!StreamIO.Read(istr, out this._status)) return false;
       if (!StreamIO.Read(istr, out this._flags)) return false;
       this._flagsTS = this._flags;
@@ -182,8 +182,8 @@ namespace MapModel
       if (version >= 42 && !StreamIO.Read(istr, out this._direction )) return false;
       if (istr.Peek() == ' ') istr.Read();
       this._name = istr.ReadLine();
-      this._side = (SideValue) i1;
-      this._aaa_weapon = Ordnance.ToOrdnance(str, ordnance);
+      this._side = (SideValue) side;
+      this._aaa_weapon = Ordnance.ToOrdnance(aaa_notation, ordnance);
       return true;
     } 
 
