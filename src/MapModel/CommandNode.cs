@@ -161,7 +161,7 @@ namespace MapModel {
       /// </summary>
       public bool Read(TextReader istr, List<Ordnance> ordnance, int version) {
       _links.Clear();
-      int side, num_notes;
+      int side, num_links;
       string aaa_notation;
       if (!StreamIO.Read(istr, out side)
       ||  !_coor.Read(istr)
@@ -184,7 +184,7 @@ namespace MapModel {
         return false;
       }
       _flagsTS = _flags;
-      if (!StreamIO.Read(istr, out num_notes)) {
+      if (!StreamIO.Read(istr, out num_links)) {
         return false;
       }
       // Skips the one separator before the name. Unlike SMSite, this is unconditional, so a
@@ -194,7 +194,7 @@ namespace MapModel {
       _side = (SideValue)side;
       // An unknown gun notation gives no gun without failing the load.
       _aaa_weapon = Ordnance.ToOrdnance(aaa_notation, ordnance);
-      for (; num_notes-- > 0;) {
+      for (; num_links-- > 0;) {
         NodeLink value = new NodeLink(LinkTypeValue.XNoLinkType,
                                       LinkToValue.XNoLinkTo, -1);
         if (!value.Read(istr, version)) {
@@ -256,9 +256,9 @@ namespace MapModel {
     /// True only when a command link points at exactly this target type and index.
     /// </summary>
     public static bool IsCommand(CommandNode command_node, LinkToValue value,  int index) {
-      foreach (NodeLink note in command_node.Links) {
-        if (note.LinkType == LinkTypeValue.XCommandLink &&
-            note.LinkTo == value && note.Index == index)
+      foreach (NodeLink link in command_node.Links) {
+        if (link.LinkType == LinkTypeValue.XCommandLink &&
+            link.LinkTo == value && link.Index == index)
           return true;
       }
       return false;

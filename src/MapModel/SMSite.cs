@@ -374,7 +374,7 @@ namespace MapModel
         ostr.Write("None");
       else
         ostr.Write(_aaa_weapon.Notation);
-      int num_notes = _links.Count;
+      int num_links = _links.Count;
       ostr.Write(' ');
       ostr.Write(_status);
       ostr.Write(' ');
@@ -394,7 +394,7 @@ namespace MapModel
       ostr.Write(' ');
       ostr.Write(_direction);
       ostr.Write(' ');
-      ostr.Write(num_notes);
+      ostr.Write(num_links);
       ostr.Write(' ');
       ostr.Write(_appear_start);
       ostr.Write(' ');
@@ -407,8 +407,8 @@ namespace MapModel
       if (_name != "")
         ostr.Write(' ');
       ostr.WriteLine(_name);
-      // Any notes.
-      if (num_notes != 0) {
+      // Any links.
+      if (num_links != 0) {
         ostr.Write("   ");
         foreach (NodeLink value in _links) {
           ostr.Write(' ');
