@@ -28,7 +28,7 @@ namespace MapModel {
     /// <summary>
     /// This is the same bit as XAAAIsCYDIS1. There is only one disable level here.
     /// </summary>
-    public const uint XAAAIsCYDIS = 0x8;
+    public const uint XAAAIsCYDIS = XAAAIsCYDIS1;
     public const uint XAAAIsCYATT = XAAAIsCYDIS1 | XAAAIsCYPRB | XAAAIsCYREC | XAAAIsCYSPO;
 
     // Members.

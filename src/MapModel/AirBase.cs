@@ -90,7 +90,7 @@ public int Electrical {
 public int Effect() {
   // The mask is CYDIS1 (bit 6), Radiation (bit 12), EMPulse (bit 16) and Chemical (bit 20); any
   // one of them zeroes the base's effect.
-  if ((_flags & 0x00111040) != 0)
+  if ((_flags & (XBaseIsCYDIS1 | XBaseRadiation | XBaseEMPulse | XBaseChemical)) != 0)
     return 0;
   else {
     int effect = Status();
@@ -132,11 +132,10 @@ public int TotalMedicalCare() {
   if (mc == -1)
     return -1;
   else {
-    // Supply items are tested against an AirBase flag constant on the ordnance's own flags.
     foreach (Inventory elt in _supply) {
       int n = elt.Number;
       Ordnance ord = elt.Weapon;
-      if (ord.HasFlag(XBaseClassified))
+      if (ord.HasFlag(Ordnance.XMedicalCare))
         mc += n * (int) (ord.Delay + .5);
     }
     return mc;
@@ -151,7 +150,7 @@ public int TotalConstruction() {
   foreach (Inventory elt in _supply) {
     int n = elt.Number;
     Ordnance ord = elt.Weapon;
-    if (ord.HasFlag(1u << 26))
+    if (ord.HasFlag(Ordnance.XConstruction))
       construction += n * (int) (ord.Delay + .5);
   }
   return construction;

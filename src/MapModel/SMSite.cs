@@ -234,10 +234,10 @@ namespace MapModel
     }
 
     // AI sector, stored in the top 8 bits of the flags.
-    public int AISector { get { return (int)((_flags & 0xFF000000) >> 24); }
+    public int AISector { get { return (int)((_flags & XSMAISector) >> 24); }
       // The value is shifted into bits 24 to 31, so only 0 to 255 fits. Higher bits fall off and a
       // negative value fills the whole byte.
-      set { _flags = (_flags & ~0xFF000000) | ((uint)value << 24); } }
+      set { _flags = (_flags & ~XSMAISector) | ((uint)value << 24); } }
 
     public double Delay { get { return _delay; } set { _delay = value; } }
     public double Direction { get { return _direction; } set { _direction = value; } }
