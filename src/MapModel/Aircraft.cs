@@ -47,7 +47,7 @@ namespace MapModel
 			string buffer;
 			if (!Clash.StreamIO.Read(istr, out _number) || !Clash.StreamIO.Read(istr, out buffer))
 				return false;
-			_flags = (uint)0;
+			_flags = 0;
 			// Only "!" before "*" is recognised, matching the order Write emits; "*!" leaves the
 			// "!" as part of the weapon name. An empty token would throw here on buffer[0].
 			if (buffer[0] == '!') {
@@ -88,7 +88,7 @@ namespace MapModel
 		{
 			// Plain additive sum, so swapping the count and flags between loads gives the same
 			// value; unsigned arithmetic wraps on overflow without error.
-			return (uint)(0 + _number) + _weapon.CheckSum() + _flags;
+			return (uint)_number + _weapon.CheckSum() + _flags;
 		}
 		/// <summary>
 		/// Emits "*" before "!", the reverse of the order Read accepts, so this string is for

@@ -580,7 +580,7 @@ namespace MapModel
 
       if (p1.X == p2.X)
       {
-        double yinter = (q1.Y - q2.Y) / (double)(q1.X - q2.X) * (p1.X - q1.X) + q1.Y; 
+        double yinter = (q1.Y - q2.Y) / (q1.X - q2.X) * (p1.X - q1.X) + q1.Y; 
         _in_coor.Set(p1.X, (int)yinter);
         return _in_coor;
       }
@@ -588,13 +588,13 @@ namespace MapModel
 
       if (q1.X == q2.X)
       {
-        double yinter = (p1.Y - p2.Y) / (double)(p1.X - p2.X) * (q1.X - p1.X) + p1.Y; 
+        double yinter = (p1.Y - p2.Y) / (p1.X - p2.X) * (q1.X - p1.X) + p1.Y; 
         _in_coor.Set(q1.X, (int)yinter);
         return _in_coor;
       }
 
-      double slope1 = (p1.Y - p2.Y) / (double)(p1.X - p2.X);
-      double slope2 = (q1.Y - q2.Y) / (double)(q1.X - q2.X);
+      double slope1 = (p1.Y - p2.Y) / (p1.X - p2.X);
+      double slope2 = (q1.Y - q2.Y) / (q1.X - q2.X);
 
       if (slope1 == slope2)
       {

@@ -71,7 +71,7 @@ namespace MapModel
 				{
 					// For sloped segments the point is projected along x at its own y; tolerance
 					// is the sum of x and y offsets.
-					double a = (map_coor.Y - last_coor.Y) / (double)(map_coor.X - last_coor.X);
+					double a = (map_coor.Y - last_coor.Y) / (map_coor.X - last_coor.X);
 					double x = ((coor.Y - last_coor.Y) / a) + last_coor.X;
 					double y = ((x - last_coor.X) * a) + last_coor.Y;
 					double diff = Math.Abs(x - coor.X) + Math.Abs(y - coor.Y);

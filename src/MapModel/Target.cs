@@ -99,7 +99,7 @@ namespace MapModel {
                     double x_coor = 0.0, double y_coor = 0.0,
                     Ordnance aaa_weapon = null,
                     int size = 100,
-                    double factor = 1.0, int status = (int) 100,
+                    double factor = 1.0, int status = 100,
                     uint flags = 0x0000000,
                     double appear_start = 0.0, double appear_end = 0.0,
                     double duration = 0.0, double fuel = 0.0,
