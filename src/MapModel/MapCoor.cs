@@ -1,6 +1,6 @@
 using System.IO;
 
-using C = System.Math;
+using System;
 
 namespace MapModel
 {
@@ -67,7 +67,7 @@ namespace MapModel
     /// </summary>
     public static double Distance(MapCoor coor0, MapCoor coor1)
     {
-      return C.Abs(coor0.X - coor1.X) + C.Abs(coor0.Y - coor1.Y);               
+      return Math.Abs(coor0.X - coor1.X) + Math.Abs(coor0.Y - coor1.Y);               
     }
 
     private double _x, _y;
