@@ -170,8 +170,8 @@ namespace MapModel
 		{
 			if (obj == null || GetType() != obj.GetType())
 				return false;
-			Date next = (Date)obj;
-			return this == next;
+			Date other = (Date)obj;
+			return this == other;
 		}
 
 		public override int GetHashCode()

@@ -44,8 +44,8 @@ namespace MapModel
 		{
 			if (obj == null || GetType() != obj.GetType())
 				return false;
-			PTarget next = (PTarget)obj;
-			return this == next;
+			PTarget other = (PTarget)obj;
+			return this == other;
 		}
 		
 		public override int GetHashCode()
