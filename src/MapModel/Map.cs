@@ -284,8 +284,7 @@ namespace MapModel
       double x = ScaleI(coor.X);
       double y = ScaleI(coor.Y);
 
-      MapCoor map_coor = new MapCoor(x, y);
-      return HeightTerrain(map_coor);
+      return HeightTerrain(new MapCoor(x, y));
     }
 
     /// <summary>
@@ -320,8 +319,7 @@ namespace MapModel
       }
       else
       {
-        MapCoor value = first.Value;
-        return HeightTerrain(value) + 1;
+        return HeightTerrain(first.Value) + 1;
       }
     }
 

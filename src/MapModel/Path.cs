@@ -265,8 +265,7 @@ namespace MapModel
                 return false;
             }
 
-			MapCoor coor = first_node.Value;
-            return Inside(coor);
+            return Inside(first_node.Value);
         }
 	}
 }
