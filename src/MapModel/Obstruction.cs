@@ -71,24 +71,24 @@ namespace MapModel
             if (Math.Abs(coor.Y - from.Y) <= delta && Math.Abs(coor.Y - to.Y) <= delta) {
                 return true;
             }
-            double mm = (to.Y - from.Y) / (to.X - from.X);
-            if (Math.Abs(mm) <= 1.0) {
-                double y = mm * (x1 - from.X) + from.Y;
+            double slope = (to.Y - from.Y) / (to.X - from.X);
+            if (Math.Abs(slope) <= 1.0) {
+                double y = slope * (x1 - from.X) + from.Y;
                 if (y >= y1 && y <= y2) {
                     return true;
                 }
-                y = mm * (x2 - from.X) + from.Y;
+                y = slope * (x2 - from.X) + from.Y;
                 if (y >= y1 && y <= y2) {
                     return true;
                 }
             }
             else {
-                mm = (to.X - from.X)/(to.Y - from.Y);
-                double x = mm * (y1 - from.Y) + from.X;
+                slope = (to.X - from.X)/(to.Y - from.Y);
+                double x = slope * (y1 - from.Y) + from.X;
                 if (x >= x1 && x <= x2) {
                     return true;
                 }
-                x = mm * (y2 - from.Y) + from.X;
+                x = slope * (y2 - from.Y) + from.X;
                 if (x >= x1 && x <= x2) {
                     return true;
                 }
