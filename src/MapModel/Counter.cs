@@ -119,10 +119,9 @@ public class Counter
     }
     public void SetSpeed(double speed)
     {
-        // Slowing down clears the refueled mark, so a new refuel is needed after the next
-        // slowdown.
+        // Slowing down clears the extended bingo mark, as climbing to high altitude does.
         if (speed < _speed)
-            DelXFlag(XHasRefueled);
+            DelXFlag(XXBingo);
 
         // While chaff pods are carried, speed is capped at military speed; tanks are dropped only
         // above military speed, and maximum is the last cap.
@@ -755,7 +754,7 @@ public class Counter
         foreach (Load load in CurrentLoad())
         {
             Ordnance weapon = load.Weapon;
-            if (weapon.HasFlag(XAIMission) || weapon.Type == OrdnanceValue.XAirToGround)
+            if (weapon.HasFlag(Ordnance.XEMPulse) || weapon.Type == OrdnanceValue.XAirToGround)
             {
                 if (!weapon.IsMine() && Count[n] != 0)
                     return true;
@@ -834,7 +833,7 @@ public class Counter
             {
                 foreach (Load load in loads)
                 {
-                    if (load.Weapon.HasFlag(XAIFixedLoad))
+                    if (load.Weapon.HasFlag(Ordnance.XReconPod))
                         return true;
                 }
             }
@@ -844,7 +843,7 @@ public class Counter
             // from Counter
             foreach (Load load in CurrentLoad())
             {
-                if (load.Weapon.HasFlag(XAIFixedLoad))
+                if (load.Weapon.HasFlag(Ordnance.XReconPod))
                     return true;
             }
         }
@@ -971,10 +970,10 @@ public class Counter
         Aircraft aircraft = _unit.Base;
         SideValue side = _unit.Side;
         UpdateFacing(delta);
-        // Interval counts down at half rate while the crew flag is set, and is clamped at zero.
+        // Interval counts down at half rate while the unit has no command, and is clamped at zero.
         if (_interval > 0)
         {
-            _interval -= HasXFlag(XHasCrew) ? 0.5 * delta : delta;
+            _interval -= HasXFlag(XXNoCommand) ? 0.5 * delta : delta;
             if (_interval < 0)
                 _interval = 0;
         }
@@ -1177,7 +1176,7 @@ public class Counter
         if (HasFlag(128))
         {
             DelFlag(128);
-            DelXFlag(XHasRefueled);
+            DelXFlag(XXBingo);
         }
     }
     public string Desc()
@@ -1347,7 +1346,7 @@ public class Counter
         foreach (Load load in CurrentLoad())
         {
             Ordnance weapon = load.Weapon;
-            if (weapon.HasFlag(XHasPassengers) && angle < weapon.Angle)
+            if (weapon.HasFlag(Ordnance.XIRSTPod) && angle < weapon.Angle)
                 angle = weapon.Angle;
         }
 
@@ -1363,7 +1362,7 @@ public class Counter
         foreach (Load load in CurrentLoad())
         {
             Ordnance weapon = load.Weapon;
-            if (weapon.HasFlag(XHasPassengers) && max < weapon.MaxRange)
+            if (weapon.HasFlag(Ordnance.XIRSTPod) && max < weapon.MaxRange)
                 max = weapon.MaxRange;
         }
 
@@ -1379,7 +1378,7 @@ public class Counter
         foreach (Load load in CurrentLoad())
         {
             Ordnance weapon = load.Weapon;
-            if (weapon.HasFlag(XHasPassengers) && min < weapon.MinRange)
+            if (weapon.HasFlag(Ordnance.XIRSTPod) && min < weapon.MinRange)
                 min = weapon.MinRange;
         }
 
@@ -1483,7 +1482,7 @@ public class Counter
     {
         foreach (Load load in CurrentLoad())
         {
-            if (load.Weapon.HasFlag(XOffMap))
+            if (load.Weapon.HasFlag(Ordnance.XFLIRPod))
                 return true;
         }
         return false;
@@ -1492,7 +1491,7 @@ public class Counter
     {
         foreach (Load load in CurrentLoad())
         {
-            if (load.Weapon.HasFlag(XAIMission))
+            if (load.Weapon.HasFlag(Ordnance.XEMPulse))
                 return true;
         }
         return false;
@@ -1674,7 +1673,7 @@ public class Counter
     public bool FiringTimed()
     {
         Ordnance ordnance = ActiveOrdnance();
-        return ordnance != null && ordnance.IsTimed() && !ordnance.HasFlag(XAIMission) && Count[_active] != 0;
+        return ordnance != null && ordnance.IsTimed() && !ordnance.HasFlag(Ordnance.XEMPulse) && Count[_active] != 0;
     }
     public double CyberRange()
     {
@@ -1792,7 +1791,7 @@ public class Counter
         foreach (Load load in CurrentLoad())
         {
             Ordnance weapon = load.Weapon;
-            if (Count[n] != 0 && weapon.HasFlag(XIsCYDIS2))
+            if (Count[n] != 0 && weapon.HasFlag(Ordnance.XSonobuoy))
             {
                 _active = n;
                 return true;
@@ -1835,12 +1834,12 @@ public class Counter
         Aircraft aircraft = counter.Unit.Base;
         if (counter.CanTanker() && !aircraft.HasFlag(32))
             return " (p)";
-        if (!aircraft.HasFlag(XOffMap + XIsPool))
+        if (!aircraft.HasFlag(Aircraft.XBoomRecep + Aircraft.XProbeDrogue))
             return "";
         string suffix = " (";
-        if (aircraft.HasFlag(XOffMap))
+        if (aircraft.HasFlag(Aircraft.XBoomRecep))
             suffix += "b";
-        if (aircraft.HasFlag(XIsPool))
+        if (aircraft.HasFlag(Aircraft.XProbeDrogue))
             suffix += "p";
         suffix += ")";
         return suffix;
@@ -1889,7 +1888,7 @@ public class Counter
             return MsgELINT;
         if (aircraft.HasFlag(524288))
             return MsgASW;
-        if (aircraft.HasFlag(XAIAssigned))
+        if (aircraft.HasFlag(Aircraft.XCOMJAM))
             return MsgCOMJAM;
         if (aircraft.Secondary != 0)
             return MsgJamming;
@@ -2006,7 +2005,7 @@ public class Counter
 
         if (aircraft.IsSurface() || aircraft.IsCopter() || aircraft.HasFlag(64))
             return true;
-        return counter.HasFlag(XLowFlying) && !aircraft.HasFlag(XLowFlying);
+        return counter.HasFlag(XLowFlying) && !aircraft.HasFlag(Aircraft.XHighCeiling);
     }
     public static bool CanTakeOffLand(Counter ship)
     {
@@ -2067,11 +2066,11 @@ public class Counter
         UnitItem unit1 = second.Unit;
         Aircraft aircraft1 = unit1.Base;
         Item upper1 = unit1.Up;
-        if ((!aircraft0.HasFlag(XAIFixedLoad)))
+        if ((!aircraft0.HasFlag(Aircraft.XHQ)))
             return false;
         if ((object)upper0 == (object)upper1)
             return true;
-        if (aircraft1.HasFlag(XAIFixedLoad) && upper1 != null && (object)upper1.Up == (object)upper0)
+        if (aircraft1.HasFlag(Aircraft.XHQ) && upper1 != null && (object)upper1.Up == (object)upper0)
             return true;
         return false;
     }
