@@ -318,16 +318,16 @@ public class Counter
     }
     public bool FlyingHigh()
     {
-        return _unit.Base.HasFlag(128) && !HasFlag(128);
+        return _unit.Base.HasFlag(Aircraft.XHighCeiling) && !HasFlag(XLowFlying);
     }
     public bool FlyingLow()
     {
         Aircraft aircraft = _unit.Base;
-        return aircraft.IsSurface() || (HasFlag(128) && !aircraft.HasFlag(4096 + 128) && !aircraft.IsCopter());
+        return aircraft.IsSurface() || (HasFlag(XLowFlying) && !aircraft.HasFlag(Aircraft.XHasTFR + Aircraft.XHighCeiling) && !aircraft.IsCopter());
     }
     public bool FlyingNOE()
     {
-        return _unit.Base.CanNOE() && HasFlag(128);
+        return _unit.Base.CanNOE() && HasFlag(XLowFlying);
     }
     public bool FlyingLOW()
     {
@@ -504,7 +504,7 @@ public class Counter
         }
 
         if (aircraft.IsCyber())
-            DelFlag(16);
+            DelFlag(XInHangar);
 
         // Members are capped at the unit's strength, in case the saved count is larger.
         if (_number > _unit.Number)
@@ -699,7 +699,7 @@ public class Counter
     // 空中作戦
     public bool CanTanker()
     {
-        if (_unit.Base.HasFlag(32))
+        if (_unit.Base.HasFlag(Aircraft.XTanker))
             return true;
         foreach (Load load in CurrentLoad())
         {
@@ -733,9 +733,9 @@ public class Counter
         Aircraft aircraft = _unit.Base;
         if (HasFlag(XIsCYDIS2))
             return false;
-        // Units without the tanker flag, or with flag 262144, give from their own fuel; other
+        // Units without the tanker flag, or with XFuelUsable, give from their own fuel; other
         // tankers track transferred fuel in _carry up to capacity.
-        if (!aircraft.HasFlag(32) || aircraft.HasFlag(262144))
+        if (!aircraft.HasFlag(Aircraft.XTanker) || aircraft.HasFlag(Aircraft.XFuelUsable))
             return _fuel > 0;
         return _carry < aircraft.Capacity;
     }
@@ -743,7 +743,7 @@ public class Counter
     {
         // This mirrors HasTankerFuel: either the tank is drained, or the amount given is added to
         // the carry.
-        if (!_unit.Base.HasFlag(32) || _unit.Base.HasFlag(262144))
+        if (!_unit.Base.HasFlag(Aircraft.XTanker) || _unit.Base.HasFlag(Aircraft.XFuelUsable))
             _fuel -= amount;
         else
             _carry += amount;
@@ -769,9 +769,9 @@ public class Counter
         foreach (Load load in CurrentLoad())
         {
             Ordnance weapon = load.Weapon;
-            if (weapon.HasFlag(64) && !is_land && Count[n] != 0)
+            if (weapon.HasFlag(Ordnance.XWaterMine) && !is_land && Count[n] != 0)
                 return true;
-            if (weapon.HasFlag(128) & is_land && Count[n] != 0)
+            if (weapon.HasFlag(Ordnance.XLandMine) & is_land && Count[n] != 0)
                 return true;
             ++n;
         }
@@ -821,9 +821,9 @@ public class Counter
     public bool CanRecon(bool has_recon = true, bool any_load = false)
     {
         Aircraft aircraft = _unit.Base;
-        if (has_recon && HasFlag(16384))
+        if (has_recon && HasFlag(XHasRecon))
             return false;
-        if (aircraft.HasFlag(256))
+        if (aircraft.HasFlag(Aircraft.XRecon))
             return true;
 
         if (any_load)
@@ -852,7 +852,7 @@ public class Counter
     }
     public bool CanStrafe()
     {
-        return _unit.Base.HasFlag(512) && !HasFlag(256);
+        return _unit.Base.HasFlag(Aircraft.XCanStrafe) && !HasFlag(XHasStrafed);
     }
     public bool CanNonSMAttack()
     {
@@ -860,7 +860,7 @@ public class Counter
         foreach (Load load in CurrentLoad())
         {
             Ordnance weapon = load.Weapon;
-            if (weapon.Type == OrdnanceValue.XAirToGround && !weapon.HasFlag(2) && Count[n] != 0)
+            if (weapon.Type == OrdnanceValue.XAirToGround && !weapon.HasFlag(Ordnance.XAntiRadiation) && Count[n] != 0)
                 return true;
             ++n;
         }
@@ -1100,7 +1100,7 @@ public class Counter
         Aircraft aircraft = _unit.Base;
 
         // いずれも低空低燃費しない
-        if (aircraft.IsCopter() || aircraft.HasFlag(1))
+        if (aircraft.IsCopter() || aircraft.HasFlag(Aircraft.XProp))
             return false;
 
         return FlyingLOW();
@@ -1166,16 +1166,16 @@ public class Counter
     }
     public void LowAltitude()
     {
-        if (!HasFlag(128))
+        if (!HasFlag(XLowFlying))
         {
-            AddFlag(128);
+            AddFlag(XLowFlying);
         }
     }
     public void HighAltitude()
     {
-        if (HasFlag(128))
+        if (HasFlag(XLowFlying))
         {
-            DelFlag(128);
+            DelFlag(XLowFlying);
             DelXFlag(XXBingo);
         }
     }
@@ -1282,7 +1282,7 @@ public class Counter
             eff_range /= 4;
         }
         else if (FlyingLow() ||
-                (low_flying && !aircraft.HasFlag(32768)))
+                (low_flying && !aircraft.HasFlag(Aircraft.XHasDoppler)))
         {
             eff_range /= 2;
         }
@@ -1395,7 +1395,7 @@ public class Counter
             Ordnance weapon = load.Weapon;
             // Only jettisonable tanks are emptied, and fuel is then cut back to the internal
             // capacity.
-            if (weapon.Type == OrdnanceValue.XFuelTank && load.HasFlag(1))
+            if (weapon.Type == OrdnanceValue.XFuelTank && load.HasFlag(Load.XLoadShouldDrop))
                 Count[n] = 0;
             ++n;
         }
@@ -1437,7 +1437,7 @@ public class Counter
             if (Count[n] != 0)
             {
                 Ordnance weapon = load.Weapon;
-                if (load.HasFlag(3) || weapon.Type == OrdnanceValue.XFuelTank)
+                if (load.HasFlag(Load.XLoadShouldDrop | Load.XLoadReduceStealth) || weapon.Type == OrdnanceValue.XFuelTank)
                     return true;
             }
             ++n;
@@ -1547,8 +1547,8 @@ public class Counter
                 if (Count[i] != 0 && weapon.MaxRange > max_range)
                 {
                     if ((is_ship ? Ordnance.ToSurface(weapon) : Ordnance.ToAir(weapon)) &&
-                        is_sub == weapon.HasFlag(16384) &&
-                        !weapon.HasXFlag(8))
+                        is_sub == weapon.HasFlag(Ordnance.XASWCapable) &&
+                        !weapon.HasXFlag(Ordnance.XXFixedOnly))
                     {
                         max_range = weapon.MaxRange;
                         _active = i;
@@ -1573,7 +1573,7 @@ public class Counter
                 Ordnance weapon = loads[i].Weapon;
                 if (Count[i] != 0 && weapon.MaxRange > max_range &&
                     Ordnance.ToSurface(weapon) &&
-                    weapon.HasFlag(16384) == is_asw)
+                    weapon.HasFlag(Ordnance.XASWCapable) == is_asw)
                 {
                     max_range = weapon.MaxRange;
                     _active = i;
@@ -1664,7 +1664,7 @@ public class Counter
         foreach (Load load in CurrentLoad())
         {
             Ordnance weapon = load.Weapon;
-            if (weapon.HasFlag(256) && !weapon.HasFlag(512) && Count[n] != 0)
+            if (weapon.HasFlag(Ordnance.XInfantry) && !weapon.HasFlag(Ordnance.XAirDroppable) && Count[n] != 0)
                 return true;
             ++n;
         }
@@ -1709,7 +1709,7 @@ public class Counter
             return true;
 
         // cruise
-        return aircraft.HasFlag(64);
+        return aircraft.HasFlag(Aircraft.XLowCeiling);
     }
     public double RangeAtMax()
     {
@@ -1727,9 +1727,9 @@ public class Counter
         foreach (Load load in CurrentLoad())
         {
             Ordnance weapon = load.Weapon;
-            if (weapon.Type == OrdnanceValue.XAirToGround && !weapon.HasXFlag(8))
+            if (weapon.Type == OrdnanceValue.XAirToGround && !weapon.HasXFlag(Ordnance.XXFixedOnly))
             {
-                if (!is_sub || weapon.HasFlag(16384))
+                if (!is_sub || weapon.HasFlag(Ordnance.XASWCapable))
                 {
                     if (Count[n] != 0)
                         return true;
@@ -1767,7 +1767,7 @@ public class Counter
         int n = 0;
         foreach (Load load in CurrentLoad())
         {
-            if (load.HasFlag(1))
+            if (load.HasFlag(Load.XLoadShouldDrop))
                 Count[n] = 0;
             ++n;
         }
@@ -1783,7 +1783,7 @@ public class Counter
         Aircraft aircraft = _unit.Base;
         if (aircraft.Pax != 0)
             return aircraft.Pax;
-        return (int)(aircraft.Capacity / 200);
+        return (int)(aircraft.Capacity / Misc.XLbsPerPax);
     }
     public bool SetSonobuoy()
     {
@@ -1832,7 +1832,7 @@ public class Counter
     public static string RefuelingSuffix(Counter counter)
     {
         Aircraft aircraft = counter.Unit.Base;
-        if (counter.CanTanker() && !aircraft.HasFlag(32))
+        if (counter.CanTanker() && !aircraft.HasFlag(Aircraft.XTanker))
             return " (p)";
         if (!aircraft.HasFlag(Aircraft.XBoomRecep + Aircraft.XProbeDrogue))
             return "";
@@ -1880,13 +1880,13 @@ public class Counter
     public static string SecondaryDesc(Counter counter)
     {
         Aircraft aircraft = counter.Unit.Base;
-        if (aircraft.HasFlag(1024))
+        if (aircraft.HasFlag(Aircraft.XGroundRadar))
             return MsgGround;
-        if (aircraft.HasFlag(131072))
+        if (aircraft.HasFlag(Aircraft.XTailRadar))
             return MsgTail;
-        if (aircraft.HasFlag(16384))
+        if (aircraft.HasFlag(Aircraft.XELINT))
             return MsgELINT;
-        if (aircraft.HasFlag(524288))
+        if (aircraft.HasFlag(Aircraft.XIsASW))
             return MsgASW;
         if (aircraft.HasFlag(Aircraft.XCOMJAM))
             return MsgCOMJAM;
@@ -1903,7 +1903,7 @@ public class Counter
         double range = ordnance.MaxRange * StatusOf(counter) / 100;
 
         // airRelativeSpeed
-        if (ordnance.HasXFlag(16))
+        if (ordnance.HasXFlag(Ordnance.XXLaunchedBomb))
         {
             double speed = counter.Speed;
             // For weapons whose range depends on launch speed, range scales with launch speed
@@ -1945,7 +1945,7 @@ public class Counter
         int n = 0;
         foreach (Load load in counter.CurrentLoad())
         {
-            if (load.Weapon.HasFlag(512) && counter.Count[n] != 0)
+            if (load.Weapon.HasFlag(Ordnance.XAirDroppable) && counter.Count[n] != 0)
                 return true;
             ++n;
         }
@@ -1955,7 +1955,7 @@ public class Counter
     {
         foreach (Inventory inventory in counter.Cargo)
         {
-            if (inventory.Weapon.HasFlag(512))
+            if (inventory.Weapon.HasFlag(Ordnance.XAirDroppable))
                 return true;
         }
         return false;
@@ -1965,7 +1965,7 @@ public class Counter
         Aircraft aircraft = counter.Unit.Base;
         if (aircraft.IsSatellite() || aircraft.IsCyber())
             return false;
-        return aircraft.HasFlag(65536);
+        return aircraft.HasFlag(Aircraft.XUnmanned);
     }
     public static bool IsAirborneUAV(Counter counter)
     {
@@ -2003,7 +2003,7 @@ public class Counter
             aircraft.Class == AircraftClass.XCyber)
             return false;
 
-        if (aircraft.IsSurface() || aircraft.IsCopter() || aircraft.HasFlag(64))
+        if (aircraft.IsSurface() || aircraft.IsCopter() || aircraft.HasFlag(Aircraft.XLowCeiling))
             return true;
         return counter.HasFlag(XLowFlying) && !aircraft.HasFlag(Aircraft.XHighCeiling);
     }
@@ -2017,7 +2017,7 @@ public class Counter
     }
     public static void ToVisible(Counter counter)
     {
-        counter.AddFlag(1 + XIsVisible);
+        counter.AddFlag(XIsSpotted + XIsVisible);
         counter.DelXFlag(XXNotIFF);
     }
     public static void ToELINT(Counter counter)
@@ -2038,7 +2038,7 @@ public class Counter
             if (counter.Count[n] != 0)
             {
                 Ordnance ordnance = load.Weapon;
-                if (ordnance != null && ordnance.HasFlag(2097152))
+                if (ordnance != null && ordnance.HasFlag(Ordnance.XNuclear))
                     return true;
             }
             ++n;
@@ -2078,7 +2078,7 @@ public class Counter
     {
         // Each passenger counts as 200 of carry, rounded to the nearest whole number, which
         // matches Pax().
-        return (int)(counter.Carry * counter.Number / 200 + 0.5);
+        return (int)(counter.Carry * counter.Number / Misc.XLbsPerPax + 0.5);
     }
     public static void Tail(Counter counter, out Coordinate coor, double distance)
     {
