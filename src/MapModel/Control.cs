@@ -247,7 +247,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (counter.HasFlag(18))
+            if (counter.HasFlag(Counter.XCrashed | Counter.XInHangar))
             {
                 return false;
             }
@@ -295,7 +295,7 @@ namespace MapModel
             {
                 Ordnance ordnance = shot.Weapon;
                 double range = Coordinate.Range(shot.Coor, coor);
-                if (ordnance != null && ordnance.HasFlag(2147483648) &&
+                if (ordnance != null && ordnance.HasFlag(Ordnance.XSonobuoy) &&
                     GetFiringSide(shot) == side && range <= max_range)
                 {
                     return true;
@@ -357,7 +357,7 @@ namespace MapModel
             {  // Human plane can't roam around.
                 return false;
             }
-            if (counter.HasFlag(18))
+            if (counter.HasFlag(Counter.XCrashed | Counter.XInHangar))
             {
                 return false;
             }
@@ -478,7 +478,7 @@ namespace MapModel
             {  // Human plane can't roam around.
                 return false;
             }
-            if (counter.HasFlag(18))
+            if (counter.HasFlag(Counter.XCrashed | Counter.XInHangar))
             {
                 return false;
             }
@@ -593,7 +593,7 @@ namespace MapModel
             {  // Human plane can't roam around.
                 return false;
             }
-            if (counter.HasFlag(18))
+            if (counter.HasFlag(Counter.XCrashed | Counter.XInHangar))
             {
                 return false;
             }
@@ -698,7 +698,7 @@ namespace MapModel
             {  // Human plane can't roam around.
                 return false;
             }
-            if (counter.HasFlag(18))
+            if (counter.HasFlag(Counter.XCrashed | Counter.XInHangar))
             {
                 return false;
             }
@@ -780,7 +780,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (counter.HasFlag(18))
+            if (counter.HasFlag(Counter.XCrashed | Counter.XInHangar))
             {
                 return false;
             }
@@ -900,7 +900,7 @@ namespace MapModel
             {  // Human plane can't roam around.
                 return false;
             }
-            if (counter.HasFlag(18))
+            if (counter.HasFlag(Counter.XCrashed | Counter.XInHangar))
             {
                 return false;
             }
@@ -991,7 +991,7 @@ namespace MapModel
             {  // Human plane can't roam around.
                 return false;
             }
-            if (counter.HasFlag(18))
+            if (counter.HasFlag(Counter.XCrashed | Counter.XInHangar))
             {
                 return false;
             }
@@ -1085,7 +1085,7 @@ namespace MapModel
             {  // Human plane can't roam around.
                 return false;
             }
-            if (counter.HasFlag(18))
+            if (counter.HasFlag(Counter.XCrashed | Counter.XInHangar))
             {
                 return false;
             }
@@ -1155,7 +1155,8 @@ namespace MapModel
         private bool ShouldFire(out SMSite sm_site, Counter target)
         {
             sm_site = null;
-            if (target.HasFlag(8394774))
+            if (target.HasFlag(Counter.XCrashed | Counter.XOnGround | Counter.XInHangar |
+                               Counter.XOnCarrier | Counter.XOnRunway | Counter.XOffMap))
             {                      // Avoid fighting target with these flags on.
                 return false;
             }
@@ -1353,7 +1354,7 @@ namespace MapModel
 
         private bool SaveABM(Counter counter, Counter target)
         {
-            if (!counter.ActiveOrdnance().HasFlag(4194304))
+            if (!counter.ActiveOrdnance().HasFlag(Ordnance.XAntiBallistic))
             {
                 return false;
             }
@@ -1366,7 +1367,7 @@ namespace MapModel
         {
             Ordnance ordnance = counter.ActiveOrdnance();
             // BDU or EM ordnance is not spent on targets carrying this extended flag.
-            return target.HasXFlag(272) &&
+            return target.HasXFlag(Counter.XXRadiation | Counter.XXEMPulse) &&
                 (ordnance.HasFlag(Ordnance.XLaser) || ordnance.HasFlag(Ordnance.XEMPulse));
         }
 
@@ -1451,7 +1452,7 @@ namespace MapModel
             // refused for aircraft that already carry either sonobuoy flag. ShouldReturn uses this
             // same flag to decide eligibility.
             if (flag == (uint)Counter.XAutoReturn && !HasFlyToPatrolOrder(counter)
-                && !counter.HasFlag(1048576))
+                && !counter.HasFlag(Counter.XInDogfight))
             {
                 return false;
             }
@@ -1539,10 +1540,10 @@ namespace MapModel
                 }
                 // SAM sites never engage surface targets, and only dormant (inactive) ones are
                 // picked here.
-                return !site.HasFlag(32) && !site.HasFlag(SMSite.XSMInactive);
+                return !site.HasFlag(SMSite.XSMAIDormant) && !site.HasFlag(SMSite.XSMInactive);
             }
             Ordnance ordnance = site.Weapon;
-            if (Counter.IsShip(target) && ordnance != null && ordnance.HasFlag(2097152))
+            if (Counter.IsShip(target) && ordnance != null && ordnance.HasFlag(Ordnance.XNuclear))
             {
                 return false;
             }
@@ -1560,7 +1561,7 @@ namespace MapModel
             double closest = Double.MaxValue;
             foreach (SMSite item in SMSites)
             {
-                if (!item.HasFlag(32) && !item.HasFlag(SMSite.XSMInactive))
+                if (!item.HasFlag(SMSite.XSMAIDormant) && !item.HasFlag(SMSite.XSMInactive))
                 {
                     double range = Coordinate.Range(item.Coor, target.Coor);
                     if (item.Side != side && CanFire(item, target) && range < closest &&
@@ -1627,7 +1628,7 @@ namespace MapModel
             {
                 return false;
             }
-            return !sm_site.HasFlag(32);
+            return !sm_site.HasFlag(SMSite.XSMAIDormant);
         }
 
         private bool WillHit(SMSite sm_site, Shot target)
@@ -1734,7 +1735,7 @@ namespace MapModel
                 UnitItem unit = target.Unit;
                 Aircraft aircraft = unit.Base;
                 SideValue side = Misc.OtherSide(unit.Side);
-                if (!target.HasFlag(Counter.XIsSpotted) || target.HasFlag(67108864) ||
+                if (!target.HasFlag(Counter.XIsSpotted) || target.HasFlag(Counter.XAITargeted) ||
                     HasIntercept(target) || !target.Interceptable(side))
                 {
                     return false;
@@ -1774,7 +1775,7 @@ namespace MapModel
             SideValue side = map_counter.Unit.Side;
             // Units in a task force intercept only on air-superiority missions and only inside
             // their tasking area; the AI/auto checks below don't apply to them.
-            if (map_counter.HasXFlag(1048576))
+            if (map_counter.HasXFlag(Counter.XXHasTasking))
             {  // task force intercept
                 if (map_counter.Mission != MissionValue.XAirSupMission)
                 {
@@ -1802,7 +1803,8 @@ namespace MapModel
             Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             Aircraft other_aircraft = target.Unit.Base;
-            if (counter.HasFlag(33554550) ||
+            if (counter.HasFlag(Counter.XCrashed | Counter.XOnGround | Counter.XInHangar |
+                                Counter.XBingo | Counter.XWinchester | Counter.XAIAssigned) ||
                 counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
                 counter.Range() <= XMinRange)
             {
@@ -1846,7 +1848,7 @@ namespace MapModel
             foreach (SMSite item in SMSites)
             {
                 double range = Coordinate.Range(item.Coor, coor);
-                if (item.Side == side && item.IsSAM() && !item.HasFlag(48))
+                if (item.Side == side && item.IsSAM() && !item.HasFlag(SMSite.XSMRadarOut | SMSite.XSMAIDormant))
                 {
                     // A site with no missiles left still counts while any of its shots are in
                     // flight.
@@ -1879,7 +1881,8 @@ namespace MapModel
             {
                 return false;
             }
-            if (other.HasFlag(8394774))
+            if (other.HasFlag(Counter.XCrashed | Counter.XOnGround | Counter.XInHangar |
+                              Counter.XOnCarrier | Counter.XOnRunway | Counter.XOffMap))
             {
                 return false;
             }
@@ -1888,9 +1891,9 @@ namespace MapModel
                 return false;
             }
             Ordnance ordnance = interceptor.ActiveOrdnance();
-            if (other.FlyingHigh() && !aircraft.HasFlag(128))
+            if (other.FlyingHigh() && !aircraft.HasFlag(Aircraft.XHighCeiling))
             {
-                if (ordnance == null || !ordnance.HasFlag(262144))
+                if (ordnance == null || !ordnance.HasFlag(Ordnance.XCanFireHigh))
                 {
                     return false;
                 }
@@ -1907,7 +1910,7 @@ namespace MapModel
             UnitItem unit = counter.Unit;
             SideValue side = unit.Side;
             Aircraft other_aircraft = target.Unit.Base;
-            if (counter.HasFlag(33554530) ||
+            if (counter.HasFlag(Counter.XCrashed | Counter.XBingo | Counter.XWinchester | Counter.XAIAssigned) ||
                 counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
                 counter.Range() <= XMinRange)
             {
@@ -2095,7 +2098,8 @@ namespace MapModel
 
         private bool CanRadar(Counter counter, Shot shot)
         {
-            if (counter.HasFlag(8454166))
+            if (counter.HasFlag(Counter.XCrashed | Counter.XOnGround | Counter.XInHangar |
+                                Counter.XIsRefueling | Counter.XOffMap))
             {             // Avoid detecting target with these flags on.
                 return false;
             }
@@ -2156,7 +2160,7 @@ namespace MapModel
                 double y = counter.Base.Y;
                 double direction = 0;
                 counter.SetSpeed(counter.CruiseSpeed);
-                if (counter.HasFlag(32))
+                if (counter.HasFlag(Counter.XBingo))
                 {
                     counter.HighAltitude();
                 }
@@ -2248,7 +2252,7 @@ namespace MapModel
                 // Evaluation order matters: held or newborn counters are skipped first, then the
                 // computer's forced returns, then the land-order override, then fuel, damage and
                 // weapons state.
-                if (counter.HasFlag(167772178) ||
+                if (counter.HasFlag(Counter.XCrashed | Counter.XInHangar | Counter.XAIAssigned | Counter.XAIMission) ||
                     counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom))
                 {
                     return false;
@@ -2266,13 +2270,13 @@ namespace MapModel
                 }
                 if (IsAI(side) || counter.HasAuto((uint)Counter.XAutoRescue))
                 {
-                    if (counter.HasFlag(49152))
+                    if (counter.HasFlag(Counter.XHasRecon | Counter.XHasCrew))
                     {
                         return true;
                     }
                 }
                 // An existing land order is kept unless the aircraft carries this flag.
-                if (!counter.HasFlag(32) && HasLandOrder(counter))
+                if (!counter.HasFlag(Counter.XBingo) && HasLandOrder(counter))
                 {  // Only damaged aircarft overrides its land order.
                     return false;
                 }
@@ -2280,7 +2284,7 @@ namespace MapModel
                 {  // Return since we have depleted our gas.
                     return true;
                 }
-                if (!counter.HasFlag(64) && !counter.HasFlag(32) && !MissionWinchester(counter))
+                if (!counter.HasFlag(Counter.XWinchester) && !counter.HasFlag(Counter.XBingo) && !MissionWinchester(counter))
                 {  // Still healthy and not winchester.
                     return false;
                 }
@@ -2413,7 +2417,7 @@ namespace MapModel
                 // aircraft to look for tanker.
                 //
                 if ((!IsAI(side) && !counter.HasAuto((uint)Counter.XAutoRefuel)) ||
-                    counter.HasFlag(33554450) ||
+                    counter.HasFlag(Counter.XCrashed | Counter.XInHangar | Counter.XAIAssigned) ||
                     counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
                     !aircraft.HasFlag((uint)Aircraft.XAirRefuel))
                 {
@@ -2451,7 +2455,7 @@ namespace MapModel
                         }
                     }
                 }
-                if (!counter.HasFlag(32))
+                if (!counter.HasFlag(Counter.XBingo))
                 {
                     counter = null;
                     return false;
@@ -2482,7 +2486,7 @@ namespace MapModel
                 double range = Coordinate.Range(test.Coor, counter.Coor);
                 if (unit.Side == side &&
                     test != counter &&
-                    !test.HasFlag(18) &&
+                    !test.HasFlag(Counter.XCrashed | Counter.XInHangar) &&
                     MissionClass.IsMissionTanker(test) &&
                     test.HasTankerFuel() && CanRefuel(counter, test) &&
                     range < closest)
@@ -2529,7 +2533,7 @@ namespace MapModel
                 target = Targets[start];
                 SideValue friend_side = target.Side;
                 if (!target.CanBeCarried() ||
-                    target.HasFlag(24) || target.Status == 0 ||
+                    target.HasFlag(Target.XTargetPickedUp | Target.XTargetHelped) || target.Status == 0 ||
                     !HasRescue(friend_side))
                 {
                     return false;
@@ -2541,7 +2545,7 @@ namespace MapModel
                     double range = Coordinate.Range(target.Coor, item.Coor);
                     if (unit.Side == friend_side &&
                         MissionClass.IsMissionRescue(item) &&
-                        !item.HasFlag(33587202) &&
+                        !item.HasFlag(Counter.XCrashed | Counter.XHasCrew | Counter.XAIAssigned) &&
                         !item.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) &&
                         CanLand(item, target) &&
                         HasPatrolOrder(item))
@@ -2633,7 +2637,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (counter.HasFlag(4) && FindPTarget(counter.Coor, ref ptarget))
+            if (counter.HasFlag(Counter.XOnGround) && FindPTarget(counter.Coor, ref ptarget))
             {
                 if (HasCyberattack(ptarget))
                 {
@@ -2980,7 +2984,7 @@ namespace MapModel
                 counter.SetSpeed(counter.CruiseSpeed);
                 // The same extended flag is set on every attack order issued here.
                 // ShouldAttackSpeed returns early for counters carrying it.
-                counter.AddXFlag(4194304);
+                counter.AddXFlag(Counter.XXActiveOrders);
                 return;
             }
             else if (target_go && (ai <= 95 || !unit_go))
@@ -2994,7 +2998,7 @@ namespace MapModel
                 AddOrder(attack, true, true);
                 counter.SetSpeed(counter.CruiseSpeed);
                 counter.AddFlag((uint)Counter.XIsAttacker);
-                counter.AddXFlag(4194304);
+                counter.AddXFlag(Counter.XXActiveOrders);
                 return;
             }
             if (unit_go)
@@ -3007,7 +3011,7 @@ namespace MapModel
                                          ProfileValue.XDefaultAttack);
                 AddOrder(attack, true, true);
                 counter.SetSpeed(counter.CruiseSpeed);
-                counter.AddXFlag(4194304);
+                counter.AddXFlag(Counter.XXActiveOrders);
                 return;
             }
             else if (ShouldAttack(counter, out aircraft))
@@ -3019,7 +3023,7 @@ namespace MapModel
                                          ProfileValue.XDefaultAttack);
                 AddOrder(attack, true, true);
                 counter.SetSpeed(counter.CruiseSpeed);
-                counter.AddXFlag(4194304);
+                counter.AddXFlag(Counter.XXActiveOrders);
             }
             else if (ShouldAttackSpeed(counter))
             {
@@ -3097,7 +3101,7 @@ namespace MapModel
             if (!ShouldTakeDefaultAIAction(counter) ||
                 !counter.CanGroundAttack() || counter.Mission != MissionValue.XStrikeMission ||
                 !IsNotDoingAnything(counter) ||
-                counter.HasFlag(33554434) ||
+                counter.HasFlag(Counter.XCrashed | Counter.XAIAssigned) ||
                 counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
                 counter.Replenishing())
             {
@@ -3126,7 +3130,7 @@ namespace MapModel
             SideValue that_side = Misc.OtherSide(side);
             if (!ShouldControlAuto(counter, (uint)Counter.XAutoControl) ||
                 !counter.CanGroundAttack() || !IsNotDoingAnything(counter) ||
-                counter.HasFlag(33554434) ||
+                counter.HasFlag(Counter.XCrashed | Counter.XAIAssigned) ||
                 counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
                 counter.Replenishing())
             {
@@ -3160,7 +3164,7 @@ namespace MapModel
             if (!ShouldTakeDefaultAIAction(counter) ||
                 !counter.CanGroundAttack() || counter.Mission != MissionValue.XStrikeMission ||
                 !IsNotDoingAnything(counter) ||
-                counter.HasFlag(33554434) ||
+                counter.HasFlag(Counter.XCrashed | Counter.XAIAssigned) ||
                 counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
                 counter.Replenishing())
             {
@@ -3191,7 +3195,7 @@ namespace MapModel
                 !MissionClass.IsMissionStrike(counter) ||
                 counter.CanRecon(true, false) ||
                 !IsNotDoingAnything(counter) ||
-                counter.HasFlag(33554434) ||
+                counter.HasFlag(Counter.XCrashed | Counter.XAIAssigned) ||
                 counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
                 counter.Replenishing())
             {
@@ -3217,7 +3221,7 @@ namespace MapModel
             SideValue other_side = Misc.OtherSide(counter.Unit.Side);
             if (!ShouldTakeDefaultAIAction(counter) ||
                 !IsNotDoingAnything(counter) ||
-                counter.HasFlag(33554434) ||
+                counter.HasFlag(Counter.XCrashed | Counter.XAIAssigned) ||
                 counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
                 counter.Replenishing())
             {
@@ -3243,11 +3247,11 @@ namespace MapModel
             UnitItem unit = counter.Unit;
             Aircraft aircraft = (Aircraft)unit.Base;
             SideValue side = unit.Side;
-            if (counter.HasXFlag(1048576))
+            if (counter.HasXFlag(Counter.XXHasTasking))
             {
                 return false;
             }
-            if (!ShouldTakeDefaultAIAction(counter) || counter.HasFlag(33554450) ||
+            if (!ShouldTakeDefaultAIAction(counter) || counter.HasFlag(Counter.XCrashed | Counter.XInHangar | Counter.XAIAssigned) ||
                 !counter.HasFlag((uint)Counter.XIsAttacker))
             {
                 return false;
@@ -3288,7 +3292,8 @@ namespace MapModel
                 // Recon missions go only for bases whose status is below 100.
                 return target.Status() < 100;
             }
-            if (target.HasFlag(1118272))
+            if (target.HasFlag(AirBase.XBaseIsCYDIS1 | AirBase.XBaseRadiation |
+                               AirBase.XBaseEMPulse | AirBase.XBaseChemical))
             {
                 return false;
             }
@@ -3296,7 +3301,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (counter.HasXFlag(1048576))
+            if (counter.HasXFlag(Counter.XXHasTasking))
             {  // task force strike
                 if (counter.Mission != MissionValue.XStrikeMission)
                 {
@@ -3334,7 +3339,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (counter.HasXFlag(1048576))
+            if (counter.HasXFlag(Counter.XXHasTasking))
             {  // task force strike
                 if (target.IsSAM())
                 {
@@ -3366,7 +3371,8 @@ namespace MapModel
             {  // Allow to attack only for enemy
                 return false;
             }
-            if (target.HasFlag(8) && !target.HasFlag(50))
+            if (target.HasFlag(RadarSite.XRadarUnknown) &&
+                !target.HasFlag(RadarSite.XRadarReconned | RadarSite.XRadarIsVisible | RadarSite.XRadarIsRadar))
             {
                 return false;
             }
@@ -3382,7 +3388,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (counter.HasXFlag(1048576))
+            if (counter.HasXFlag(Counter.XXHasTasking))
             {  // task force strike
                 if (counter.Mission != MissionValue.XStrikeMission)
                 {
@@ -3405,7 +3411,7 @@ namespace MapModel
                 return false;
             }
             if (target.HasFlag((uint)Target.XTargetUnknown) &&
-                !target.HasFlag(4))
+                !target.HasFlag(Target.XTargetIsVisible))
             {
                 return false;
             }
@@ -3431,7 +3437,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (counter.HasXFlag(1048576))
+            if (counter.HasXFlag(Counter.XXHasTasking))
             {  // task force strike
                 if (counter.Mission != MissionValue.XStrikeMission)
                 {
@@ -3465,7 +3471,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (counter.HasXFlag(1048576))
+            if (counter.HasXFlag(Counter.XXHasTasking))
             {  // task force strike
                 switch (counter.Mission)
                 {
@@ -3499,7 +3505,7 @@ namespace MapModel
         {
             SideValue side = counter.Unit.Side;
             // The computer side, or counters with this flag, act only on the host.
-            if (IsAI(side) || counter.HasFlag(134217728))
+            if (IsAI(side) || counter.HasFlag(Counter.XAIMission))
             {
                 return IsHost;
             }
@@ -3507,7 +3513,7 @@ namespace MapModel
             {  // On computer's plane
                 return !OtherControl(counter);
             }
-            else if (counter.HasXFlag(1048576) && !counter.HasFlag(8))
+            else if (counter.HasXFlag(Counter.XXHasTasking) && !counter.HasFlag(Counter.XOtherControl))
             {  // Strike by long range plane on preplanned attack.
                 return true;
             }
@@ -3521,7 +3527,7 @@ namespace MapModel
             {
                 return IsHost;
             }
-            else if (counter.HasXFlag(1048576) && !counter.HasFlag(8))
+            else if (counter.HasXFlag(Counter.XXHasTasking) && !counter.HasFlag(Counter.XOtherControl))
             {  // Strike by long range plane on preplanned attack.
                 return true;
             }
