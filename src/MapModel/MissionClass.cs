@@ -62,11 +62,11 @@ namespace MapModel
             {
                 mission = MissionValue.XTankerMission;
             }
-            else if (abase.HasFlag(256u)) 
+            else if (abase.HasFlag(Aircraft.XRecon)) 
             {
                 mission = MissionValue.XISRMission;
             }
-            else if (abase.HasFlag(1024u)) 
+            else if (abase.HasFlag(Aircraft.XGroundRadar)) 
             {
                 mission = MissionValue.XISRMission;
             }
@@ -88,11 +88,11 @@ namespace MapModel
                 {
                     mission = MissionValue.XDeceptionMission;
                 }
-                if (weapon.HasFlag(2u) && mission == MissionValue.XNoMission) 
+                if (weapon.HasFlag(Ordnance.XAntiRadiation) && mission == MissionValue.XNoMission) 
                 {
                     mission = MissionValue.XSEADMission;
                 }
-                if (weapon.HasFlag(268435456u) && mission == MissionValue.XNoMission) 
+                if (weapon.HasFlag(Ordnance.XReconPod) && mission == MissionValue.XNoMission) 
                 {
                     mission = MissionValue.XISRMission;
                 }
@@ -126,15 +126,15 @@ namespace MapModel
                 {
                     mission = MissionValue.XISRMission;
                 }
-                else if (abase.HasFlag(16384u)) 
+                else if (abase.HasFlag(Aircraft.XELINT)) 
                 {
                     mission = MissionValue.XISRMission;
                 }
-                else if (abase.Secondary != 0 && !abase.HasFlag(131072u)) 
+                else if (abase.Secondary != 0 && !abase.HasFlag(Aircraft.XTailRadar)) 
                 {
                     mission = MissionValue.XDeceptionMission;
                 }
-                else if (abase.HasFlag(65536u) && abase.HasFlag(1048576u) && !abase.HasFlag(2097152u)) 
+                else if (abase.HasFlag(Aircraft.XUnmanned) && abase.HasFlag(Aircraft.XNoControl) && !abase.HasFlag(Aircraft.XMissile)) 
                 {
                     mission = MissionValue.XDeceptionMission;
                 }
@@ -216,7 +216,7 @@ namespace MapModel
 
         /// <summary>
         /// For surface bases this is always true. With any_load it needs a load list holding an
-        /// air-to-ground weapon without flag 2, the flag DefaultMission treats as SEAD.
+        /// air-to-ground weapon that is not anti-radiation (the flag DefaultMission treats as SEAD).
         /// </summary>
         static bool CanStrike(Counter counter, bool any_load)
         {
@@ -242,7 +242,7 @@ namespace MapModel
             foreach (Load load in list) 
             {
                 Ordnance weapon = load.Weapon;
-                if (weapon.Type == OrdnanceValue.XAirToGround && !weapon.HasFlag(2u))
+                if (weapon.Type == OrdnanceValue.XAirToGround && !weapon.HasFlag(Ordnance.XAntiRadiation))
                 {
                     return true;
                 }
@@ -289,7 +289,7 @@ namespace MapModel
         static bool CanDeception(Counter counter)
         {
             Aircraft abase = counter.Unit.Base;
-            return (abase.IsCyber() || counter.CanJam() || counter.CanCyber() || (counter.TotalChaff() != 0) || (abase.HasFlag(65536u) && abase.HasFlag(1048576u) && !abase.HasFlag(2097152u)));
+            return (abase.IsCyber() || counter.CanJam() || counter.CanCyber() || (counter.TotalChaff() != 0) || (abase.HasFlag(Aircraft.XUnmanned) && abase.HasFlag(Aircraft.XNoControl) && !abase.HasFlag(Aircraft.XMissile)));
         }
 
         /// <summary>
@@ -308,9 +308,8 @@ namespace MapModel
             {
                 return false;
             }
-            // 17408 is 16384 | 1024, the two base flags DefaultMission treats as ISR. HasFlag on
-            // this combined value presumably succeeds if either bit is set.
-            if (abase.HasFlag(17408u)) 
+            // Either of the two base flags DefaultMission treats as ISR is enough.
+            if (abase.HasFlag(Aircraft.XELINT | Aircraft.XGroundRadar)) 
             {
                 return true;
             }
@@ -322,13 +321,13 @@ namespace MapModel
         }
 
         /// <summary>
-        /// Flag 524288 on the base is enough by itself. Otherwise a weapon with flag 16384 is
+        /// The base's ASW flag is enough by itself. Otherwise an ASW-capable weapon is
         /// required, searched across all load lists or the current load only.
         /// </summary>
         static bool CanASW(Counter counter, bool any_load)
         {
             Aircraft abase = counter.Unit.Base;
-            if (abase.HasFlag(524288u))
+            if (abase.HasFlag(Aircraft.XIsASW))
                 return true;
             if (any_load) 
             {
@@ -336,7 +335,7 @@ namespace MapModel
                 {
                     foreach (Load load in list) 
                     {
-                        if (load.Weapon.HasFlag(16384u)) 
+                        if (load.Weapon.HasFlag(Ordnance.XASWCapable)) 
                         {
                             return true;
                         }
@@ -346,7 +345,7 @@ namespace MapModel
             }
             foreach (Load load in counter.CurrentLoad())
             {
-                if (load.Weapon.HasFlag(16384u)) 
+                if (load.Weapon.HasFlag(Ordnance.XASWCapable)) 
                 {
                     return true;
                 }
