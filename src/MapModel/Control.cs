@@ -241,9 +241,9 @@ namespace MapModel
         private bool ShouldDrop(Counter counter, int src_idx)
         {
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = (Aircraft)unit.Base;
+            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
-            if (!IsAI(side) && !ShouldControlAuto(counter, (uint)Counter.XAutoFire))
+            if (!IsAI(side) && !ShouldControlAuto(counter, Counter.XAutoFire))
             {
                 return false;
             }
@@ -343,13 +343,13 @@ namespace MapModel
             target = null;
             _pick.Reset(1);
             UnitItem unit = counter.Unit;
-            Aircraft base_aircraft = (Aircraft)unit.Base;
+            Aircraft base_aircraft = unit.Base;
             SideValue side = unit.Side;
             if (Counter.IsShip(counter))
             {
                 return false;
             }
-            if (!ShouldControlAuto(counter, (uint)Counter.XAutoFire))
+            if (!ShouldControlAuto(counter, Counter.XAutoFire))
             {
                 return false;
             }
@@ -464,13 +464,13 @@ namespace MapModel
             command = null;
             _pick.Reset(1);
             UnitItem unit = counter.Unit;
-            Aircraft base_aircraft = (Aircraft)unit.Base;
+            Aircraft base_aircraft = unit.Base;
             SideValue side = unit.Side;
             if (Counter.IsShip(counter))
             {
                 return false;
             }
-            if (!ShouldControlAuto(counter, (uint)Counter.XAutoFire))
+            if (!ShouldControlAuto(counter, Counter.XAutoFire))
             {
                 return false;
             }
@@ -579,13 +579,13 @@ namespace MapModel
             target = null;
             _pick.Reset(1);
             UnitItem unit = counter.Unit;
-            Aircraft base_aircraft = (Aircraft)unit.Base;
+            Aircraft base_aircraft = unit.Base;
             SideValue side = unit.Side;
             if (Counter.IsShip(counter))
             {
                 return false;
             }
-            if (!ShouldControlAuto(counter, (uint)Counter.XAutoFire))
+            if (!ShouldControlAuto(counter, Counter.XAutoFire))
             {
                 return false;
             }
@@ -690,7 +690,7 @@ namespace MapModel
             _pick.Reset(1);
             UnitItem unit = counter.Unit;
             SideValue side = unit.Side;
-            if (!ShouldControlAuto(counter, (uint)Counter.XAutoFire))
+            if (!ShouldControlAuto(counter, Counter.XAutoFire))
             {
                 return false;
             }
@@ -772,7 +772,7 @@ namespace MapModel
             target = null;
             _pick.Reset(1);
             SideValue side = counter.Unit.Side;
-            if (!ShouldControlAuto(counter, (uint)Counter.XAutoFire))
+            if (!ShouldControlAuto(counter, Counter.XAutoFire))
             {
                 return false;
             }
@@ -886,13 +886,13 @@ namespace MapModel
         {
             target = null;
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = (Aircraft)unit.Base;
+            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             if (Counter.IsShip(counter))
             {
                 return false;
             }
-            if (!ShouldControlAuto(counter, (uint)Counter.XAutoFire))
+            if (!ShouldControlAuto(counter, Counter.XAutoFire))
             {
                 return false;
             }
@@ -977,13 +977,13 @@ namespace MapModel
             target = null;
             _pick.Reset(1);
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = (Aircraft)unit.Base;
+            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             if (Counter.IsShip(counter))
             {
                 return false;
             }
-            if (!ShouldControlAuto(counter, (uint)Counter.XAutoFire))
+            if (!ShouldControlAuto(counter, Counter.XAutoFire))
             {
                 return false;
             }
@@ -1071,13 +1071,13 @@ namespace MapModel
             target = null;
             _pick.Reset(1);
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = (Aircraft)unit.Base;
+            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             if (Counter.IsShip(counter))
             {
                 return false;
             }
-            if (!ShouldControlAuto(counter, (uint)Counter.XAutoFire))
+            if (!ShouldControlAuto(counter, Counter.XAutoFire))
             {
                 return false;
             }
@@ -1446,17 +1446,17 @@ namespace MapModel
         private bool ShouldControlAuto(Counter counter, uint flag)
         {
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = (Aircraft)unit.Base;
+            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             // Sonobuoy auto-control needs a fly-to/patrol order or the flag on the counter, and is
             // refused for aircraft that already carry either sonobuoy flag. ShouldReturn uses this
             // same flag to decide eligibility.
-            if (flag == (uint)Counter.XAutoReturn && !HasFlyToPatrolOrder(counter)
+            if (flag == Counter.XAutoReturn && !HasFlyToPatrolOrder(counter)
                 && !counter.HasFlag(Counter.XInDogfight))
             {
                 return false;
             }
-            if (flag == (uint)Counter.XAutoReturn && aircraft.HasFlag((uint)Aircraft.XNoControl | (uint)Aircraft.XMissile))
+            if (flag == Counter.XAutoReturn && aircraft.HasFlag(Aircraft.XNoControl | Aircraft.XMissile))
             {
                 return false;
             }
@@ -1620,7 +1620,7 @@ namespace MapModel
             }
             // A site set to auto-attack may fire even for a human side; otherwise only the
             // computer side fires.
-            if (sm_site.HasAuto((uint)SMSite.XSMAutoFire))
+            if (sm_site.HasAuto(SMSite.XSMAutoFire))
             {
                 return true;
             }
@@ -1784,7 +1784,7 @@ namespace MapModel
                 int idx = TaskingOf(IndexOf(map_counter));
                 return idx != -1 && Tasking[idx].Inside(target.Coor);
             }
-            if (IsAI(side) || map_counter.HasAuto((uint)Counter.XAutoIntercept))
+            if (IsAI(side) || map_counter.HasAuto(Counter.XAutoIntercept))
             {
                 if (DefensiveIntercept(map_counter, target, range) || ShouldScramble(map_counter, target))
                 {
@@ -1822,7 +1822,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (!IsAI(side) && !counter.HasAuto((uint)Counter.XAutoFire))
+            if (!IsAI(side) && !counter.HasAuto(Counter.XAutoFire))
             {
                 return false;
             }
@@ -1940,7 +1940,7 @@ namespace MapModel
             {
                 return false;
             }
-            if (counter.HasAuto((uint)Counter.XAutoIntercept) || HasEscortOrder(counter))
+            if (counter.HasAuto(Counter.XAutoIntercept) || HasEscortOrder(counter))
             {
                 return true;
             }
@@ -2174,7 +2174,7 @@ namespace MapModel
                     AirBase closest;
 
                     UnitItem unit = counter.Unit;
-                    Aircraft aircraft = (Aircraft)unit.Base;
+                    Aircraft aircraft = unit.Base;
                     SideValue side = unit.Side;
                     bool is_copter = aircraft.HasFlag(Aircraft.XCarrier);
 
@@ -2216,7 +2216,7 @@ namespace MapModel
                 }
                 Coordinate curr = counter.Coor;
                 UnitItem unit1 = counter.Unit;
-                Aircraft aircraft1 = (Aircraft)unit1.Base;
+                Aircraft aircraft1 = unit1.Base;
                 SideValue side1 = unit1.Side;
                 bool is_copter1 = aircraft1.HasFlag(Aircraft.XCarrier);
                 AirBase closest1 = FindLandableAirBase(side1, is_copter1, curr, false);
@@ -2247,7 +2247,7 @@ namespace MapModel
             {
                 counter = Counters[start];
                 UnitItem unit = counter.Unit;
-                Aircraft aircraft = (Aircraft)unit.Base;
+                Aircraft aircraft = unit.Base;
                 SideValue side = unit.Side;
                 // Evaluation order matters: held or newborn counters are skipped first, then the
                 // computer's forced returns, then the land-order override, then fuel, damage and
@@ -2257,7 +2257,7 @@ namespace MapModel
                 {
                     return false;
                 }
-                if (!ShouldControlAuto(counter, (uint)Counter.XAutoReturn))
+                if (!ShouldControlAuto(counter, Counter.XAutoReturn))
                 {
                     return false;
                 }
@@ -2268,7 +2268,7 @@ namespace MapModel
                         return true;
                     }
                 }
-                if (IsAI(side) || counter.HasAuto((uint)Counter.XAutoRescue))
+                if (IsAI(side) || counter.HasAuto(Counter.XAutoRescue))
                 {
                     if (counter.HasFlag(Counter.XHasRecon | Counter.XHasCrew))
                     {
@@ -2334,7 +2334,7 @@ namespace MapModel
             {
                 Counter other = Counters[order.Target];
                 UnitItem unit = other.Unit;
-                Aircraft aircraft = (Aircraft)unit.Base;
+                Aircraft aircraft = unit.Base;
                 SideValue other_side = unit.Side;
                 if (other_side == side)
                 {
@@ -2410,16 +2410,16 @@ namespace MapModel
             {
                 counter = Counters[start];
                 UnitItem unit = counter.Unit;
-                Aircraft aircraft = (Aircraft)unit.Base;
+                Aircraft aircraft = unit.Base;
                 SideValue side = unit.Side;
                 //
                 // Check if a player or the computer is allowed to have an 
                 // aircraft to look for tanker.
                 //
-                if ((!IsAI(side) && !counter.HasAuto((uint)Counter.XAutoRefuel)) ||
+                if ((!IsAI(side) && !counter.HasAuto(Counter.XAutoRefuel)) ||
                     counter.HasFlag(Counter.XCrashed | Counter.XInHangar | Counter.XAIAssigned) ||
                     counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
-                    !aircraft.HasFlag((uint)Aircraft.XAirRefuel))
+                    !aircraft.HasFlag(Aircraft.XAirRefuel))
                 {
                     counter = null;
                     return false;
@@ -2551,7 +2551,7 @@ namespace MapModel
                         HasPatrolOrder(item))
                     {
                         if (IsAI(friend_side) ||
-                            item.HasAuto((uint)Counter.XAutoRescue))
+                            item.HasAuto(Counter.XAutoRescue))
                         {  // Look for the closest helicopter.
                             if (range < closest)
                             {
@@ -2685,7 +2685,7 @@ namespace MapModel
             for (int i = 0; i < Targets.Count; i++)
             {
                 Target target = Targets[i];
-                if (target.Side == side && target.HasFlag((uint)Target.XTargetIsCYATT) &&
+                if (target.Side == side && target.HasFlag(Target.XTargetIsCYATT) &&
                     CanAttack(counter, target))
                 {
                     // The last matching index is kept, not the first.
@@ -2707,7 +2707,7 @@ namespace MapModel
             for (int i = 0; i < AirBases.Count; i++)
             {
                 AirBase air_base = AirBases[i];
-                if (air_base.Side == side && air_base.HasFlag((uint)AirBase.XBaseIsCYATT) &&
+                if (air_base.Side == side && air_base.HasFlag(AirBase.XBaseIsCYATT) &&
                     CanAttack(counter, air_base))
                 {
                     t = i;
@@ -2728,7 +2728,7 @@ namespace MapModel
             for (int i = 0; i < CommandNodes.Count; i++)
             {
                 CommandNode command_node = CommandNodes[i];
-                if (command_node.Side == side && command_node.HasFlag((uint)CommandNode.XNodeIsCYATT) &&
+                if (command_node.Side == side && command_node.HasFlag(CommandNode.XNodeIsCYATT) &&
                     CanAttack(counter, command_node))
                 {
                     t = i;
@@ -2749,7 +2749,7 @@ namespace MapModel
             for (int i = 0; i < SMSites.Count; i++)
             {
                 SMSite sm_site = SMSites[i];
-                if (sm_site.Side == side && sm_site.HasFlag((uint)SMSite.XSMIsCYATT) &&
+                if (sm_site.Side == side && sm_site.HasFlag(SMSite.XSMIsCYATT) &&
                     CanAttack(counter, sm_site))
                 {
                     t = i;
@@ -2770,7 +2770,7 @@ namespace MapModel
             for (int i = 0; i < RadarSites.Count; i++)
             {
                 RadarSite radar_site = RadarSites[i];
-                if (radar_site.Side == side && radar_site.HasFlag((uint)RadarSite.XRadarIsCYATT) &&
+                if (radar_site.Side == side && radar_site.HasFlag(RadarSite.XRadarIsCYATT) &&
                     CanAttack(counter, radar_site))
                 {
                     t = i;
@@ -2791,7 +2791,7 @@ namespace MapModel
             for (int i = 0; i < AAASites.Count; i++)
             {
                 AAASite aaa_site = AAASites[i];
-                if (aaa_site.Side == side && aaa_site.HasFlag((uint)AAASite.XAAAIsCYATT) &&
+                if (aaa_site.Side == side && aaa_site.HasFlag(AAASite.XAAAIsCYATT) &&
                     CanAttack(counter, aaa_site))
                 {
                     t = i;
@@ -2997,7 +2997,7 @@ namespace MapModel
                                          ProfileValue.XDefaultAttack);
                 AddOrder(attack, true, true);
                 counter.SetSpeed(counter.CruiseSpeed);
-                counter.AddFlag((uint)Counter.XIsAttacker);
+                counter.AddFlag(Counter.XIsAttacker);
                 counter.AddXFlag(Counter.XXActiveOrders);
                 return;
             }
@@ -3028,7 +3028,7 @@ namespace MapModel
             else if (ShouldAttackSpeed(counter))
             {
                 UnitItem unit = counter.Unit;
-                Aircraft aircraft1 = (Aircraft)unit.Base;
+                Aircraft aircraft1 = unit.Base;
                 SideValue side = unit.Side;
                 // At cruise the counter speeds up: to maximum if it can recon, otherwise to
                 // military speed. At any other speed it returns to cruise.
@@ -3063,7 +3063,7 @@ namespace MapModel
             // counter propagates to the caller.
             counter = Counters[start];
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = (Aircraft)unit.Base;
+            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             if (!ShouldTakeAIAction(counter))
             {
@@ -3095,7 +3095,7 @@ namespace MapModel
         {
             target = null;
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = (Aircraft)unit.Base;
+            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             SideValue that_side = Misc.OtherSide(side);
             if (!ShouldTakeDefaultAIAction(counter) ||
@@ -3125,10 +3125,10 @@ namespace MapModel
         {
             target = null;
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = (Aircraft)unit.Base;
+            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             SideValue that_side = Misc.OtherSide(side);
-            if (!ShouldControlAuto(counter, (uint)Counter.XAutoControl) ||
+            if (!ShouldControlAuto(counter, Counter.XAutoControl) ||
                 !counter.CanGroundAttack() || !IsNotDoingAnything(counter) ||
                 counter.HasFlag(Counter.XCrashed | Counter.XAIAssigned) ||
                 counter.HasXFlag(Counter.XXNotReady | Counter.XXOutOfCom) ||
@@ -3158,7 +3158,7 @@ namespace MapModel
         {
             target = null;
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = (Aircraft)unit.Base;
+            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             SideValue that_side = Misc.OtherSide(side);
             if (!ShouldTakeDefaultAIAction(counter) ||
@@ -3188,7 +3188,7 @@ namespace MapModel
         {
             target = null;
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = (Aircraft)unit.Base;
+            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             SideValue that_side = Misc.OtherSide(side);
             if (!ShouldTakeDefaultAIAction(counter) ||
@@ -3245,14 +3245,14 @@ namespace MapModel
         private bool ShouldAttackSpeed(Counter counter)
         {
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = (Aircraft)unit.Base;
+            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             if (counter.HasXFlag(Counter.XXHasTasking))
             {
                 return false;
             }
             if (!ShouldTakeDefaultAIAction(counter) || counter.HasFlag(Counter.XCrashed | Counter.XInHangar | Counter.XAIAssigned) ||
-                !counter.HasFlag((uint)Counter.XIsAttacker))
+                !counter.HasFlag(Counter.XIsAttacker))
             {
                 return false;
             }
@@ -3278,8 +3278,8 @@ namespace MapModel
             {  // Allow to attack only for enemy
                 return false;
             }
-            if (target.HasFlag((uint)AirBase.XBaseIsUnknown) &&
-                !target.HasFlag((uint)AirBase.XBaseIsVisible))
+            if (target.HasFlag(AirBase.XBaseIsUnknown) &&
+                !target.HasFlag(AirBase.XBaseIsVisible))
             {
                 return false;
             }
@@ -3410,7 +3410,7 @@ namespace MapModel
             {  // Allow to attack only for enemy
                 return false;
             }
-            if (target.HasFlag((uint)Target.XTargetUnknown) &&
+            if (target.HasFlag(Target.XTargetUnknown) &&
                 !target.HasFlag(Target.XTargetIsVisible))
             {
                 return false;
@@ -3509,7 +3509,7 @@ namespace MapModel
             {
                 return IsHost;
             }
-            if (counter.HasAuto((uint)Counter.XAutoControl))
+            if (counter.HasAuto(Counter.XAutoControl))
             {  // On computer's plane
                 return !OtherControl(counter);
             }
