@@ -2164,10 +2164,9 @@ namespace MapModel
                 {
                     counter.HighAltitude();
                 }
-                // With the continue flag set, the closest landable base wins, searched with the
-                // last argument true. Otherwise the fallbacks run in order: helicopter to home if
-                // it has the range, the base found by FindAirBase if landable, then any landable
-                // base.
+                // With crew aboard, the closest landable base wins, searched with need_evac set (the
+                // last argument). Otherwise the fallbacks run in order: carrier aircraft to home if it
+                // has the range, the base found by FindAirBase if landable, then any landable base.
                 if (counter.HasFlag(Counter.XHasCrew))
                 {
                     Coordinate coor = counter.Coor;
@@ -2176,9 +2175,9 @@ namespace MapModel
                     UnitItem unit = counter.Unit;
                     Aircraft aircraft = unit.Base;
                     SideValue side = unit.Side;
-                    bool is_copter = aircraft.HasFlag(Aircraft.XCarrier);
+                    bool is_carrier = aircraft.HasFlag(Aircraft.XCarrier);
 
-                    closest = FindLandableAirBase(side, is_copter, coor, true);
+                    closest = FindLandableAirBase(side, is_carrier, coor, true);
                     if (closest != null)
                     {
                         int cidx = IndexOf(counter);
@@ -2193,8 +2192,8 @@ namespace MapModel
                     }
                 }
                 double distance = counter.BaseDistance();
-                // Helicopters that can reach home at cruise get a land order with target 0, which
-                // ShouldReturn then leaves alone.
+                // Carrier aircraft that can reach home at cruise get a land order with target 0,
+                // which ShouldReturn then leaves alone.
                 if (counter.RangeAtCruise() > distance && counter.Unit.Base.HasFlag(Aircraft.XCarrier))
                 {
                     int cidx = IndexOf(counter);
@@ -2218,8 +2217,8 @@ namespace MapModel
                 UnitItem unit1 = counter.Unit;
                 Aircraft aircraft1 = unit1.Base;
                 SideValue side1 = unit1.Side;
-                bool is_copter1 = aircraft1.HasFlag(Aircraft.XCarrier);
-                AirBase closest1 = FindLandableAirBase(side1, is_copter1, curr, false);
+                bool is_carrier1 = aircraft1.HasFlag(Aircraft.XCarrier);
+                AirBase closest1 = FindLandableAirBase(side1, is_carrier1, curr, false);
                 if (closest1 != null)
                 {
                     int cidx = IndexOf(counter);
@@ -2300,7 +2299,7 @@ namespace MapModel
                 }
                 Order morder = order.Value;
                 // A land order with target 0 is the home-base landing AIReturn issues for
-                // helicopters; it is never replaced.
+                // carrier aircraft; it is never replaced.
                 if (morder.Type == OrderValue.XLandOrder && morder.Target == 0)
                 {
                     return false;
