@@ -1448,9 +1448,9 @@ namespace MapModel
             UnitItem unit = counter.Unit;
             Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
-            // Sonobuoy auto-control needs a fly-to/patrol order or the flag on the counter, and is
-            // refused for aircraft that already carry either sonobuoy flag. ShouldReturn uses this
-            // same flag to decide eligibility.
+            // Auto-return needs a fly-to/patrol order or a dogfight, and is refused for aircraft
+            // without control and for missiles. ShouldReturn uses this same flag to decide
+            // eligibility.
             if (flag == Counter.XAutoReturn && !HasFlyToPatrolOrder(counter)
                 && !counter.HasFlag(Counter.XInDogfight))
             {
@@ -1538,8 +1538,8 @@ namespace MapModel
                 {
                     return false;
                 }
-                // SAM sites never engage surface targets, and only dormant (inactive) ones are
-                // picked here.
+                // SAM sites never engage surface targets, and AI-dormant or inactive ones are
+                // skipped here.
                 return !site.HasFlag(SMSite.XSMAIDormant) && !site.HasFlag(SMSite.XSMInactive);
             }
             Ordnance ordnance = site.Weapon;
@@ -2595,8 +2595,8 @@ namespace MapModel
         }
 
         /// <summary>
-        /// Runs on a new scenario only: settles each SAM site's active state at once, then marks
-        /// everything as spotted.
+        /// Scans a slice of the counters each tick, as the fire scans do, for one that should start
+        /// a cyberattack.
         /// </summary>
         private bool ShouldCyber(double delta,
             ref Counter counter, ref PTarget ptarget)
@@ -2806,7 +2806,7 @@ namespace MapModel
 
         private bool ShouldCyber(Counter counter, ref PTarget ptarget)
         {
-            // Picks a category uniformly from 0 to XControlIndex-1. Indices without a case give no
+            // Picks a category uniformly from 0 to XAimPointIndex-1. Indices without a case give no
             // attack this tick.
             switch ((int)(Misc.Randomm() * (int)IndexValue.XAimPointIndex))
             {
