@@ -87,7 +87,7 @@ namespace MapModel
             _delay    = order.Delay;
             _flags    = order.Flags;
             _profile  = order.Profile;
-            _load     = order.Load;;
+            _load     = order.Load;
         }
 
         public OrderValue Type
@@ -637,8 +637,7 @@ namespace MapModel
         }
 
         /// <summary>
-        /// The field order differs from Read: the index follows its id here. Stays compatible only
-        /// while Read mirrors it.
+        /// Writes the fields in the order Read takes them, each index right after its id.
         /// </summary>
         public bool Write(TextWriter ostr)
         {

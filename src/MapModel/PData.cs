@@ -5,13 +5,13 @@ using Clash;
 
 namespace MapModel
 {
-    // Player data that is explicitly provided in the Data.txt file
+    // Player data that is explicitly provided in the scenario's .pdt file
     public class PData
     {
         // Latest version number
         private const int NewVersion = 15;
 
-        // Version number read from Data.txt file
+        // Version number read from the .pdt file
         private int _version;
 
         // Permanent data values
