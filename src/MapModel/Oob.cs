@@ -218,8 +218,8 @@ namespace MapModel
             if (index == _index) return this;
             foreach (var item in _org_list)
             {
-                var item1 = item.FromIndex(index);
-                if (item1 != null) return item1;
+                var found = item.FromIndex(index);
+                if (found != null) return found;
             }
             return null;
         }
@@ -302,8 +302,8 @@ namespace MapModel
             var index = _index;
             foreach (var item in _org_list)
             {
-                var index1 = item.MaxIndex();
-                if (index1 > index) index = index1;
+                var child_index = item.MaxIndex();
+                if (child_index > index) index = child_index;
             }
             return index;
         }
@@ -540,17 +540,17 @@ namespace MapModel
             if (item.IsUnit())
             {
                 var unit = (UnitItem)item;
-                var aircraft1 = unit.Base;
+                var base_aircraft = unit.Base;
                 var side = (int)unit.Side;
                 // The Contains check keeps each aircraft listed once per side, however many
                 // squadrons fly it.
-                if (!aircraft[side].Contains(aircraft1))
-                    aircraft[side].Add(aircraft1);
+                if (!aircraft[side].Contains(base_aircraft))
+                    aircraft[side].Add(base_aircraft);
             }
             else
             {
-                foreach (var item1 in ((CompoundItem)item).OrgList)
-                    GetAircraftList(item1, aircraft);
+                foreach (var child in ((CompoundItem)item).OrgList)
+                    GetAircraftList(child, aircraft);
             }
         }
 
@@ -568,8 +568,8 @@ namespace MapModel
                 var unit = (UnitItem)item;
                 return aircraft == unit.Base;
             }
-            foreach (var item1 in ((CompoundItem)item).OrgList)
-                if (IsIncluded(aircraft, item1)) return true;
+            foreach (var child in ((CompoundItem)item).OrgList)
+                if (IsIncluded(aircraft, child)) return true;
             return false;
         }
 
@@ -610,48 +610,48 @@ namespace MapModel
                 var unit = (UnitItem)item;
                 // The copy constructor does not carry side, name or training from the source unit,
                 // so they are set here, with the category and, for the top copy, the parent.
-                var unit1 = new UnitItem(unit);
-                unit1.Side = side;
-                unit1.Category = category;
-                unit1.Up = up;
-                unit1.Name = unit.Name;
-                unit1.Training = unit.Training;
+                var unit_copy = new UnitItem(unit);
+                unit_copy.Side = side;
+                unit_copy.Category = category;
+                unit_copy.Up = up;
+                unit_copy.Name = unit.Name;
+                unit_copy.Training = unit.Training;
                 if (increment && (FromIndex(unit.Index) != null))
-                    unit1.Index = _max_index++;
+                    unit_copy.Index = _max_index++;
                 else
                 {
-                    unit1.Index = unit.Index;
+                    unit_copy.Index = unit.Index;
                     if (_max_index <= unit.Index) _max_index = unit.Index + 1;
                 }
-                return unit1;
+                return unit_copy;
             }
-            var item1 = (CompoundItem)item;
+            var compound = (CompoundItem)item;
             // Color is not copied, so the new compound keeps -1.
-            var item2 = new CompoundItem(side, category, up);
-            item2.Name = item1.Name;
-            item2.Training = item1.Training;
+            var compound_copy = new CompoundItem(side, category, up);
+            compound_copy.Name = compound.Name;
+            compound_copy.Training = compound.Training;
             if (increment && (FromIndex(item.Index) != null))
-                item2.Index = _max_index++;
+                compound_copy.Index = _max_index++;
             else
             {
-                item2.Index = item.Index;
+                compound_copy.Index = item.Index;
                 if (_max_index <= item.Index) _max_index = item.Index + 1;
             }
-            foreach (var item3 in item1.OrgList)
+            foreach (var child in compound.OrgList)
             {
-                var item4 = Copy(item3, increment);
-                item4.Up = item2;
-                item2.OrgList.Add(item4);
+                var child_copy = Copy(child, increment);
+                child_copy.Up = compound_copy;
+                compound_copy.OrgList.Add(child_copy);
             }
-            return item2;
+            return compound_copy;
         }
 
         public Item FromIndex(int index)
         {
             foreach (var item in _org_list)
             {
-                var item1 = item.FromIndex(index);
-                if (item1 != null) return item1;
+                var found = item.FromIndex(index);
+                if (found != null) return found;
             }
             return null;
         }
