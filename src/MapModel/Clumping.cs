@@ -16,11 +16,11 @@ namespace MapModel
         private void Generate()
         {
             var random = new Random();
-            double height = _lower_right.X - _upper_left.X;
-            double width = _lower_right.Y - _upper_left.Y;
+            double width = _lower_right.X - _upper_left.X;
+            double height = _lower_right.Y - _upper_left.Y;
             // Target point count is coverage times area over size squared: coverage 0.5 on a 100
             // by 100 area with size 10 gives 50 points.
-            int number = (int)(_coverage * height * width / (_size * _size));
+            int number = (int)(_coverage * width * height / (_size * _size));
             int loop = (int)(number * (1.0D - _clumping));
             // At least one free point is placed so the clumping loop always has a point to grow
             // from.
@@ -28,8 +28,8 @@ namespace MapModel
 
             for (; loop-- > 0;)
             {
-                double x = _upper_left.X + random.NextDouble() * height;
-                double y = _upper_left.Y + random.NextDouble() * width;
+                double x = _upper_left.X + random.NextDouble() * width;
+                double y = _upper_left.Y + random.NextDouble() * height;
                 this.Add(new Coordinate(x, y));
             }
 

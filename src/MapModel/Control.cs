@@ -1185,16 +1185,16 @@ namespace MapModel
         {
             sm_site = null;
             target = null;
-            int n_counters = Shots.Count;
-            if (n_counters == 0)
+            int n_shots = Shots.Count;
+            if (n_shots == 0)
             {
                 return false;
             }
-            int iter_interval = n_counters / XNormalFrequency + 1;
-            int iter_start = (Iterator * iter_interval) % n_counters;
+            int iter_interval = n_shots / XNormalFrequency + 1;
+            int iter_start = (Iterator * iter_interval) % n_shots;
             for (int didx = 0; didx < iter_interval; didx++)
             {
-                int cidx = (iter_start + didx) % n_counters;
+                int cidx = (iter_start + didx) % n_shots;
                 try
                 {
                     target = Shots.ElementAt(cidx);
@@ -1229,16 +1229,16 @@ namespace MapModel
         {
             sm_site = null;
             ptarget = null;
-            int n_counters = PTargets(SideValue.XSideA, true).Count +
+            int n_ptargets = PTargets(SideValue.XSideA, true).Count +
                 PTargets(SideValue.XSideB, true).Count;
-            if (n_counters == 0)
+            if (n_ptargets == 0)
             {
                 return false;
             }
             // Side A and side B targets are treated as one combined list: indices below n_a
             // address side A and the rest address side B. Example: with 3 A and 2 B targets,
             // iter_start 4 picks side B index 1. Only one target is tried per tick.
-            int iter_start = Iterator % n_counters;
+            int iter_start = Iterator % n_ptargets;
             int n_a = PTargets(SideValue.XSideA, true).Count;
 
             try

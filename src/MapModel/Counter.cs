@@ -1059,7 +1059,7 @@ public class Counter
             mr -= 3 * r * (mr - nr) / 4;
         }
 
-        double prob;
+        double weight;
 
         // 一定速度
         if (maximum == cruise)
@@ -1067,13 +1067,13 @@ public class Counter
 
         // Speed is interpolated between cruise (full MaxRange) and maximum (MinRange): at halfway,
         // range is the average of the two.
-        prob = (_speed - cruise) / (maximum - cruise);
+        weight = (_speed - cruise) / (maximum - cruise);
         // A stopped unit is treated as cruising, because speed 0 would otherwise give a negative
         // weight.
         if (_speed == 0)
-            prob = 0;
+            weight = 0;
 
-        return mr * (1 - prob) + nr * prob;
+        return mr * (1 - weight) + nr * weight;
     }
     public double CargoCarry()
     {

@@ -81,9 +81,9 @@ namespace MapModel
 		{																// take from inventory
 																		// insufficient supply?
 																		// return number actually took
-			for (LinkedListNode<Inventory> inventory = supply.First; inventory != null; inventory = inventory.Next)
+			for (LinkedListNode<Inventory> node = supply.First; node != null; node = node.Next)
 			{
-				Inventory inv = inventory.Value;
+				Inventory inv = node.Value;
 
 				if (inv.Weapon == weapon)
 				{
@@ -95,7 +95,7 @@ namespace MapModel
 					if (remove && inv.Number == 0)						// remove weapon from inventory if specified
 					{
 						// Removes only when asked; otherwise an empty entry stays in the list.
-						supply.Remove(inventory);
+						supply.Remove(node);
 					}
 
 					return number;
