@@ -358,7 +358,7 @@ public class Counter
             {
                 // Losses are proportional to damage over members, and any fractional part is
                 // rounded up at random: 2.3 loses 2, or 3 with a 30 percent chance.
-                double loss = (double)damage * (double)count / _number;
+                double loss = (double)damage * count / _number;
                 int lost = (int)loss;
                 if (Misc.Randomm() < loss - lost)
                     ++lost;
@@ -374,7 +374,7 @@ public class Counter
         foreach (Inventory inventory in _cargo)
         {
             int number = inventory.Number;
-            double loss = (double)damage * (double)number / _number;
+            double loss = (double)damage * number / _number;
             int lost = (int)loss;
             if (Misc.Randomm() < loss - lost)
                 ++lost;
@@ -431,7 +431,7 @@ public class Counter
             !StreamIO.Read(istr, out _speed))
             return false;
 
-        // स्पीड
+        // スピード
         if (version >= 34)
         {
             if (!StreamIO.Read(istr, out _minimum_speed) ||
