@@ -256,12 +256,12 @@ namespace MapModel
                 return false;
             }
             // Sonobuoys are dropped only while the next order is a patrol.
-            LinkedListNode<Order> t = NextOrder(counter, null);
-            if (t == null)
+            LinkedListNode<Order> node = NextOrder(counter, null);
+            if (node == null)
             {
                 return false;
             }
-            if (t.Value.Type != OrderValue.XPatrolOrder)
+            if (node.Value.Type != OrderValue.XPatrolOrder)
             {
                 return false;
             }
