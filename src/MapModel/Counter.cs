@@ -2066,11 +2066,11 @@ public class Counter
         UnitItem unit1 = second.Unit;
         Aircraft aircraft1 = unit1.Base;
         Item upper1 = unit1.Up;
-        if ((!aircraft0.HasFlag(Aircraft.XHQ)))
+        if (!aircraft0.HasFlag(Aircraft.XHQ))
             return false;
-        if ((object)upper0 == (object)upper1)
+        if (upper0 == upper1)
             return true;
-        if (aircraft1.HasFlag(Aircraft.XHQ) && upper1 != null && (object)upper1.Up == (object)upper0)
+        if (aircraft1.HasFlag(Aircraft.XHQ) && upper1 != null && upper1.Up == upper0)
             return true;
         return false;
     }
@@ -2118,7 +2118,7 @@ public class Counter
             int n = counter.Count[i];
             // Slots are matched by object identity, so equal but separate ordnance objects are
             // counted apart.
-            if ((object)load.Weapon == (object)weapon)
+            if (load.Weapon == weapon)
                 count += n;
         }
         return count;
