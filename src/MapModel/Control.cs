@@ -241,7 +241,6 @@ namespace MapModel
         private bool ShouldDrop(Counter counter, int src_idx)
         {
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             if (!IsAI(side) && !ShouldControlAuto(counter, Counter.XAutoFire))
             {
@@ -343,7 +342,6 @@ namespace MapModel
             target = null;
             _pick.Reset(1);
             UnitItem unit = counter.Unit;
-            Aircraft base_aircraft = unit.Base;
             SideValue side = unit.Side;
             if (Counter.IsShip(counter))
             {
@@ -464,7 +462,6 @@ namespace MapModel
             command = null;
             _pick.Reset(1);
             UnitItem unit = counter.Unit;
-            Aircraft base_aircraft = unit.Base;
             SideValue side = unit.Side;
             if (Counter.IsShip(counter))
             {
@@ -579,7 +576,6 @@ namespace MapModel
             target = null;
             _pick.Reset(1);
             UnitItem unit = counter.Unit;
-            Aircraft base_aircraft = unit.Base;
             SideValue side = unit.Side;
             if (Counter.IsShip(counter))
             {
@@ -886,7 +882,6 @@ namespace MapModel
         {
             target = null;
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             if (Counter.IsShip(counter))
             {
@@ -977,7 +972,6 @@ namespace MapModel
             target = null;
             _pick.Reset(1);
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             if (Counter.IsShip(counter))
             {
@@ -1071,7 +1065,6 @@ namespace MapModel
             target = null;
             _pick.Reset(1);
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             if (Counter.IsShip(counter))
             {
@@ -2246,7 +2239,6 @@ namespace MapModel
             {
                 counter = Counters[start];
                 UnitItem unit = counter.Unit;
-                Aircraft aircraft = unit.Base;
                 SideValue side = unit.Side;
                 // Evaluation order matters: held or newborn counters are skipped first, then the
                 // computer's forced returns, then the land-order override, then fuel, damage and
@@ -3094,7 +3086,6 @@ namespace MapModel
         {
             target = null;
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             SideValue that_side = Misc.OtherSide(side);
             if (!ShouldTakeDefaultAIAction(counter) ||
@@ -3124,7 +3115,6 @@ namespace MapModel
         {
             target = null;
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             SideValue that_side = Misc.OtherSide(side);
             if (!ShouldControlAuto(counter, Counter.XAutoControl) ||
@@ -3157,7 +3147,6 @@ namespace MapModel
         {
             target = null;
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             SideValue that_side = Misc.OtherSide(side);
             if (!ShouldTakeDefaultAIAction(counter) ||
@@ -3187,7 +3176,6 @@ namespace MapModel
         {
             target = null;
             UnitItem unit = counter.Unit;
-            Aircraft aircraft = unit.Base;
             SideValue side = unit.Side;
             SideValue that_side = Misc.OtherSide(side);
             if (!ShouldTakeDefaultAIAction(counter) ||
