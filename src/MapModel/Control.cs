@@ -2955,15 +2955,15 @@ namespace MapModel
             AirBase base_site;
             Target target;
             Counter aircraft;
-            // The roll biases the choice: an air base goes first when ai <= 50 or nothing else is
-            // available. Otherwise a ground target is taken when ai <= 95 or no SM site is
+            // The roll biases the choice: an air base goes first when roll <= 50 or nothing else is
+            // available. Otherwise a ground target is taken when roll <= 95 or no SM site is
             // available. SM sites come next, then surface counters, then a speed change.
-            int ai = (int)(Misc.Randomm() * 100);
+            int roll = (int)(Misc.Randomm() * 100);
             bool base_go = ShouldAttack(counter, out base_site);
-            bool unit_go = ShouldAttack(counter, out site);
+            bool site_go = ShouldAttack(counter, out site);
             bool target_go = ShouldAttack(counter, out target);
 
-            if (base_go && (ai <= 50 || (!unit_go && !target_go)))
+            if (base_go && (roll <= 50 || (!site_go && !target_go)))
             {
                 int cidx = IndexOf(counter);
                 int aidx = IndexOf(base_site);
@@ -2978,7 +2978,7 @@ namespace MapModel
                 counter.AddXFlag(Counter.XXActiveOrders);
                 return;
             }
-            else if (target_go && (ai <= 95 || !unit_go))
+            else if (target_go && (roll <= 95 || !site_go))
             {
                 int cidx = IndexOf(counter);
                 int aidx = IndexOf(target);
@@ -2992,7 +2992,7 @@ namespace MapModel
                 counter.AddXFlag(Counter.XXActiveOrders);
                 return;
             }
-            if (unit_go)
+            if (site_go)
             {
                 int cidx = IndexOf(counter);
                 int aidx = IndexOf(site);
