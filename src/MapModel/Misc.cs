@@ -1,6 +1,6 @@
 // Distances are in units of map areas.  Sometimes known as nautical miles.
 
-using C = System.Math;
+using System;
 
 namespace MapModel
 {
@@ -113,7 +113,7 @@ namespace MapModel
       double x = x0 - x1;
       double y = y0 - y1;
 
-      return C.Sqrt(x * x + y * y);
+      return Math.Sqrt(x * x + y * y);
     }
 
     public static bool InAngle(
@@ -144,7 +144,7 @@ namespace MapModel
       // atan2 returns -PI to PI, where north is 0.  We must subtract 90 degrees to
       // convert north to 270 degrees, and correct for the range to be -180 deg to 180 deg.
 
-      double target_heading = 180.0 * C.Atan2(yto - yfrom, xto - xfrom) / C.PI - 270.0;
+      double target_heading = 180.0 * Math.Atan2(yto - yfrom, xto - xfrom) / Math.PI - 270.0;
 
       // Correct for angles (heading, angle) that are above and below the wrap-around at 180 / -180 degrees.
 
@@ -153,7 +153,7 @@ namespace MapModel
         target_heading += 360.0;
       }
 
-      return C.Abs(target_heading - heading) <= angle;
+      return Math.Abs(target_heading - heading) <= angle;
     }
 
     public static double WingLoading(double wing_loading)
@@ -328,9 +328,9 @@ namespace MapModel
       // Work in units of areas (or nautical miles) wrt ScaleI (Map).
 
       double distance = speed * delta / 3600.0;
-      double dist_x = distance * C.Sin(direction * C.PI / 180.0);
+      double dist_x = distance * Math.Sin(direction * Math.PI / 180.0);
       // Y grows downward on screen, so heading 0 (north) moves toward lower Y.
-      double dist_y = -distance * C.Cos(direction * C.PI / 180.0);
+      double dist_y = -distance * Math.Cos(direction * Math.PI / 180.0);
 
       double xnew = coor.X + dist_x;
       double ynew = coor.Y + dist_y;
