@@ -86,12 +86,12 @@ namespace MapModel
         ResolveShot(shot, hits, crashed);
         return false;
       }
-      if (ordnance.HasFlag(0x100000u)) {
+      if (ordnance.HasFlag(Ordnance.XIsDrone)) {
         ResolveDrone(shot);
         return false;
       }
       // Shots with this flag stay alive untouched, with no movement, range or lock check.
-      if (ordnance.HasFlag(0x80000000u))
+      if (ordnance.HasFlag(Ordnance.XSonobuoy))
         return true;
       Coordinate target_coor;
       if (GetTargetCoor(shot, out target_coor) == false)
@@ -167,12 +167,12 @@ namespace MapModel
         Counter gun = _counters[shooter];
         Counter tar = _counters[target];
         // This flag keeps the lock only while the shot is inside the target's radar.
-        if (ordnance.HasFlag(0x2u))
+        if (ordnance.HasFlag(Ordnance.XAntiRadiation))
           return Counter.InRadar(tar, shot.Coor);
         double dummy_db = 0;
         // This flag keeps the lock only while the shooter can radar the target; the value returned
         // through ref is not used.
-        if (ordnance.HasFlag(0x1u))
+        if (ordnance.HasFlag(Ordnance.XSemiActive))
           return CanRadar(gun, tar, ref dummy_db);
         return true;
       } catch {
@@ -190,7 +190,7 @@ namespace MapModel
         // The target is re-resolved here so a ground target that has vanished breaks the lock.
         if (GetTargetCoor(shot, out target_coor) == false)
           return false;
-        if (ordnance.HasFlag(0x8u))
+        if (ordnance.HasFlag(Ordnance.XOptical))
           return CanSeePoint(gun, target_coor);
         return true;
       } catch {
@@ -258,7 +258,7 @@ namespace MapModel
       UnitItem target_unit = target.Unit;
       if (counter_unit.Side != target_unit.Side)
         return true;
-      if (counter.HasXFlag(0x10000u) == false && target.HasXFlag(0x10000u) == false)
+      if (counter.HasXFlag(Counter.XXC3Failure) == false && target.HasXFlag(Counter.XXC3Failure) == false)
         return false;
       Item counter_staff = counter_unit.Up;
       Item target_staff = target_unit.Up;
@@ -297,7 +297,7 @@ namespace MapModel
       UnitItem target_unit = target.Unit;
       if (sm_site.Side != target_unit.Side)
         return false;
-      if (target.HasXFlag(0x10000u) == false)
+      if (target.HasXFlag(Counter.XXC3Failure) == false)
         return false;
       if (CanSee(sm_site, target))
 	return false;
@@ -359,7 +359,7 @@ namespace MapModel
 	Aircraft aircraft = unit.Base;
 	SideValue side = unit.Side;
 	// The reserve flag is passed to the landable-base search.
-	bool reserve = aircraft.HasFlag(0x2u);
+	bool reserve = aircraft.HasFlag(Aircraft.XCarrier);
 	AirBase base2 = FindLandableAirBase(side, reserve, coor, false);
 	// With no landable base found, the counter keeps cruise speed and has no orders.
 	if (base2 != null) {
@@ -450,11 +450,11 @@ namespace MapModel
 	return;
       Ordnance ordnance = shot.Weapon;
       // Cyber, recon and cargo shots each end with their own text and skip the damage details.
-      if (shot.HasFlag(0x100u)) {
+      if (shot.HasFlag(Shot.XShotCyber)) {
 	builder.Append(MsgCyberAttack);
 	return;
       }
-      if (shot.HasFlag(0x8u)) {
+      if (shot.HasFlag(Shot.XShotRecon)) {
         builder.Append(MsgRecon);
         return;
       }
@@ -467,30 +467,30 @@ namespace MapModel
       builder.Append(MsgLost);
       builder.Append(damage);
       builder.Append("%");
-      if (shot.HasFlag(0x10u)) {
+      if (shot.HasFlag(Shot.XShotRunway)) {
         builder.Append(MsgRunway);
       }
-      else if (shot.HasFlag(0x20u)) {
+      else if (shot.HasFlag(Shot.XShotRamp)) {
               builder.Append(MsgRamp);
       }
-      else if (shot.HasFlag(0x40u)) {
+      else if (shot.HasFlag(Shot.XShotBuildings)) {
         builder.Append(MsgBuildings);
       }
-      if (shot.HasFlag(0x4u)) {
+      if (shot.HasFlag(Shot.XShotAAASuppressed)) {
         builder.Append(MsgAndAAA);
       }
-      if (shot.HasFlag(0x200u)) {
+      if (shot.HasFlag(Shot.XShotGPSJammer)) {
         builder.Append(MsgAndGPS);
       }
-      if (shot.HasFlag(0x2u)) {
+      if (shot.HasFlag(Shot.XShotSMRadar)) {
          builder.Append(MsgAndRadar);
       }
-      if (shot.HasFlag(0x800u)) {
+      if (shot.HasFlag(Shot.XShotEMDamage)) {
         // Electromagnetic damage reported on the shot takes precedence over the weapon's pulse
         // flag.
         builder.Append(MsgEMDamage);
       }
-      else if (ordnance != null && ordnance.HasFlag(0x8000000u)) {
+      else if (ordnance != null && ordnance.HasFlag(Ordnance.XEMPulse)) {
          builder.Append(MsgEMPulse);
       }
       builder.Append(MsgTo);
@@ -562,7 +562,7 @@ namespace MapModel
     {
       foreach (Target target in _targets) {
         if (target.AppearStart != 0)
-          target.AddFlag(0x4000u);
+          target.AddFlag(Target.XTargetNotThere);
       }
     }
 
@@ -570,13 +570,13 @@ namespace MapModel
     {
       foreach (SMSite sm_site in _sm_sites) {
         if (sm_site.AppearStart != 0)
-          sm_site.AddFlag(0x100000u);
+          sm_site.AddFlag(SMSite.XSMNotThere);
       }
     }
 
     void TaskingUpdate(Counter counter)
     {
-      if (counter.HasXFlag(0x100000u) == false)
+      if (counter.HasXFlag(Counter.XXHasTasking) == false)
 	return;
       if (OtherControl(counter))
 	return;
@@ -593,7 +593,7 @@ namespace MapModel
       int index = IndexOf(counter);
       int tindex = TaskingOf(index);
       if (tindex == -1) {
-        counter.DelXFlag(0x100000u);
+        counter.DelXFlag(Counter.XXHasTasking);
         return;
       }
       // Flies to a point inside the tasking area; the order goes to the back of the queue.
@@ -655,9 +655,9 @@ namespace MapModel
         // held at speed zero.
         if (target.Interceptable(side) == false) {
           _orders.Remove(node);
-          if (counter.HasFlag(0x10u)) {
+          if (counter.HasFlag(Counter.XInHangar)) {
             counter.SetSpeed(0);
-            counter.DelFlag(0x1000u);
+            counter.DelFlag(Counter.XOnRunway);
           }
           if (CanMove(counter) && counter.Update(delta) == false)
             ToCrash(counter, crashed);
@@ -691,7 +691,7 @@ namespace MapModel
                 else if (target.FlyingHigh()) {
                   counter.HighAltitude();
                 }
-                else if (aircraft.HasFlag(0x80u)) {
+                else if (aircraft.HasFlag(Aircraft.XHighCeiling)) {
                   counter.LowAltitude();
                 }
                 else {
@@ -719,7 +719,7 @@ namespace MapModel
       if (update_airborne_uav && !is_airborne_uav) {
         _airborne_uav[(int)side]++;
       }
-      else if (!update_airborne_uav && is_airborne_uav && !counter.HasFlag(0x2u) && _airborne_uav[(int)side] > 0) {
+      else if (!update_airborne_uav && is_airborne_uav && !counter.HasFlag(Counter.XCrashed) && _airborne_uav[(int)side] > 0) {
         _airborne_uav[(int)side]--;
       }
     }
@@ -732,25 +732,25 @@ namespace MapModel
       bool bounded = false;
       if (x < 0) {
         if (aircraft.IsSatellite())
-	  counter.AddFlag(0x800000u);
+	  counter.AddFlag(Counter.XOffMap);
 	x = 0;
 	bounded = true;
       }
       if (y < 0) {
         if (aircraft.IsSatellite())
-	  counter.AddFlag(0x800000u);
+	  counter.AddFlag(Counter.XOffMap);
 	y = 0;
 	bounded = true;
       }
       if (x > Width) {
         if (aircraft.IsSatellite())
-	  counter.AddFlag(0x800000u);
+	  counter.AddFlag(Counter.XOffMap);
 	x = Width;
 	bounded = true;
       }
       if (y > Height) {
         if (aircraft.IsSatellite())
-	  counter.AddFlag(0x800000u);
+	  counter.AddFlag(Counter.XOffMap);
 	y = Height;
 	bounded = true;
       }
@@ -791,7 +791,7 @@ namespace MapModel
       if (update_airborne_uav && !is_airborne_uav) {
         _airborne_uav[(int)side]++;
       }
-      else if (!update_airborne_uav && is_airborne_uav && !counter.HasFlag(0x2u) && _airborne_uav[(int)side] > 0) {
+      else if (!update_airborne_uav && is_airborne_uav && !counter.HasFlag(Counter.XCrashed) && _airborne_uav[(int)side] > 0) {
         _airborne_uav[(int)side]--;
       }
     }
@@ -818,7 +818,7 @@ namespace MapModel
         _airborne_uav[(int)side]--;
       }
       counter.SetCrashed();
-      if (counter.HasXFlag(0x100000u))
+      if (counter.HasXFlag(Counter.XXHasTasking))
         DelTasking(counter);
       int index = IndexOf(counter);
       ClearOrders(index);
@@ -888,15 +888,15 @@ namespace MapModel
       Order order  = node.Value;
       try {
         Counter target = Counters[order.Target];
-	if (target.HasFlag(0x2u) ||
+	if (target.HasFlag(Counter.XCrashed) ||
 	   (target.HasFlag(0x1014u) && !counter.HasFlag(0x1014u))) {
           _orders.Remove(node);
 	}
 	else if (target.Interceptable(side) == false && !(target.HasFlag(0x14u))) {
           _orders.Remove(node);
-          if (counter.HasFlag(0x10u)) {
+          if (counter.HasFlag(Counter.XInHangar)) {
             counter.SetSpeed(0);
-            counter.DelFlag(0x1000u);
+            counter.DelFlag(Counter.XOnRunway);
           }
           if (CanMove(counter) && counter.Update(delta) == false)
             ToCrash(counter, crashed);
@@ -941,9 +941,9 @@ namespace MapModel
         Counter target = Counters[order.Target];
 	if (target.Interceptable(side) == false && !(target.HasFlag(0x14u))) {
           _orders.Remove(node);
-          if (counter.HasFlag(0x10u)) {
+          if (counter.HasFlag(Counter.XInHangar)) {
             counter.SetSpeed(0);
-            counter.DelFlag(0x1000u);
+            counter.DelFlag(Counter.XOnRunway);
           }
           if (CanMove(counter) && counter.Update(delta) == false)
             ToCrash(counter, crashed);
@@ -1041,15 +1041,15 @@ namespace MapModel
     {
       Aircraft aircraft = counter.Unit.Base;
       if (AirBase.CanTakeOffLand(air_base) && CanLand(counter, air_base)) {
-        counter.AddFlag(0x10u);
-        counter.DelFlag(0x20u);
+        counter.AddFlag(Counter.XInHangar);
+        counter.DelFlag(Counter.XBingo);
         counter.DelXFlag(0x16202u);
-	if (air_base.HasFlag(0x2u))
-	  counter.AddFlag(0x800u);
-	if (aircraft.HasFlag(0x80u))
-          counter.AddFlag(0x80u);
+	if (air_base.HasFlag(AirBase.XBaseCarrier))
+	  counter.AddFlag(Counter.XOnCarrier);
+	if (aircraft.HasFlag(Aircraft.XHighCeiling))
+          counter.AddFlag(Counter.XLowFlying);
         else
-          counter.DelFlag(0x80u);
+          counter.DelFlag(Counter.XLowFlying);
         counter.SetSpeed(0);
         if (Coordinate.IsValid(counter.Base) == false)
 	  counter.Base = air_base.Coor;
@@ -1057,7 +1057,7 @@ namespace MapModel
 	// Take-off time scales with half the group size.
 	air_base.TakeOff = (TakeOff(air_base) * number) / 2.0;
 	_orders.Remove(node);
-        if (counter.HasFlag(0x8000u)) {
+        if (counter.HasFlag(Counter.XHasCrew)) {
 	  int pax = Counter.PaxOnBoard(counter);
 	  LoadPax(counter, -pax, air_base);
         }
@@ -1074,14 +1074,14 @@ namespace MapModel
       SideValue side = unit.Side;
       Aircraft aircraft = unit.Base;
       if (Counter.CanTakeOffLand(ship) && CanLand(counter, ship)) {
-        counter.AddFlag(0x10u);
-        counter.DelFlag(0x20u);
+        counter.AddFlag(Counter.XInHangar);
+        counter.DelFlag(Counter.XBingo);
         counter.DelXFlag(0x16202u);
-	counter.AddXFlag(0x80u);
-	if (aircraft.HasFlag(0x80u))
-          counter.AddFlag(0x80u);
+	counter.AddXFlag(Counter.XXOnShip);
+	if (aircraft.HasFlag(Aircraft.XHighCeiling))
+          counter.AddFlag(Counter.XLowFlying);
         else
-          counter.DelFlag(0x80u);
+          counter.DelFlag(Counter.XLowFlying);
         counter.SetSpeed(0);
         Coordinate home = counter.Base;
         if (home.X == -1 || home.Y == -1)
@@ -1090,12 +1090,12 @@ namespace MapModel
 	// Integer division, e.g. 3 aircraft add 1 to the ship's take-off time.
 	ship.TakeOff += number / 2;
 	_orders.Remove(node);
-        if (counter.HasFlag(0x8000u) && ship.HasFlag(0x8000u)) {
+        if (counter.HasFlag(Counter.XHasCrew) && ship.HasFlag(Counter.XHasCrew)) {
 	  int pax = Counter.PaxOnBoard(counter);
 	  // Rescue points scale with each passenger and the side's settings, and are only scored on a
 	  // ship that accepts them.
 	  int score = 100 * _pdata.RescuePoints[(int)side] * _pdata.AircraftDamage[(int)side] * pax;
-          counter.DelFlag(0x8000u);
+          counter.DelFlag(Counter.XHasCrew);
           counter.Carry = 0;
           _rescue[(int)side] += score;
         }
@@ -1109,7 +1109,7 @@ namespace MapModel
     void LandUpdate(Counter counter, LinkedListNode<Order> node, Target target)
     {
       Aircraft aircraft = counter.Unit.Base;
-      counter.AddFlag(0x4u);
+      counter.AddFlag(Counter.XOnGround);
       counter.SetSpeed(0);
       _orders.Remove(node);
       if (CanPickup(counter, target)) {
@@ -1120,9 +1120,9 @@ namespace MapModel
 	  load = aircraft.Capacity - counter.CargoCarry();
 	}
 	counter.Carry += load;
-	counter.AddFlag(0x8000u);
+	counter.AddFlag(Counter.XHasCrew);
 	if (target.Asset == AssetValue.XCivilianAsset) {
-	  counter.AddFlag(0x20000000u);
+	  counter.AddFlag(Counter.XHasPassengers);
 	}
         // Converts the carried load back to target size, rounding half up. Reaching zero or less
         // flags the target as exhausted.
@@ -1130,7 +1130,7 @@ namespace MapModel
         int size = target.Size - dec;
         target.Size = size;
         if (target.Size <= 0) {
-          target.AddFlag(0x8u);
+          target.AddFlag(Target.XTargetPickedUp);
         }
       }
     }    
@@ -1143,7 +1143,7 @@ namespace MapModel
 	// A counter may pick up only when it is empty or already carrying, the target is on its own
 	// side and not flagged, and its status is non-zero, which also keeps the division at 1005
 	// defined.
-	if (counter.HasFlag(0x8000u) || counter.Carry == 0) {
+	if (counter.HasFlag(Counter.XHasCrew) || counter.Carry == 0) {
 	  if (target.Side == unit.Side && !target.HasFlag(0x80008u)) {
 	    return target.Status != 0;
           }
